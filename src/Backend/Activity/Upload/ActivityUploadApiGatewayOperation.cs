@@ -1,0 +1,72 @@
+using fastJSON;
+using Sydenor.Backend.Api;
+using Sydenor.SydenorCommon.Components.ActivityUploadService.Model;
+using Sydenor.BackendDatamodel;
+using Sydenor.Backend.Http;
+using Sydenor.Backend.Http.RequestManager;
+using PeldaRia;
+using PeldaRia.Logging;
+using PeldaRia.Utils;
+using NLog;
+using PeldaRia.Attributes;
+using SydenorCommon.ActivityUpload.Model;
+using Sydenor.Backend.Activity.Model;
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace Sydenor.Backend.Activity.Upload
+{
+	public class ActivityUploadApiGatewayOperation : BaseAuthApiGatewayOperation<string>
+	{
+		private const string FeatureUriPath = "/activities";
+
+		public ActivityUploadApiGatewayOperation(
+			ActivityData activity,
+			System.Threading.CancellationToken cancellationToken = default,
+			IRetryHttpRequestAsyncPolicy retryPolicy = null) : base(HttpMethod.Post, FeatureUriPath, HttpCompletionOption.ResponseContentRead, retryPolicy, cancellationToken)
+		{
+			if (activity?.Timeseries != null)
+			{
+				// Local-only attributes are removed from the caller's own Timeseries, so they are
+				// gone from the record that is saved afterwards; ToList copies the keys so
+				// removing during the loop is allowed.
+				activity.Timeseries.Keys.ToList().ForEach(k =>
+				{
+					if (int.TryParse(k, out var attrTypeId) && ((SydenorAttribute)attrTypeId).IsLocalOnly())
+						activity.Timeseries.Remove(k);
+				});
+			}
+
+			var parameters = fastJSONConfigurer.GetParameters(p =>
+			{
+				// Enums are written as names instead of numbers.
+				p.UseValuesOfEnums = false;
+			});
+	
+			// The JSON body is gzipped and base64-encoded into the multipart "file" field.
+			SetMultipartFormDataBody("file", 
+							JSON.ToJSON(activity, parameters), 
+							content => EncoderUtils.ToBase64GzipString(content));
+		}
+
+		protected override async Task<string> ParseResponseAsync(HttpResponseMessage response)
+		{
+			if (response != null && response.Content != null)
+			{
+				string responseBody = await response.Content.ReadAsStringAsync();
+
+				// Returns null when the body is not a JSON object or has no activityId;
+				// UploadAsync then stores null as the server ID.
+				if (JSON.Parse(responseBody) is IDictionary<string, object> responseDictionary)
+				{
+					return responseDictionary.GetString("activityId");
+				}
+			}
+
+			return null;
+		}
+	}
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Sydenor.Backend.AnalyticsNew.Google
+{
+    public class GoogleAnalyticsIgnorePropertiesAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using Sydenor.Backend.MessageBroker;
+using PeldaRia.MessageBroker;
+
+namespace Sydenor.Backend.Career.CareerInfo
+{
+	/// <summary>
+	/// Carries refreshed career info.
+	/// </summary>
+	public class CareerInfoRefreshedMessage
+	{
+		public readonly CareerInfoData careerInfo;
+		
+		public CareerInfoRefreshedMessage( CareerInfoData careerInfo ) {
+			this.careerInfo = careerInfo;
+		}
+	}
+}

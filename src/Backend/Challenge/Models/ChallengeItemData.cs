@@ -1,0 +1,18 @@
+namespace Sydenor.Backend.Challenge.Models
+{
+    /// <summary>
+    /// Challenge states: Planned, Actual, Finished.
+    /// </summary>
+    public enum ChallengeStatus
+    {
+        Planned,
+        Actual,
+        Finished
+    }
+
+    public enum ChallengeSegmentType
+    {
+        Route,
+        Workout
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.Device.Ble.StagesCycling
+{
+    /// <summary>
+    /// Single opcode used for both reading and writing weight.
+    /// </summary>
+    public enum OperationCode
+    {
+        GetSetWeight = 3
+    }
+}

@@ -1,0 +1,14 @@
+using Newtonsoft.Json;
+using Sydenor.Backend.Utils;
+
+namespace Sydenor.Backend.Network.SignalR.AppState.Models
+{
+    /// <summary>
+    /// Sent in camelCase.
+    /// </summary>
+    [JsonConverter(typeof(CamelCaseEnumConverter))]
+    public enum AppStateType {
+        Ride,
+        NoRide,
+    }
+}

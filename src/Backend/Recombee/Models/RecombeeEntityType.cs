@@ -1,0 +1,13 @@
+namespace Sydenor.Backend.Recombee.Models
+{
+    /// <summary>
+    /// Kind of item that is recommended.
+    /// </summary>
+    public enum RecombeeEntityType
+    {
+        Event,
+        Route,
+        Workout,
+        Challenge
+    }
+}

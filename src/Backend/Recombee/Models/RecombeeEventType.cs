@@ -1,0 +1,11 @@
+namespace Sydenor.Backend.Recombee.Models
+{
+    /// <summary>
+    /// Kind of event.
+    /// </summary>
+    public enum RecombeeEventType
+    {
+        Race,
+        GroupRide
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.Route
+{
+    /// <summary>
+    /// Add or remove a favourite.
+    /// </summary>
+    public enum OperationFavouriteType
+    {
+        Add, Remove
+    }
+}

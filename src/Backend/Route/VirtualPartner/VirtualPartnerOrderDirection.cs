@@ -1,0 +1,8 @@
+namespace Sydenor.Backend.Route.VirtualPartner
+{
+	public enum VirtualPartnerOrderDirection
+	{
+		Ascending,
+		Descending
+	}
+}

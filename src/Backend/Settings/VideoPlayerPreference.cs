@@ -1,0 +1,12 @@
+namespace Sydenor.Backend.Settings
+{
+    /// <summary>
+    /// None is the default and selects neither player preference.
+    /// </summary>
+    public enum VideoPlayerPreference
+    {
+        None,
+        Compatibility,
+        HighQuality
+    }
+}

@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.TrainingPlan.Model
+{
+    /// <summary>
+    /// Only workout units exist so far.
+    /// </summary>
+    public enum TrainingPlanUnitType
+    {
+        Workout
+    }
+}

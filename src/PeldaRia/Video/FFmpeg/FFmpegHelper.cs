@@ -1,0 +1,39 @@
+using FFmpeg.AutoGen;
+using System;
+using System.Runtime.InteropServices;
+using UnityEngine;
+
+namespace PeldaRia.Video.FFmpeg {
+
+    unsafe static class FFmpegHelper {
+
+        /// <summary>
+        /// The native libraries are looked up in the Plugins/x86_64 folder next to StreamingAssets.
+        /// </summary>
+        internal static void RegisterFFmpegBinaries() {
+            global::FFmpeg.AutoGen.ffmpeg.RootPath = Application.streamingAssetsPath.Replace("StreamingAssets", "Plugins/x86_64");
+        }
+
+    /// <summary>
+    /// Throws an exception with the error message if the given code is negative, otherwise returns the code.
+    /// </summary>
+    internal static int ThrowExceptionIfError(this int error) {
+      if (error < 0) {
+        throw new ApplicationException(av_strerror(error));
+      }
+      return error;
+    }
+
+    private static string av_strerror(int error) {
+      var bufferSize = 1024;
+      // The message buffer lives on the stack and is 1024 bytes; FFmpeg writes a null-terminated
+      // string into it, which is then read as ANSI.
+      var buffer = stackalloc byte[bufferSize];
+      ffmpeg.av_strerror(error, buffer, (ulong)bufferSize);
+      var message = Marshal.PtrToStringAnsi((IntPtr)buffer);
+      return message;
+    }
+
+  }
+
+}

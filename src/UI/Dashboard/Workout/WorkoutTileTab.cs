@@ -1,0 +1,11 @@
+namespace Sydenor.UI.Dashboard.Workout
+{
+    /// <summary>
+    /// Tabs of the workout tile; TrainingPlan is zero, so it is the default.
+    /// </summary>
+    public enum WorkoutTileTab
+    {
+        TrainingPlan,
+        Workout
+    }
+}

@@ -1,0 +1,25 @@
+using Caliburn.Micro;
+using Sydenor.UI.Common;
+using Sydenor.UI.Common.Screens;
+using Sydenor.UI.Dialog;
+using Sydenor.UI.Dialog.Button;
+using Theme = Sydenor.UI.Common.Resources.Theme;
+
+namespace Sydenor.UI.Device
+{
+    /// <summary>
+    /// Info dialog shown when Bluetooth must be enabled before devices can be found.
+    /// </summary>
+    public class BluetoothInfoDialog : InfoDialog
+    {
+        protected override string GetTitleText()
+        {
+            return "Bluetooth";
+        }
+
+        protected override string GetDescriptionText()
+        {
+            return "Your Bluetooth has to be enabled. Bluetooth 4.0 (and newer) or Bluetooth Smart is supported.";
+        }
+    }
+}

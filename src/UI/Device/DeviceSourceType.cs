@@ -1,0 +1,27 @@
+using System;
+
+namespace Sydenor.UI.Device
+{
+    /// <summary>
+    /// Flags over ushort, so at most 16 sources; e.g. CyclingPower | HeartRate = 5.
+    /// </summary>
+    [Flags]
+    public enum DeviceSourceType : ushort
+    {
+        None = 0,
+        CyclingPower = 1 << 0,
+        CyclingSpeedToPower = 1 << 1,
+        HeartRate = 1 << 2,
+        CyclingCadence = 1 << 3,
+        CyclingControllable = 1 << 4,
+
+        [Utils.ObsoleteRunningMode]
+        RunningPower = 1 << 5,
+        [Utils.ObsoleteRunningMode]
+        RunningSpeed = 1 << 6,
+        [Utils.ObsoleteRunningMode]
+        RunningCadence = 1 << 7,
+        [Utils.ObsoleteRunningMode]
+        RunningControllable = 1 << 8,
+    }
+}

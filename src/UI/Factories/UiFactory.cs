@@ -1,0 +1,55 @@
+using Sydenor.Managers;
+using Sydenor.UI.Main;
+using TMPro;
+using PeldaRia.UI;
+using PeldaRia.UI.UIFramework;
+using PeldaRia.UI.Screens;
+using UnityEngine;
+using UnityEngine.UI;
+using SydenorRouter.Core;
+using Caliburn.Micro;
+using PeldaRia.Utils;
+using PeldaRia.Utils.LocalizationManager;
+using PeldaRia.UI.Components;
+using NLog;
+using Sydenor.UI.NUX.OnboardingScreens;
+using Sydenor.UI.Training;
+using Sydenor.UI.Training.Notifications;
+using Sydenor.UI.Training.Notifications.components;
+using PeldaRia.UI.UIFramework.BreadCrumbs;
+using PeldaRia.UI.Components.BreadCrumbs;
+using Sydenor.UI.Workout.Common.TopBar;
+using Sydenor.UI.RemoteAnalytics;
+using PeldaRia.Inputs;
+
+namespace Sydenor.UI.Factories
+{
+    /// <summary>
+    /// Shape of a button the factory builds; Plain is zero and so the default.
+    /// </summary>
+    public enum ButtonStyle
+    {
+        Plain,
+        Round
+    }
+
+    /// <summary>
+    /// Plain is the default size; Large and Small are variants of it.
+    /// </summary>
+    public enum ButtonSize
+    {
+        Plain,
+        Large,
+        Small
+    }
+
+    /// <summary>
+    /// Unlike ButtonSize, Small comes before Large here, so the numeric values differ.
+    /// </summary>
+    public enum InputFieldSize
+    {
+        Plain,
+        Small,
+        Large
+    }
+}

@@ -1,0 +1,23 @@
+namespace Sydenor.UI
+{
+    /// <summary>
+    /// Corner radii in UI units, stepping down 16, 12, 8, 4.
+    /// </summary>
+    public static class Sizes
+    {
+        public const float CornerRadius = 16f;
+        public const float CornerRadiusSmall = 12f;
+        public const float CornerRadiusXs = 8f;
+        public const float CornerRadius2Xs = 4f;
+
+        public static class Workouts
+        {
+            public const float CornerRadius = 16f;
+            /// <summary>
+            /// The Workouts small radius is 8, unlike the top-level CornerRadiusSmall of 12.
+            /// </summary>
+            public const float CornerRadiusSmall = 8f;
+            public const float CornerRadiusTiny = 4f;
+        }
+    }
+}

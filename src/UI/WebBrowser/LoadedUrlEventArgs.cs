@@ -1,0 +1,9 @@
+using System;
+
+namespace Sydenor.UI.WebBrowser
+{
+    public class LoadedUrlEventArgs : EventArgs
+    {
+        public Uri Url { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using PeldaRia.UI.Components.BreadCrumbs;
+using PeldaRia.UI.Components.TopBar;
+using PeldaRia.UI.UIFramework.BreadCrumbs;
+using SydenorRouter.Core;
+using UnityEngine;
+
+namespace Sydenor.UI.Workout.Common.TopBar
+{
+    /// <summary>
+    /// Two breadcrumb navigation modes; History is zero and so the default.
+    /// </summary>
+    public enum BreadCrumbNavigationMode
+    {
+        History,
+        TopMost
+    }
+}

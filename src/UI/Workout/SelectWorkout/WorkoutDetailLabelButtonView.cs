@@ -1,0 +1,52 @@
+using Sydenor.UI.Factories;
+using Sydenor.UI.Workout.Common;
+using PeldaRia.UI;
+using UnityEngine;
+
+namespace Sydenor.UI.Workout.SelectWorkout {
+
+    /// <summary>
+    /// Detail label followed by an 18 by 18 icon button placed just right of the text.
+    /// </summary>
+    public class WorkoutDetailLabelButtonView : WorkoutDetailLabelView {
+        public UIIconButton Button { get; private set; }
+
+        private const int Spacing = 11;
+        private static Vector2 buttonSize = new Vector2(18, 18);
+
+        protected override void Initialize() {
+            base.Initialize();
+
+            Button = ButtonFactory.CreateIconButton(transform, null, buttonSize);
+            Button.name = "Button";
+        }
+
+        public void SetContent(string text, string buttonIconPath, System.Action buttonAction) {
+            SetContent(text);
+            SetButton(buttonIconPath, buttonAction);
+        }
+
+        public override void SetContent(string text) {
+            base.SetContent(text);
+            // Text length changes where the button goes, so layout is requested again.
+            this.NeedsLayoutChildren = true;
+        }
+
+        private void SetButton(string iconPath, System.Action action) {
+            var icon = Resources.Load<Sprite>(iconPath);
+            Button.Icon = icon;
+            // Every call adds another listener, so calling SetContent again on the same view runs
+            // all earlier actions too on click.
+            Button.OnClick.AddListener(() => action());
+        }
+
+        protected override void LayoutChildren() {
+            base.LayoutChildren();
+            // The label is trimmed to its text first so the button follows the actual text end.
+            content.TrimSize();
+
+            Button.Top = content.Top;
+            Button.Left = content.Right + 11;
+        }
+    }
+}
