@@ -2,7 +2,7 @@ using PeldaRia.Logging;
 using UnityEngine;
 using System.Collections;
 using Sydenor.Backend.Career.Session;
-using Sydenor.PeldaRia.Scripts.Utils.Image;
+using PeldaRia.Scripts.Utils.Image;
 using Sydenor.UI.Training.Notifications.Basic;
 using PeldaRia.UI;
 

@@ -1,6 +1,6 @@
 using Sydenor.Backend.User.Subscription.TrialExtension;
 
-namespace Sydenor.UI.Utils
+namespace Sydenor.UI.Localizations
 {
     public static class EnumLocalizationHelper
     {

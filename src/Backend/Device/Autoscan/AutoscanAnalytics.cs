@@ -6,7 +6,7 @@ using Sydenor.Backend.AnalyticsNew;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Device.Autoscan.Model;
 using Sydenor.Backend.Utils.Threading;
-using Sydenor.PeldaRia.Scripts.Utils;
+using PeldaRia.Scripts.Utils;
 using Sydenor.UI.Device;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Clocks;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Sydenor.PeldaRia.Scripts.Utils {
+namespace PeldaRia.Scripts.Utils {
     public static class EnumExtensions {
         /// <summary>
         /// A zero value always matches; a failed int cast, as with an enum not backed by int,

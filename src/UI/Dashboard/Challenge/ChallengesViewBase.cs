@@ -8,7 +8,7 @@ using Sydenor.Backend.Workout;
 using Sydenor.UI.Common;
 using Sydenor.UI.Dialog;
 using Sydenor.UI.Dialog.Challenge;
-using Sydenor.UI.Utils;
+using Sydenor.UI.Localizations;
 using PeldaRia.UI;
 using PeldaRia.Utils;
 using UnityEngine;

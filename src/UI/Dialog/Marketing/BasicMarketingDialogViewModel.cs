@@ -1,7 +1,7 @@
 using System;
 using Sydenor.Backend.User.Subscription.TrialExtension;
 using Sydenor.UI.RemoteAnalytics.Model;
-using Sydenor.UI.Utils;
+using Sydenor.UI.Localizations;
 using PeldaRia.UI.Dialogs;
 
 namespace Sydenor.UI.Dialog.Marketing

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Sydenor.Utils;
 using Sydenor.UI.RemoteAnalytics;
-using Sydenor.UI.Utils;
+using Sydenor.UI.Localizations;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
 

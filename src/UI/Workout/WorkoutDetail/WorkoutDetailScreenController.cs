@@ -23,7 +23,7 @@ using Sydenor.UI.Device;
 using Sydenor.UI.RemoteAnalytics;
 using Sydenor.UI.Screens;
 using Sydenor.UI.Training;
-using Sydenor.UI.Utils;
+using Sydenor.UI.Localizations;
 using Sydenor.UI.Workout.FlashMessage;
 using Sydenor.UI.Workout.SelectRoute;
 using Sydenor.UI.Workout.Training;

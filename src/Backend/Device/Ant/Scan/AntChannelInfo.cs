@@ -11,7 +11,7 @@ using Sydenor.Backend.Device.Exceptions;
 using Sydenor.Backend.Device.Scan;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Settings;
-using Sydenor.PeldaRia.Scripts.Utils;
+using PeldaRia.Scripts.Utils;
 using Sydenor.UI.Device;
 using NLog;
 using PeldaRia.Logging;

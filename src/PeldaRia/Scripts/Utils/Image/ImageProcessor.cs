@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-namespace Sydenor.PeldaRia.Scripts.Utils.Image {
+namespace PeldaRia.Scripts.Utils.Image {
     public static class ImageProcessor {
         /// <summary>
         /// Both steps change the texture in place: first crop to a width/height ratio between 1 and

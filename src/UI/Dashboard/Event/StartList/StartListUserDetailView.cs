@@ -3,7 +3,7 @@ using Sydenor.Backend.Event;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Utils;
+using Sydenor.UI.Localizations;
 using PeldaRia.UI;
 using UnityEngine;
 
