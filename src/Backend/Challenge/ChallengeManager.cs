@@ -17,6 +17,7 @@ namespace Sydenor.Backend.Challenge
 		IReadOnlyList<ChallengeItem> GetRouteChallenges(int routeId);
 		IReadOnlyList<ChallengeItem> GetWorkoutChallenges(int workoutId);
 		Task Register(int id);
+		void ForceReload();
 	}
 
 	public class ChallengeManager : IChallengeManager

@@ -16,22 +16,6 @@ using PeldaRia.Logging;
 
 namespace Sydenor.Backend.Http
 {
-    public interface IDownloader
-    {
-        DownloaderRetryPolicy?          RetryPolicy { get; set; }
-        Uri                             RequestUri { get; }
-        string?                         ETag { get; }
-        DateTimeOffset?                 LastModified { get; }
-        long                            DownloadedBytes { get; }
-
-        Task<DownloaderResult>          DownloadAsync(QueueId queueId, long from, CancellationToken token);
-    }
-
-    public interface IFileDownloader : IDownloader
-    {
-        string                          FilePath { get; }
-    }
-
     public abstract class Downloader : IDownloader
     {
         public const    int             DefaultBufferSize = 4096;

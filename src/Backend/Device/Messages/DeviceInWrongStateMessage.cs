@@ -2,11 +2,6 @@ using System;
 
 namespace Sydenor.Backend.Device.Messages {
     
-    public enum WrongStateType {
-        Unspecified,
-        Hr
-    }
-    
     public class DeviceInWrongStateMessage {
         /// <summary>
         /// Posted when a device is in a wrong state. The info is required, and the type stays

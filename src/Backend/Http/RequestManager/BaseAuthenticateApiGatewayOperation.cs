@@ -9,11 +9,6 @@ using Sydenor.Backend.Settings;
 
 namespace Sydenor.Backend.Http.RequestManager
 {
-	public interface IAuthApiGatewayOperation : IHttpApiOperation
-	{
-		void SetAuthToken(IOAuthTokenContainer token);
-	}
-
 	public class BaseAuthApiGatewayOperation<T> : BaseApiGatewayOperation<T>, IAuthApiGatewayOperation
 	{
 		private IOAuthTokenContainer oAuthTokenContainer;
