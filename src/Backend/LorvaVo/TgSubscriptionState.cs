@@ -1,6 +1,4 @@
-using I18nExtensions;
 using JetBrains.Annotations;
-using Sydenor.Backend.I18nHelpker.App;
 using System;
 
 namespace Sydenor.Backend.LorvaVo {

@@ -28,7 +28,7 @@ namespace Sydenor.Backend.Network
                 Username = rider.Username,
                 Id = rider.UserId,
                 IsRace = training.IsRaceOrTimeTrialMode,
-                Gender = rider.Gender == RiderGender.Male ? MPCommon.Messages.RiderGender.Male : MPCommon.Messages.RiderGender.Female,
+                Gender = rider.Gender == Sydenor.Backend.User.UserGender.Male ? MPCommon.Messages.RiderGender.Male : MPCommon.Messages.RiderGender.Female,
                 Color = GetMPColor(rider.UserColor),
                 ColorSkin = GetMPColor(rider.SkinColor),
                 JerseyId = (ushort)rider.JerseyId,

@@ -10,5 +10,8 @@ namespace MPCommon.Messages
         EmailNotVerifiedTwoHours,
         Suspended,
         Banned,
+        NoLimitation = 0,
+        IncomingLimitation = 1,
+        OutgoingLimitation = 2,
     }
 }

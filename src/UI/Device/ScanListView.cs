@@ -1,4 +1,3 @@
-using I18n;
 using ListView;
 using ListView.TableView;
 using Sydenor.UI.Common;

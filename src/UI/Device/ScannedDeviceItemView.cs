@@ -6,7 +6,6 @@ using Sydenor.Backend.Device.Ble;
 using Sydenor.Backend.Device.Ant;
 using Sydenor.Backend.Device.Ant.HwInterface;
 using Sydenor.Backend.Logging;
-using I18n;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using PeldaRia.UI.Text;

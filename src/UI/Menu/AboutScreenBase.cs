@@ -3,7 +3,6 @@ using System.Globalization;
 using Caliburn.Micro;
 using I18NPortable;
 using PeldaRia.Configurations;
-using PeldaRia.I18n;
 using Sydenor.Backend.Common.Misc.CustomerCare;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Navigation;

@@ -70,7 +70,7 @@ namespace Sydenor.Backend.Training.Riders
 			}
 			else
 			{
-				var forcePresetId = Gender == Sydenor.Backend.User.UserGender.M ? ForceMalePresetId : ForceFemalePresetId;
+				var forcePresetId = Gender == Sydenor.Backend.User.UserGender.Male ? ForceMalePresetId : ForceFemalePresetId;
 				if (forcePresetId != null)
 				{
 					var io = IoC.Get<IAssetInstanceManager>();
@@ -160,7 +160,7 @@ namespace Sydenor.Backend.Training.Riders
 			Ftp = info.Ftp;
 			Weight = info.Weight;
 			Username = info.Username;
-			Gender = info.Gender == MPCommon.Messages.UserGender.M ? Sydenor.Backend.User.UserGender.M : Sydenor.Backend.User.UserGender.F;
+			Gender = info.Gender == MPCommon.Messages.RiderGender.Male ? Sydenor.Backend.User.UserGender.Male : Sydenor.Backend.User.UserGender.Female;
 			CountryCode = info.CountryCode;
 			Team = info.Team;
 

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Backend.Event;
 using Caliburn.Micro;
-using I18n;
 using JetBrains.Annotations;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Event;

@@ -1,4 +1,3 @@
-using I18n;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using UnityEngine;

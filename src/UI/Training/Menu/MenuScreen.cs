@@ -1,5 +1,4 @@
 using System.Collections;
-using I18n;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Device;
 using Sydenor.UI.Factories;

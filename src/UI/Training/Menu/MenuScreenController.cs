@@ -1,6 +1,5 @@
 using NLog;
 using System;
-using I18n;
 using Sydenor.UI.Device;
 using Sydenor.UI.Menu;
 using Sydenor.UI.Menu.Settings;

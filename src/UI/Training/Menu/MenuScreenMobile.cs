@@ -1,4 +1,3 @@
-using I18n;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Device;
 using Sydenor.UI.Menu;

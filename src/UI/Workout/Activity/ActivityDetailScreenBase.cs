@@ -1,12 +1,10 @@
 using System;
-using I18N.Common;
 using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;
 using PeldaRia.Utils.Formatters;
 using Sydenor.Backend;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Activity.Model;
-using Sydenor.Backend.Language;
 using Sydenor.Backend.LorvaVo;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Sample;

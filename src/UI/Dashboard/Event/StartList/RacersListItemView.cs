@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using I18n;
 using Sydenor.Backend.Event;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Avatar;
