@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Sydenor.Backend.AnalyticsNew;
 using Sydenor.Backend.AnalyticsNew.Model;
-using Sydenor.UI.Connectivity.Device.Views;
 using Sydenor.UI.Device;
 
 namespace Sydenor.Backend.Device

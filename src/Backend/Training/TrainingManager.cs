@@ -25,7 +25,6 @@ using Sydenor.Backend.Training.Workout;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.Backend.Workout;
-using Sydenor.Data;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
 

@@ -17,7 +17,7 @@ using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Training;
 using Sydenor.UI.Training.LiveSegment;
 using Sydenor.UI.Video;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 using PeldaRia.AR;
 using PeldaRia.AR.Objects;
 using PeldaRia.Assetbundles;

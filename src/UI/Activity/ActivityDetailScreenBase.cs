@@ -14,8 +14,6 @@ using Sydenor.UI.Activity.GroupRide;
 using Sydenor.UI.Activity.MultiLap;
 using Sydenor.UI.Activity.Career;
 using Sydenor.UI.Activity.LiveSegments;
-using Sydenor.UI.Components;
-using Sydenor.UI.Backend.Popups;
 using Sydenor.Backend;
 using Sydenor.Backend.Queues;
 using Sydenor.Backend.Route.Detail;

@@ -1,8 +1,6 @@
 using System;
-using Career.Scene.Career;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
-using Sydenor.Career.Landscape;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -11,7 +11,6 @@ using Sydenor.Backend.User.Subscription;
 using Sydenor.Backend.User.Subscription.Model;
 using Sydenor.Backend.User.Subscription.TrialExtension;
 using Sydenor.Backend.Utils.Threading;
-using Sydenor.Track;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.CurrentValues;
 using Sydenor.UI.Common.Screens;

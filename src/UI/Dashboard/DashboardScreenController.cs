@@ -62,8 +62,6 @@ using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Device;
 using Sydenor.UI.Dialog;
 using Sydenor.UI.Dialog.Marketing;
-using Sydenor.UI.Dialog.View;
-using Sydenor.UI.Dialog.ViewModel;
 using Sydenor.UI.Dashboard.Challenge;
 using Sydenor.UI.Dashboard.Event.StartList;
 using Sydenor.UI.Dashboard.Loading;

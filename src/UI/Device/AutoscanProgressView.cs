@@ -2,7 +2,7 @@ using PeldaRia.Utils.Formatters;
 using UnityEngine;
 using PeldaRia.UI;
 using Sydenor.UI.Factories;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 
 namespace Sydenor.UI.Device
 {

@@ -1,6 +1,5 @@
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Screens;
-using Sydenor.UI.Device.Devices;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
-using Sydenor.UI.Device.Devices;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using UnityEngine;

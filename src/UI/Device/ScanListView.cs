@@ -1,5 +1,3 @@
-using ListView;
-using ListView.TableView;
 using Sydenor.UI.Common;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
@@ -18,7 +16,6 @@ using Sydenor.Backend.Device.Messages;
 using Sydenor.Backend.Device.Ble;
 using Sydenor.Backend.Device.Android;
 using PeldaRia.UI.AnimatedText;
-using Sydenor.UI.Screen;
 using Caliburn.Micro;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.DeviceSet;

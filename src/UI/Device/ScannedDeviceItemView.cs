@@ -1,5 +1,3 @@
-using ListView;
-using ListView.TableView;
 using System.Collections.Generic;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Ble;
@@ -14,7 +12,6 @@ using PeldaRia.Utils;
 using UnityEngine;
 using Sydenor.Backend.Device.Android;
 using PeldaRia.UI.AnimatedText;
-using Sydenor.UI.Screen;
 using PeldaRia.UI.Device;
 
 namespace Sydenor.UI.Device

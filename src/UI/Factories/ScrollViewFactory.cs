@@ -1,7 +1,6 @@
 using PeldaRia.UI;
 using PeldaRia.Window;
 using Sydenor.UI.Common;
-using Sydenor.UI.FitnessDevices;
 
 namespace Sydenor.UI.Factories
 {

@@ -8,8 +8,6 @@ using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Login.Analytics;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Utils;
-using Sydenor.Loader;
-using Sydenor.UI.Common.Dialogs;
 using Sydenor.Utils;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;

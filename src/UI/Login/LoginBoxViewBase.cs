@@ -1,4 +1,3 @@
-using Sydenor.UI.Colors;
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
 using Sydenor.Utils;

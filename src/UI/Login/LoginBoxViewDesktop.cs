@@ -1,5 +1,4 @@
 using UnityEngine.EventSystems;
-using Sydenor.UI.Colors;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Common;
 using PeldaRia.UI;

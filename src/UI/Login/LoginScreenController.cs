@@ -9,7 +9,6 @@ using Sydenor.Backend.Monitoring.Messages;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.Translation;
-using Sydenor.UI.Common.Auth;
 using Sydenor.UI.Login.SignUp;
 using PeldaRia.UI;
 using System;

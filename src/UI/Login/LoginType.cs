@@ -1,8 +1,5 @@
 using System;
 using Sydenor.Backend;
-using Sydenor.Input;
-using Sydenor.Managers;
-using Sydenor.Services;
 using Sydenor.UI.Dashboard;
 using Sydenor.UI.RemoteAnalytics;
 using PeldaRia.AssetLoader;

@@ -1,7 +1,6 @@
 using System;
 using PeldaRia.UI;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;
 using Sydenor.UI.LoginGoogleWebBrowser;

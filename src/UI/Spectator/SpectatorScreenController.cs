@@ -31,7 +31,6 @@ using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils.Threading;
-using Sydenor.Core.Backend.Riders.Settings;
 using UnityEngine;
 
 namespace Sydenor.UI.Spectator

@@ -1,6 +1,3 @@
-using Sydenor.Drawing.Map;
-using Sydenor.Player.Video;
-using Sydenor.UI.Animations;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Dashboard.Event;
 using Sydenor.UI.Dialog;

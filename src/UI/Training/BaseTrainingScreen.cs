@@ -1,12 +1,9 @@
 using Sydenor.Backend.Career.Session;
 using Sydenor.Backend.Common;
-using Sydenor.Extensions;
 using Sydenor.UI.Career;
 using Sydenor.UI.Common.Screens;
-using Sydenor.UI.Notification;
 using Sydenor.UI.Training.Notifications;
 using Sydenor.UI.Workout.Career;
-using Sydenor.UI.Workout.Screens;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using UnityEngine;

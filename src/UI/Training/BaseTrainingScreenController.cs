@@ -32,8 +32,6 @@ using Sydenor.UI.Factories;
 using Sydenor.UI.Menu.Settings;
 using Sydenor.UI.RemoteAnalytics;
 using Sydenor.UI.RemoteAnalytics.Basic;
-using Sydenor.UI.Training.Common;
-using Sydenor.UI.Training.Input;
 using Sydenor.UI.Training.Notifications;
 using Sydenor.UI.Training.Notifications.Basic;
 using Sydenor.UI.Training.Notifications.LiveSegment;

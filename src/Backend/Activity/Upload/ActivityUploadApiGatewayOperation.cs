@@ -1,7 +1,5 @@
 using fastJSON;
 using Sydenor.Backend.Api;
-using Sydenor.SydenorCommon.Components.ActivityUploadService.Model;
-using Sydenor.BackendDatamodel;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using PeldaRia;
@@ -9,7 +7,6 @@ using PeldaRia.Logging;
 using PeldaRia.Utils;
 using NLog;
 using PeldaRia.Attributes;
-using SydenorCommon.ActivityUpload.Model;
 using Sydenor.Backend.Activity.Model;
 using System;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using JetBrains.Annotations;
 using NLog;
-using Sydenor.Animation;
 using Sydenor.Backend.Career.Achievements;
 using Sydenor.Backend.Career.CareerInfo;
 using Sydenor.Backend.Career.Levels;

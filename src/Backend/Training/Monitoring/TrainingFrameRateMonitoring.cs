@@ -4,7 +4,6 @@ using Sydenor.Backend.AnalyticsNew.Model;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.UI.Video;
-using Sydenor.UI.Video.Clip;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
 using PeldaRia.Platform;

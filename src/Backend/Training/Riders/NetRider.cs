@@ -11,7 +11,6 @@ using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.Network;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Training.Riders.Settings;
-using Sydenor.UI.ViewModels.Riders;
 using UnityEngine;
 using Color = UnityEngine.Color;
 

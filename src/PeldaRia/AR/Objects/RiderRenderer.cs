@@ -1,14 +1,12 @@
 using UnityEngine;
 
 using Caliburn.Micro;
-using SydenorAPI;
 using System;
 using PeldaRia.AR;
 using PeldaRia.AR.Objects;
 using PeldaRia.Maths;
 using System.Collections.Generic;
 using Sydenor.Backend.Feature;
-using Sydenor.Engine.Feature;
 
 
 namespace PeldaRia.AR.Objects {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Menu.Filters;
 using Sydenor.UI.Training.LiveSegment;
 using Sydenor.Backend.LiveSegment.Model;
 using Sydenor.Backend.Settings;

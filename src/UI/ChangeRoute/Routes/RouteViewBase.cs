@@ -1,8 +1,6 @@
 using Mapbox.Json;
 using MBSnapScrollRectIntegration;
-using Sydenor.Analytics.Braze;
 using Sydenor.Backend.Route.Info;
-using Sydenor.UI.Activity.Detail.Recap.Heart;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Rating;
 using Sydenor.UI.Common.Route;

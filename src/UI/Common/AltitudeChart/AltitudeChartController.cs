@@ -5,7 +5,6 @@ using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Extensions;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
-using Sydenor.UI.Resources;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using PeldaRia.AR;
 using PeldaRia.Configurations;
 using PeldaRia.UI;
-using Sydenor.UI.Dashboard.Start.TrainingWidget;
 using Caliburn.Micro;
 using NLog;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Sydenor.UI.Container;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;

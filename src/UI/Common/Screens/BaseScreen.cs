@@ -7,7 +7,6 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.UI.Common.Title;
-using Sydenor.UI.RemoteAnalytics.Screens;
 using UnityEngine;
 using UnityEngine.Events;
 

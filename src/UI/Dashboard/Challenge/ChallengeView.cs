@@ -7,7 +7,6 @@ using Sydenor.Backend.Challenge.Models;
 using Sydenor.UI;
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Util;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;
 using PeldaRia.Utils;

@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Sydenor.Common.Navigation;
-using Sydenor.Interactions;
-using Sydenor.Logging;
-using Sydenor.UI.BikeAndAccessory;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Popups;
 using Sydenor.UI.RemoteAnalytics;
 using PeldaRia.UI;
 using PeldaRia.UI.Extensions;

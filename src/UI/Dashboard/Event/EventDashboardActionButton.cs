@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using Sydenor.Backend.Event;
-using Sydenor.Managers.Analytics;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Navigation.Node;
 using PeldaRia;
 using PeldaRia.UI;
 using PeldaRia.UI.Navigation;

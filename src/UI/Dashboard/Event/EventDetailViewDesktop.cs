@@ -1,7 +1,6 @@
 using System;
 using Sydenor.Backend.Event;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Navigation.Node;
 using PeldaRia.UI;
 using PeldaRia.UI.Navigation;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Sydenor.Backend.Event;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Navigation.Node;
 using PeldaRia.UI;
 using PeldaRia.UI.Navigation;
 

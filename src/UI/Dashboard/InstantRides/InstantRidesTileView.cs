@@ -1,8 +1,6 @@
 using System.Linq;
 using Sydenor.Backend.Training.InstantRide;
-using Sydenor.Managers.Analytics;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Dashboard.DashboardTile;
 using PeldaRia.UI;
 

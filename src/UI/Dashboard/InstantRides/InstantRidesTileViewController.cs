@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.Backend.Training.InstantRide;
-using Sydenor.Managers.Analytics;
 using PeldaRia.UI.Controller;
 
 namespace Sydenor.UI.Dashboard.InstantRides

@@ -9,8 +9,6 @@ using Sydenor.Backend.Common.Misc;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Messages;
-using Sydenor.UI.Common.DashboardViewController;
-using Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Dashboard.DashboardTile;
 using Sydenor.Utils;
 using UnityEngine;

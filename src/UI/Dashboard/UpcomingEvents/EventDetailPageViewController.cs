@@ -12,7 +12,6 @@ using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils.Training;
-using Sydenor.UI.Common.DashboardViewController;
 using Sydenor.UI.Dashboard.UpcomingEvents;
 using Sydenor.UI.Factories;
 using PeldaRia.UI.Controller;

@@ -3,7 +3,6 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.TrainingPlan.Model;
 using Sydenor.UI.Dashboard.DashboardTile;
-using Sydenor.UI.Dashboard.ProgressBar;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using System;

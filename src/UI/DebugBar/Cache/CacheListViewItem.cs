@@ -3,7 +3,6 @@ using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using UnityEngine;
 using Sydenor.UI.Common;
-using Sydenor.UI.Create.Buttons;
 using Sydenor.UI.Factories;
 
 namespace Sydenor.UI.DebugBar.Cache

@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Profile;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using System;

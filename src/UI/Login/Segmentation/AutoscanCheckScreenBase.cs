@@ -3,7 +3,6 @@ using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Device;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Login.SignUp;
-using Sydenor.UI.Pairing.Screens;
 using Sydenor.UI.RemoteAnalytics;
 using PeldaRia.UI;
 using UnityEngine;

@@ -4,7 +4,6 @@ using Sydenor.Backend.Device;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Device;
-using Sydenor.UI.Pairing.Screens;
 using PeldaRia.UI;
 
 namespace Sydenor.UI.Login.Segmentation

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Sydenor.Backend.Onboarding.Model;
-using Sydenor.BaseUnity.UI;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;
 using PeldaRia.Extensions;

@@ -3,7 +3,6 @@ using Caliburn.Micro;
 using Sydenor.Backend.Updater;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Screens;
-using Sydenor.UI.Copyright;
 using Sydenor.UI.Dialog;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;

@@ -1,7 +1,6 @@
 using System;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Device;
-using Sydenor.UI.Pairing.Screens;
 using PeldaRia.UI;
 
 namespace Sydenor.UI.Login.SignUp

@@ -1,6 +1,5 @@
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Title;
-using Sydenor.UI.Pairing.Screens;
 using PeldaRia.UI;
 
 namespace Sydenor.UI.Login.SignUp

@@ -1,5 +1,4 @@
 using Sydenor.Backend.Http.Socket.HttpSocket;
-using Sydenor.UI.Common.Images;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Title;
 using Sydenor.UI.Dialog;

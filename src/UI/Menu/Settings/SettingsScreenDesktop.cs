@@ -1,10 +1,8 @@
-using Sydenor.UI.Common.Images;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Title;
 using Sydenor.UI.Dialog;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Popup;
 using PeldaRia.UI;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Screen;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;

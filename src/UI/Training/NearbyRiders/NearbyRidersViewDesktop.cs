@@ -1,7 +1,6 @@
 using PeldaRia.UI;
 using UnityEngine;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Screen;
 
 namespace Sydenor.UI.Training.NearbyRiders
 {

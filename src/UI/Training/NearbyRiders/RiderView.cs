@@ -6,7 +6,6 @@ using Sydenor.Backend.LiveSegment.Model;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common.Avatar;
-using Sydenor.UI.DebugOnlyHelpers;
 using Sydenor.UI.Factories;
 using Sydenor.UI.UserProfile.Career;
 using Sydenor.Utils;

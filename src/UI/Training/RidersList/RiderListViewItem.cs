@@ -1,5 +1,4 @@
 using System.Collections;
-using Backend.Formatters;
 using Sydenor.Backend.LiveSegment.Model;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.UI.Common;

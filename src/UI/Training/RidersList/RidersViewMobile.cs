@@ -1,9 +1,6 @@
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Layout;
 using Sydenor.UI.RemoteAnalytics;
-using Sydenor.UI.Social;
-using Sydenor.UI.Social.Controllers;
 using PeldaRia.Core;
 using PeldaRia.Graphics;
 using PeldaRia.UI;

@@ -1,10 +1,8 @@
 using System;
-using Sydenor.Application.Logging.Main;
 using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Route.Managers;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Workout.SelectRoute.Routes;
-using Sydenor.Navigation;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.SelectRoute {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using PeldaRia.UI;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Welcome;
 using Sydenor.UI.Workout.SelectRoute.Routes;
 using UnityEngine.Events;
 using System.Linq;

@@ -3,7 +3,7 @@ using System.Linq;
 using Sydenor.Backend.Workout;
 using Sydenor.UI.Workout.Common.Cards;
 using PeldaRia.Utils.Formatters;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 
 namespace Sydenor.UI.Workout.SelectWorkout
 {

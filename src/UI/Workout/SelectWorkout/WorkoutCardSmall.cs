@@ -5,7 +5,7 @@ using Sydenor.UI.Workout.Chart;
 using Sydenor.UI.Workout.Common.Cards;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.SelectWorkout

@@ -10,7 +10,6 @@ using PeldaRia.UI.Animations;
 using Sydenor;
 using Sydenor.UI;
 using Sydenor.UI.Career;
-using Sydenor.UI.Chart;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Training;
 using Sydenor.UI.Training.Instructions;

@@ -21,7 +21,6 @@ using Sydenor.Backend.Workout;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Device;
 using Sydenor.UI.RemoteAnalytics;
-using Sydenor.UI.Screens;
 using Sydenor.UI.Training;
 using Sydenor.UI.Localizations;
 using Sydenor.UI.Workout.FlashMessage;

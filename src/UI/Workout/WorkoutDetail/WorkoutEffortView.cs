@@ -3,7 +3,7 @@ using Sydenor.Backend.Workout;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
-using Sydenor.Utils.Units;
+using static Sydenor.Utils.Units;
 using UnityEngine;
 using UnityEngine.UI;
 

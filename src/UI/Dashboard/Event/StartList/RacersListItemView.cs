@@ -3,7 +3,6 @@ using Sydenor.Backend.Event;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Util;
 using PeldaRia.UI.ListView;
 using Sydenor.Utils;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Sydenor.Backend.Event;
-using Sydenor.UI.Controls;
 using Sydenor.UI.Dashboard.Event.StartList;
 
 using PeldaRia.UI.Controller;

@@ -1,7 +1,6 @@
 using PeldaRia.UI;
 using UnityEngine;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Screen;
 using Sydenor.UI.Common;
 
 namespace Sydenor.UI.Training.Notifications.Basic

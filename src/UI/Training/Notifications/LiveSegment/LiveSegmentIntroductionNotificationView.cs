@@ -2,7 +2,6 @@ using PeldaRia.UI;
 using PeldaRia.Localization;
 using UnityEngine;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Screen;
 
 namespace Sydenor.UI.Training.Notifications.LiveSegment
 {

@@ -4,13 +4,10 @@ using PeldaRia.UI.ListView;
 using PeldaRia.UI.Layout;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Sydenor.UI.Util;
 using UnityEngine.UI;
-using Sydenor.Utils.Logging;
 using PeldaRia.Debugging;
 using Sydenor.UI.Factories;
 using PeldaRia.UI.Factories;
-using Sydenor.Analytics;
 using Sydenor.Backend.Avatar.Model;
 using Application = UnityEngine.Device.Application;
 

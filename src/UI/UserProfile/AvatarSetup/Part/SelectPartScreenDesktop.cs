@@ -2,7 +2,6 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common;
 using Sydenor.UI.UserProfile.AvatarSetup.Navigation;
 using PeldaRia.UI;
-using Sydenor.UI.Common.ListView.Collection;
 using Sydenor.UI.Workout.Dialogs;
 using PeldaRia.UI.Layout;
 using PeldaRia.UI.ListView;

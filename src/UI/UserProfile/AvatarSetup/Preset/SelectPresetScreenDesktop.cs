@@ -1,10 +1,8 @@
 using Elraro.Logging;
 using PeldaRia.UI;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Colors;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Factories;
-using Sydenor.UI.RemoteAnalytics.Components;
 using Sydenor.UI.UserProfile.AvatarSetup.Navigation;
 using PeldaRia.UI;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Sydenor.Backend.Career.Achievements;
 using Sydenor.Backend.Challenge.Models;
-using Sydenor.UI.UserProfile.Career.Achievement.Dialogs;
 using Sydenor.UI.Workout.Common;
 using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;

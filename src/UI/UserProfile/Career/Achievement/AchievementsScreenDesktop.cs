@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Sydenor.UI.Career.Achievement;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.UserProfile.Career.Achievement.Challenge;
 using PeldaRia.UI;

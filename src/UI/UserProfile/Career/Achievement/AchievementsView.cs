@@ -3,7 +3,6 @@ using System.Linq;
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Common;
-using Sydenor.UI.Workout.Delegates;
 using PeldaRia.UI;
 using PeldaRia.Utils;
 using UnityEngine;

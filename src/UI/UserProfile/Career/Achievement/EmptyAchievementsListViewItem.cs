@@ -1,7 +1,6 @@
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Common;
-using Sydenor.UI.Workout.Delegates;
 using PeldaRia.UI.ListView;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using PeldaRia.UI.Components.BreadCrumbs;
 using PeldaRia.UI.Components.TopBar;
 using PeldaRia.UI.UIFramework.BreadCrumbs;
-using SydenorRouter.Core;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.Common.TopBar

@@ -1,7 +1,6 @@
 using PeldaRia.UI.ListView;
 using PeldaRia.UI;
 using Sydenor.Backend.Challenge.Models;
-using Sydenor.UI.Career.Achievement;
 using Sydenor.UI.Workout.Common;
 
 namespace Sydenor.UI.UserProfile.Career.Achievement.Challenge
