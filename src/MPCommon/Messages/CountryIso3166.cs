@@ -1,11 +1,12 @@
-using System.Collections.Generic;
+using System;
+using System.Globalization;
 using System.Linq;
 
-namespace MPCommon.MessagesUtils
+namespace MPCommon.Messages
 {
     /// <summary>
-    /// A country of ISO 3166-1 with its two-letter code and its numeric code, which multiplayer
-    /// messages send in place of the letters.
+    /// A country of ISO 3166-1 with its two-letter code, its numeric code, which multiplayer
+    /// messages send in place of the letters, and its English name.
     /// </summary>
     public class CountryIso3166
     {
@@ -30,9 +31,9 @@ namespace MPCommon.MessagesUtils
             "TR792 TT780 TV798 TW158 TZ834 UA804 UG800 UM581 US840 UY858 UZ860 VA336 VC670 VE862 VG092 VI850 " +
             "VN704 VU548 WF876 WS882 YE887 YT175 ZA710 ZM894 ZW716";
 
-        public static readonly IReadOnlyList<CountryIso3166> Countries = Table.Split(' ')
+        public static readonly CountryIso3166[] Countries = Table.Split(' ')
             .Select(e => new CountryIso3166(e.Substring(0, 2), ushort.Parse(e.Substring(2))))
-            .ToList();
+            .ToArray();
 
         private CountryIso3166(string twoLetterCode, ushort numericCode)
         {
@@ -42,5 +43,24 @@ namespace MPCommon.MessagesUtils
 
         public string TwoLetterCode { get; }
         public ushort NumericCode { get; }
+
+        /// <summary>
+        /// The region's English name as the system's culture data gives it, or the code where it
+        /// has none.
+        /// </summary>
+        public string Name
+        {
+            get
+            {
+                try
+                {
+                    return new RegionInfo(TwoLetterCode).EnglishName;
+                }
+                catch (ArgumentException)
+                {
+                    return TwoLetterCode;
+                }
+            }
+        }
     }
 }
