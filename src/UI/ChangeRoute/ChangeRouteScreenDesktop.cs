@@ -6,7 +6,6 @@ namespace Sydenor.UI.ChangeRoute
     using UnityEngine;
     using UnityEngine.Events;
     using PeldaRia.UI;
-    using Sydenor.UI.Common.Utils;
     using System.Linq;
 
     public class ChangeRouteScreenDesktop : ChangeRouteScreenBase

@@ -5,7 +5,6 @@ namespace Sydenor.UI.ChangeRoute
     using UnityEngine.Events;
     using PeldaRia.UI;
     using Sydenor.UI.Common;
-    using Sydenor.UI.Common.Utils;
     using Node = Sydenor.UI.Common.Navigation.Node;
     using Sydenor.UI.Common.Navigation;
 

@@ -2,7 +2,6 @@ namespace Sydenor.UI.ChangeRoute
 {
     using System;
     using Sydenor.UI.Common;
-    using Sydenor.UI.Common.Utils;
     using Sydenor.UI.Factories;
     using UnityEngine;
     using UnityEngine.UI;

@@ -2,7 +2,6 @@ using Caliburn.Micro;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Dialog;
-using Theme = Sydenor.UI.Common.Resources.Theme;
 
 namespace Sydenor.UI.Device
 {

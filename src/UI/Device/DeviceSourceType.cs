@@ -15,13 +15,13 @@ namespace Sydenor.UI.Device
         CyclingCadence = 1 << 3,
         CyclingControllable = 1 << 4,
 
-        [Utils.ObsoleteRunningMode]
+        [Sydenor.Utils.ObsoleteRunningMode]
         RunningPower = 1 << 5,
-        [Utils.ObsoleteRunningMode]
+        [Sydenor.Utils.ObsoleteRunningMode]
         RunningSpeed = 1 << 6,
-        [Utils.ObsoleteRunningMode]
+        [Sydenor.Utils.ObsoleteRunningMode]
         RunningCadence = 1 << 7,
-        [Utils.ObsoleteRunningMode]
+        [Sydenor.Utils.ObsoleteRunningMode]
         RunningControllable = 1 << 8,
     }
 }

@@ -10,7 +10,7 @@ using PeldaRia.Utils.Units;
 using Sydenor.Backend.User;
 using PeldaRia.UI;
 using UnityEngine;
-using Colors = Sydenor.UI.Common.Colors;
+using Colors = Sydenor.UI.Colors;
 
 namespace Sydenor.UI.Login.SignUp
 {

@@ -8,7 +8,6 @@ using Sydenor.UI.Workout.Common;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Logger = Sydenor.Application.Logging.Main.Logger;
 using Object = UnityEngine.Object;
 
 namespace Sydenor.UI.Workout.SelectWorkout {
