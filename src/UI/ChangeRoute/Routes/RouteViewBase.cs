@@ -6,6 +6,7 @@ using Sydenor.UI.Common.Rating;
 using Sydenor.UI.Common.Route;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Common;
+using RatingView = Sydenor.UI.Workout.Common.RatingView;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.UI.HorizontalLayouts;

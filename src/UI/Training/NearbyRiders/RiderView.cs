@@ -8,6 +8,7 @@ using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Factories;
 using Sydenor.UI.UserProfile.Career;
+using AvatarView = Sydenor.UI.Common.Avatar.AvatarView;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.Utils.Clocks;
