@@ -2,6 +2,7 @@ using System.Linq;
 using Sydenor.Backend.Training.InstantRide;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Dashboard.DashboardTile;
+using static Sydenor.UI.Common.Navigation.Node;
 using PeldaRia.UI;
 
 namespace Sydenor.UI.Dashboard.InstantRides

@@ -2,6 +2,7 @@ using System;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Info;
 using Sydenor.UI.Common.Navigation;
+using static Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Dashboard.DashboardTile;
 using Sydenor.UI.Dialog;
 using Sydenor.UI.Factories;

@@ -7,6 +7,7 @@ using Sydenor.Backend.Utils.Threading;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Dashboard.DashboardTile;
 using Sydenor.UI.Dashboard.InstantRides;
+using static Sydenor.UI.Common.Navigation.Node;
 
 
 namespace Sydenor.UI.Dashboard.UpcomingEvents
