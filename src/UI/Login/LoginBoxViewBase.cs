@@ -106,9 +106,9 @@ namespace Sydenor.UI.Login
             SignUpButton = ButtonFactory.CreateWithBorder(
                 transform,
                 I18n.Other.Get("loginSignUpButton").ToUpper(),
-                Colors.Colors.Black50,
-                Colors.Colors.White,
-                Colors.Colors.White,
+                Colors.Black50,
+                Colors.White,
+                Colors.White,
                 2,
                 size: ButtonSize.Plain,
                 style: ButtonStyle.Plain);

@@ -49,8 +49,8 @@ namespace Sydenor.UI.Login
         {
             ForgottenPassword = ButtonFactory.Create(transform, I18n.Other.Get("loginForgottenPasswordButton"),
                 style: ButtonStyle.Plain);
-            ForgottenPassword.BackgroundColor = Colors.Colors.Clear;
-            ForgottenPassword.Label.Color = Colors.Colors.White;
+            ForgottenPassword.BackgroundColor = Colors.Clear;
+            ForgottenPassword.Label.Color = Colors.White;
             ForgottenPassword.Label.FontSize = 14;
             ForgottenPassword.Height = 24;
             ForgottenPassword.CornerRadius = Vector4.one * ForgottenPassword.Height * 0.5f;
