@@ -63,7 +63,7 @@ namespace Sydenor.UI.LoginFacebookWebBrowser
             closeButton.Size = new Vector2(48, 48);
             closeButton.Image.Size = new Vector2(32, 32);
             closeButton.Icon = Resources.Load<Sprite>("Images/Common/closeOverlay");
-            closeButton.BackgroundColor = Colors.Colors.Clear;
+            closeButton.BackgroundColor = Colors.Clear;
             // Cancel subscribers are notified before the screen closes.
             closeButton.OnClick.AddListener(() =>
             {
