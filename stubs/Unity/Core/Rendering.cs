@@ -1,0 +1,99 @@
+// Stand-in for the Unity engine: meshes, renderers and cameras, as holders of what callers set (nothing is drawn).
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>Mesh data: vertices, triangles, uvs, colours, normals.</summary>
+    public sealed class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+
+        public int[] triangles { get; set; } = new int[0];
+
+        public Vector2[] uv { get; set; } = new Vector2[0];
+
+        public Vector3[] normals { get; set; } = new Vector3[0];
+
+        public Color[] colors { get; set; } = new Color[0];
+
+        public Bounds bounds { get; set; }
+
+        /// <summary>Sets bounds to enclose the vertices.</summary>
+        public void RecalculateBounds()
+        {
+            if (vertices.Length == 0)
+            {
+                bounds = new Bounds(Vector3.zero, Vector3.zero);
+                return;
+            }
+            var b = new Bounds(vertices[0], Vector3.zero);
+            foreach (var v in vertices)
+            {
+                b.Encapsulate(v);
+            }
+            bounds = b;
+        }
+
+        public void RecalculateNormals()
+        {
+        }
+
+        public void Clear()
+        {
+            vertices = new Vector3[0];
+            triangles = new int[0];
+            uv = new Vector2[0];
+            normals = new Vector3[0];
+            colors = new Color[0];
+        }
+    }
+
+    /// <summary>Holds the mesh of a GameObject.</summary>
+    public sealed class MeshFilter : Component
+    {
+        public Mesh mesh { get; set; }
+
+        public Mesh sharedMesh
+        {
+            get => mesh;
+            set => mesh = value;
+        }
+    }
+
+    /// <summary>Base of the components that would draw an object: its materials.</summary>
+    public class Renderer : Component
+    {
+        private Material[] materialList = new Material[0];
+
+        public bool enabled { get; set; } = true;
+
+        public Material material
+        {
+            get => materialList.Length > 0 ? materialList[0] : null;
+            set => materialList = new[] { value };
+        }
+
+        public Material sharedMaterial
+        {
+            get => material;
+            set => material = value;
+        }
+
+        public Material[] materials
+        {
+            get => (Material[])materialList.Clone();
+            set => materialList = (Material[])value.Clone();
+        }
+
+        public Material[] sharedMaterials
+        {
+            get => materials;
+            set => materials = value;
+        }
+    }
+
+    /// <summary>Draws the mesh of its MeshFilter (nothing is drawn here).</summary>
+    public sealed class MeshRenderer : Renderer
+    {
+    }
+}
