@@ -83,6 +83,7 @@ namespace UnityEngine
             EngineHost.ExitCode = exitCode;
             EngineHost.QuitRequested = true;
             PlayerLoop.BroadcastQuit();
+            PlayerPrefs.SaveIfUsed();
             quitting?.Invoke();
         }
 

@@ -174,29 +174,83 @@ namespace UnityEngine
             return m;
         }
 
-        public Vector3 MultiplyPoint3x4(Vector3 p)
+        /// <summary>Sets row <paramref name="index"/>.</summary>
+        public void SetRow(int index, Vector4 row)
         {
-            return new Vector3(
-                m00 * p.x + m01 * p.y + m02 * p.z + m03,
-                m10 * p.x + m11 * p.y + m12 * p.z + m13,
-                m20 * p.x + m21 * p.y + m22 * p.z + m23);
+            switch (index)
+            {
+                case 0: m00 = row.x; m01 = row.y; m02 = row.z; m03 = row.w; break;
+                case 1: m10 = row.x; m11 = row.y; m12 = row.z; m13 = row.w; break;
+                case 2: m20 = row.x; m21 = row.y; m22 = row.z; m23 = row.w; break;
+                default: m30 = row.x; m31 = row.y; m32 = row.z; m33 = row.w; break;
+            }
         }
 
-        public Vector3 MultiplyVector(Vector3 v)
+        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
-            return new Vector3(
-                m00 * v.x + m01 * v.y + m02 * v.z,
-                m10 * v.x + m11 * v.y + m12 * v.z,
-                m20 * v.x + m21 * v.y + m22 * v.z);
+            var r = new Matrix4x4();
+            for (var row = 0; row < 4; row++)
+            {
+                for (var col = 0; col < 4; col++)
+                {
+                    var sum = 0f;
+                    for (var k = 0; k < 4; k++)
+                    {
+                        sum += a[row, k] * b[k, col];
+                    }
+                    r[row, col] = sum;
+                }
+            }
+            return r;
         }
 
-        public static Vector4 operator *(Matrix4x4 m, Vector4 v)
+        /// <summary>The element at row <paramref name="row"/>, column <paramref name="column"/>.</summary>
+        public float this[int row, int column]
         {
-            return new Vector4(
-                m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
-                m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
-                m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
-                m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
+            get
+            {
+                switch (row + column * 4)
+                {
+                    case 0: return m00;
+                    case 1: return m10;
+                    case 2: return m20;
+                    case 3: return m30;
+                    case 4: return m01;
+                    case 5: return m11;
+                    case 6: return m21;
+                    case 7: return m31;
+                    case 8: return m02;
+                    case 9: return m12;
+                    case 10: return m22;
+                    case 11: return m32;
+                    case 12: return m03;
+                    case 13: return m13;
+                    case 14: return m23;
+                    default: return m33;
+                }
+            }
+            set
+            {
+                switch (row + column * 4)
+                {
+                    case 0: m00 = value; break;
+                    case 1: m10 = value; break;
+                    case 2: m20 = value; break;
+                    case 3: m30 = value; break;
+                    case 4: m01 = value; break;
+                    case 5: m11 = value; break;
+                    case 6: m21 = value; break;
+                    case 7: m31 = value; break;
+                    case 8: m02 = value; break;
+                    case 9: m12 = value; break;
+                    case 10: m22 = value; break;
+                    case 11: m32 = value; break;
+                    case 12: m03 = value; break;
+                    case 13: m13 = value; break;
+                    case 14: m23 = value; break;
+                    default: m33 = value; break;
+                }
+            }
         }
     }
 

@@ -93,6 +93,8 @@ namespace UnityEngine
         public void SetVector(string propertyName, Vector4 value) => properties[Shader.PropertyToID(propertyName)] = value;
         public void SetVector(int nameID, Vector4 value) => properties[nameID] = value;
 
+        public void SetMatrix(string propertyName, Matrix4x4 value) => properties[Shader.PropertyToID(propertyName)] = value;
+
         public void SetTexture(string propertyName, Texture value) => properties[Shader.PropertyToID(propertyName)] = value;
         public void SetTexture(int nameID, Texture value) => properties[nameID] = value;
         public Texture GetTexture(string propertyName) => GetTexture(Shader.PropertyToID(propertyName));

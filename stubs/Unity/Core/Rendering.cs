@@ -18,6 +18,14 @@ namespace UnityEngine
 
         public Bounds bounds { get; set; }
 
+        public UnityEngine.Rendering.IndexFormat indexFormat { get; set; }
+
+        /// <summary>Sets the index list (kept as triangles).</summary>
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh)
+        {
+            triangles = (int[])indices.Clone();
+        }
+
         /// <summary>Sets bounds to enclose the vertices.</summary>
         public void RecalculateBounds()
         {
@@ -48,6 +56,16 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>How mesh indices are joined.</summary>
+    public enum MeshTopology
+    {
+        Triangles = 0,
+        Quads = 2,
+        Lines = 3,
+        LineStrip = 4,
+        Points = 5
+    }
+
     /// <summary>Holds the mesh of a GameObject.</summary>
     public sealed class MeshFilter : Component
     {
@@ -63,9 +81,26 @@ namespace UnityEngine
     /// <summary>Base of the components that would draw an object: its materials.</summary>
     public class Renderer : Component
     {
+        private readonly MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
         private Material[] materialList = new Material[0];
 
         public bool enabled { get; set; } = true;
+
+        public UnityEngine.Rendering.ShadowCastingMode shadowCastingMode { get; set; } = UnityEngine.Rendering.ShadowCastingMode.On;
+
+        public bool receiveShadows { get; set; } = true;
+
+        /// <summary>Copies the renderer's property overrides into <paramref name="properties"/>.</summary>
+        public void GetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            properties.CopyFrom(propertyBlock);
+        }
+
+        /// <summary>Sets the renderer's property overrides to those of <paramref name="properties"/>.</summary>
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            propertyBlock.CopyFrom(properties);
+        }
 
         public Material material
         {

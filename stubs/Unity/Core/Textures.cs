@@ -78,6 +78,35 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The colour at normalised coordinates (u, v), blended from the four nearest pixels (clamped at the edges).</summary>
+        public Color GetPixelBilinear(float u, float v)
+        {
+            var x = u * width - 0.5f;
+            var y = v * height - 0.5f;
+            var x0 = (int)Math.Floor(x);
+            var y0 = (int)Math.Floor(y);
+            var fx = x - x0;
+            var fy = y - y0;
+            var bottom = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx);
+            var top = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx);
+            return Color.Lerp(bottom, top, fy);
+        }
+
+        /// <summary>
+        /// Copies a rectangle of the active render target into the texture at (destX, destY). Nothing is ever drawn
+        /// into a render target here, so the copied pixels are clear.
+        /// </summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            for (var j = 0; j < (int)source.height; j++)
+            {
+                for (var i = 0; i < (int)source.width; i++)
+                {
+                    SetPixel(destX + i, destY + j, Color.clear);
+                }
+            }
+        }
+
         public Color[] GetPixels() => GetPixels(0, 0, width, height);
 
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -186,6 +215,28 @@ namespace UnityEngine
         /// <summary>The pixels as a PNG file (8-bit RGBA, no filtering).</summary>
         public byte[] EncodeToPNG() => PngWriter.Write(width, height, pixels);
 
+        /// <summary>The pixels as an uncompressed 32-bit TGA file.</summary>
+        public byte[] EncodeToTGA()
+        {
+            var data = new byte[18 + pixels.Length * 4];
+            data[2] = 2;
+            data[12] = (byte)width;
+            data[13] = (byte)(width >> 8);
+            data[14] = (byte)height;
+            data[15] = (byte)(height >> 8);
+            data[16] = 32;
+            data[17] = 8;
+            for (var i = 0; i < pixels.Length; i++)
+            {
+                var p = pixels[i];
+                data[18 + i * 4] = p.b;
+                data[19 + i * 4] = p.g;
+                data[20 + i * 4] = p.r;
+                data[21 + i * 4] = p.a;
+            }
+            return data;
+        }
+
     }
 
     /// <summary>A texture the camera renders into (nothing is rendered here).</summary>
@@ -204,6 +255,12 @@ namespace UnityEngine
         }
 
         public int depth { get; set; }
+
+        public int antiAliasing { get; set; } = 1;
+
+        public bool useMipMap { get; set; }
+
+        public bool autoGenerateMips { get; set; } = true;
 
         public RenderTextureFormat format { get; set; }
 

@@ -304,6 +304,16 @@ namespace UnityEngine
             set => anchoredPositionValue = value;
         }
 
+        public Vector3 anchoredPosition3D
+        {
+            get => new Vector3(anchoredPositionValue.x, anchoredPositionValue.y, z);
+            set
+            {
+                anchoredPositionValue = value;
+                z = value.z;
+            }
+        }
+
         /// <summary>The lower left corner relative to the parent's lower left corner of the anchors.</summary>
         public Vector2 offsetMin
         {
@@ -338,6 +348,14 @@ namespace UnityEngine
                 {
                     var parentSize = p.rect.size;
                     size += Vector2.Scale(parentSize, anchorMaxValue - anchorMinValue);
+                }
+                else
+                {
+                    var canvas = gameObject.GetComponent<Canvas>();
+                    if (canvas != null && canvas.renderMode != RenderMode.WorldSpace && canvas.scaleFactor > 0f)
+                    {
+                        size = new Vector2(Screen.width, Screen.height) / canvas.scaleFactor;
+                    }
                 }
                 return new Rect(-pivotValue.x * size.x, -pivotValue.y * size.y, size.x, size.y);
             }

@@ -1,0 +1,38 @@
+// Stand-in for the Unity engine: Canvas (the root of a UI tree) and the text layout enums of the engine core.
+namespace UnityEngine
+{
+    /// <summary>
+    /// The root of a UI tree. A screen-space canvas without a parent canvas covers the screen: its RectTransform's
+    /// rect is the screen size divided by scaleFactor.
+    /// </summary>
+    [RequireComponent(typeof(RectTransform))]
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+
+        /// <summary>The scale from canvas units to screen pixels (set by a canvas scaler).</summary>
+        public float scaleFactor { get; set; } = 1f;
+    }
+
+    /// <summary>Where a canvas is drawn.</summary>
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay = 0,
+        ScreenSpaceCamera = 1,
+        WorldSpace = 2
+    }
+
+    /// <summary>What text does at the horizontal edge of its rectangle.</summary>
+    public enum HorizontalWrapMode
+    {
+        Wrap = 0,
+        Overflow = 1
+    }
+
+    /// <summary>What text does at the vertical edge of its rectangle.</summary>
+    public enum VerticalWrapMode
+    {
+        Truncate = 0,
+        Overflow = 1
+    }
+}
