@@ -351,7 +351,7 @@ namespace UnityEngine
                     continue;
                 }
                 var c = (Component)original.ShallowCopy();
-                c.InitCopy(original);
+                c.InitCopy();
                 c.Attach(copy);
                 c.ResetForCopy();
                 copy.ComponentList.Add(c);

@@ -150,17 +150,17 @@ namespace UnityEngine
                 return copyComponent;
             }
             var copy = (Object)original.MemberwiseClone();
-            copy.InitCopy(original);
+            copy.InitCopy();
+            copy.name = original.name + "(Clone)";
             return copy;
         }
 
         /// <summary>Gives a memberwise copy its own identity.</summary>
-        internal void InitCopy(Object original)
+        internal void InitCopy()
         {
             instanceId = System.Threading.Interlocked.Increment(ref nextInstanceId);
             isDestroyed = false;
             destroyQueued = false;
-            name = original.name + "(Clone)";
         }
 
         /// <summary>A memberwise copy of this object (for clones made by the engine).</summary>

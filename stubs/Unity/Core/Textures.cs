@@ -215,6 +215,9 @@ namespace UnityEngine
         /// <summary>The pixels as a PNG file (8-bit RGBA, no filtering).</summary>
         public byte[] EncodeToPNG() => PngWriter.Write(width, height, pixels);
 
+        /// <summary>The pixels as a JPEG file.</summary>
+        public byte[] EncodeToJPG() => JpegWriter.Write(width, height, pixels);
+
         /// <summary>The pixels as an uncompressed 32-bit TGA file.</summary>
         public byte[] EncodeToTGA()
         {
