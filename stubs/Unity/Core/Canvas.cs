@@ -10,8 +10,25 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
 
+        private float scale = 1f;
+
         /// <summary>The scale from canvas units to screen pixels (set by a canvas scaler).</summary>
-        public float scaleFactor { get; set; } = 1f;
+        public float scaleFactor
+        {
+            get => scale;
+            set
+            {
+                if (scale == value)
+                {
+                    return;
+                }
+                scale = value;
+                if (transform is RectTransform rt)
+                {
+                    RectTransform.NotifyDimensionsChanged(rt);
+                }
+            }
+        }
     }
 
     /// <summary>Where a canvas is drawn.</summary>

@@ -383,6 +383,12 @@ namespace UnityEngine
         public int yMin => Math.Min(y, y + height);
         public int xMax => Math.Max(x, x + width);
         public int yMax => Math.Max(y, y + height);
+
+        /// <summary>True when the point is inside (the max edges excluded).</summary>
+        public bool Contains(Vector2Int position)
+        {
+            return position.x >= xMin && position.y >= yMin && position.x < xMax && position.y < yMax;
+        }
     }
 
     /// <summary>An axis-aligned box given by center and extents.</summary>

@@ -185,7 +185,7 @@ namespace UnityEngine
                 }
                 foreach (var c in go.ComponentList)
                 {
-                    if (type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled))
+                    if (type.IsInstanceOfType(c) && !c.isDestroyed)
                     {
                         return c;
                     }

@@ -180,22 +180,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Calls all behaviours' <paramref name="message"/> with one argument (OnApplicationPause, OnApplicationFocus).</summary>
-        internal static void BroadcastWithArgument(string message, object argument)
-        {
-            foreach (var mb in behaviours.ToArray())
-            {
-                if (mb.State.Enabled && !mb.isDestroyed)
-                {
-                    var method = FindMethod(mb.GetType(), message, argument.GetType());
-                    if (method != null)
-                    {
-                        Invoke(mb, method, new[] { argument });
-                    }
-                }
-            }
-        }
-
         /// <summary>Calls all awake behaviours' OnApplicationQuit.</summary>
         internal static void BroadcastQuit()
         {
@@ -243,26 +227,16 @@ namespace UnityEngine
                     return cached;
                 }
             }
-            var found = FindMethod(type, name, null);
+            MethodInfo found = null;
+            for (var t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
+            {
+                found = t.GetMethod(name, MessageFlags, null, Type.EmptyTypes, null);
+            }
             lock (methodCache)
             {
                 methods[name] = found;
             }
             return found;
-        }
-
-        private static MethodInfo FindMethod(Type type, string name, Type argumentType)
-        {
-            var parameterTypes = argumentType == null ? Type.EmptyTypes : new[] { argumentType };
-            for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                var method = t.GetMethod(name, MessageFlags, null, parameterTypes, null);
-                if (method != null)
-                {
-                    return method;
-                }
-            }
-            return null;
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)

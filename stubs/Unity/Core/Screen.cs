@@ -18,11 +18,24 @@ namespace UnityEngine
 
         public static Rect safeArea => new Rect(0f, 0f, width, height);
 
+        /// <summary>Sets the size; root canvases that cover the screen get OnRectTransformDimensionsChange.</summary>
         public static void SetResolution(int w, int h, bool fullscreen)
         {
+            var changed = w != width || h != height;
             width = w;
             height = h;
             fullScreen = fullscreen;
+            if (!changed)
+            {
+                return;
+            }
+            foreach (var go in GameObject.AllSceneObjects())
+            {
+                if (go.transform is RectTransform rt && ReferenceEquals(rt.parent, null) && go.GetComponent<Canvas>() != null)
+                {
+                    RectTransform.NotifyDimensionsChanged(rt);
+                }
+            }
         }
     }
 

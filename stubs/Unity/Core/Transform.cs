@@ -418,7 +418,7 @@ namespace UnityEngine
         }
 
         /// <summary>Sends OnRectTransformDimensionsChange to <paramref name="t"/> and to the stretched children whose size follows it.</summary>
-        private static void NotifyDimensionsChanged(RectTransform t)
+        internal static void NotifyDimensionsChanged(RectTransform t)
         {
             PlayerLoop.SendMessage(t.gameObject, "OnRectTransformDimensionsChange");
             foreach (var child in t.ChildList.ToArray())
