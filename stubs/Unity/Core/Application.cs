@@ -31,8 +31,6 @@ namespace UnityEngine
 
         public static bool isEditor => platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.LinuxEditor;
 
-        public static bool isPlaying => true;
-
         /// <summary>The URL the player was opened with by a deep link ("" when none).</summary>
         public static string absoluteURL => string.Empty;
 

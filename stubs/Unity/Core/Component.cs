@@ -158,11 +158,6 @@ namespace UnityEngine
         }
 
         public bool IsInvoking(string methodName) => PlayerLoop.IsInvoking(this, methodName);
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
     }
 
     /// <summary>Where a behaviour is in its life: awoken, enabled (OnEnable called), started.</summary>

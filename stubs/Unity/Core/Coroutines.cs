@@ -136,10 +136,6 @@ namespace UnityEngine
 
         public float progress => done ? 1f : 0f;
 
-        public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
-
         /// <summary>Raised when the operation finishes (at once for a handler added after that).</summary>
         public event Action<AsyncOperation> completed
         {

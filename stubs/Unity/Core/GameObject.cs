@@ -274,12 +274,21 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>A new object with a mesh filter and renderer for the primitive (no mesh data is made).</summary>
+        /// <summary>A new object with a mesh filter, renderer and (for a cube, plane or quad) collider for the primitive; no mesh data is made.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>().mesh = new Mesh { name = type.ToString() };
-            go.AddComponent<MeshRenderer>().material = new Material((Shader)null);
+            var mesh = new Mesh { name = type.ToString() };
+            go.AddComponent<MeshFilter>().mesh = mesh;
+            go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+            if (type == PrimitiveType.Cube)
+            {
+                go.AddComponent<BoxCollider>();
+            }
+            else if (type == PrimitiveType.Plane || type == PrimitiveType.Quad)
+            {
+                go.AddComponent<MeshCollider>().sharedMesh = mesh;
+            }
             return go;
         }
 

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: UnityEngine.Object, the base of everything the engine owns.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -192,26 +191,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            var result = new List<T>();
-            foreach (var go in GameObject.AllSceneObjects())
-            {
-                if (!go.activeInHierarchy)
-                {
-                    continue;
-                }
-                foreach (var c in go.ComponentList)
-                {
-                    if (c is T t)
-                    {
-                        result.Add(t);
-                    }
-                }
-            }
-            return result.ToArray();
         }
     }
 }

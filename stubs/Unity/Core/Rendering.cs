@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: meshes, renderers and cameras, as holders of what callers set (nothing is drawn).
-using System;
 
 namespace UnityEngine
 {
@@ -9,12 +8,6 @@ namespace UnityEngine
         public Vector3[] vertices { get; set; } = new Vector3[0];
 
         public int[] triangles { get; set; } = new int[0];
-
-        public Vector2[] uv { get; set; } = new Vector2[0];
-
-        public Vector3[] normals { get; set; } = new Vector3[0];
-
-        public Color[] colors { get; set; } = new Color[0];
 
         public Bounds bounds { get; set; }
 
@@ -40,19 +33,6 @@ namespace UnityEngine
                 b.Encapsulate(v);
             }
             bounds = b;
-        }
-
-        public void RecalculateNormals()
-        {
-        }
-
-        public void Clear()
-        {
-            vertices = new Vector3[0];
-            triangles = new int[0];
-            uv = new Vector2[0];
-            normals = new Vector3[0];
-            colors = new Color[0];
         }
     }
 
@@ -82,7 +62,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private readonly MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
-        private Material[] materialList = new Material[0];
 
         public bool enabled { get; set; } = true;
 
@@ -102,29 +81,7 @@ namespace UnityEngine
             propertyBlock.CopyFrom(properties);
         }
 
-        public Material material
-        {
-            get => materialList.Length > 0 ? materialList[0] : null;
-            set => materialList = new[] { value };
-        }
-
-        public Material sharedMaterial
-        {
-            get => material;
-            set => material = value;
-        }
-
-        public Material[] materials
-        {
-            get => (Material[])materialList.Clone();
-            set => materialList = (Material[])value.Clone();
-        }
-
-        public Material[] sharedMaterials
-        {
-            get => materials;
-            set => materials = value;
-        }
+        public Material material { get; set; }
     }
 
     /// <summary>Draws the mesh of its MeshFilter (nothing is drawn here).</summary>

@@ -274,9 +274,16 @@ namespace UnityEngine
     }
 
     /// <summary>Base of colliders (no physics is simulated).</summary>
-    public class Collider : Component
+    public abstract class Collider : Component
     {
         public bool enabled { get; set; } = true;
+
+        /// <summary>The world-space box around the collider (rotation left out).</summary>
+        public Bounds bounds => new Bounds(transform.TransformPoint(LocalCenter), Vector3.Scale(LocalSize, transform.lossyScale));
+
+        internal abstract Vector3 LocalCenter { get; }
+
+        internal abstract Vector3 LocalSize { get; }
     }
 
     /// <summary>A box collider.</summary>
@@ -285,12 +292,20 @@ namespace UnityEngine
         public Vector3 center { get; set; }
 
         public Vector3 size { get; set; } = Vector3.one;
+
+        internal override Vector3 LocalCenter => center;
+
+        internal override Vector3 LocalSize => size;
     }
 
     /// <summary>A mesh collider.</summary>
     public sealed class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
+
+        internal override Vector3 LocalCenter => sharedMesh != null ? sharedMesh.bounds.center : Vector3.zero;
+
+        internal override Vector3 LocalSize => sharedMesh != null ? sharedMesh.bounds.size : Vector3.zero;
     }
 
     /// <summary>Ray queries; there is no physics scene, so nothing is ever hit.</summary>
