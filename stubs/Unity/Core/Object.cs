@@ -118,11 +118,6 @@ namespace UnityEngine
             return copy;
         }
 
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Clone(original, parent);
-        }
-
         private static void PlaceClone(Object copy, Vector3 position, Quaternion rotation)
         {
             var t = copy is GameObject go ? go.transform : copy is Component c ? c.transform : null;
