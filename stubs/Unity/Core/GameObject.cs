@@ -75,6 +75,9 @@ namespace UnityEngine
 
         public bool CompareTag(string value) => tag == value;
 
+        /// <summary>The scene the object is in (the one scene of the player).</summary>
+        public UnityEngine.SceneManagement.Scene scene => default;
+
         /// <summary>Activates or deactivates the object; behaviours below it get Awake/OnEnable or OnDisable.</summary>
         public void SetActive(bool value)
         {

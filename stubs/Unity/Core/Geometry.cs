@@ -161,6 +161,26 @@ namespace UnityEngine
 
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
+        /// <summary>The scaling matrix of <paramref name="v"/>.</summary>
+        public static Matrix4x4 Scale(Vector3 v)
+        {
+            return new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
+        }
+
+        /// <summary>A perspective projection (OpenGL convention) for a vertical field of view in degrees.</summary>
+        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
+        {
+            var f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad / 2f);
+            return new Matrix4x4
+            {
+                m00 = f / aspect,
+                m11 = f,
+                m22 = (zFar + zNear) / (zNear - zFar),
+                m23 = 2f * zFar * zNear / (zNear - zFar),
+                m32 = -1f
+            };
+        }
+
         /// <summary>The rotation matrix of <paramref name="q"/>.</summary>
         public static Matrix4x4 Rotate(Quaternion q)
         {

@@ -50,6 +50,21 @@ namespace UnityEngine
 
         public int targetDisplay { get; set; }
 
+        private Matrix4x4? customProjection;
+
+        /// <summary>The projection: one that was set, else the perspective of fieldOfView, aspect and the clip planes.</summary>
+        public Matrix4x4 projectionMatrix
+        {
+            get => customProjection ?? Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
+            set => customProjection = value;
+        }
+
+        /// <summary>Goes back to the projection worked out from the camera's settings.</summary>
+        public void ResetProjectionMatrix()
+        {
+            customProjection = null;
+        }
+
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
 
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
@@ -334,6 +349,8 @@ namespace UnityEngine
         public void SetFloat(int nameID, float value) => values[nameID] = value;
         public void SetFloat(string name, float value) => values[Shader.PropertyToID(name)] = value;
         public void SetTexture(int nameID, Texture value) => values[nameID] = value;
+        public void SetVector(int nameID, Vector4 value) => values[nameID] = value;
+        public void SetVector(string name, Vector4 value) => values[Shader.PropertyToID(name)] = value;
         public void SetTexture(string name, Texture value) => values[Shader.PropertyToID(name)] = value;
 
         internal void CopyFrom(MaterialPropertyBlock other)

@@ -204,6 +204,14 @@ namespace UnityEngine
         JoystickButton14 = 344
     }
 
+    /// <summary>Kinds of on-screen keyboard.</summary>
+    public enum TouchScreenKeyboardType
+    {
+        Default = 0,
+        EmailAddress = 7,
+        DecimalPad = 11
+    }
+
     /// <summary>The mouse cursor's visibility and image.</summary>
     public static class Cursor
     {

@@ -1,8 +1,22 @@
-// Stand-in for the Unity engine: UnityEngine.SceneManagement (the program imports the namespace; the player has one scene).
+// Stand-in for the Unity engine: UnityEngine.SceneManagement.Scene (the player has one scene, which the host builds).
+using System.Collections.Generic;
+
 namespace UnityEngine.SceneManagement
 {
-    /// <summary>Scene loading; the stand-in runs a single scene that the host builds, so there is nothing to load.</summary>
-    public static class SceneManager
+    /// <summary>The scene: its root objects are the GameObjects without a parent (loaded assets are not in it).</summary>
+    public struct Scene
     {
+        public GameObject[] GetRootGameObjects()
+        {
+            var roots = new List<GameObject>();
+            foreach (var go in GameObject.AllSceneObjects())
+            {
+                if (!go.isAsset && ReferenceEquals(go.transform.parent, null))
+                {
+                    roots.Add(go);
+                }
+            }
+            return roots.ToArray();
+        }
     }
 }
