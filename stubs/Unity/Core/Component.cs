@@ -135,7 +135,7 @@ namespace UnityEngine
             PlayerLoop.StopCoroutines(this);
         }
 
-        /// <summary>Calls the method named <paramref name="methodName"/> after <paramref name="time"/> seconds.</summary>
+        /// <summary>Calls the method named <paramref name="methodName"/> after <paramref name="time"/> seconds (also when disabled or inactive, until cancelled or destroyed).</summary>
         public void Invoke(string methodName, float time)
         {
             PlayerLoop.AddInvoke(this, methodName, time, -1f);

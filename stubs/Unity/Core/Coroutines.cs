@@ -99,14 +99,13 @@ namespace UnityEngine
     /// <summary>Waits the given real-time seconds (not scaled, counted from the first check).</summary>
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
+        private readonly float waitTime;
         private float waitUntil = -1f;
 
         public WaitForSecondsRealtime(float time)
         {
             waitTime = time;
         }
-
-        public float waitTime { get; set; }
 
         public override bool keepWaiting
         {

@@ -387,10 +387,6 @@ namespace UnityEngine
                 {
                     timer.NextTime = timer.RepeatRate > 0f ? timer.NextTime + timer.RepeatRate : Time.time + 1e-4f;
                 }
-                if (!timer.Owner.gameObject.activeInHierarchy)
-                {
-                    continue;
-                }
                 var method = FindMethod(timer.Owner.GetType(), timer.MethodName);
                 if (method == null)
                 {
