@@ -1,4 +1,3 @@
-using BestHTTP.JSON.LitJson;
 using Newtonsoft.Json;
 using System;
 
