@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Translation;
-using Backtrace.Unity.Runtime.Native.Android;
-using Backtrace.Unity.Runtime.Native.IOS;
 using BestHTTP.SignalRCore;
 using Caliburn.Micro;
 using NLog;

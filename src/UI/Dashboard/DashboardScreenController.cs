@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Backtrace.Unity.Extensions;
 using Caliburn.Micro;
 using I18N;
 using NLog;

@@ -1,0 +1,84 @@
+// Stand-in for the Backtrace crash-reporting client (Backtrace.Unity): it keeps the attributes
+// and the reports it is given, after its skip filter, and sends nothing.
+using System;
+using System.Collections.Generic;
+using Backtrace.Unity.Model;
+using Backtrace.Unity.Types;
+
+namespace Backtrace.Unity
+{
+    /// <summary>
+    /// Collects reports in memory (at most the configuration's MaxRecordCount, oldest dropped
+    /// first) with the attributes set so far.
+    /// </summary>
+    public class BacktraceClient
+    {
+        private readonly BacktraceConfiguration configuration;
+        private readonly Dictionary<string, string> attributes = new Dictionary<string, string>();
+        private readonly List<BacktraceReport> reports = new List<BacktraceReport>();
+
+        private BacktraceClient(BacktraceConfiguration configuration)
+        {
+            this.configuration = configuration;
+        }
+
+        /// <summary>
+        /// Returns true for a report that must not be kept.
+        /// </summary>
+        public Func<ReportFilterType, Exception, string, bool> SkipReport { get; set; }
+
+        public static BacktraceClient Initialize(BacktraceConfiguration configuration)
+        {
+            return new BacktraceClient(configuration);
+        }
+
+        /// <summary>
+        /// Adds or replaces attributes sent with every later report.
+        /// </summary>
+        public void SetAttributes(Dictionary<string, string> values)
+        {
+            lock (attributes)
+            {
+                foreach (KeyValuePair<string, string> pair in values)
+                {
+                    attributes[pair.Key] = pair.Value;
+                }
+            }
+        }
+
+        public void Send(BacktraceReport report)
+        {
+            if (!configuration.Enabled)
+            {
+                return;
+            }
+
+            ReportFilterType type = report.Exception != null ? ReportFilterType.Exception : ReportFilterType.Message;
+            if (SkipReport != null && SkipReport(type, report.Exception, report.Message))
+            {
+                return;
+            }
+
+            lock (attributes)
+            {
+                foreach (KeyValuePair<string, string> pair in attributes)
+                {
+                    if (!report.Attributes.ContainsKey(pair.Key))
+                    {
+                        report.Attributes[pair.Key] = pair.Value;
+                    }
+                }
+            }
+
+            lock (reports)
+            {
+                reports.Add(report);
+                int limit = Math.Max(configuration.MaxRecordCount, 1);
+                if (reports.Count > limit)
+                {
+                    reports.RemoveRange(0, reports.Count - limit);
+                }
+            }
+        }
+    }
+}
