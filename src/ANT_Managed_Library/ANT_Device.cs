@@ -1,4 +1,3 @@
- using System.IO.Ports;
  
  namespace ANT_Managed_Library
  {

@@ -1,5 +1,4 @@
 using System;
- using System.IO.Ports;
  
  namespace ANT_Managed_Library
  {
