@@ -5,14 +5,15 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Backtrace.Unity.Types;
-using UnityEngine;
 
 namespace Backtrace.Unity.Model
 {
     /// <summary>
-    /// The client's settings.
+    /// The client's settings. (The SDK's is a UnityEngine.ScriptableObject, made with
+    /// ScriptableObject.CreateInstance; it derives from UnityEngine.Object until the Unity
+    /// stand-in has ScriptableObject.)
     /// </summary>
-    public class BacktraceConfiguration : ScriptableObject
+    public class BacktraceConfiguration : UnityEngine.Object
     {
         public string ServerUrl;
         public double Sampling;
