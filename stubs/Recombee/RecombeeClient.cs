@@ -2,6 +2,7 @@
 // over HTTP to the database's endpoint, signed with the secret token as the Recombee API asks
 // (hmac_timestamp and hmac_sign query parameters), and reads the JSON answer.
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
@@ -62,7 +63,7 @@ namespace Recombee.ApiClient
             }
 
             var uri = new Uri(baseUri, signed + "&hmac_sign=" + sign);
-            string body = JsonConvert.SerializeObject(request.BodyParameters(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+            string body = JsonConvert.SerializeObject(request.BodyParameters().Where(p => p.Value != null).ToDictionary(p => p.Key, p => p.Value));
             using (var content = new StringContent(body, Encoding.UTF8, "application/json"))
             using (HttpResponseMessage response = await Client.PostAsync(uri, content))
             {
