@@ -56,22 +56,28 @@ namespace BestHTTP.SignalRCore
             {
                 if (AuthenticationProvider != null && AuthenticationProvider.IsPreAuthRequired)
                 {
-                    SetState(ConnectionStates.Authenticating);
+                    State = ConnectionStates.Authenticating;
                     await AuthenticateAsync();
                 }
 
-                SetState(ConnectionStates.Negotiating);
+                State = ConnectionStates.Negotiating;
                 connection = Build();
                 await connection.StartAsync();
             }
             catch (Exception e)
             {
-                SetState(ConnectionStates.Closed);
+                if (connection != null)
+                {
+                    await connection.DisposeAsync();
+                    connection = null;
+                }
+
+                State = ConnectionStates.Closed;
                 OnError?.Invoke(this, e.Message);
                 throw;
             }
 
-            SetState(ConnectionStates.Connected);
+            State = ConnectionStates.Connected;
             OnConnected?.Invoke(this);
             return this;
         }
@@ -83,11 +89,11 @@ namespace BestHTTP.SignalRCore
         {
             if (connection == null)
             {
-                SetState(ConnectionStates.Closed);
+                State = ConnectionStates.Closed;
                 return this;
             }
 
-            SetState(ConnectionStates.CloseInitiated);
+            State = ConnectionStates.CloseInitiated;
             await connection.StopAsync();
             await connection.DisposeAsync();
             connection = null;
@@ -187,7 +193,7 @@ namespace BestHTTP.SignalRCore
             ClientConnection built = builder.Build();
             built.Closed += e =>
             {
-                SetState(ConnectionStates.Closed);
+                State = ConnectionStates.Closed;
                 if (e != null)
                 {
                     OnError?.Invoke(this, e.Message);
@@ -198,13 +204,13 @@ namespace BestHTTP.SignalRCore
             };
             built.Reconnecting += e =>
             {
-                SetState(ConnectionStates.Reconnecting);
+                State = ConnectionStates.Reconnecting;
                 OnReconnecting?.Invoke(this, e?.Message);
                 return Task.CompletedTask;
             };
             built.Reconnected += id =>
             {
-                SetState(ConnectionStates.Connected);
+                State = ConnectionStates.Connected;
                 OnReconnected?.Invoke(this);
                 return Task.CompletedTask;
             };
@@ -227,11 +233,6 @@ namespace BestHTTP.SignalRCore
         {
             var builder = new UriBuilder(address) { Scheme = address.Scheme == Uri.UriSchemeHttps ? "wss" : "ws" };
             return builder.Uri;
-        }
-
-        private void SetState(ConnectionStates state)
-        {
-            State = state;
         }
 
         /// <summary>

@@ -84,7 +84,12 @@ namespace SnowplowTracker.Storage
         public EventStore(string filename, bool keepStoredEvents)
         {
             path = Path.Combine(Application.persistentDataPath, filename);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            string directory = Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+
             events = keepStoredEvents && File.Exists(path)
                 ? JsonConvert.DeserializeObject<List<KeyValuePair<Guid, Dictionary<string, string>>>>(File.ReadAllText(path))
                   ?? new List<KeyValuePair<Guid, Dictionary<string, string>>>()
