@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: meshes, renderers and cameras, as holders of what callers set (nothing is drawn).
-using System;
 
 namespace UnityEngine
 {
@@ -10,13 +9,15 @@ namespace UnityEngine
 
         public int[] triangles { get; set; } = new int[0];
 
-        public Vector2[] uv { get; set; } = new Vector2[0];
-
-        public Vector3[] normals { get; set; } = new Vector3[0];
-
-        public Color[] colors { get; set; } = new Color[0];
-
         public Bounds bounds { get; set; }
+
+        public UnityEngine.Rendering.IndexFormat indexFormat { get; set; }
+
+        /// <summary>Sets the index list (kept as triangles).</summary>
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh)
+        {
+            triangles = (int[])indices.Clone();
+        }
 
         /// <summary>Sets bounds to enclose the vertices.</summary>
         public void RecalculateBounds()
@@ -33,19 +34,16 @@ namespace UnityEngine
             }
             bounds = b;
         }
+    }
 
-        public void RecalculateNormals()
-        {
-        }
-
-        public void Clear()
-        {
-            vertices = new Vector3[0];
-            triangles = new int[0];
-            uv = new Vector2[0];
-            normals = new Vector3[0];
-            colors = new Color[0];
-        }
+    /// <summary>How mesh indices are joined.</summary>
+    public enum MeshTopology
+    {
+        Triangles = 0,
+        Quads = 2,
+        Lines = 3,
+        LineStrip = 4,
+        Points = 5
     }
 
     /// <summary>Holds the mesh of a GameObject.</summary>
@@ -63,33 +61,27 @@ namespace UnityEngine
     /// <summary>Base of the components that would draw an object: its materials.</summary>
     public class Renderer : Component
     {
-        private Material[] materialList = new Material[0];
+        private readonly MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
 
         public bool enabled { get; set; } = true;
 
-        public Material material
+        public UnityEngine.Rendering.ShadowCastingMode shadowCastingMode { get; set; } = UnityEngine.Rendering.ShadowCastingMode.On;
+
+        public bool receiveShadows { get; set; } = true;
+
+        /// <summary>Copies the renderer's property overrides into <paramref name="properties"/>.</summary>
+        public void GetPropertyBlock(MaterialPropertyBlock properties)
         {
-            get => materialList.Length > 0 ? materialList[0] : null;
-            set => materialList = new[] { value };
+            properties.CopyFrom(propertyBlock);
         }
 
-        public Material sharedMaterial
+        /// <summary>Sets the renderer's property overrides to those of <paramref name="properties"/>.</summary>
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
         {
-            get => material;
-            set => material = value;
+            propertyBlock.CopyFrom(properties);
         }
 
-        public Material[] materials
-        {
-            get => (Material[])materialList.Clone();
-            set => materialList = (Material[])value.Clone();
-        }
-
-        public Material[] sharedMaterials
-        {
-            get => materials;
-            set => materials = value;
-        }
+        public Material material { get; set; }
     }
 
     /// <summary>Draws the mesh of its MeshFilter (nothing is drawn here).</summary>

@@ -194,12 +194,6 @@ namespace UnityEngine
             set => localScaleValue = value;
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => localRotationValue.eulerAngles;
-            set => localRotationValue = Quaternion.Euler(value);
-        }
-
         public Vector3 lossyScale => ReferenceEquals(parentTransform, null) ? localScaleValue : Vector3.Scale(parentTransform.lossyScale, localScaleValue);
 
         public Vector3 position
@@ -304,6 +298,16 @@ namespace UnityEngine
             set => anchoredPositionValue = value;
         }
 
+        public Vector3 anchoredPosition3D
+        {
+            get => new Vector3(anchoredPositionValue.x, anchoredPositionValue.y, z);
+            set
+            {
+                anchoredPositionValue = value;
+                z = value.z;
+            }
+        }
+
         /// <summary>The lower left corner relative to the parent's lower left corner of the anchors.</summary>
         public Vector2 offsetMin
         {
@@ -338,6 +342,14 @@ namespace UnityEngine
                 {
                     var parentSize = p.rect.size;
                     size += Vector2.Scale(parentSize, anchorMaxValue - anchorMinValue);
+                }
+                else
+                {
+                    var canvas = gameObject.GetComponent<Canvas>();
+                    if (canvas != null && canvas.renderMode != RenderMode.WorldSpace && canvas.scaleFactor > 0f)
+                    {
+                        size = new Vector2(Screen.width, Screen.height) / canvas.scaleFactor;
+                    }
                 }
                 return new Rect(-pivotValue.x * size.x, -pivotValue.y * size.y, size.x, size.y);
             }
@@ -400,7 +412,7 @@ namespace UnityEngine
         }
 
         /// <summary>Sends OnRectTransformDimensionsChange to <paramref name="t"/> and to the stretched children whose size follows it.</summary>
-        private static void NotifyDimensionsChanged(RectTransform t)
+        internal static void NotifyDimensionsChanged(RectTransform t)
         {
             PlayerLoop.SendMessage(t.gameObject, "OnRectTransformDimensionsChange");
             foreach (var child in t.ChildList.ToArray())
