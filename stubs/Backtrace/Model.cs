@@ -5,15 +5,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using Backtrace.Unity.Types;
+using UnityEngine;
 
 namespace Backtrace.Unity.Model
 {
     /// <summary>
-    /// The client's settings. (The SDK's is a UnityEngine.ScriptableObject, made with
-    /// ScriptableObject.CreateInstance; it derives from UnityEngine.Object until the Unity
-    /// stand-in has ScriptableObject.)
+    /// The client's settings, made with ScriptableObject.CreateInstance.
     /// </summary>
-    public class BacktraceConfiguration : UnityEngine.Object
+    public class BacktraceConfiguration : ScriptableObject
     {
         public string ServerUrl;
         public double Sampling;
