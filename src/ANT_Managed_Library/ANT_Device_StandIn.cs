@@ -20,6 +20,29 @@ namespace ANT_Managed_Library
     }
 
     /// <summary>
+    /// How an acknowledged send ended.
+    /// </summary>
+    public enum MessagingReturnCode : byte
+    {
+        Fail = 0,
+        Pass = 1
+    }
+
+    /// <summary>
+    /// Why the stick restarted, from the startup message: 0 is power-on, each other bit a cause.
+    /// </summary>
+    [Flags]
+    public enum StartupMessage : byte
+    {
+        PowerOnReset = 0x00,
+        HardwareReset = 0x01,
+        WatchdogReset = 0x02,
+        CommandReset = 0x20,
+        SynchronousReset = 0x40,
+        SuspendReset = 0x80
+    }
+
+    /// <summary>
     /// Library-wide calls.
     /// </summary>
     public static class ANT_Common
@@ -60,12 +83,6 @@ namespace ANT_Managed_Library
         public enum RequestMessageID : byte
         {
             VERSION_0x3E = 0x3E
-        }
-
-        public enum MessagingReturnCode : byte
-        {
-            Fail = 0,
-            Pass = 1
         }
 
         public enum ANTMessageID : byte
@@ -187,7 +204,7 @@ namespace ANT_Managed_Library
 
         public bool unassignChannel() => false;
 
-        public ANT_ReferenceLibrary.MessagingReturnCode sendAcknowledgedData(byte[] data, long responseWaitTime) => ANT_ReferenceLibrary.MessagingReturnCode.Fail;
+        public MessagingReturnCode sendAcknowledgedData(byte[] data, long responseWaitTime) => MessagingReturnCode.Fail;
 
         public void Dispose()
         {
