@@ -11,10 +11,10 @@ namespace UnityEngine
         public float x;
         public float y;
 
-        public Vector2(float x, float y)
+        public Vector2(float width, float height)
         {
-            this.x = x;
-            this.y = y;
+            x = width;
+            y = height;
         }
 
         public static Vector2 zero => new Vector2(0f, 0f);
