@@ -1,0 +1,525 @@
+using System;
+using PeldaRia.UI.Animations;
+using UnityEngine;
+
+namespace PeldaRia.UI
+{
+    /// <summary>
+    /// Base of every toolkit view: a MonoBehaviour over a RectTransform with frame geometry in the
+    /// parent's space, measured from the parent's top-left corner with y growing downwards.
+    /// Layout anchors use the same convention: (0, 0) is the parent's top-left corner and (1, 1)
+    /// its bottom-right corner. A view marked with NeedsLayoutChildren lays out its children before
+    /// the frame ends; a size change marks it.
+    /// </summary>
+    public class UIRect : MonoBehaviour
+    {
+        private bool initialized;
+        private CanvasGroup canvasGroup;
+        private FloatAnimation alphaAnimation;
+        private Vector3Animation positionAnimation;
+        private Vector3Animation scaleAnimation;
+        private Vector3Animation sizeAnimation;
+        private Action alphaCompleted;
+        private Action positionCompleted;
+        private Action scaleCompleted;
+        private Action sizeCompleted;
+
+        /// <summary>
+        /// Creates a GameObject named after T under parent and adds a T to it; the view is
+        /// initialised by the time this returns.
+        /// </summary>
+        public static T Create<T>(Transform parent) where T : UIRect
+        {
+            var gameObject = new GameObject(typeof(T).Name, typeof(RectTransform));
+            gameObject.transform.SetParent(parent, false);
+            return gameObject.AddComponent<T>();
+        }
+
+        public RectTransform RectTransform => (RectTransform)transform;
+
+        /// <summary>
+        /// When set, the children are laid out again before the end of the frame.
+        /// </summary>
+        public bool NeedsLayoutChildren { get; set; }
+
+        public Transform Parent
+        {
+            get => transform.parent;
+            set => transform.SetParent(value, false);
+        }
+
+        /// <summary>
+        /// Size of the parent's rect, or of the screen for a view with no RectTransform parent.
+        /// </summary>
+        public Vector2 ParentSize => GetParentSize(RectTransform);
+
+        public Vector2 Size
+        {
+            get => GetSize(RectTransform);
+            set
+            {
+                var rectTransform = RectTransform;
+                var old = GetSize(rectTransform);
+                if (old == value)
+                {
+                    return;
+                }
+
+                var parentSize = GetParentSize(rectTransform);
+                rectTransform.sizeDelta = value - Vector2.Scale(parentSize, rectTransform.anchorMax - rectTransform.anchorMin);
+                NeedsLayoutChildren = true;
+            }
+        }
+
+        public float Width
+        {
+            get => Size.x;
+            set => Size = new Vector2(value, Height);
+        }
+
+        public float Height
+        {
+            get => Size.y;
+            set => Size = new Vector2(Width, value);
+        }
+
+        /// <summary>
+        /// Top-left corner in the parent's space (y down).
+        /// </summary>
+        public Vector2 Position
+        {
+            get
+            {
+                var rectTransform = RectTransform;
+                var parentSize = GetParentSize(rectTransform);
+                var size = GetSize(rectTransform);
+                var left = rectTransform.anchorMin.x * parentSize.x + rectTransform.anchoredPosition.x - rectTransform.sizeDelta.x * rectTransform.pivot.x;
+                var bottomUp = rectTransform.anchorMin.y * parentSize.y + rectTransform.anchoredPosition.y - rectTransform.sizeDelta.y * rectTransform.pivot.y;
+                return new Vector2(left, parentSize.y - bottomUp - size.y);
+            }
+            set
+            {
+                var delta = value - Position;
+                RectTransform.anchoredPosition += new Vector2(delta.x, -delta.y);
+            }
+        }
+
+        public float Left
+        {
+            get => Position.x;
+            set => Position = new Vector2(value, Top);
+        }
+
+        public float Top
+        {
+            get => Position.y;
+            set => Position = new Vector2(Left, value);
+        }
+
+        public float Right
+        {
+            get => Left + Width;
+            set => Left = value - Width;
+        }
+
+        public float Bottom
+        {
+            get => Top + Height;
+            set => Top = value - Height;
+        }
+
+        public float CenterX
+        {
+            get => Left + Width / 2;
+            set => Left = value - Width / 2;
+        }
+
+        public float CenterY
+        {
+            get => Top + Height / 2;
+            set => Top = value - Height / 2;
+        }
+
+        public Vector2 Center
+        {
+            get => new Vector2(CenterX, CenterY);
+            set => Position = value - Size / 2;
+        }
+
+        public Vector3 Scale
+        {
+            get => transform.localScale;
+            set => transform.localScale = value;
+        }
+
+        /// <summary>
+        /// Local z of the view, for ordering views in depth.
+        /// </summary>
+        public float Z
+        {
+            get => transform.localPosition.z;
+            set
+            {
+                var position = transform.localPosition;
+                transform.localPosition = new Vector3(position.x, position.y, value);
+            }
+        }
+
+        public bool Active
+        {
+            get => gameObject.activeSelf;
+            set => gameObject.SetActive(value);
+        }
+
+        public bool ActiveInHierarchy => gameObject.activeInHierarchy;
+
+        /// <summary>
+        /// Hidden views keep their place but are not shown and take no input; the opposite of
+        /// Active for the GameObject.
+        /// </summary>
+        public bool Hidden
+        {
+            get => !gameObject.activeSelf;
+            set => gameObject.SetActive(!value);
+        }
+
+        /// <summary>
+        /// Opacity of the view and all its children, kept on a CanvasGroup added on first use.
+        /// </summary>
+        public float Alpha
+        {
+            get => canvasGroup == null ? 1f : canvasGroup.alpha;
+            set
+            {
+                if (canvasGroup == null)
+                {
+                    canvasGroup = GetComponent<CanvasGroup>() ?? gameObject.AddComponent<CanvasGroup>();
+                }
+
+                canvasGroup.alpha = value;
+            }
+        }
+
+        /// <summary>
+        /// Clips the children to this view's rect.
+        /// </summary>
+        public bool MaskChildren
+        {
+            get => GetComponent<RectMask2D>() != null;
+            set
+            {
+                var mask = GetComponent<RectMask2D>();
+                if (value && mask == null)
+                {
+                    gameObject.AddComponent<RectMask2D>();
+                }
+                else if (!value && mask != null)
+                {
+                    Destroy(mask);
+                }
+            }
+        }
+
+        public T AddComponent<T>() where T : Component
+        {
+            return gameObject.AddComponent<T>();
+        }
+
+        public bool IsDestroyed()
+        {
+            return this == null;
+        }
+
+        public void SetAsLastSibling()
+        {
+            transform.SetAsLastSibling();
+        }
+
+        public void SetAsFirstSibling()
+        {
+            transform.SetAsFirstSibling();
+        }
+
+        public void SetScale(float scale)
+        {
+            transform.localScale = new Vector3(scale, scale, 1f);
+        }
+
+        /// <summary>
+        /// Places the view by anchors and margins. Anchors are fractions of the parent (y down).
+        /// On an axis whose two anchors are equal the view keeps its size and its matching edge or
+        /// centre sits on the anchor, moved by the margins (left/top push towards right/bottom,
+        /// right/bottom push back) and by anchorX/anchorY; on a stretched axis the margins inset
+        /// the edges from the anchors.
+        /// </summary>
+        public void Layout(float anchorMinX = 0.5f, float anchorMinY = 0.5f, float anchorMaxX = 0.5f, float anchorMaxY = 0.5f,
+            float left = 0, float top = 0, float right = 0, float bottom = 0, float anchorX = 0, float anchorY = 0)
+        {
+            var rectTransform = RectTransform;
+            var oldSize = GetSize(rectTransform);
+            var pivot = rectTransform.pivot;
+            var sizeDelta = rectTransform.sizeDelta;
+            var position = rectTransform.anchoredPosition;
+
+            if (anchorMinX == anchorMaxX)
+            {
+                pivot.x = anchorMinX;
+                sizeDelta.x = oldSize.x;
+                position.x = left - right + anchorX;
+            }
+            else
+            {
+                sizeDelta.x = -(left + right);
+                position.x = left + sizeDelta.x * pivot.x + anchorX;
+            }
+
+            if (anchorMinY == anchorMaxY)
+            {
+                pivot.y = 1 - anchorMinY;
+                sizeDelta.y = oldSize.y;
+                position.y = -(top - bottom + anchorY);
+            }
+            else
+            {
+                sizeDelta.y = -(top + bottom);
+                position.y = bottom + sizeDelta.y * pivot.y - anchorY;
+            }
+
+            rectTransform.anchorMin = new Vector2(anchorMinX, 1 - anchorMaxY);
+            rectTransform.anchorMax = new Vector2(anchorMaxX, 1 - anchorMinY);
+            rectTransform.pivot = pivot;
+            rectTransform.sizeDelta = sizeDelta;
+            rectTransform.anchoredPosition = position;
+
+            if (GetSize(rectTransform) != oldSize)
+            {
+                NeedsLayoutChildren = true;
+            }
+        }
+
+        /// <summary>
+        /// Lays out the children now if the view was marked as needing it.
+        /// </summary>
+        public void LayoutChildrenIfNeeded()
+        {
+            if (!NeedsLayoutChildren)
+            {
+                return;
+            }
+
+            NeedsLayoutChildren = false;
+            LayoutChildren();
+        }
+
+        /// <summary>
+        /// Finds this view's top-left corner in the space of an ancestor view; false when the
+        /// ancestor is not above this view.
+        /// </summary>
+        public bool TryGetPositionInParent(UIRect parent, out Vector2 position)
+        {
+            position = Vector2.zero;
+            if (parent == null)
+            {
+                return false;
+            }
+
+            var current = this;
+            while (current != null && current != parent)
+            {
+                position += current.Position;
+                var next = current.transform.parent;
+                current = next == null ? null : next.GetComponent<UIRect>();
+            }
+
+            return current == parent;
+        }
+
+        public void SetAlphaAnimated(float alpha, float duration, Action completed = null)
+        {
+            StopAlphaAnimation();
+            alphaAnimation = new FloatAnimation(Alpha, alpha, duration);
+            alphaCompleted = completed;
+        }
+
+        public FloatAnimation GetAlphaAnimation()
+        {
+            return alphaAnimation;
+        }
+
+        public void StopAlphaAnimation()
+        {
+            alphaAnimation = null;
+            alphaCompleted = null;
+        }
+
+        /// <summary>
+        /// Moves the top-left corner to position over duration seconds; interpolation defaults to
+        /// linear.
+        /// </summary>
+        public void SetPositionAnimated(Vector2 position, float duration, Action completed = null)
+        {
+            positionAnimation = new Vector3Animation(Position, position, duration);
+            positionCompleted = completed;
+        }
+
+        public void SetPositionAnimated(Vector2 position, float duration, Func<float, float, float, float> interpolation)
+        {
+            positionAnimation = new Vector3Animation(Position, position, duration) { Interpolation = interpolation };
+            positionCompleted = null;
+        }
+
+        public void StopPositionAnimation()
+        {
+            positionAnimation = null;
+            positionCompleted = null;
+        }
+
+        public void SetScaleAnimated(Vector3 scale, float duration, Action completed = null)
+        {
+            scaleAnimation = new Vector3Animation(Scale, scale, duration);
+            scaleCompleted = completed;
+        }
+
+        public void SetSizeAnimated(Vector2 size, float duration = 0.3f, Action completed = null)
+        {
+            sizeAnimation = new Vector3Animation(Size, size, duration);
+            sizeCompleted = completed;
+        }
+
+        protected virtual void Awake()
+        {
+            EnsureInitialized();
+        }
+
+        protected virtual void Start()
+        {
+        }
+
+        protected virtual void Update()
+        {
+        }
+
+        protected virtual void OnEnable()
+        {
+        }
+
+        protected virtual void OnDisable()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+
+        /// <summary>
+        /// Builds the view's children; runs once, when the component is added.
+        /// </summary>
+        protected virtual void Initialize()
+        {
+        }
+
+        /// <summary>
+        /// Places the children in the current size.
+        /// </summary>
+        protected virtual void LayoutChildren()
+        {
+        }
+
+        /// <summary>
+        /// Runs Initialize once; views whose Awake is overridden without calling the base get it
+        /// here before their first layout.
+        /// </summary>
+        protected void EnsureInitialized()
+        {
+            if (initialized)
+            {
+                return;
+            }
+
+            initialized = true;
+            Initialize();
+            NeedsLayoutChildren = true;
+        }
+
+        /// <summary>
+        /// Runs the animations and the pending layout at the end of every frame.
+        /// </summary>
+        protected virtual void LateUpdate()
+        {
+            StepAnimations();
+            LayoutChildrenIfNeeded();
+        }
+
+        private void StepAnimations()
+        {
+            if (alphaAnimation != null)
+            {
+                Alpha = (float)alphaAnimation.GetValue();
+                if (alphaAnimation.IsFinished)
+                {
+                    var completed = alphaCompleted;
+                    StopAlphaAnimation();
+                    completed?.Invoke();
+                }
+            }
+
+            if (positionAnimation != null)
+            {
+                var value = (Vector3)positionAnimation.GetValue();
+                Position = new Vector2(value.x, value.y);
+                if (positionAnimation.IsFinished)
+                {
+                    var completed = positionCompleted;
+                    StopPositionAnimation();
+                    completed?.Invoke();
+                }
+            }
+
+            if (scaleAnimation != null)
+            {
+                Scale = (Vector3)scaleAnimation.GetValue();
+                if (scaleAnimation.IsFinished)
+                {
+                    var completed = scaleCompleted;
+                    scaleAnimation = null;
+                    scaleCompleted = null;
+                    completed?.Invoke();
+                }
+            }
+
+            if (sizeAnimation != null)
+            {
+                var value = (Vector3)sizeAnimation.GetValue();
+                Size = new Vector2(value.x, value.y);
+                if (sizeAnimation.IsFinished)
+                {
+                    var completed = sizeCompleted;
+                    sizeAnimation = null;
+                    sizeCompleted = null;
+                    completed?.Invoke();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Size of a RectTransform worked out from its anchors, its sizeDelta and its parent's
+        /// size.
+        /// </summary>
+        internal static Vector2 GetSize(RectTransform rectTransform)
+        {
+            var parentSize = GetParentSize(rectTransform);
+            return Vector2.Scale(parentSize, rectTransform.anchorMax - rectTransform.anchorMin) + rectTransform.sizeDelta;
+        }
+
+        internal static Vector2 GetParentSize(RectTransform rectTransform)
+        {
+            var parent = rectTransform.parent as RectTransform;
+            if (parent == null)
+            {
+                return new Vector2(Screen.width, Screen.height);
+            }
+
+            return GetSize(parent);
+        }
+    }
+}
