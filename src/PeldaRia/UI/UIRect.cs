@@ -35,6 +35,16 @@ namespace PeldaRia.UI
             return gameObject.AddComponent<T>();
         }
 
+        /// <summary>
+        /// Same as Create, with the GameObject given a name.
+        /// </summary>
+        public static T Create<T>(Transform parent, string name) where T : UIRect
+        {
+            var view = Create<T>(parent);
+            view.name = name;
+            return view;
+        }
+
         public RectTransform RectTransform => (RectTransform)transform;
 
         /// <summary>
