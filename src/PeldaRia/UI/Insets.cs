@@ -25,5 +25,17 @@ namespace PeldaRia.UI
             : this(inset, inset, inset, inset)
         {
         }
+
+        public static Insets zero => new Insets(0);
+
+        /// <summary>
+        /// Sum of the left and right insets.
+        /// </summary>
+        public float leftRight => left + right;
+
+        /// <summary>
+        /// Sum of the top and bottom insets.
+        /// </summary>
+        public float topBottom => top + bottom;
     }
 }
