@@ -1,0 +1,223 @@
+// Stand-in for Caliburn.Micro's IEventAggregator / EventAggregator (publish-subscribe messaging between objects).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+
+namespace Caliburn.Micro
+{
+    /// <summary>
+    /// Delivers published messages to subscribed handlers.
+    /// </summary>
+    public interface IEventAggregator
+    {
+        /// <summary>
+        /// Subscribes the object's IHandle&lt;T&gt; handlers; they run on the thread the message is delivered on.
+        /// </summary>
+        void Subscribe(object subscriber);
+
+        /// <summary>
+        /// Subscribes the object's IHandle&lt;T&gt; handlers; each delivery to it is queued to the UI thread.
+        /// </summary>
+        void SubscribeBeginOnUIThread(object subscriber);
+
+        void Unsubscribe(object subscriber);
+
+        /// <summary>
+        /// Delivers the message to every live subscriber that handles its type, through
+        /// <paramref name="marshal"/>.
+        /// </summary>
+        void Publish(object message, Action<Action> marshal);
+    }
+
+    /// <summary>
+    /// Keeps subscribers weakly, so a subscriber that is no longer referenced elsewhere drops out.
+    /// A subscriber gets every message assignable to a T of one of its IHandle&lt;T&gt; interfaces.
+    /// </summary>
+    public class EventAggregator : IEventAggregator
+    {
+        private readonly List<Handler> handlers = new List<Handler>();
+
+        public void Subscribe(object subscriber)
+        {
+            Add(subscriber, false);
+        }
+
+        public void SubscribeBeginOnUIThread(object subscriber)
+        {
+            Add(subscriber, true);
+        }
+
+        public void Unsubscribe(object subscriber)
+        {
+            if (subscriber == null)
+            {
+                throw new ArgumentNullException(nameof(subscriber));
+            }
+
+            lock (handlers)
+            {
+                handlers.RemoveAll(h => h.IsDead || h.Matches(subscriber));
+            }
+        }
+
+        public void Publish(object message, Action<Action> marshal)
+        {
+            if (message == null)
+            {
+                throw new ArgumentNullException(nameof(message));
+            }
+
+            Handler[] toNotify;
+            lock (handlers)
+            {
+                toNotify = handlers.ToArray();
+            }
+
+            marshal(() =>
+            {
+                var messageType = message.GetType();
+                var dead = toNotify.Where(h => !h.Handle(messageType, message)).ToList();
+                if (dead.Count > 0)
+                {
+                    lock (handlers)
+                    {
+                        handlers.RemoveAll(dead.Contains);
+                    }
+                }
+            });
+        }
+
+        private void Add(object subscriber, bool beginOnUIThread)
+        {
+            if (subscriber == null)
+            {
+                throw new ArgumentNullException(nameof(subscriber));
+            }
+
+            lock (handlers)
+            {
+                if (handlers.Any(h => h.Matches(subscriber)))
+                {
+                    return;
+                }
+                handlers.Add(new Handler(subscriber, beginOnUIThread));
+            }
+        }
+
+        /// <summary>
+        /// One subscriber, held weakly, with its Handle methods by message type.
+        /// </summary>
+        private class Handler
+        {
+            private readonly WeakReference reference;
+            private readonly bool beginOnUIThread;
+            private readonly Dictionary<Type, MethodInfo> supportedHandlers = new Dictionary<Type, MethodInfo>();
+
+            public Handler(object subscriber, bool beginOnUIThread)
+            {
+                reference = new WeakReference(subscriber);
+                this.beginOnUIThread = beginOnUIThread;
+
+                var interfaces = subscriber.GetType().GetInterfaces()
+                    .Where(x => x.IsGenericType && x.GetGenericTypeDefinition() == typeof(IHandle<>));
+                foreach (var handleInterface in interfaces)
+                {
+                    var messageType = handleInterface.GetGenericArguments()[0];
+                    supportedHandlers[messageType] = handleInterface.GetMethod("Handle");
+                }
+            }
+
+            public bool IsDead => reference.Target == null;
+
+            public bool Matches(object instance)
+            {
+                return reference.Target == instance;
+            }
+
+            /// <summary>
+            /// Passes the message to each Handle method whose type it is assignable to; false when
+            /// the subscriber is gone.
+            /// </summary>
+            public bool Handle(Type messageType, object message)
+            {
+                var target = reference.Target;
+                if (target == null)
+                {
+                    return false;
+                }
+
+                foreach (var pair in supportedHandlers)
+                {
+                    if (!pair.Key.IsAssignableFrom(messageType))
+                    {
+                        continue;
+                    }
+
+                    var method = pair.Value;
+                    if (beginOnUIThread)
+                    {
+                        Execute.BeginOnUIThread(() => Invoke(method, target, message));
+                    }
+                    else
+                    {
+                        Invoke(method, target, message);
+                    }
+                }
+
+                return true;
+            }
+
+            private static void Invoke(MethodInfo method, object target, object message)
+            {
+                try
+                {
+                    method.Invoke(target, new[] { message });
+                }
+                catch (TargetInvocationException e) when (e.InnerException != null)
+                {
+                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The ways of publishing: which thread the handlers run on.
+    /// </summary>
+    public static class EventAggregatorExtensions
+    {
+        /// <summary>
+        /// Handlers run at once on the calling thread.
+        /// </summary>
+        public static void PublishOnCurrentThread(this IEventAggregator eventAggregator, object message)
+        {
+            eventAggregator.Publish(message, action => action());
+        }
+
+        /// <summary>
+        /// Handlers run on the UI thread; the call returns when they have run.
+        /// </summary>
+        public static void PublishOnUIThread(this IEventAggregator eventAggregator, object message)
+        {
+            eventAggregator.Publish(message, Execute.OnUIThread);
+        }
+
+        /// <summary>
+        /// Handlers are queued to the UI thread; the call returns at once.
+        /// </summary>
+        public static void BeginPublishOnUIThread(this IEventAggregator eventAggregator, object message)
+        {
+            eventAggregator.Publish(message, Execute.BeginOnUIThread);
+        }
+
+        /// <summary>
+        /// Handlers run on a thread-pool thread; the call returns at once.
+        /// </summary>
+        public static void PublishOnBackgroundThread(this IEventAggregator eventAggregator, object message)
+        {
+            eventAggregator.Publish(message, action => Task.Factory.StartNew(action, default, TaskCreationOptions.None, TaskScheduler.Default));
+        }
+    }
+}

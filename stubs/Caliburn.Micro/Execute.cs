@@ -1,0 +1,126 @@
+// Stand-in for Caliburn.Micro's Execute (runs actions on the UI thread).
+using System;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Caliburn.Micro
+{
+    /// <summary>
+    /// Runs actions on the UI thread, i.e. Unity's main thread.
+    /// The UI thread is reached through its SynchronizationContext: the first non-null
+    /// SynchronizationContext.Current seen by any call here is taken as the UI one. Worker threads
+    /// carry no context, so the first call made on the main thread (where the engine installs
+    /// its context before any script runs) decides it. Until a context is known, actions run
+    /// at once on the calling thread.
+    /// </summary>
+    public static class Execute
+    {
+        private static SynchronizationContext uiContext;
+
+        private static SynchronizationContext UIContext
+        {
+            get
+            {
+                if (uiContext == null)
+                {
+                    var current = SynchronizationContext.Current;
+                    if (current != null)
+                    {
+                        Interlocked.CompareExchange(ref uiContext, current, null);
+                    }
+                }
+                return uiContext;
+            }
+        }
+
+        /// <summary>
+        /// True on the UI thread, and wherever no UI context is known.
+        /// </summary>
+        private static bool InUIThread
+        {
+            get
+            {
+                var context = UIContext;
+                return context == null || SynchronizationContext.Current == context;
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread and waits for it to finish.
+        /// </summary>
+        public static void OnUIThread(Action action)
+        {
+            if (InUIThread)
+            {
+                action();
+                return;
+            }
+
+            ExceptionDispatchInfo error = null;
+            UIContext.Send(_ =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    error = ExceptionDispatchInfo.Capture(e);
+                }
+            }, null);
+
+            error?.Throw();
+        }
+
+        /// <summary>
+        /// Queues the action to the UI thread without waiting, even when called on it.
+        /// </summary>
+        public static void BeginOnUIThread(Action action)
+        {
+            var context = UIContext;
+            if (context == null)
+            {
+                action();
+                return;
+            }
+
+            context.Post(_ => action(), null);
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread: at once when called on it, else queued. The task
+        /// completes when the action has run.
+        /// </summary>
+        public static Task OnUIThreadAsync(Action action)
+        {
+            if (InUIThread)
+            {
+                try
+                {
+                    action();
+                    return Task.CompletedTask;
+                }
+                catch (Exception e)
+                {
+                    return Task.FromException(e);
+                }
+            }
+
+            var completion = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+            UIContext.Post(_ =>
+            {
+                try
+                {
+                    action();
+                    completion.SetResult(null);
+                }
+                catch (Exception e)
+                {
+                    completion.SetException(e);
+                }
+            }, null);
+            return completion.Task;
+        }
+    }
+}
