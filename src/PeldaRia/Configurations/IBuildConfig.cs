@@ -25,5 +25,6 @@ namespace PeldaRia.Configurations
         bool IsMonitoringApp { get; }
         bool IsGarteraApp { get; }
         bool IsLorvavoApp { get; }
+        bool IsMpttApp { get; }
     }
 }
