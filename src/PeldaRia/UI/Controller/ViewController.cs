@@ -1,0 +1,49 @@
+using Caliburn.Micro;
+using Sydenor.UI;
+using UnityEngine;
+
+namespace PeldaRia.UI.Controller
+{
+    /// <summary>
+    /// Controller component beside a view. It is subscribed to the app's event aggregator from
+    /// Awake until it is destroyed, so the IHandle interfaces of a subclass receive messages while
+    /// the view exists.
+    /// </summary>
+    public class ViewController : MonoBehaviourWithLog
+    {
+        protected IEventAggregator messenger;
+
+        /// <summary>
+        /// The screen stack this controller's view sits in, or null outside one.
+        /// </summary>
+        public ScreensController ScreensController => GetComponentInParent<ScreensController>();
+
+        public bool IsDestroyed()
+        {
+            return this == null;
+        }
+
+        /// <summary>
+        /// The screen this controller's view belongs to.
+        /// </summary>
+        public UIScreen GetScreen()
+        {
+            return GetComponentInParent<UIScreen>();
+        }
+
+        protected virtual void Awake()
+        {
+            messenger = IoC.Get<IEventAggregator>();
+            messenger.Subscribe(this);
+        }
+
+        protected virtual void Start()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+            messenger?.Unsubscribe(this);
+        }
+    }
+}

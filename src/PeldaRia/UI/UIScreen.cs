@@ -1,0 +1,140 @@
+using System;
+using PeldaRia.UI.Controller;
+using PeldaRia.UI.Dialogs;
+using PeldaRia.UI.Util;
+using Sydenor.UI;
+
+namespace PeldaRia.UI
+{
+    /// <summary>
+    /// A whole screen: a view that fills the screen stack, holds its dialogs and may carry a
+    /// ScreenControllerBase on the same GameObject. Escape closes the top screen when
+    /// CloseOnEscape is set.
+    /// </summary>
+    public class UIScreen : UIView
+    {
+        private UIDialogsView dialogs;
+
+        /// <summary>
+        /// Layout family used in the editor, where the player platform says nothing about it.
+        /// </summary>
+        public static PlatformType EditorPlatformType { get; set; } = PlatformType.Desktop;
+
+        /// <summary>
+        /// Overlay screens leave the screen below them shown.
+        /// </summary>
+        public ScreenStyle Style { get; set; }
+
+        public bool CloseOnEscape { get; set; }
+
+        /// <summary>
+        /// When set, the screen stays active while other screens cover it.
+        /// </summary>
+        public bool KeepActive { get; set; }
+
+        public bool IsOnTop
+        {
+            get
+            {
+                var screens = GetComponentInParent<ScreensController>();
+                return screens != null && screens.Top == this;
+            }
+        }
+
+        /// <summary>
+        /// Creates the screen type of the current layout family: TDesktop, TMobile or TTvOS.
+        /// </summary>
+        public static TBase CreateScreen<TBase, TDesktop, TMobile, TTvOS>()
+            where TBase : UIScreen
+            where TDesktop : TBase
+            where TMobile : TBase
+            where TTvOS : TBase
+        {
+            switch (UIScreenUtil.Platform())
+            {
+                case PlatformType.Mobile:
+                    return Create<TMobile>();
+                case PlatformType.TvOS:
+                    return Create<TTvOS>();
+                default:
+                    return Create<TDesktop>();
+            }
+        }
+
+        public ScreenControllerBase GetController()
+        {
+            return GetComponent<ScreenControllerBase>();
+        }
+
+        /// <summary>
+        /// Shows a dialog centred over the screen; a modal one dims the screen and blocks its
+        /// input.
+        /// </summary>
+        public virtual void ShowDialog(UIView dialog, bool modal = true, Action completed = null)
+        {
+            if (dialogs == null)
+            {
+                dialogs = CreateDialogsView();
+            }
+
+            dialogs.SetAsLastSibling();
+            dialogs.ShowDialog(dialog, modal, completed);
+        }
+
+        public virtual void HideDialog(UIView dialog, Action completed = null)
+        {
+            if (dialogs == null)
+            {
+                completed?.Invoke();
+                return;
+            }
+
+            dialogs.HideDialog(dialog, completed);
+        }
+
+        /// <summary>
+        /// Takes the screen off its stack (or destroys it outside one).
+        /// </summary>
+        public virtual void Close()
+        {
+            var screens = GetComponentInParent<ScreensController>();
+            if (screens != null)
+            {
+                screens.Remove(this);
+            }
+            else
+            {
+                Destroy(gameObject);
+            }
+        }
+
+        /// <summary>
+        /// Escape on the top screen closes it, through its controller when it has one, if
+        /// CloseOnEscape is set.
+        /// </summary>
+        public virtual void OnEscape()
+        {
+            if (!CloseOnEscape || !IsOnTop)
+            {
+                return;
+            }
+
+            var controller = GetController();
+            if (controller != null)
+            {
+                controller.Close();
+            }
+            else
+            {
+                Close();
+            }
+        }
+
+        protected virtual UIDialogsView CreateDialogsView()
+        {
+            var view = Create<UIDialogsView>(transform, "dialogsView");
+            view.Layout(0, 0, 1, 1);
+            return view;
+        }
+    }
+}
