@@ -25,10 +25,10 @@ namespace PeldaRia.UI
         private Action sizeCompleted;
 
         /// <summary>
-        /// Creates a GameObject named after T under parent and adds a T to it; the view is
+        /// Creates a GameObject named after T under parent (detached without one) and adds a T to it; the view is
         /// initialised by the time this returns.
         /// </summary>
-        public static T Create<T>(Transform parent) where T : UIRect
+        public static T Create<T>(Transform parent = null) where T : UIRect
         {
             var gameObject = new GameObject(typeof(T).Name, typeof(RectTransform));
             gameObject.transform.SetParent(parent, false);
