@@ -143,9 +143,7 @@ namespace PeldaRia.UI
             Content.Size = Vector2.zero;
 
             VerticalScrollBar = Create<UIScrollbar>(transform, "VerticalScrollBar");
-            VerticalScrollBar.Direction = Scrollbar.Direction.BottomToTop;
             HorizontalScrollBar = Create<UIScrollbar>(transform, "HorizontalScrollBar");
-            HorizontalScrollBar.Direction = Scrollbar.Direction.LeftToRight;
 
             ScrollRectComponent.viewport = Viewport.RectTransform;
             ScrollRectComponent.content = Content.RectTransform;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace PeldaRia.UI
 {
@@ -15,8 +14,6 @@ namespace PeldaRia.UI
         public UIView Handle { get; private set; }
 
         public float Thickness { get; set; } = 6;
-
-        public Scrollbar.Direction Direction { get; set; }
 
         /// <summary>
         /// visibleFraction is viewport over content (0 to 1), position the scroll position from

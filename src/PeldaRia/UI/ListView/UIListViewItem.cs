@@ -1,0 +1,54 @@
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace PeldaRia.UI.ListView
+{
+    /// <summary>
+    /// A row of a list. Items with a RecycleId go back to the list's pool when they scroll out of
+    /// sight and are handed out again by GetRecycledItem; other items are destroyed then when
+    /// AutoDestroy is set. A click or submit on the item selects its row.
+    /// </summary>
+    public class UIListViewItem : UIView, IPointerClickHandler, ISubmitHandler
+    {
+        private Selectable selectable;
+
+        public string RecycleId { get; set; }
+
+        public bool AutoDestroy { get; set; }
+
+        /// <summary>
+        /// What keyboard and controller navigation moves to for this item.
+        /// </summary>
+        public virtual Selectable SelectableComponent
+        {
+            get
+            {
+                if (selectable == null)
+                {
+                    selectable = GetComponent<Selectable>() ?? gameObject.AddComponent<Selectable>();
+                }
+
+                return selectable;
+            }
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            SelectInList();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            SelectInList();
+        }
+
+        private void SelectInList()
+        {
+            var listView = GetComponentInParent<UIListView>();
+            if (listView != null)
+            {
+                listView.ItemClicked(this);
+            }
+        }
+    }
+}
