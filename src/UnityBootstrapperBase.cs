@@ -27,8 +27,6 @@ namespace Sydenor
             container.Instance(container);
 
             IoC.GetInstance = container.GetInstance;
-            IoC.GetAllInstances = container.GetAllInstances;
-            IoC.BuildUp = container.BuildUp;
 
             Configure(container);
 
