@@ -92,7 +92,7 @@ namespace PeldaRia.Maths
         /// <summary>
         /// Whether value lies between min and max, both included.
         /// </summary>
-        public static bool InBounds(double value, double min, double max)
+        public static bool InBounds(this double value, double min, double max)
         {
             return value >= min && value <= max;
         }

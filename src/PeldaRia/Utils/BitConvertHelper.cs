@@ -25,7 +25,7 @@ namespace PeldaRia.Utils
             return Msn(bytes[index]);
         }
 
-        public static byte ToUInt8(byte[] bytes, int index)
+        public static byte ToUInt8(this byte[] bytes, int index)
         {
             return bytes[index];
         }

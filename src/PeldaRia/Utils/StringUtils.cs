@@ -12,7 +12,7 @@ namespace PeldaRia.Utils
         /// <summary>
         /// At most the first maxLength characters; null stays null.
         /// </summary>
-        public static string SubstringMax(string text, int maxLength)
+        public static string SubstringMax(this string text, int maxLength)
         {
             if (text == null || text.Length <= maxLength)
             {
@@ -81,7 +81,7 @@ namespace PeldaRia.Utils
             return text;
         }
 
-        public static string EmptyToNull(string text)
+        public static string EmptyToNull(this string text)
         {
             return string.IsNullOrEmpty(text) ? null : text;
         }

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+
+namespace PeldaRia.Utils
+{
+    /// <summary>
+    /// Shortcuts on sequences and collections.
+    /// </summary>
+    public static class EnumerableExtensions
+    {
+        /// <summary>
+        /// True for null and for a sequence without items.
+        /// </summary>
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> source)
+        {
+            if (source == null)
+            {
+                return true;
+            }
+
+            if (source is ICollection<T> collection)
+            {
+                return collection.Count == 0;
+            }
+
+            if (source is IReadOnlyCollection<T> readOnly)
+            {
+                return readOnly.Count == 0;
+            }
+
+            using (var e = source.GetEnumerator())
+            {
+                return !e.MoveNext();
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on each item, in order.
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+    }
+}
