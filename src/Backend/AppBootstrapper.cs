@@ -20,18 +20,15 @@ using Sydenor.UI.Extensions;
 using Sydenor.UI.Navigation;
 using Sydenor.Utils.IO;
 using Sydenor.Translation;
-using PeldaRia.Analytics.Backtrace;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
-using PeldaRia.Serializers.Json.FastJSON;
 using PeldaRia.UI.Navigation;
 using PeldaRia.Utils;
 using PeldaRia.Utils.IO;
-using PeldaRia.Utils.Json;
 using UnityEngine;
 using Backtrace.Unity;
-using PeldaRia.Utils.ProtectedPlayerPrefs;
 using Sydenor.Backend.Social.Channels.Facebook;
+using ApplicationUtils = PeldaRia.Utils.ApplicationUtils;
 
 namespace Sydenor.Backend
 {
