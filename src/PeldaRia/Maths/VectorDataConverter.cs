@@ -1,5 +1,5 @@
 using System;
-using Mapbox.Json;
+using Newtonsoft.Json;
 
 namespace PeldaRia.Maths
 {
