@@ -1,6 +1,7 @@
 using System;
 using PeldaRia.UI.Animations;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace PeldaRia.UI
 {
