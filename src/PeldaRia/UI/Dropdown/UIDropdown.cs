@@ -1,0 +1,161 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace PeldaRia.UI.Dropdown
+{
+    /// <summary>
+    /// A button showing the chosen item's text; a click opens ItemsView, a list of the items
+    /// ItemHeight tall under the button (at most MaxHeight tall when MaxHeight is set). Choosing
+    /// an item closes the list, makes it the selected one and raises OnValueChanged with its index.
+    /// Setting SelectedIndex in code raises nothing.
+    /// </summary>
+    public class UIDropdown : UIButton
+    {
+        private readonly List<UIDropdownItem> items = new List<UIDropdownItem>();
+        private int selectedIndex = -1;
+
+        public UIView ItemsView { get; private set; }
+
+        public float ItemHeight { get; set; } = 30;
+
+        /// <summary>
+        /// Upper bound for the height of the open list; zero means none.
+        /// </summary>
+        public float MaxHeight { get; set; }
+
+        public UnityEvent<int> OnValueChanged { get; } = new UnityEvent<int>();
+
+        /// <summary>
+        /// Raised with each item as it is added, before it is shown.
+        /// </summary>
+        public UnityEvent<UIDropdownItem> OnItemAdded { get; } = new UnityEvent<UIDropdownItem>();
+
+        public UnityEvent<UIDropdown> OnSelected { get; } = new UnityEvent<UIDropdown>();
+
+        public int ItemCount => items.Count;
+
+        /// <summary>
+        /// Index of the chosen item, -1 for none; the button shows its text.
+        /// </summary>
+        public int SelectedIndex
+        {
+            get => selectedIndex;
+            set
+            {
+                selectedIndex = value >= 0 && value < items.Count ? value : -1;
+                Text = selectedIndex >= 0 ? items[selectedIndex].Label.Text : string.Empty;
+                for (var i = 0; i < items.Count; i++)
+                {
+                    items[i].ToggleComponent.isOn = i == selectedIndex;
+                }
+            }
+        }
+
+        public UIDropdownItem GetItem(int index)
+        {
+            return items[index];
+        }
+
+        /// <summary>
+        /// Replaces the items; the first one is selected when there are any.
+        /// </summary>
+        public void SetItems(IEnumerable<string> texts)
+        {
+            foreach (var item in items)
+            {
+                Destroy(item.gameObject);
+            }
+
+            items.Clear();
+            foreach (var text in texts)
+            {
+                AddItem(text);
+            }
+
+            SelectedIndex = items.Count > 0 ? 0 : -1;
+        }
+
+        public UIDropdownItem AddItem(string text)
+        {
+            var item = Create<UIDropdownItem>(ItemsView.transform, text);
+            item.Label.Text = text;
+            var index = items.Count;
+            item.Chosen = () => Choose(index);
+            items.Add(item);
+            OnItemAdded.Invoke(item);
+            ItemsView.NeedsLayoutChildren = true;
+            NeedsLayoutChildren = true;
+            return item;
+        }
+
+        /// <summary>
+        /// Opens the list of items.
+        /// </summary>
+        public void ShowItems()
+        {
+            ItemsView.Active = true;
+            ItemsView.SetAsLastSibling();
+            NeedsLayoutChildren = true;
+        }
+
+        public void HideItems()
+        {
+            ItemsView.Active = false;
+        }
+
+        public override void OnSelect(BaseEventData eventData)
+        {
+            base.OnSelect(eventData);
+            OnSelected.Invoke(this);
+        }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            ItemsView = Create<UIView>(transform, "ItemsView");
+            ItemsView.Active = false;
+            OnClick.AddListener(() =>
+            {
+                if (ItemsView.Active)
+                {
+                    HideItems();
+                }
+                else
+                {
+                    ShowItems();
+                }
+            });
+        }
+
+        protected override void LayoutChildren()
+        {
+            base.LayoutChildren();
+            var height = items.Count * ItemHeight;
+            if (MaxHeight > 0)
+            {
+                height = Mathf.Min(height, MaxHeight);
+            }
+
+            ItemsView.Size = new Vector2(Width, height);
+            ItemsView.Position = new Vector2(0, Height);
+            for (var i = 0; i < items.Count; i++)
+            {
+                items[i].Size = new Vector2(Width, ItemHeight);
+                items[i].Position = new Vector2(0, i * ItemHeight);
+            }
+        }
+
+        private void Choose(int index)
+        {
+            HideItems();
+            var changed = index != selectedIndex;
+            SelectedIndex = index;
+            if (changed)
+            {
+                OnValueChanged.Invoke(index);
+            }
+        }
+    }
+}

@@ -1,0 +1,198 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace PeldaRia.UI.PageView
+{
+    /// <summary>
+    /// Pages side by side (or stacked with Horizontal off), VisiblePageCount of them filling the
+    /// view at once. ShowPage scrolls so the page is the first one shown; CurrentPage follows and
+    /// OnCurrentPageChanged reports a change.
+    /// </summary>
+    public class UIPageView : UIScrollView
+    {
+        private readonly List<UIRect> pages = new List<UIRect>();
+        private int currentPage;
+        private int visiblePageCount = 1;
+
+        public UnityEvent<int> OnCurrentPageChanged { get; } = new UnityEvent<int>();
+
+        public int PageCount => pages.Count;
+
+        public int CurrentPage => currentPage;
+
+        public int VisiblePageCount
+        {
+            get => visiblePageCount;
+            set
+            {
+                visiblePageCount = Mathf.Max(1, value);
+                NeedsLayoutChildren = true;
+            }
+        }
+
+        /// <summary>
+        /// True while no page change is under way; page changes here are immediate.
+        /// </summary>
+        public bool IsStill => true;
+
+        private Vector2 PageSize => Horizontal
+            ? new Vector2(Viewport.Width / visiblePageCount, Viewport.Height)
+            : new Vector2(Viewport.Width, Viewport.Height / visiblePageCount);
+
+        public void AddPage(UIRect page)
+        {
+            InsertPage(pages.Count, page);
+        }
+
+        public void InsertPage(int index, UIRect page)
+        {
+            page.Parent = Content.transform;
+            pages.Insert(index, page);
+            if (index <= currentPage && pages.Count > 1)
+            {
+                currentPage++;
+            }
+
+            LayoutPages();
+        }
+
+        public void RemovePage(int index)
+        {
+            var page = pages[index];
+            pages.RemoveAt(index);
+            if (page != null)
+            {
+                Destroy(page.gameObject);
+            }
+
+            var page0 = currentPage;
+            if (index < currentPage || currentPage >= pages.Count)
+            {
+                currentPage = Mathf.Max(0, currentPage - 1);
+            }
+
+            LayoutPages();
+            if (page0 != currentPage)
+            {
+                OnCurrentPageChanged.Invoke(currentPage);
+            }
+        }
+
+        public void RemoveAllPages()
+        {
+            while (pages.Count > 0)
+            {
+                RemovePage(pages.Count - 1);
+            }
+        }
+
+        public UIRect GetPage(int index)
+        {
+            return index >= 0 && index < pages.Count ? pages[index] : null;
+        }
+
+        public List<UIRect> GetPages()
+        {
+            return new List<UIRect>(pages);
+        }
+
+        public UIRect GetCurrentPage()
+        {
+            return GetPage(currentPage);
+        }
+
+        /// <summary>
+        /// Shows page index first; out-of-range indexes are clamped.
+        /// </summary>
+        public void ShowPage(int index)
+        {
+            if (pages.Count == 0)
+            {
+                return;
+            }
+
+            var clamped = Mathf.Clamp(index, 0, pages.Count - 1);
+            var changed = clamped != currentPage;
+            currentPage = clamped;
+            ScrollToCurrentPage();
+            if (changed)
+            {
+                OnCurrentPageChanged.Invoke(currentPage);
+            }
+        }
+
+        public void ShowNextPage()
+        {
+            ShowNextPage(false);
+        }
+
+        /// <summary>
+        /// roll wraps from the last page to the first.
+        /// </summary>
+        public void ShowNextPage(bool roll)
+        {
+            if (currentPage + 1 < pages.Count)
+            {
+                ShowPage(currentPage + 1);
+            }
+            else if (roll)
+            {
+                ShowPage(0);
+            }
+        }
+
+        public void ShowPreviousPage()
+        {
+            ShowPreviousPage(false);
+        }
+
+        /// <summary>
+        /// roll wraps from the first page to the last.
+        /// </summary>
+        public void ShowPreviousPage(bool roll)
+        {
+            if (currentPage > 0)
+            {
+                ShowPage(currentPage - 1);
+            }
+            else if (roll)
+            {
+                ShowPage(pages.Count - 1);
+            }
+        }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            Horizontal = true;
+            Vertical = false;
+            MaskChildren = true;
+        }
+
+        protected override void LayoutChildren()
+        {
+            base.LayoutChildren();
+            LayoutPages();
+        }
+
+        private void LayoutPages()
+        {
+            var size = PageSize;
+            for (var i = 0; i < pages.Count; i++)
+            {
+                pages[i].Size = size;
+                pages[i].Position = Horizontal ? new Vector2(size.x * i, 0) : new Vector2(0, size.y * i);
+            }
+
+            Content.Size = Horizontal ? new Vector2(size.x * pages.Count, size.y) : new Vector2(size.x, size.y * pages.Count);
+            ScrollToCurrentPage();
+        }
+
+        private void ScrollToCurrentPage()
+        {
+            var size = PageSize;
+            ContentOffset = Horizontal ? new Vector2(size.x * currentPage, 0) : new Vector2(0, size.y * currentPage);
+        }
+    }
+}
