@@ -1,0 +1,101 @@
+using UnityEngine;
+
+namespace PeldaRia.UI
+{
+    /// <summary>
+    /// A view with a background and an Image filling it inside Insets.
+    /// </summary>
+    public class UIImageView : UIView
+    {
+        private Insets insets;
+
+        public UIImage Image { get; private set; }
+
+        public Sprite Sprite
+        {
+            get => Image.Sprite;
+            set => Image.Sprite = value;
+        }
+
+        public Color Color
+        {
+            get => Image.Color;
+            set => Image.Color = value;
+        }
+
+        public Insets Insets
+        {
+            get => insets;
+            set
+            {
+                insets = value;
+                NeedsLayoutChildren = true;
+            }
+        }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            Image = Create<UIImage>(transform, "Image");
+        }
+
+        protected override void LayoutChildren()
+        {
+            base.LayoutChildren();
+            Image.Size = new Vector2(Mathf.Max(0, Width - insets.leftRight), Mathf.Max(0, Height - insets.topBottom));
+            Image.Position = new Vector2(insets.left, insets.top);
+        }
+    }
+
+    /// <summary>
+    /// A view with a background and a RawImage filling it.
+    /// </summary>
+    public class UIRawImageView : UIView
+    {
+        public UIRawImage RawImage { get; private set; }
+
+        public Texture Texture
+        {
+            get => RawImage.Texture;
+            set
+            {
+                RawImage.Texture = value;
+                NeedsLayoutChildren = true;
+            }
+        }
+
+        public Color Color
+        {
+            get => RawImage.Color;
+            set => RawImage.Color = value;
+        }
+
+        /// <summary>
+        /// Fits the view to its raw image's current size, at once or (animated) over 0.3 s.
+        /// </summary>
+        public void TrimSize(bool animated)
+        {
+            if (animated)
+            {
+                SetSizeAnimated(RawImage.Size, 0.3f);
+            }
+            else
+            {
+                Size = RawImage.Size;
+            }
+        }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            RawImage = Create<UIRawImage>(transform, "RawImage");
+        }
+
+        protected override void LayoutChildren()
+        {
+            base.LayoutChildren();
+            RawImage.Size = Size;
+            RawImage.Position = Vector2.zero;
+        }
+    }
+}
