@@ -1,6 +1,5 @@
 using JetBrains.Annotations;
 using NLog;
-using PeldaRia.Async;
 using PeldaRia.Logging;
 
 namespace Sydenor.Backend.Storage

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.Storage.KeyValueStorage;
 using Sydenor.Backend.Utils.IO;
-using PeldaRia.Async;
 
 namespace Sydenor.Backend.Storage
 {

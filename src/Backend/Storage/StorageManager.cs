@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Sydenor.Backend.User;
-using PeldaRia.Async;
 using PeldaRia.Utils;
 
 namespace Sydenor.Backend.Storage

@@ -1,4 +1,3 @@
-using PeldaRia.Utils.Extensions;
 namespace Sydenor.UI.Device
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using Sydenor.Backend.MessageBroker;
-using PeldaRia.MessageBroker;
 
 namespace Sydenor.Backend.Career.CareerInfo
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Threading;
-using PeldaRia.Http;
-using PeldaRia.MessageBroker;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Settings;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PeldaRia.Utils;
-using PeldaRia.Utils.Serialization;
 using Sydenor.Backend.TrainingPlan.Model.DataContainer;
 
 namespace Sydenor.Backend.TrainingPlan.Model
