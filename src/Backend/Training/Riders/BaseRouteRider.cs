@@ -5,7 +5,6 @@ using MPCommon.Messages;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.Maths;
 using PeldaRia.Trajectories;
-using PeldaRia.Trajectories.Geometry;
 using Sydenor.Backend.AR.Avatar;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Avatar.Model;

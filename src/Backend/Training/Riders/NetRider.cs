@@ -3,7 +3,6 @@ using Caliburn.Micro;
 using MPCommon.Messages;
 using PeldaRia.Maths;
 using PeldaRia.Trajectories;
-using PeldaRia.Trajectories.Geometry;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.AR.Avatar;
 using Sydenor.Backend.Avatar;

@@ -2,7 +2,6 @@ using NLog;
 using PeldaRia;
 using PeldaRia.Logging;
 using PeldaRia.Utils;
-using PeldaRia.Tracks;
 using Sydenor.Backend.Device.Ant.Common;
 using Sydenor.Backend.Device.Ant.Extensions;
 using Sydenor.Backend.Device.Commands;
