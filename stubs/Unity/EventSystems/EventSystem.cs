@@ -1,0 +1,118 @@
+// Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI): the current selection and raycasts against the UI.
+using System.Collections.Generic;
+using UnityEngine.UI;
+
+namespace UnityEngine.EventSystems
+{
+    /// <summary>
+    /// Keeps the selected object, telling the old and new one through their deselect and select
+    /// handlers, and finds the UI graphics under a screen point.
+    /// </summary>
+    public class EventSystem : UIBehaviour
+    {
+        private static readonly List<EventSystem> systems = new List<EventSystem>();
+
+        private bool selecting;
+
+        /// <summary>The most recently enabled event system, or null when none is enabled.</summary>
+        public static EventSystem current
+        {
+            get => systems.Count > 0 ? systems[systems.Count - 1] : null;
+            set
+            {
+                if (value == null)
+                {
+                    return;
+                }
+
+                systems.Remove(value);
+                systems.Add(value);
+            }
+        }
+
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        public GameObject firstSelectedGameObject { get; set; }
+
+        public bool sendNavigationEvents { get; set; } = true;
+
+        public bool alreadySelecting => selecting;
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            current = this;
+        }
+
+        protected override void OnDisable()
+        {
+            systems.Remove(this);
+            base.OnDisable();
+        }
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            SetSelectedGameObject(selected, new BaseEventData(this));
+        }
+
+        /// <summary>Deselects the old object and selects the new one, unless this is a nested call.</summary>
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        {
+            if (selecting || selected == currentSelectedGameObject)
+            {
+                return;
+            }
+
+            selecting = true;
+            try
+            {
+                ExecuteEvents.Execute(currentSelectedGameObject, pointer, ExecuteEvents.deselectHandler);
+                currentSelectedGameObject = selected;
+                ExecuteEvents.Execute(currentSelectedGameObject, pointer, ExecuteEvents.selectHandler);
+            }
+            finally
+            {
+                selecting = false;
+            }
+        }
+
+        /// <summary>
+        /// Fills the list with the raycast-target graphics whose rectangle holds the pointer
+        /// position, topmost first.
+        /// </summary>
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            var hits = new List<Graphic>();
+            foreach (var graphic in Graphic.ActiveGraphics)
+            {
+                if (graphic.raycastTarget && graphic.IsActive()
+                    && RectTransformUtility.ContainsScreenPoint(graphic.rectTransform, eventData.position))
+                {
+                    hits.Add(graphic);
+                }
+            }
+
+            // Later in the hierarchy is drawn later, so on top.
+            hits.Sort((a, b) => Graphic.CompareDrawOrder(b, a));
+            for (var i = 0; i < hits.Count; i++)
+            {
+                raycastResults.Add(new RaycastResult
+                {
+                    gameObject = hits[i].gameObject,
+                    index = i,
+                    depth = hits.Count - i,
+                    screenPosition = eventData.position
+                });
+            }
+        }
+
+        /// <summary>True when a raycast-target graphic is under the mouse.</summary>
+        public bool IsPointerOverGameObject()
+        {
+            var results = new List<RaycastResult>();
+            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, results);
+            return results.Count > 0;
+        }
+    }
+}
