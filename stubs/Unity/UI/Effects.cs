@@ -10,7 +10,6 @@ namespace UnityEngine.UI
     }
 
     /// <summary>A mesh effect; the graphic on the same object calls ModifyMesh when it rebuilds.</summary>
-    [RequireComponent(typeof(Graphic))]
     public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
     {
         public Graphic graphic => GetComponent<Graphic>();
