@@ -51,7 +51,8 @@ namespace PeldaRia.UI
             }
 
             var width = Width * SegmentFraction;
-            var progress = Mathf.Repeat((Time.time - startTime) / SweepDuration, 1f);
+            var cycles = (Time.time - startTime) / SweepDuration;
+            var progress = cycles - Mathf.Floor(cycles);
             segment.Size = new Vector2(width, Height);
             segment.Position = new Vector2(-width + (Width + width) * progress, 0);
         }
