@@ -15,6 +15,11 @@ namespace Sydenor.UI
     /// </summary>
     public class ScreensController : MonoBehaviourWithLog
     {
+        /// <summary>
+        /// Unity's key code of the Escape key.
+        /// </summary>
+        private const KeyCode EscapeKey = (KeyCode)27;
+
         private readonly List<UIScreen> screens = new List<UIScreen>();
 
         /// <summary>
@@ -129,7 +134,7 @@ namespace Sydenor.UI
 
         private void Update()
         {
-            if (Input.GetKeyDown(KeyCode.Escape) && Top != null)
+            if (Input.GetKeyDown(EscapeKey) && Top != null)
             {
                 Top.OnEscape();
             }

@@ -15,7 +15,7 @@ namespace PeldaRia.UI
     public class UIRect : MonoBehaviour
     {
         private bool initialized;
-        private CanvasGroup canvasGroup;
+        private float alpha = 1f;
         private FloatAnimation alphaAnimation;
         private Vector3Animation positionAnimation;
         private Vector3Animation scaleAnimation;
@@ -195,20 +195,12 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
-        /// Opacity of the view and all its children, kept on a CanvasGroup added on first use.
+        /// Opacity of the view and all its children, from 0 to 1.
         /// </summary>
         public float Alpha
         {
-            get => canvasGroup == null ? 1f : canvasGroup.alpha;
-            set
-            {
-                if (canvasGroup == null)
-                {
-                    canvasGroup = GetComponent<CanvasGroup>() ?? gameObject.AddComponent<CanvasGroup>();
-                }
-
-                canvasGroup.alpha = value;
-            }
+            get => alpha;
+            set => alpha = Mathf.Clamp01(value);
         }
 
         /// <summary>
