@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using PeldaRia.Scripts.Pooling;
 
 namespace PeldaRia.UI.ListView
 {

@@ -1,4 +1,3 @@
-using PeldaRia.Scripts.Pooling;
 
 namespace PeldaRia.UI.ListView
 {
