@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -33,6 +34,11 @@ namespace PeldaRia.UI
         }
 
         public Button.ButtonClickedEvent OnClick => ButtonComponent.onClick;
+
+        /// <summary>
+        /// Raised when the button gets the keyboard or controller focus.
+        /// </summary>
+        public UnityEvent<UIButton> OnSelected { get; } = new UnityEvent<UIButton>();
 
         public UILabel Label { get; private set; }
 
@@ -157,6 +163,7 @@ namespace PeldaRia.UI
 
         public virtual void OnSelect(BaseEventData eventData)
         {
+            OnSelected.Invoke(this);
         }
 
         public virtual void OnDeselect(BaseEventData eventData)

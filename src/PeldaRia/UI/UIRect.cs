@@ -46,6 +46,11 @@ namespace PeldaRia.UI
             return view;
         }
 
+        /// <summary>
+        /// A position far outside any screen, for views that must take no visible place.
+        /// </summary>
+        public static readonly Vector2 InactivePosition = new Vector2(-100000, -100000);
+
         public RectTransform RectTransform => (RectTransform)transform;
 
         /// <summary>
@@ -79,6 +84,7 @@ namespace PeldaRia.UI
                 var parentSize = GetParentSize(rectTransform);
                 rectTransform.sizeDelta = value - Vector2.Scale(parentSize, rectTransform.anchorMax - rectTransform.anchorMin);
                 NeedsLayoutChildren = true;
+                OnRectTransformDimensionsChange();
             }
         }
 
@@ -183,6 +189,11 @@ namespace PeldaRia.UI
         }
 
         public bool ActiveInHierarchy => gameObject.activeInHierarchy;
+
+        /// <summary>
+        /// True when the view or one of its parents is inactive.
+        /// </summary>
+        public bool HiddenInHierarchy => !gameObject.activeInHierarchy;
 
         /// <summary>
         /// Hidden views keep their place but are not shown and take no input; the opposite of
@@ -297,6 +308,7 @@ namespace PeldaRia.UI
             if (GetSize(rectTransform) != oldSize)
             {
                 NeedsLayoutChildren = true;
+                OnRectTransformDimensionsChange();
             }
         }
 
@@ -411,6 +423,13 @@ namespace PeldaRia.UI
         }
 
         protected virtual void OnDestroy()
+        {
+        }
+
+        /// <summary>
+        /// Runs when the view's size changed.
+        /// </summary>
+        protected virtual void OnRectTransformDimensionsChange()
         {
         }
 

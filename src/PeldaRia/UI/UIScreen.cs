@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.Dialogs;
 using PeldaRia.UI.Util;
 using Sydenor.UI;
+using UnityEngine.UI;
 
 namespace PeldaRia.UI
 {
@@ -127,6 +129,34 @@ namespace PeldaRia.UI
             else
             {
                 Close();
+            }
+        }
+
+        /// <summary>
+        /// Links the selectables for keyboard and controller navigation: each gets explicit
+        /// neighbours from its entry in connections, keyed by its index in selectables.
+        /// </summary>
+        public void SetExplicitNavigation(List<Selectable> selectables, Dictionary<int, NavigationConnection> connections)
+        {
+            Selectable At(int index) => index >= 0 && index < selectables.Count ? selectables[index] : null;
+
+            for (var i = 0; i < selectables.Count; i++)
+            {
+                var selectable = selectables[i];
+                if (selectable == null)
+                {
+                    continue;
+                }
+
+                connections.TryGetValue(i, out var connection);
+                selectable.navigation = new Navigation
+                {
+                    mode = Navigation.Mode.Explicit,
+                    selectOnRight = connections.ContainsKey(i) ? At(connection.Right) : null,
+                    selectOnLeft = connections.ContainsKey(i) ? At(connection.Left) : null,
+                    selectOnDown = connections.ContainsKey(i) ? At(connection.Down) : null,
+                    selectOnUp = connections.ContainsKey(i) ? At(connection.Up) : null
+                };
             }
         }
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 
 namespace PeldaRia.UI.Dropdown
 {
@@ -31,8 +30,6 @@ namespace PeldaRia.UI.Dropdown
         /// Raised with each item as it is added, before it is shown.
         /// </summary>
         public UnityEvent<UIDropdownItem> OnItemAdded { get; } = new UnityEvent<UIDropdownItem>();
-
-        public UnityEvent<UIDropdown> OnSelected { get; } = new UnityEvent<UIDropdown>();
 
         public int ItemCount => items.Count;
 
@@ -103,12 +100,6 @@ namespace PeldaRia.UI.Dropdown
         public void HideItems()
         {
             ItemsView.Active = false;
-        }
-
-        public override void OnSelect(BaseEventData eventData)
-        {
-            base.OnSelect(eventData);
-            OnSelected.Invoke(this);
         }
 
         protected override void Initialize()

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
 
 namespace PeldaRia.UI.ListView
 {
@@ -17,6 +18,11 @@ namespace PeldaRia.UI.ListView
         private readonly Dictionary<string, Stack<UIListViewItem>> recycledItems = new Dictionary<string, Stack<UIListViewItem>>();
 
         public IHorizontalListViewDataSource DataSource { get; set; }
+
+        /// <summary>
+        /// Raised when items come into or go out of sight.
+        /// </summary>
+        public UnityEvent OnVisibleItemsChanged { get; } = new UnityEvent();
 
         public UIListViewItem GetRecycledItem(string recycleId)
         {
@@ -103,6 +109,7 @@ namespace PeldaRia.UI.ListView
                 return;
             }
 
+            var changed = false;
             var viewLeft = ContentOffset.x;
             var viewRight = viewLeft + Viewport.Width;
             foreach (var pair in visibleItems.ToArray())
@@ -112,6 +119,7 @@ namespace PeldaRia.UI.ListView
                 {
                     visibleItems.Remove(index);
                     Recycle(pair.Value);
+                    changed = true;
                 }
             }
 
@@ -133,6 +141,12 @@ namespace PeldaRia.UI.ListView
                 item.Size = new Vector2(widths[index], Viewport.Height);
                 item.Position = new Vector2(lefts[index], 0);
                 visibleItems[index] = item;
+                changed = true;
+            }
+
+            if (changed)
+            {
+                OnVisibleItemsChanged.Invoke();
             }
         }
 

@@ -187,6 +187,14 @@ namespace PeldaRia.UI.ListView
             UpdateItems(changed);
         }
 
+        public void DeselectItem(ListViewPath path)
+        {
+            if (selectedPaths.Remove(path))
+            {
+                UpdateItems(new List<ListViewPath> { path });
+            }
+        }
+
         public void DeselectAllItems()
         {
             var changed = selectedPaths.ToList();
@@ -208,6 +216,11 @@ namespace PeldaRia.UI.ListView
 
             var row = rows[index];
             ContentOffset = new Vector2(ContentOffset.x, row.Top - position * (Viewport.Height - row.Height));
+        }
+
+        public void ScrollToBottom(bool animated)
+        {
+            ContentOffset = new Vector2(ContentOffset.x, MaxContentOffset.y);
         }
 
         /// <summary>

@@ -39,6 +39,19 @@ namespace PeldaRia.UI.PageView
             }
         }
 
+        /// <summary>
+        /// When set, a click on a dot shows that page.
+        /// </summary>
+        public bool Interactable { get; set; } = true;
+
+        /// <summary>
+        /// Sizes the control to its row of dots.
+        /// </summary>
+        public void TrimSize()
+        {
+            Size = new Vector2(Mathf.Max(0, pageCount * IndicatorSize * 2 - IndicatorSize), IndicatorSize);
+        }
+
         protected override void LayoutChildren()
         {
             base.LayoutChildren();

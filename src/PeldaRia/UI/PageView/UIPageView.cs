@@ -17,6 +17,11 @@ namespace PeldaRia.UI.PageView
 
         public UnityEvent<int> OnCurrentPageChanged { get; } = new UnityEvent<int>();
 
+        /// <summary>
+        /// Raised with the page index once a page change has come to rest.
+        /// </summary>
+        public UnityEvent<int> OnStillPageChanged { get; } = new UnityEvent<int>();
+
         public int PageCount => pages.Count;
 
         public int CurrentPage => currentPage;
@@ -119,6 +124,7 @@ namespace PeldaRia.UI.PageView
             if (changed)
             {
                 OnCurrentPageChanged.Invoke(currentPage);
+                OnStillPageChanged.Invoke(currentPage);
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -18,11 +19,29 @@ namespace PeldaRia.UI.ToggleBar
         public Toggle ToggleComponent { get; private set; }
 
         /// <summary>
-        /// Run by a click or submit on the segment.
+        /// Raised by a click or submit on the segment, before the bar selects it.
         /// </summary>
-        public Action Chosen { get; set; }
+        public UnityEvent<UIToggleBarItem> OnItemClicked { get; } = new UnityEvent<UIToggleBarItem>();
 
-        public bool IsSelected
+        /// <summary>
+        /// Whether this is the bar's selected segment; setting it on chooses the segment as a click
+        /// does.
+        /// </summary>
+        public bool IsOn
+        {
+            get => IsSelected;
+            set
+            {
+                if (value)
+                {
+                    Chosen?.Invoke();
+                }
+            }
+        }
+
+        internal Action Chosen { get; set; }
+
+        internal bool IsSelected
         {
             get => Foreground.Active;
             set
@@ -39,11 +58,13 @@ namespace PeldaRia.UI.ToggleBar
 
         public void OnPointerClick(PointerEventData eventData)
         {
+            OnItemClicked.Invoke(this);
             Chosen?.Invoke();
         }
 
         public void OnSubmit(BaseEventData eventData)
         {
+            OnItemClicked.Invoke(this);
             Chosen?.Invoke();
         }
 
