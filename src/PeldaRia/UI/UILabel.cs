@@ -108,7 +108,7 @@ namespace PeldaRia.UI
         public Color OutlineColor { get; set; }
 
         /// <summary>
-        /// Wrapping width used when the label trims itself; zero means the current width.
+        /// Wrapping width used when the label trims itself; zero means no wrapping there.
         /// </summary>
         public float MaxWidth { get; set; }
 
@@ -144,12 +144,12 @@ namespace PeldaRia.UI
         private bool Wraps => HorizontalOverflow == HorizontalWrapMode.Wrap || EnableWordWrapping;
 
         /// <summary>
-        /// Size the text needs: with wrapping, within MaxWidth (or the current width when
-        /// MaxWidth is zero).
+        /// Size the text needs: one line per paragraph, or with wrapping and a MaxWidth, lines no
+        /// wider than MaxWidth.
         /// </summary>
         public Vector2 GetTrimmedSize()
         {
-            return Measure(Wraps ? (MaxWidth > 0 ? MaxWidth : Width) : float.MaxValue, FontSize);
+            return Measure(Wraps && MaxWidth > 0 ? MaxWidth : float.MaxValue, FontSize);
         }
 
         /// <summary>
@@ -174,9 +174,12 @@ namespace PeldaRia.UI
             Width = GetTrimmedSize().x;
         }
 
+        /// <summary>
+        /// Sets the height the text needs at the current width (wrapping when enabled).
+        /// </summary>
         public void TrimHeight()
         {
-            Height = GetTrimmedSize().y;
+            Height = Measure(Wraps ? Width : float.MaxValue, FontSize).y;
         }
 
         /// <summary>

@@ -51,6 +51,14 @@ namespace PeldaRia.UI
         /// </summary>
         public static readonly Vector2 InactivePosition = new Vector2(-100000, -100000);
 
+        /// <summary>
+        /// Same as Create, detached, with the GameObject given a name.
+        /// </summary>
+        public static T Create<T>(string name) where T : UIRect
+        {
+            return Create<T>(null, name);
+        }
+
         public RectTransform RectTransform => (RectTransform)transform;
 
         /// <summary>

@@ -83,6 +83,14 @@ namespace PeldaRia.UI
             dialogs.ShowDialog(dialog, modal, completed);
         }
 
+        /// <summary>
+        /// Shows a modal dialog.
+        /// </summary>
+        public void ShowDialog(UIView dialog)
+        {
+            ShowDialog(dialog, true, null);
+        }
+
         public virtual void HideDialog(UIView dialog, Action completed = null)
         {
             if (dialogs == null)

@@ -68,7 +68,7 @@ namespace PeldaRia.UI
         /// Sets the same radius on all four corners; a radius above half the shorter side gives
         /// round ends.
         /// </summary>
-        public void SetCornerRadius(float radius)
+        public virtual void SetCornerRadius(float radius)
         {
             CornerRadius = new Vector4(radius, radius, radius, radius);
         }

@@ -54,15 +54,12 @@ namespace PeldaRia.UI.Dialogs
         }
 
         /// <summary>
-        /// Width MaxWidth; height the insets, the wrapped title and message, the button row and the
-        /// spacing between them.
+        /// Fits the dialog to its content: the labels are trimmed to their text, re-wrapped within
+        /// MaxWidth less the insets when wider, the buttons to their labels; then the width and
+        /// height follow.
         /// </summary>
         public virtual void SetPreferredSize()
         {
-            var contentWidth = MaxWidth - Insets.leftRight;
-            var height = Insets.topBottom;
-            var blocks = 0;
-
             foreach (var label in new[] { titleLabel, messageLabel })
             {
                 if (label == null)
@@ -70,10 +67,62 @@ namespace PeldaRia.UI.Dialogs
                     continue;
                 }
 
-                label.Width = contentWidth;
-                label.TrimHeight();
-                height += label.Height;
-                blocks++;
+                label.TrimSize();
+                if (MaxWidth > 0 && label.Width + Insets.leftRight > MaxWidth)
+                {
+                    label.TrimSize(MaxWidth - Insets.leftRight);
+                }
+            }
+
+            foreach (var button in buttons)
+            {
+                button.SetPreferredWidth();
+            }
+
+            AdjustWidth();
+            AdjustHeight();
+        }
+
+        /// <summary>
+        /// Width of the widest of the labels and the button row, plus the side insets, at most
+        /// MaxWidth when that is set.
+        /// </summary>
+        protected virtual void AdjustWidth()
+        {
+            var width = 0f;
+            foreach (var label in new[] { titleLabel, messageLabel })
+            {
+                if (label != null)
+                {
+                    width = Mathf.Max(width, label.Width);
+                }
+            }
+
+            var buttonsWidth = 0f;
+            foreach (var button in buttons)
+            {
+                buttonsWidth += button.Width;
+            }
+
+            buttonsWidth += Mathf.Max(0, buttons.Count - 1) * Spacing;
+            width = Mathf.Max(width, buttonsWidth) + Insets.leftRight;
+            Width = MaxWidth > 0 ? Mathf.Min(width, MaxWidth) : width;
+        }
+
+        /// <summary>
+        /// Insets, the title, the message and the button row, Spacing apart.
+        /// </summary>
+        protected virtual void AdjustHeight()
+        {
+            var height = Insets.topBottom;
+            var blocks = 0;
+            foreach (var label in new[] { titleLabel, messageLabel })
+            {
+                if (label != null)
+                {
+                    height += label.Height;
+                    blocks++;
+                }
             }
 
             var buttonsHeight = 0f;
@@ -88,8 +137,7 @@ namespace PeldaRia.UI.Dialogs
                 blocks++;
             }
 
-            height += Mathf.Max(0, blocks - 1) * Spacing;
-            Size = new Vector2(MaxWidth, height);
+            Height = height + Mathf.Max(0, blocks - 1) * Spacing;
         }
 
         protected virtual UILabel CreateTitleLabel()

@@ -40,7 +40,7 @@ namespace PeldaRia.UI.PageView
         }
 
         /// <summary>
-        /// When set, a click on a dot shows that page.
+        /// Whether the dots take input; the control itself only shows the current page.
         /// </summary>
         public bool Interactable { get; set; } = true;
 
