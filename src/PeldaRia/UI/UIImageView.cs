@@ -17,10 +17,19 @@ namespace PeldaRia.UI
             set => Image.Sprite = value;
         }
 
-        public Color Color
+        public virtual Color Color
         {
             get => Image.Color;
             set => Image.Color = value;
+        }
+
+        /// <summary>
+        /// When set, the image is drawn as a mask coloured with Color.
+        /// </summary>
+        public virtual bool Tinted
+        {
+            get => Image.Tinted;
+            set => Image.Tinted = value;
         }
 
         public Insets Insets
@@ -64,10 +73,19 @@ namespace PeldaRia.UI
             }
         }
 
-        public Color Color
+        public virtual Color Color
         {
             get => RawImage.Color;
             set => RawImage.Color = value;
+        }
+
+        /// <summary>
+        /// When set, the texture is drawn as a mask coloured with Color.
+        /// </summary>
+        public virtual bool Tinted
+        {
+            get => RawImage.Tinted;
+            set => RawImage.Tinted = value;
         }
 
         /// <summary>
