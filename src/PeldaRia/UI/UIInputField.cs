@@ -73,8 +73,6 @@ namespace PeldaRia.UI
             set => InputFieldComponent.contentType = value;
         }
 
-        public TouchScreenKeyboardType KeyboardType { get; set; }
-
         public int CaretWidth { get; set; } = 1;
 
         public Insets Insets
