@@ -31,6 +31,14 @@ namespace PeldaRia.UI.Controller
             return GetComponentInParent<UIScreen>();
         }
 
+        /// <summary>
+        /// The screen of type T this controller's view belongs to, or null.
+        /// </summary>
+        public T GetScreen<T>() where T : UIScreen
+        {
+            return GetComponentInParent<T>();
+        }
+
         protected virtual void Awake()
         {
             messenger = IoC.Get<IEventAggregator>();

@@ -43,11 +43,11 @@ namespace Sydenor.UI.Training.Dialog
             countdownBackground = UIRect.Create<UIImage>(transform, "countdownBackground");
             countdownBackground.Sprite = Resources.Load<Sprite>(CountdownBackground);
             countdownBackground.Size = countdownBackground.NativeSize / 2;
-            countdownBackground.ImageType = Image.Type.Filled;
-            countdownBackground.FillMethod = Image.FillMethod.Radial360;
+            countdownBackground.ImageType = UnityEngine.UI.Image.Type.Filled;
+            countdownBackground.FillMethod = UnityEngine.UI.Image.FillMethod.Radial360;
             // The fill starts at the top and runs counter-clockwise, growing as the countdown
             // progresses.
-            countdownBackground.ImageComponent.fillOrigin = (int)Image.Origin360.Top;
+            countdownBackground.ImageComponent.fillOrigin = (int)UnityEngine.UI.Image.Origin360.Top;
             countdownBackground.ImageComponent.fillClockwise = false;
 
             countdownLabel = Factories.LabelFactory.Create(countdownBackground.transform, 16, Fonts.DriveMonoExtraBold);
