@@ -17,6 +17,12 @@ namespace PeldaRia.UI
             set => Image.Sprite = value;
         }
 
+        public bool PreserveAspect
+        {
+            get => Image.PreserveAspect;
+            set => Image.PreserveAspect = value;
+        }
+
         public virtual Color Color
         {
             get => Image.Color;
@@ -86,6 +92,16 @@ namespace PeldaRia.UI
         {
             get => RawImage.Tinted;
             set => RawImage.Tinted = value;
+        }
+
+        /// <summary>
+        /// Sets the height and a width that keeps the texture's aspect ratio, for the view and its
+        /// raw image.
+        /// </summary>
+        public void SetHeightPreserveAspect(float height)
+        {
+            RawImage.SetHeightPreserveAspect(height);
+            Size = RawImage.Size;
         }
 
         /// <summary>

@@ -75,6 +75,15 @@ namespace PeldaRia.UI
 
         public int CaretWidth { get; set; } = 1;
 
+        /// <summary>
+        /// Left inset of the text, leaving room for an icon in the field.
+        /// </summary>
+        public float LeftInset
+        {
+            get => insets.left;
+            set => Insets = new Insets(value, insets.top, insets.right, insets.bottom);
+        }
+
         public Insets Insets
         {
             get => insets;

@@ -1,6 +1,7 @@
 using System;
 using PeldaRia.UI.Animations;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace PeldaRia.UI
@@ -12,7 +13,7 @@ namespace PeldaRia.UI
     /// its bottom-right corner. A view marked with NeedsLayoutChildren lays out its children before
     /// the frame ends; a size change marks it.
     /// </summary>
-    public class UIRect : MonoBehaviour
+    public class UIRect : UIBehaviour
     {
         private bool initialized;
         private float alpha = 1f;
@@ -247,11 +248,6 @@ namespace PeldaRia.UI
             return gameObject.AddComponent<T>();
         }
 
-        public bool IsDestroyed()
-        {
-            return this == null;
-        }
-
         public void SetAsLastSibling()
         {
             transform.SetAsLastSibling();
@@ -409,35 +405,13 @@ namespace PeldaRia.UI
             sizeCompleted = completed;
         }
 
-        protected virtual void Awake()
+        protected override void Awake()
         {
+            base.Awake();
             EnsureInitialized();
         }
 
-        protected virtual void Start()
-        {
-        }
-
         protected virtual void Update()
-        {
-        }
-
-        protected virtual void OnEnable()
-        {
-        }
-
-        protected virtual void OnDisable()
-        {
-        }
-
-        protected virtual void OnDestroy()
-        {
-        }
-
-        /// <summary>
-        /// Runs when the view's size changed.
-        /// </summary>
-        protected virtual void OnRectTransformDimensionsChange()
         {
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.Dialogs;
 using PeldaRia.UI.Util;
-using Sydenor.UI;
 using UnityEngine.UI;
 
 namespace PeldaRia.UI
@@ -66,6 +65,11 @@ namespace PeldaRia.UI
         public ScreenControllerBase GetController()
         {
             return GetComponent<ScreenControllerBase>();
+        }
+
+        public T GetController<T>() where T : ScreenControllerBase
+        {
+            return GetComponent<T>();
         }
 
         /// <summary>

@@ -53,6 +53,25 @@ namespace PeldaRia.UI
 
         public bool Horizontal => direction == Slider.Direction.LeftToRight || direction == Slider.Direction.RightToLeft;
 
+        /// <summary>
+        /// Extent along the slider's axis: the width when horizontal, else the height.
+        /// </summary>
+        public float Length
+        {
+            get => Horizontal ? Width : Height;
+            set
+            {
+                if (Horizontal)
+                {
+                    Width = value;
+                }
+                else
+                {
+                    Height = value;
+                }
+            }
+        }
+
         public float HandleSize { get; set; } = 20;
 
         public float BackgroundThickness { get; set; } = 4;

@@ -15,7 +15,7 @@ namespace PeldaRia.UI.Animations
         protected ValueAnimation(T from, T to, float duration, Action completed)
         {
             From = from;
-            To = to;
+            TargetValue = to;
             this.duration = duration;
             startTime = Time.time;
             Completed = completed;
@@ -23,7 +23,10 @@ namespace PeldaRia.UI.Animations
 
         public T From { get; }
 
-        public T To { get; private set; }
+        /// <summary>
+        /// The value the animation ends at; it may be moved while the animation runs.
+        /// </summary>
+        public T TargetValue { get; set; }
 
         /// <summary>
         /// Handler the owner runs once the animation is finished.
@@ -44,12 +47,12 @@ namespace PeldaRia.UI.Animations
         /// </summary>
         public void UpdateTargetValue(T to)
         {
-            To = to;
+            TargetValue = to;
         }
 
         public object GetValue()
         {
-            return Interpolate(From, To, Progress);
+            return Interpolate(From, TargetValue, Progress);
         }
 
         protected abstract T Interpolate(T from, T to, float t);

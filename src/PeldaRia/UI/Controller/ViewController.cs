@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using Sydenor.UI;
 using UnityEngine;
 
 namespace PeldaRia.UI.Controller

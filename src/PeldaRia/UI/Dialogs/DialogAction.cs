@@ -7,11 +7,11 @@ namespace PeldaRia.UI.Dialogs
     /// </summary>
     public class DialogAction
     {
-        public DialogAction(string title, DialogActionStyle style, Action handler)
+        public DialogAction(string title, DialogActionStyle style, Action action)
         {
             Title = title;
             Style = style;
-            Handler = handler;
+            Handler = action;
         }
 
         public string Title { get; }

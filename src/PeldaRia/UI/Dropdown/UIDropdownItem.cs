@@ -15,6 +15,12 @@ namespace PeldaRia.UI.Dropdown
 
         public Toggle ToggleComponent { get; private set; }
 
+        public string Text
+        {
+            get => Label.Text;
+            set => Label.Text = value;
+        }
+
         /// <summary>
         /// Run by a click or submit on the item.
         /// </summary>

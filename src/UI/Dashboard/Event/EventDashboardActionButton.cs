@@ -101,9 +101,9 @@ namespace Sydenor.UI.Dashboard.Event
             startCountdownBackground.Size = startCountdownBackground.NativeSize / 2;
             // A radial fill from the top, running counterclockwise, drains the countdown ring as
             // the start time approaches.
-            startCountdownBackground.ImageType = Image.Type.Filled;
-            startCountdownBackground.FillMethod = Image.FillMethod.Radial360;
-            startCountdownBackground.ImageComponent.fillOrigin = (int)Image.Origin360.Top;
+            startCountdownBackground.ImageType = UnityEngine.UI.Image.Type.Filled;
+            startCountdownBackground.FillMethod = UnityEngine.UI.Image.FillMethod.Radial360;
+            startCountdownBackground.ImageComponent.fillOrigin = (int)UnityEngine.UI.Image.Origin360.Top;
             startCountdownBackground.ImageComponent.fillClockwise = false;
             startCountdownLabel = LabelFactory.Create(startCountdownBackground.transform, 36, Fonts.DriveMonoExtraBold);
             startCountdownLabel.name = "startCountdownLabel";

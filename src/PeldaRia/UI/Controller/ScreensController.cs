@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Caliburn.Micro;
-using PeldaRia.UI;
-using PeldaRia.UI.Controller;
 using UnityEngine;
 
-namespace Sydenor.UI
+namespace PeldaRia.UI.Controller
 {
     /// <summary>
     /// The app's screen stack. Screens are children of this object, each stretched over it, the
