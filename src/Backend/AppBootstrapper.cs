@@ -22,7 +22,6 @@ using Sydenor.Utils.IO;
 using Sydenor.Translation;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
-using PeldaRia.UI.Navigation;
 using PeldaRia.Utils;
 using PeldaRia.Utils.IO;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using PeldaRia.UI.Controller;
-using PeldaRia.UIComponents;
 
 namespace Sydenor.Utils
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Video;
 using PeldaRia.UI;
-using PeldaRia.UI.Video;
 using PeldaRia.Utils.Units;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;

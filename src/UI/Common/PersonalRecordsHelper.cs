@@ -1,7 +1,6 @@
 using System;
 using Sydenor.Backend.PersonalRecords.Model;
 using Sydenor.Utils;
-using PeldaRia.UI.Collections;
 using PeldaRia.Utils.Units;
 
 namespace Sydenor.UI.Common

@@ -3,7 +3,6 @@ using UnityEngine;
 using Sydenor.UI.DebugBar.Cache;
 using Sydenor.UI.DebugBar.Quality;
 using PeldaRia.UI;
-using PeldaRia.UI.Controllers;
 using Sydenor.DebugBar.Garage;
 
 namespace Sydenor.UI.DebugBar

@@ -13,7 +13,6 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Device.ControllerUpdate;
 using Sydenor.UI.Dialog;
-using PeldaRia.UI.Animation;
 using PeldaRia.Utils;
 using Theme = Sydenor.UI.Common.Resources.Theme;
 

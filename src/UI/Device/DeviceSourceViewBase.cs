@@ -3,7 +3,6 @@ using System;
 using Sydenor.Backend.Device;
 
 using PeldaRia.UI;
-using PeldaRia.UI.Common;
 
 using UnityEngine.Events;
 

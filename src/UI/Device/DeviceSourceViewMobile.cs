@@ -1,7 +1,6 @@
 using Sydenor.Backend.Device.Trainers;
 using Sydenor.UI.Device.TireSize;
 using PeldaRia.UI;
-using PeldaRia.UI.Extensions;
 using UnityEngine;
 using PeldaRia.Utils.Extensions;
 

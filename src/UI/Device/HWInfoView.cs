@@ -1,7 +1,6 @@
 using System.Linq;
 
 using PeldaRia.UI;
-using PeldaRia.UI.Common;
 
 using UnityEngine;
 

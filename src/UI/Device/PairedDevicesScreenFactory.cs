@@ -1,7 +1,6 @@
 using Sydenor.UI.Device.Cycling;
 using Sydenor.UI.Device.Lorvavo;
 using PeldaRia.UI;
-using PeldaRia.UI.Extensions;
 using UnityEngine;
 
 namespace Sydenor.UI.Device {

@@ -5,7 +5,6 @@ using Sydenor.UI.Dialog;
 using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;
 using PeldaRia.UI;
-using PeldaRia.UI.Extensions;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;

@@ -18,14 +18,12 @@ using Sydenor.UI.Factories;
 using Sydenor.Backend.Device.Messages;
 using Sydenor.Backend.Device.Ble;
 using Sydenor.Backend.Device.Android;
-using PeldaRia.UI.AnimatedText;
 using Sydenor.UI.Screen;
 using Caliburn.Micro;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.AnalyticsNew;
 using Sydenor.Backend.Device.Analytics;
-using PeldaRia.UI.UnityUIGroup;
 
 namespace Sydenor.UI.Device
 {

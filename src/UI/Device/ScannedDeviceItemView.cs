@@ -9,14 +9,11 @@ using Sydenor.Backend.Logging;
 using I18n;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
-using PeldaRia.UI.Text;
 using Sydenor.UI.Common;
 using PeldaRia.Utils;
 using UnityEngine;
 using Sydenor.Backend.Device.Android;
-using PeldaRia.UI.AnimatedText;
 using Sydenor.UI.Screen;
-using PeldaRia.UI.Device;
 
 namespace Sydenor.UI.Device
 {

@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.Window;
 using Sydenor.UI.Common;
 using Sydenor.UI.FitnessDevices;
 

@@ -2,25 +2,19 @@ using Sydenor.Managers;
 using Sydenor.UI.Main;
 using TMPro;
 using PeldaRia.UI;
-using PeldaRia.UI.UIFramework;
-using PeldaRia.UI.Screens;
 using UnityEngine;
 using UnityEngine.UI;
 using SydenorRouter.Core;
 using Caliburn.Micro;
 using PeldaRia.Utils;
 using PeldaRia.Utils.LocalizationManager;
-using PeldaRia.UI.Components;
 using NLog;
 using Sydenor.UI.NUX.OnboardingScreens;
 using Sydenor.UI.Training;
 using Sydenor.UI.Training.Notifications;
 using Sydenor.UI.Training.Notifications.components;
-using PeldaRia.UI.UIFramework.BreadCrumbs;
-using PeldaRia.UI.Components.BreadCrumbs;
 using Sydenor.UI.Workout.Common.TopBar;
 using Sydenor.UI.RemoteAnalytics;
-using PeldaRia.Inputs;
 
 namespace Sydenor.UI.Factories
 {

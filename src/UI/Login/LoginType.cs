@@ -6,8 +6,6 @@ using Sydenor.Services;
 using Sydenor.UI.Dashboard;
 using Sydenor.UI.RemoteAnalytics;
 using PeldaRia.AssetLoader;
-using PeldaRia.UI.Components.ItemEditors;
-using PeldaRia.UI.Overlays;
 using PeldaRia.Utils;
 using UnityEngine;
 using Action = System.Action;

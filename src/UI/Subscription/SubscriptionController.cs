@@ -19,7 +19,6 @@ using PeldaRia;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
 using PeldaRia.UI;
-using PeldaRia.UI.Button;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.FlashMessage;
 

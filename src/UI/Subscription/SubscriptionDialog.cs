@@ -2,7 +2,6 @@ using Sydenor.UI.Dashboard;
 using Sydenor.UI.Dialog;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.Button;
 using UnityEngine;
 
 namespace Sydenor.UI.Subscription

@@ -87,7 +87,6 @@ using Sydenor.UI.Training.TestRiders;
 using Sydenor.UI.Training.Video;
 using Sydenor.UI.Video;
 using PeldaRia.UI.FlashMessage;
-using PeldaRia.UI.Icon;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.Utils.Units;

@@ -1,3 +1,4 @@
+using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
@@ -15,6 +16,11 @@ namespace PeldaRia.UI.ListView
         public string RecycleId { get; set; }
 
         public bool AutoDestroy { get; set; }
+
+        /// <summary>
+        /// A one-pixel line along the item's bottom edge.
+        /// </summary>
+        public UIView Separator { get; private set; }
 
         /// <summary>
         /// What keyboard and controller navigation moves to for this item.
@@ -40,6 +46,21 @@ namespace PeldaRia.UI.ListView
         public virtual void OnSubmit(BaseEventData eventData)
         {
             SelectInList();
+        }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            Separator = Create<UIView>(transform, "Separator");
+            Separator.BackgroundColor = new Color(1, 1, 1, 0.1f);
+        }
+
+        protected override void LayoutChildren()
+        {
+            base.LayoutChildren();
+            Separator.SetAsLastSibling();
+            Separator.Size = new Vector2(Width, 1);
+            Separator.Position = new Vector2(0, Height - 1);
         }
 
         private void SelectInList()

@@ -64,9 +64,14 @@ namespace PeldaRia.UI.PageView
 
         public void RemovePage(int index)
         {
+            RemovePage(index, true);
+        }
+
+        private void RemovePage(int index, bool destroy)
+        {
             var page = pages[index];
             pages.RemoveAt(index);
-            if (page != null)
+            if (page != null && destroy)
             {
                 Destroy(page.gameObject);
             }
@@ -84,11 +89,14 @@ namespace PeldaRia.UI.PageView
             }
         }
 
-        public void RemoveAllPages()
+        /// <summary>
+        /// Takes every page out; destroy false leaves the page objects alive for reuse.
+        /// </summary>
+        public void RemoveAllPages(bool destroy = true)
         {
             while (pages.Count > 0)
             {
-                RemovePage(pages.Count - 1);
+                RemovePage(pages.Count - 1, destroy);
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using Caliburn.Micro;
 using JetBrains.Annotations;
 using PeldaRia.UI;
-using PeldaRia.UI.Animation;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Utils.Threading;

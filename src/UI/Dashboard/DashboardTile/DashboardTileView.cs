@@ -11,7 +11,6 @@ using Sydenor.UI.Factories;
 using Sydenor.UI.Popups;
 using Sydenor.UI.RemoteAnalytics;
 using PeldaRia.UI;
-using PeldaRia.UI.Extensions;
 using PeldaRia.UI.PageView;
 using PeldaRia.Utils;
 using TMPro;

@@ -6,7 +6,6 @@ using Sydenor.UI.Factories;
 using Sydenor.UI.Navigation.Node;
 using PeldaRia;
 using PeldaRia.UI;
-using PeldaRia.UI.Navigation;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using Sydenor.Backend.Event;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Navigation.Node;
 using PeldaRia.UI;
-using PeldaRia.UI.Navigation;
 using UnityEngine;
 
 namespace Sydenor.UI.Dashboard.Event

@@ -2,7 +2,6 @@ using Sydenor.Backend.Event;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Navigation.Node;
 using PeldaRia.UI;
-using PeldaRia.UI.Navigation;
 
 namespace Sydenor.UI.Dashboard.Event
 {

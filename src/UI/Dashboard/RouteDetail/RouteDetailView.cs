@@ -10,7 +10,6 @@ using Sydenor.UI.Factories;
 using Sydenor.Utils;
 using PeldaRia.Configurations;
 using PeldaRia.UI;
-using PeldaRia.UI.UIUtils;
 using PeldaRia.UI.Util;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;

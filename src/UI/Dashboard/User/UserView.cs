@@ -4,7 +4,6 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Workout.Common;
 using PeldaRia.UI;
-using PeldaRia.UI.ImageView;
 using UnityEngine;
 
 namespace Sydenor.UI.Dashboard.User

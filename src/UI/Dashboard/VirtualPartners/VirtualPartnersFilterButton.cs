@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.UI.Event;
 using Sydenor.Backend.Route.VirtualPartner;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.Controllers;
 using PeldaRia.UI.ListView;
 using PeldaRia.UI.Util;
 using UnityEngine;

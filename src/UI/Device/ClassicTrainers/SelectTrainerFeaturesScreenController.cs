@@ -8,7 +8,6 @@ using Sydenor.UI.Device.TireSize;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
-using PeldaRia.UI.Controllers;
 using PeldaRia.UI.FlashMessage;
 using PeldaRia.UI.ListView;
 using System;

@@ -7,7 +7,6 @@ using Sydenor.UI.Dialog;
 using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;
 using PeldaRia.UI;
-using PeldaRia.UI.Device;
 using PeldaRia.UI.ListView;
 using PeldaRia.Utils.Clocks;
 using System;

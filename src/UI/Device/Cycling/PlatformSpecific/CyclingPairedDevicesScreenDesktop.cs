@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.UI.Device;
 
 namespace Sydenor.UI.Device.Cycling.PlatformSpecific
 {

@@ -1,6 +1,5 @@
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.Device;
 
 namespace Sydenor.UI.Device.Cycling.PlatformSpecific
 {

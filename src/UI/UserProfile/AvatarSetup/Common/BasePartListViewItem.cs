@@ -1,7 +1,6 @@
 using Sydenor.UI.Common;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
-using PeldaRia.UI.Layout;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Sydenor.UI.Util;
@@ -9,7 +8,6 @@ using UnityEngine.UI;
 using Sydenor.Utils.Logging;
 using PeldaRia.Debugging;
 using Sydenor.UI.Factories;
-using PeldaRia.UI.Factories;
 using Sydenor.Analytics;
 using Sydenor.Backend.Avatar.Model;
 using Application = UnityEngine.Device.Application;

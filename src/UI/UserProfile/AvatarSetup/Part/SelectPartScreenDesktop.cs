@@ -4,7 +4,6 @@ using Sydenor.UI.UserProfile.AvatarSetup.Navigation;
 using PeldaRia.UI;
 using Sydenor.UI.Common.ListView.Collection;
 using Sydenor.UI.Workout.Dialogs;
-using PeldaRia.UI.Layout;
 using PeldaRia.UI.ListView;
 using Sydenor.Backend.Avatar.Model;
 

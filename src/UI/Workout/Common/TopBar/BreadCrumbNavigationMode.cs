@@ -1,6 +1,3 @@
-using PeldaRia.UI.Components.BreadCrumbs;
-using PeldaRia.UI.Components.TopBar;
-using PeldaRia.UI.UIFramework.BreadCrumbs;
 using SydenorRouter.Core;
 using UnityEngine;
 

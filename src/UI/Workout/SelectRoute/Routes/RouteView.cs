@@ -1,13 +1,11 @@
 using Sydenor.Backend.Route.Info;
 using Sydenor.UI.Common;
 using PeldaRia.UI;
-using PeldaRia.UI.LabelUtils;
 using Sydenor.UI.Factories;
 using Sydenor.Utils;
 using PeldaRia.Utils.Units;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using PeldaRia.UI.ImageLabelUtils;
 
 namespace Sydenor.UI.Workout.SelectRoute.Routes
 {

@@ -1,6 +1,5 @@
 using Sydenor.Utils;
 using PeldaRia.UI;
-using PeldaRia.UI.LabelUtils;
 using Sydenor.UI.Factories;
 using UnityEngine;
 using UnityEngine.Events;
