@@ -194,12 +194,6 @@ namespace UnityEngine
             set => localScaleValue = value;
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => localRotationValue.eulerAngles;
-            set => localRotationValue = Quaternion.Euler(value);
-        }
-
         public Vector3 lossyScale => ReferenceEquals(parentTransform, null) ? localScaleValue : Vector3.Scale(parentTransform.lossyScale, localScaleValue);
 
         public Vector3 position
@@ -418,7 +412,7 @@ namespace UnityEngine
         }
 
         /// <summary>Sends OnRectTransformDimensionsChange to <paramref name="t"/> and to the stretched children whose size follows it.</summary>
-        private static void NotifyDimensionsChanged(RectTransform t)
+        internal static void NotifyDimensionsChanged(RectTransform t)
         {
             PlayerLoop.SendMessage(t.gameObject, "OnRectTransformDimensionsChange");
             foreach (var child in t.ChildList.ToArray())
