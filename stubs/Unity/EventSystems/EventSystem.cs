@@ -87,7 +87,7 @@ namespace UnityEngine.EventSystems
             foreach (var graphic in Graphic.ActiveGraphics)
             {
                 if (graphic.raycastTarget && graphic.IsActive()
-                    && RectTransformUtility.ContainsScreenPoint(graphic.rectTransform, eventData.position))
+                    && RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, eventData.position, null))
                 {
                     hits.Add(graphic);
                 }

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace TMPro
 {
     /// <summary>A font for TextMesh Pro texts, loaded from resources.</summary>
-    public class TMP_FontAsset : Object
+    public class TMP_FontAsset : ScriptableObject
     {
     }
 

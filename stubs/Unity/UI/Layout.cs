@@ -55,8 +55,11 @@ namespace UnityEngine.UI
 
     /// <summary>Lays out the child rects: padding and where the children sit in the free space.</summary>
     [RequireComponent(typeof(RectTransform))]
-    public abstract partial class LayoutGroup : UIBehaviour, ILayoutElement
+    public abstract class LayoutGroup : UIBehaviour, ILayoutElement
     {
+        /// <summary>Space kept free inside the group's rect.</summary>
+        public RectOffset padding { get; set; } = new RectOffset();
+
         public TextAnchor childAlignment { get; set; } = TextAnchor.UpperLeft;
 
         public virtual void CalculateLayoutInputHorizontal()

@@ -111,12 +111,11 @@ namespace UnityEngine.UI
         private void UpdateDrag(PointerEventData eventData)
         {
             var rt = rectTransform;
-            if (rt == null)
+            if (rt == null || !RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, eventData.position, null, out var local))
             {
                 return;
             }
 
-            var local = RectTransformUtility.ScreenPointToLocalPoint(rt, eventData.position);
             var r = rt.rect;
             var horizontal = direction == Direction.LeftToRight || direction == Direction.RightToLeft;
             var reversed = direction == Direction.RightToLeft || direction == Direction.TopToBottom;
