@@ -13,6 +13,8 @@ namespace UnityEngine.UI
     {
         private static readonly List<Graphic> activeGraphics = new List<Graphic>();
 
+        private static Material defaultGraphicMaterial;
+
         private Color graphicColor = Color.white;
         private Material graphicMaterial;
 
@@ -46,8 +48,19 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>The material used when none is set: none in this stand-in.</summary>
-        public virtual Material defaultMaterial => null;
+        /// <summary>The material used when none is set: one shared "UI/Default" material.</summary>
+        public virtual Material defaultMaterial
+        {
+            get
+            {
+                if (defaultGraphicMaterial == null)
+                {
+                    defaultGraphicMaterial = new Material(Shader.Find("UI/Default"));
+                }
+
+                return defaultGraphicMaterial;
+            }
+        }
 
         public virtual Material materialForRendering => material;
 

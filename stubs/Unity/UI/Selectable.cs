@@ -128,15 +128,6 @@ namespace UnityEngine.UI
         /// <summary>The control is the event system's selected object.</summary>
         protected bool hasSelection { get; private set; }
 
-        protected override void Awake()
-        {
-            base.Awake();
-            if (targetGraphic == null)
-            {
-                targetGraphic = GetComponent<Graphic>();
-            }
-        }
-
         /// <summary>True when the control takes input.</summary>
         public virtual bool IsInteractable()
         {
