@@ -4,8 +4,8 @@ namespace PeldaRia.AR.Objects
 {
     /// <summary>
     /// Drives a rider's animator from the rider's cadence and speed: the pedalling animation
-    /// plays at the rider's cadence (it is made for <see cref="AnimationCadence"/> rpm) and stops
-    /// when the rider stands.
+    /// plays at the rider's cadence (it is made for <see cref="AnimationCadence"/> rpm); standing
+    /// and stopping animations play at their own speed.
     /// </summary>
     public class RiderAnimationController : MonoBehaviour
     {
@@ -34,7 +34,7 @@ namespace PeldaRia.AR.Objects
 
             animator.SetFloat(SpeedParameter, speed);
             animator.SetFloat(CadenceParameter, cadence);
-            animator.speed = speed > 0f ? Mathf.Max(cadence, 0f) / AnimationCadence : 0f;
+            animator.speed = speed > 0f && cadence > 0f ? cadence / AnimationCadence : 1f;
         }
     }
 }
