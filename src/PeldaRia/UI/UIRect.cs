@@ -34,7 +34,11 @@ namespace PeldaRia.UI
         {
             var gameObject = new GameObject(typeof(T).Name, typeof(RectTransform));
             gameObject.transform.SetParent(parent, false);
-            return gameObject.AddComponent<T>();
+            var view = gameObject.AddComponent<T>();
+            // Under an inactive parent Awake and OnEnable wait for activation; the view is built
+            // now anyway.
+            view.EnsureInitialized();
+            return view;
         }
 
         /// <summary>
@@ -405,9 +409,13 @@ namespace PeldaRia.UI
             sizeCompleted = completed;
         }
 
-        protected override void Awake()
+        /// <summary>
+        /// The first enabling (right after Awake, so after a subclass's Awake has set up what
+        /// Initialize needs) builds the view.
+        /// </summary>
+        protected override void OnEnable()
         {
-            base.Awake();
+            base.OnEnable();
             EnsureInitialized();
         }
 
@@ -416,7 +424,8 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
-        /// Builds the view's children; runs once, when the component is added.
+        /// Builds the view's children; runs once, when the view is first enabled (after Awake) or
+        /// created by Create.
         /// </summary>
         protected virtual void Initialize()
         {
@@ -430,8 +439,7 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
-        /// Runs Initialize once; views whose Awake is overridden without calling the base get it
-        /// here before their first layout.
+        /// Runs Initialize once, whichever of Create and the first OnEnable comes first.
         /// </summary>
         protected void EnsureInitialized()
         {
