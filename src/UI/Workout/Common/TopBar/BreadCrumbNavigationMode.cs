@@ -1,4 +1,3 @@
-using SydenorRouter.Core;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.Common.TopBar
