@@ -249,7 +249,7 @@ namespace UnityEngine.UI
 
         protected float PaddingOnAxis(int axis)
         {
-            return axis == 0 ? padding.horizontal : padding.vertical;
+            return axis == 0 ? (padding.left + padding.right) : (padding.top + padding.bottom);
         }
 
         /// <summary>Where content of the given size starts along an axis, after padding and alignment.</summary>
@@ -519,7 +519,7 @@ namespace UnityEngine.UI
                 else
                 {
                     var width = rectTransform.rect.width;
-                    var cellCountX = Mathf.Max(1, Mathf.FloorToInt((width - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
+                    var cellCountX = Mathf.Max(1, Mathf.FloorToInt((width - (padding.left + padding.right) + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
                     minCells = Mathf.CeilToInt(count / (float)cellCountX);
                 }
 
@@ -563,9 +563,9 @@ namespace UnityEngine.UI
             else
             {
                 cellCountX = cellSize.x + spacing.x <= 0 ? int.MaxValue
-                    : Mathf.Max(1, Mathf.FloorToInt((size.x - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
+                    : Mathf.Max(1, Mathf.FloorToInt((size.x - (padding.left + padding.right) + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
                 cellCountY = cellSize.y + spacing.y <= 0 ? int.MaxValue
-                    : Mathf.Max(1, Mathf.FloorToInt((size.y - padding.vertical + spacing.y + 0.001f) / (cellSize.y + spacing.y)));
+                    : Mathf.Max(1, Mathf.FloorToInt((size.y - (padding.top + padding.bottom) + spacing.y + 0.001f) / (cellSize.y + spacing.y)));
             }
 
             var cornerX = (int)startCorner % 2;
