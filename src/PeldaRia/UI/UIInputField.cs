@@ -73,6 +73,11 @@ namespace PeldaRia.UI
             set => InputFieldComponent.contentType = value;
         }
 
+        /// <summary>
+        /// The on-screen keyboard asked for on touch devices.
+        /// </summary>
+        public TouchScreenKeyboardType KeyboardType { get; set; }
+
         public int CaretWidth { get; set; } = 1;
 
         /// <summary>
