@@ -1,5 +1,6 @@
 using System;
 using PeldaRia.UI.Animations;
+using PeldaRia.UI.Controller;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -13,7 +14,7 @@ namespace PeldaRia.UI
     /// its bottom-right corner. A view marked with NeedsLayoutChildren lays out its children before
     /// the frame ends; a size change marks it.
     /// </summary>
-    public class UIRect : UIBehaviour
+    public class UIRect : UIBehaviourWithLog
     {
         private bool initialized;
         private float alpha = 1f;

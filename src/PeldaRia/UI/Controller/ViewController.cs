@@ -17,10 +17,11 @@ namespace PeldaRia.UI.Controller
         /// </summary>
         public ScreensController ScreensController => GetComponentInParent<ScreensController>();
 
-        public bool IsDestroyed()
-        {
-            return this == null;
-        }
+        /// <summary>
+        /// True once the controller's object has been destroyed; asynchronous work checks it
+        /// before touching the view.
+        /// </summary>
+        public bool IsDestroyed => this == null;
 
         /// <summary>
         /// The screen this controller's view belongs to.
