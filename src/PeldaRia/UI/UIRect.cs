@@ -2,7 +2,6 @@ using System;
 using PeldaRia.UI.Animations;
 using PeldaRia.UI.Controller;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace PeldaRia.UI
