@@ -22,7 +22,7 @@ namespace Sydenor.UI
         /// </summary>
         public static float ScreenHeight(ScreenOrientation orientation)
         {
-            return UIScreenUtil.Platform() == UIScreenUtil.PlatformType.Mobile
+            return UIScreenUtil.Platform() == PlatformType.Mobile
                 ? (orientation == ScreenOrientation.Landscape ? 576f : 667f)
                 : (orientation == ScreenOrientation.Landscape ? 768f : 1024f);
         }
@@ -64,7 +64,7 @@ namespace Sydenor.UI
         /// </summary>
         public static float GetSafeLeftOffset()
         {
-            if (UIScreenUtil.Platform() == UIScreenUtil.PlatformType.Mobile 
+            if (UIScreenUtil.Platform() == PlatformType.Mobile 
                 && BuildConfig.GetInstance().IsIOs)
             {
                 return Screen.safeArea.position.x;

@@ -40,7 +40,7 @@ namespace Sydenor.UI.ChangeRoute.Filter {
 			{
 				switch (UIScreenUtil.Platform())
 				{
-					case UIScreenUtil.PlatformType.Mobile:
+					case PlatformType.Mobile:
 						return 120;
 					default:
 						return 150;

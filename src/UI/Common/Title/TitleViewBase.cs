@@ -22,7 +22,7 @@ namespace Sydenor.UI.Common.Title
             // Desktop bars are 75 high; every other platform uses 100.
             return UIScreenUtil.Platform() switch
             {
-                UIScreenUtil.PlatformType.Desktop => 75,
+                PlatformType.Desktop => 75,
                 _ => 100
             };
         }
