@@ -15,7 +15,7 @@ namespace PeldaRia.UI
         /// <summary>
         /// Address of the first link in the text, or null.
         /// </summary>
-        public string LinkUrl
+        private string LinkUrl
         {
             get
             {

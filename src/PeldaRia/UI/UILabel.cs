@@ -46,6 +46,10 @@ namespace PeldaRia.UI
             {
                 text = value ?? string.Empty;
                 TextComponent.text = text;
+                if (EnableAutoSizing)
+                {
+                    NeedsLayoutChildren = true;
+                }
             }
         }
 
@@ -116,7 +120,7 @@ namespace PeldaRia.UI
         /// The font size the text is shown at: FontSize, or with auto-sizing the largest size in
         /// [FontSizeMin, FontSizeMax] whose text fits the current size.
         /// </summary>
-        public float EffectiveFontSize
+        private float EffectiveFontSize
         {
             get
             {
@@ -180,6 +184,18 @@ namespace PeldaRia.UI
         public void TrimHeight()
         {
             Height = Measure(Wraps ? Width : float.MaxValue, FontSize).y;
+        }
+
+        /// <summary>
+        /// With auto-sizing, the text is shown at the largest size that fits.
+        /// </summary>
+        protected override void LayoutChildren()
+        {
+            base.LayoutChildren();
+            if (EnableAutoSizing)
+            {
+                TextComponent.fontSize = EffectiveFontSize;
+            }
         }
 
         /// <summary>

@@ -15,11 +15,7 @@ namespace PeldaRia.UI.Dialogs
 
         public Color ModalOverlayColor { get; set; } = new Color(0, 0, 0, 0.5f);
 
-        public bool IsAnyDialogDisplayed => dialogs.Count > 0;
-
-        public bool IsModalDialogDisplayed => modalDialogs.Count > 0;
-
-        public IReadOnlyList<UIView> Dialogs => dialogs;
+        private bool IsModalDialogDisplayed => modalDialogs.Count > 0;
 
         public void ShowDialog(UIView dialog, bool modal, Action completed)
         {

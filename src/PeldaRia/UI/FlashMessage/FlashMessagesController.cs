@@ -11,8 +11,6 @@ namespace PeldaRia.UI.FlashMessage
     {
         private readonly List<UIFlashMessage> messages = new List<UIFlashMessage>();
 
-        public IReadOnlyList<UIFlashMessage> Messages => messages;
-
         public void ShowMessage(UIFlashMessage message)
         {
             message.Parent = transform;

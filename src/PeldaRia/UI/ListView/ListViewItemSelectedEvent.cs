@@ -20,11 +20,6 @@ namespace PeldaRia.UI.ListView
             listeners.Remove(listener);
         }
 
-        public void RemoveAllListeners()
-        {
-            listeners.Clear();
-        }
-
         public void Invoke(int section, int row)
         {
             foreach (var listener in listeners.ToArray())
