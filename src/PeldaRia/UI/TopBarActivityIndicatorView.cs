@@ -15,7 +15,7 @@ namespace PeldaRia.UI
         private int activities;
         private float startTime;
 
-        public bool IsActive => activities > 0;
+        private bool Running => activities > 0;
 
         public void StartActivity()
         {
@@ -45,7 +45,7 @@ namespace PeldaRia.UI
         protected override void Update()
         {
             base.Update();
-            if (!IsActive)
+            if (!Running)
             {
                 return;
             }
