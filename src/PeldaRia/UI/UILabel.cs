@@ -157,6 +157,14 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
+        /// Size the text needs when wrapped (if wrapping is on) within maxWidth.
+        /// </summary>
+        public Vector2 GetTrimmedSize(float maxWidth)
+        {
+            return Measure(Wraps ? maxWidth : float.MaxValue, FontSize);
+        }
+
+        /// <summary>
         /// Sizes the label to its text.
         /// </summary>
         public void TrimSize()
@@ -169,7 +177,7 @@ namespace PeldaRia.UI
         /// </summary>
         public void TrimSize(float maxWidth)
         {
-            var size = Measure(Wraps ? maxWidth : float.MaxValue, FontSize);
+            var size = GetTrimmedSize(maxWidth);
             Size = new Vector2(Mathf.Min(size.x, maxWidth), size.y);
         }
 

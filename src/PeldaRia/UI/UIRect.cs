@@ -57,6 +57,22 @@ namespace PeldaRia.UI
         public static readonly Vector2 InactivePosition = new Vector2(-100000, -100000);
 
         /// <summary>
+        /// Creates a view with its controller on the same GameObject; the controller is added first,
+        /// so it is there when the view builds itself.
+        /// </summary>
+        public static TView Create<TView, TController>(Transform parent = null)
+            where TView : UIRect
+            where TController : Component
+        {
+            var gameObject = new GameObject(typeof(TView).Name, typeof(RectTransform));
+            gameObject.transform.SetParent(parent, false);
+            gameObject.AddComponent<TController>();
+            var view = gameObject.AddComponent<TView>();
+            view.EnsureInitialized();
+            return view;
+        }
+
+        /// <summary>
         /// Same as Create, detached, with the GameObject given a name.
         /// </summary>
         public static T Create<T>(string name) where T : UIRect

@@ -10,7 +10,7 @@ namespace PeldaRia.UI.ListView
     /// and as tall as the view. Only the items that meet the viewport exist; the others go back to
     /// the pool (GetRecycledItem) or are destroyed, as with UIListView.
     /// </summary>
-    public class UIHorizontalListView : UIScrollView
+    public class UIHorizontalListView : UIScrollView, IListView
     {
         private readonly List<float> lefts = new List<float>();
         private readonly List<float> widths = new List<float>();
@@ -23,6 +23,11 @@ namespace PeldaRia.UI.ListView
         /// Raised when items come into or go out of sight.
         /// </summary>
         public UnityEvent OnVisibleItemsChanged { get; } = new UnityEvent();
+
+        /// <summary>
+        /// Items in sight, left first.
+        /// </summary>
+        public UIListViewItem[] VisibleItems => visibleItems.OrderBy(pair => pair.Key).Select(pair => pair.Value).ToArray();
 
         public UIListViewItem GetRecycledItem(string recycleId)
         {
