@@ -48,8 +48,6 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        public Vector2 moveVector { get; set; }
-
         public MoveDirection moveDir { get; set; }
     }
 
@@ -70,8 +68,6 @@ namespace UnityEngine.EventSystems
 
         public InputButton button { get; set; }
 
-        public int pointerId { get; set; }
-
         /// <summary>Screen position in pixels.</summary>
         public Vector2 position { get; set; }
 
@@ -80,13 +76,8 @@ namespace UnityEngine.EventSystems
 
         public Vector2 scrollDelta { get; set; }
 
-        public int clickCount { get; set; }
-
         /// <summary>The object the pointer is over.</summary>
         public GameObject pointerEnter { get; set; }
-
-        /// <summary>The object that got the pointer-down.</summary>
-        public GameObject pointerPress { get; set; }
     }
 
     /// <summary>One object hit by a raycast from a screen point.</summary>

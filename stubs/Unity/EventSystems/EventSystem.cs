@@ -32,12 +32,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; private set; }
 
-        public GameObject firstSelectedGameObject { get; set; }
-
-        public bool sendNavigationEvents { get; set; } = true;
-
-        public bool alreadySelecting => selecting;
-
         protected override void OnEnable()
         {
             base.OnEnable();
@@ -105,14 +99,6 @@ namespace UnityEngine.EventSystems
                     screenPosition = eventData.position
                 });
             }
-        }
-
-        /// <summary>True when a raycast-target graphic is under the mouse.</summary>
-        public bool IsPointerOverGameObject()
-        {
-            var results = new List<RaycastResult>();
-            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, results);
-            return results.Count > 0;
         }
     }
 }

@@ -51,12 +51,6 @@ namespace TMPro
         {
         }
 
-        /// <summary>An event with the field's text.</summary>
-        [Serializable]
-        public class SelectionEvent : UnityEvent<string>
-        {
-        }
-
         private string textValue = string.Empty;
         private TMP_Text textComponentValue;
         private Graphic placeholderValue;
@@ -68,14 +62,10 @@ namespace TMPro
 
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
 
-        public SelectionEvent onSelect { get; set; } = new SelectionEvent();
-
-        public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
-
         public string text
         {
             get => textValue;
-            set => SetText(value, true);
+            set => SetText(value);
         }
 
         /// <summary>The text that shows the field's content.</summary>
@@ -122,11 +112,6 @@ namespace TMPro
         /// <summary>True while the field is being edited.</summary>
         public bool isFocused { get; private set; }
 
-        public void SetTextWithoutNotify(string input)
-        {
-            SetText(input, false);
-        }
-
         /// <summary>Starts editing and selects the field.</summary>
         public void ActivateInputField()
         {
@@ -141,8 +126,6 @@ namespace TMPro
             {
                 EventSystem.current.SetSelectedGameObject(gameObject);
             }
-
-            onSelect.Invoke(textValue);
         }
 
         /// <summary>Ends editing and calls onEndEdit.</summary>
@@ -187,11 +170,10 @@ namespace TMPro
         public override void OnDeselect(BaseEventData eventData)
         {
             DeactivateInputField();
-            onDeselect.Invoke(textValue);
             base.OnDeselect(eventData);
         }
 
-        private void SetText(string value, bool sendCallback)
+        private void SetText(string value)
         {
             var newText = value ?? string.Empty;
             if (characterLimit > 0 && newText.Length > characterLimit)
@@ -207,10 +189,7 @@ namespace TMPro
             textValue = newText;
             caretPosition = Math.Min(caretPosition, textValue.Length);
             UpdateLabel();
-            if (sendCallback)
-            {
-                onValueChanged.Invoke(textValue);
-            }
+            onValueChanged.Invoke(textValue);
         }
 
         private void UpdateLabel()

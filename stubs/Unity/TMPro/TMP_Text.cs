@@ -9,9 +9,9 @@ using UnityEngine.UI;
 namespace TMPro
 {
     /// <summary>
-    /// A text and how it is drawn. Nothing is rendered; the preferred size is measured with every
-    /// character CharacterWidth em wide and each line LineHeight em high, wrapping at spaces when
-    /// word wrapping is on.
+    /// A text and how it is drawn. Nothing is rendered; the preferred size is measured with rich
+    /// text tags left out, every character CharacterWidth em wide and each line LineHeight em
+    /// high, wrapping at spaces when word wrapping is on.
     /// </summary>
     public abstract class TMP_Text : MaskableGraphic, ILayoutElement
     {
@@ -75,9 +75,6 @@ namespace TMPro
 
         /// <summary>Extra space between lines, in hundredths of an em.</summary>
         public float lineSpacing { get; set; }
-
-        /// <summary>Whether tags such as &lt;b&gt; are markup rather than text.</summary>
-        public bool richText { get; set; } = true;
 
         /// <summary>Space kept free inside the rect: left, top, right, bottom.</summary>
         public Vector4 margin { get; set; }
@@ -154,7 +151,7 @@ namespace TMPro
         public Vector2 GetPreferredValues(string value, float width, float height)
         {
             var size = enableAutoSizing ? fontSizeMax : fontSize;
-            var shown = richText ? RichTextTag.Replace(value ?? string.Empty, string.Empty) : value ?? string.Empty;
+            var shown = RichTextTag.Replace(value ?? string.Empty, string.Empty);
             if (shown.Length == 0)
             {
                 return new Vector2(margin.x + margin.z, margin.y + margin.w);
@@ -180,11 +177,6 @@ namespace TMPro
             var lineHeight = size * LineHeight;
             var textHeight = lines.Count * lineHeight + (lines.Count - 1) * lineSpacing * size / 100f;
             return new Vector2(longest * charWidth + margin.x + margin.z, textHeight + margin.y + margin.w);
-        }
-
-        /// <summary>Marks the text for a rebuild; nothing is drawn here.</summary>
-        public virtual void ForceMeshUpdate()
-        {
         }
 
         /// <summary>Adds the lengths of the lines a paragraph takes, breaking at spaces where it can.</summary>

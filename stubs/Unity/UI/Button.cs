@@ -61,12 +61,7 @@ namespace UnityEngine.UI
         public bool isOn
         {
             get => on;
-            set => Set(value, true);
-        }
-
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            Set(value, false);
+            set => Set(value);
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
@@ -94,7 +89,7 @@ namespace UnityEngine.UI
             isOn = !isOn;
         }
 
-        private void Set(bool value, bool sendCallback)
+        private void Set(bool value)
         {
             if (on == value)
             {
@@ -102,10 +97,7 @@ namespace UnityEngine.UI
             }
 
             on = value;
-            if (sendCallback)
-            {
-                onValueChanged.Invoke(on);
-            }
+            onValueChanged.Invoke(on);
         }
     }
 }

@@ -24,8 +24,6 @@ namespace UnityEngine.UI
 
         public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
 
-        public bool useGraphicAlpha { get; set; } = true;
-
         /// <summary>The drawn mesh is not kept apart from the graphic's here, so nothing is added.</summary>
         public override void ModifyMesh(VertexHelper vh)
         {

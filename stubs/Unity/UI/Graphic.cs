@@ -62,8 +62,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual Material materialForRendering => material;
-
         public virtual Texture mainTexture => null;
 
         public RectTransform rectTransform => transform as RectTransform;

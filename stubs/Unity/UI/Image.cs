@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Image (Unity UI): a sprite drawn in a rect, simple, sliced, tiled or filled.
+// Stand-in for UnityEngine.UI.Image, RawImage, Text, Mask and RectMask2D (Unity UI): sprites, textures and text drawn in a rect, and masks.
 namespace UnityEngine.UI
 {
     /// <summary>Shows a sprite; its native and preferred size is the sprite's size in pixels.</summary>
@@ -23,20 +23,6 @@ namespace UnityEngine.UI
             Radial360
         }
 
-        /// <summary>Start edge of a horizontal fill.</summary>
-        public enum OriginHorizontal
-        {
-            Left,
-            Right
-        }
-
-        /// <summary>Start edge of a vertical fill.</summary>
-        public enum OriginVertical
-        {
-            Bottom,
-            Top
-        }
-
         /// <summary>Start side of a 360-degree radial fill.</summary>
         public enum Origin360
         {
@@ -47,7 +33,6 @@ namespace UnityEngine.UI
         }
 
         private Sprite imageSprite;
-        private Sprite imageOverrideSprite;
         private float imageFillAmount = 1f;
 
         public Sprite sprite
@@ -63,22 +48,9 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>Shown instead of sprite while set.</summary>
-        public Sprite overrideSprite
-        {
-            get => imageOverrideSprite != null ? imageOverrideSprite : imageSprite;
-            set
-            {
-                imageOverrideSprite = value;
-                SetAllDirty();
-            }
-        }
-
         public Type type { get; set; } = Type.Simple;
 
         public bool preserveAspect { get; set; }
-
-        public bool fillCenter { get; set; } = true;
 
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
 
@@ -95,17 +67,15 @@ namespace UnityEngine.UI
 
         public bool fillClockwise { get; set; } = true;
 
-        /// <summary>One of the Origin enums, by the fill method.</summary>
+        /// <summary>An Origin360 value for radial fills.</summary>
         public int fillOrigin { get; set; }
 
-        public float pixelsPerUnitMultiplier { get; set; } = 1f;
-
-        public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
+        public override Texture mainTexture => imageSprite != null ? imageSprite.texture : null;
 
         /// <summary>Sizes the rect to the sprite's size in pixels.</summary>
         public override void SetNativeSize()
         {
-            var s = overrideSprite;
+            var s = imageSprite;
             if (s == null || rectTransform == null)
             {
                 return;
@@ -124,13 +94,13 @@ namespace UnityEngine.UI
 
         public virtual float minWidth => 0;
 
-        public virtual float preferredWidth => overrideSprite != null ? overrideSprite.rect.width : 0;
+        public virtual float preferredWidth => imageSprite != null ? imageSprite.rect.width : 0;
 
         public virtual float flexibleWidth => -1;
 
         public virtual float minHeight => 0;
 
-        public virtual float preferredHeight => overrideSprite != null ? overrideSprite.rect.height : 0;
+        public virtual float preferredHeight => imageSprite != null ? imageSprite.rect.height : 0;
 
         public virtual float flexibleHeight => -1;
 
@@ -195,14 +165,10 @@ namespace UnityEngine.UI
     /// <summary>Clips the children to the shape of its graphic.</summary>
     public class Mask : EventSystems.UIBehaviour
     {
-        public bool showMaskGraphic { get; set; } = true;
     }
 
     /// <summary>Clips the children to its rect.</summary>
     public class RectMask2D : EventSystems.UIBehaviour
     {
-        public Vector4 padding { get; set; }
-
-        public Vector2Int softness { get; set; }
     }
 }

@@ -304,8 +304,6 @@ namespace UnityEngine.UI
 
         public bool childControlHeight { get; set; } = true;
 
-        public bool reverseArrangement { get; set; }
-
         /// <summary>Whether the children go top to bottom rather than left to right.</summary>
         internal abstract bool IsVertical { get; }
 
@@ -387,11 +385,6 @@ namespace UnityEngine.UI
             }
 
             var minMaxLerp = totals.x != totals.y ? Mathf.Clamp01((size - totals.x) / (totals.y - totals.x)) : 0f;
-            if (reverseArrangement)
-            {
-                children.Reverse();
-            }
-
             foreach (var child in children)
             {
                 ChildSizes(child, axis, out var min, out var preferred, out var flexible);

@@ -21,14 +21,6 @@ namespace UnityEngine.UI
             Clamped
         }
 
-        /// <summary>When the scrollbars show.</summary>
-        public enum ScrollbarVisibility
-        {
-            Permanent,
-            AutoHide,
-            AutoHideAndExpandViewport
-        }
-
         /// <summary>The event of a move, with the new normalized position.</summary>
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2>
@@ -52,21 +44,7 @@ namespace UnityEngine.UI
 
         public MovementType movementType { get; set; } = MovementType.Elastic;
 
-        public float elasticity { get; set; } = 0.1f;
-
-        public bool inertia { get; set; } = true;
-
-        public float decelerationRate { get; set; } = 0.135f;
-
         public float scrollSensitivity { get; set; } = 1f;
-
-        public Scrollbar horizontalScrollbar { get; set; }
-
-        public Scrollbar verticalScrollbar { get; set; }
-
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-
-        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
 
         /// <summary>Speed of the content in pixels per second; nothing moves it here but drags.</summary>
         public Vector2 velocity { get; set; }
@@ -97,11 +75,6 @@ namespace UnityEngine.UI
         {
             get => GetNormalizedPosition(1);
             set => SetNormalizedPosition(value, 1);
-        }
-
-        public void StopMovement()
-        {
-            velocity = Vector2.zero;
         }
 
         public virtual void OnScroll(PointerEventData data)

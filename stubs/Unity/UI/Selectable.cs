@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Selectable, ColorBlock, Navigation and SpriteState (Unity UI): the base of the interactive controls.
+// Stand-in for UnityEngine.UI.Selectable, ColorBlock and Navigation (Unity UI): the base of the interactive controls.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -32,18 +32,6 @@ namespace UnityEngine.UI
         };
     }
 
-    /// <summary>The sprites of a control in each of its states.</summary>
-    public struct SpriteState
-    {
-        public Sprite highlightedSprite { get; set; }
-
-        public Sprite pressedSprite { get; set; }
-
-        public Sprite selectedSprite { get; set; }
-
-        public Sprite disabledSprite { get; set; }
-    }
-
     /// <summary>How keyboard or controller navigation leaves a control.</summary>
     public struct Navigation
     {
@@ -58,8 +46,6 @@ namespace UnityEngine.UI
         }
 
         public Mode mode { get; set; }
-
-        public bool wrapAround { get; set; }
 
         public Selectable selectOnUp { get; set; }
 
@@ -106,8 +92,6 @@ namespace UnityEngine.UI
 
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
 
-        public SpriteState spriteState { get; set; }
-
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
 
         /// <summary>The graphic whose colour shows the state.</summary>
@@ -138,7 +122,7 @@ namespace UnityEngine.UI
         public virtual void Select()
         {
             var eventSystem = EventSystem.current;
-            if (eventSystem == null || eventSystem.alreadySelecting)
+            if (eventSystem == null)
             {
                 return;
             }

@@ -35,17 +35,13 @@ namespace UnityEngine.UI
 
         public Direction direction { get; set; } = Direction.LeftToRight;
 
-        public RectTransform fillRect { get; set; }
-
-        public RectTransform handleRect { get; set; }
-
         public float minValue
         {
             get => min;
             set
             {
                 min = value;
-                Set(sliderValue, true);
+                Set(sliderValue);
             }
         }
 
@@ -55,7 +51,7 @@ namespace UnityEngine.UI
             set
             {
                 max = value;
-                Set(sliderValue, true);
+                Set(sliderValue);
             }
         }
 
@@ -65,14 +61,14 @@ namespace UnityEngine.UI
             set
             {
                 whole = value;
-                Set(sliderValue, true);
+                Set(sliderValue);
             }
         }
 
         public virtual float value
         {
             get => sliderValue;
-            set => Set(value, true);
+            set => Set(value);
         }
 
         /// <summary>The value mapped to 0..1.</summary>
@@ -80,11 +76,6 @@ namespace UnityEngine.UI
         {
             get => Mathf.Approximately(minValue, maxValue) ? 0 : Mathf.InverseLerp(minValue, maxValue, value);
             set => this.value = Mathf.Lerp(minValue, maxValue, value);
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         public override void OnPointerDown(PointerEventData eventData)
@@ -128,7 +119,7 @@ namespace UnityEngine.UI
 
         private RectTransform rectTransform => transform as RectTransform;
 
-        private void Set(float input, bool sendCallback)
+        private void Set(float input)
         {
             var newValue = Mathf.Clamp(input, minValue, maxValue);
             if (wholeNumbers)
@@ -142,10 +133,7 @@ namespace UnityEngine.UI
             }
 
             sliderValue = newValue;
-            if (sendCallback)
-            {
-                onValueChanged.Invoke(newValue);
-            }
+            onValueChanged.Invoke(newValue);
         }
     }
 
@@ -174,14 +162,10 @@ namespace UnityEngine.UI
 
         public Direction direction { get; set; } = Direction.LeftToRight;
 
-        public RectTransform handleRect { get; set; }
-
-        public int numberOfSteps { get; set; }
-
         public float value
         {
             get => scrollValue;
-            set => Set(value, true);
+            set => Set(value);
         }
 
         public float size
@@ -190,18 +174,9 @@ namespace UnityEngine.UI
             set => handleSize = Mathf.Clamp01(value);
         }
 
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
-        }
-
-        private void Set(float input, bool sendCallback)
+        private void Set(float input)
         {
             var newValue = Mathf.Clamp01(input);
-            if (numberOfSteps > 1)
-            {
-                newValue = Mathf.Round(newValue * (numberOfSteps - 1)) / (numberOfSteps - 1);
-            }
 
             if (scrollValue == newValue)
             {
@@ -209,10 +184,7 @@ namespace UnityEngine.UI
             }
 
             scrollValue = newValue;
-            if (sendCallback)
-            {
-                onValueChanged.Invoke(newValue);
-            }
+            onValueChanged.Invoke(newValue);
         }
     }
 }
