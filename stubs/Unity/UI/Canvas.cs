@@ -15,22 +15,9 @@ namespace UnityEngine.UI
             ConstantPhysicalSize
         }
 
-        /// <summary>How the screen is matched to the reference resolution.</summary>
-        public enum ScreenMatchMode
-        {
-            MatchWidthOrHeight = 0,
-            Expand = 1,
-            Shrink = 2
-        }
-
         public ScaleMode uiScaleMode { get; set; } = ScaleMode.ConstantPixelSize;
 
-        /// <summary>The scale in ConstantPixelSize mode.</summary>
-        public float scaleFactor { get; set; } = 1f;
-
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
-
-        public ScreenMatchMode screenMatchMode { get; set; } = ScreenMatchMode.MatchWidthOrHeight;
 
         /// <summary>0 matches the width, 1 the height, values between blend them.</summary>
         public float matchWidthOrHeight { get; set; }
@@ -55,7 +42,7 @@ namespace UnityEngine.UI
                 return;
             }
 
-            canvas.scaleFactor = uiScaleMode == ScaleMode.ScaleWithScreenSize ? ScaleWithScreenSize() : scaleFactor;
+            canvas.scaleFactor = uiScaleMode == ScaleMode.ScaleWithScreenSize ? ScaleWithScreenSize() : 1f;
         }
 
         private float ScaleWithScreenSize()
@@ -65,20 +52,10 @@ namespace UnityEngine.UI
                 return 1f;
             }
 
-            var widthScale = Screen.width / referenceResolution.x;
-            var heightScale = Screen.height / referenceResolution.y;
-            switch (screenMatchMode)
-            {
-                case ScreenMatchMode.Expand:
-                    return Mathf.Min(widthScale, heightScale);
-                case ScreenMatchMode.Shrink:
-                    return Mathf.Max(widthScale, heightScale);
-                default:
-                    // Blends in log space, so halfway between a scale of 0.5 and 2 is 1.
-                    var logWidth = Mathf.Log(widthScale, 2);
-                    var logHeight = Mathf.Log(heightScale, 2);
-                    return Mathf.Pow(2, Mathf.Lerp(logWidth, logHeight, matchWidthOrHeight));
-            }
+            // Blends the width and height scales in log space, so halfway between 0.5 and 2 is 1.
+            var logWidth = Mathf.Log(Screen.width / referenceResolution.x, 2);
+            var logHeight = Mathf.Log(Screen.height / referenceResolution.y, 2);
+            return Mathf.Pow(2, Mathf.Lerp(logWidth, logHeight, matchWidthOrHeight));
         }
     }
 
