@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Caliburn.Micro;
-using I18NPortable;
 using PeldaRia.Configurations;
 using PeldaRia.I18n;
 using Sydenor.Backend.Common.Misc.CustomerCare;

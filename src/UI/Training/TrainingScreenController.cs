@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using MPCommon.Messages;
-using MapBox.Space;
 using Sydenor.ABTesting;
 using Sydenor.Backend;
 using Sydenor.Backend.Activity;

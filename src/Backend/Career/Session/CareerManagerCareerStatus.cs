@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CodeStage.AntiCheat.ObscuredTypes;
 using JetBrains.Annotations;
 using Sydenor.Backend.Career.Achievements;
 using Sydenor.Backend.Career.CareerInfo;

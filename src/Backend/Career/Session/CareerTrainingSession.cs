@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CodeStage.AntiCheat.ObscuredTypes;
 using JetBrains.Annotations;
 using NLog;
 using Sydenor.Animation;

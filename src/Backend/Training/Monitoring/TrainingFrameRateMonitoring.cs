@@ -14,7 +14,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using Cysharp.Threading.Tasks;
 using UnityEngine;
 
 namespace Sydenor.Backend.Training.Monitoring

@@ -1,5 +1,4 @@
 using Mapbox.Json;
-using MBSnapScrollRectIntegration;
 using Sydenor.Analytics.Braze;
 using Sydenor.Backend.Route.Info;
 using Sydenor.UI.Activity.Detail.Recap.Heart;
@@ -18,7 +17,6 @@ using PeldaRia.Utils.Debug;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Formatters.Date;
 using PeldaRia.Utils.Language;
-using SharedLib.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,7 +8,6 @@ using PeldaRia.UI.Util;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.Backend.Device.ClassicTrainers;
-using TuneLib.Util;
 
 namespace Sydenor.UI.Device.ClassicTrainers
 {

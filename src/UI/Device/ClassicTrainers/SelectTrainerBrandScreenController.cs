@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Caliburn.Micro;
-using Com.Sydenor;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Screens;
 using Sydenor.Backend.Device.Trainers;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Elraro.Logging;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;

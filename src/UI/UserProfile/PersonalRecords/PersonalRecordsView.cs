@@ -7,7 +7,6 @@ using Sydenor.UI.Factories;
 using PeldaRia;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
-using PeldaRiaCommon;
 using TMPro;
 using UnityEngine;
 using Sydenor.Backend.PersonalRecords.Model;

@@ -1,5 +1,4 @@
 using System.Linq;
-using Elraro.Logging;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Elraro.Logging;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Avatar.Model;
 using PeldaRia.Utils;

@@ -1,4 +1,3 @@
-using Elraro.Logging;
 using PeldaRia.UI;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Colors;

@@ -1,5 +1,4 @@
 using System.Linq;
-using Core.Localization;
 using UnityEngine;
 using PeldaRia.UI;
 using Sydenor.UI.Factories;

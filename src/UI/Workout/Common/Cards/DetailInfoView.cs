@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using Core.Localization;
 using PeldaRia.Maths;
 using UnityEngine;
 using TMPro;
