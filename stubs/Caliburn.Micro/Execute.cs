@@ -3,46 +3,28 @@ using System;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
+using UnityEngine;
 
 namespace Caliburn.Micro
 {
     /// <summary>
-    /// Runs actions on the UI thread, i.e. Unity's main thread.
-    /// The UI thread is reached through its SynchronizationContext: the first non-null
-    /// SynchronizationContext.Current seen by any call here is taken as the UI one. Worker threads
-    /// carry no context, so the first call made on the main thread (where the engine installs
-    /// its context before any script runs) decides it. Until a context is known, actions run
-    /// at once on the calling thread.
+    /// Runs actions on the UI thread, i.e. Unity's main thread, reached through the
+    /// SynchronizationContext that the Unity stand-in installs on it (EngineHost.Configure).
+    /// Until that context is installed, actions run at once on the calling thread.
     /// </summary>
     public static class Execute
     {
-        private static SynchronizationContext uiContext;
-
-        private static SynchronizationContext UIContext
-        {
-            get
-            {
-                if (uiContext == null)
-                {
-                    var current = SynchronizationContext.Current;
-                    if (current != null)
-                    {
-                        Interlocked.CompareExchange(ref uiContext, current, null);
-                    }
-                }
-                return uiContext;
-            }
-        }
+        private static SynchronizationContext UIContext => UnitySynchronizationContext.Main;
 
         /// <summary>
-        /// True on the UI thread, and wherever no UI context is known.
+        /// True on the UI thread, and wherever no UI context is installed.
         /// </summary>
         private static bool InUIThread
         {
             get
             {
-                var context = UIContext;
-                return context == null || SynchronizationContext.Current == context;
+                var context = UnitySynchronizationContext.Main;
+                return context == null || context.IsMainThread;
             }
         }
 
