@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
+using System.Threading;
+using Caliburn.Micro;
+using NLog;
+using PeldaRia.Backend.Utils;
 using PeldaRia.Logging;
 using PeldaRia.Maths;
 using PeldaRia.Maths.Spline;
@@ -7,6 +12,8 @@ using PeldaRia.Utils;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Security;
 using PeldaRia.Utils.Units;
+using PeldaRia.Trajectories;
+using PeldaRia.Video.SydenorVideoPlayer;
 using Sydenor.Backend.Career;
 using Sydenor.Utils;
 using Xunit;
@@ -146,6 +153,118 @@ namespace Sydenor.Tests
         {
             Assert.Equal(typeof(PeldariaTests).FullName, SydenorLogger.GetLogger().Name);
             Assert.Equal("Analytics", SydenorLogger.GetLogger("Analytics").Name);
+        }
+
+        [Fact]
+        public void HasherHashesTextAsItsEncodedBytes()
+        {
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", InsecureHasher.HashUtf8("abc"));
+            var longText = new string('ř', 5000);
+            Assert.Equal(InsecureHasher.Hash(Encoding.Unicode.GetBytes(longText)).ToHexString().ToLowerInvariant(), InsecureHasher.Hash(longText));
+        }
+
+        [Fact]
+        public void MovingAverageKeepsTheLastValuesOnly()
+        {
+            var average = new RollingMovingAverage(3);
+            Assert.Equal(0, average.Value);
+            average.Push(1);
+            average.Push(2);
+            Assert.Equal(1.5, average.Value, 9);
+            average.Push(3);
+            average.Push(10);
+            Assert.Equal(5, average.Value, 9);
+        }
+
+        [Fact]
+        public void LapDistanceWrapsAroundTheLap()
+        {
+            Assert.Equal(500, MultiLapRouteUtils.GetLapDistance(2500, 1000), 9);
+            Assert.Equal(999, MultiLapRouteUtils.GetLapDistance(999, 1000), 9);
+            Assert.Equal(-5, MultiLapRouteUtils.GetLapDistance(-5, 1000));
+        }
+
+        [Fact]
+        public void BufferShrinkingOverTheWindowIsReported()
+        {
+            var monitor = new BufferTrendMonitor(50);
+            monitor.IncrementCurrentBufferElementsCount(10);
+            monitor.UpdateTrend();
+            Assert.Equal(BufferTrendMonitor.BufferTrend.Stable, monitor.GetCurrentTrend());
+
+            Thread.Sleep(80);
+            monitor.DecrementCurrentBufferElementsCount(4);
+            monitor.UpdateTrend();
+            Assert.Equal(BufferTrendMonitor.BufferTrend.BufferShrinking, monitor.GetCurrentTrend());
+
+            monitor.Reset();
+            Assert.Equal(BufferTrendMonitor.BufferTrend.Stable, monitor.GetCurrentTrend());
+        }
+
+        [Fact]
+        public void LoggingGoesToTheUnityConsoleFromInfoInARelease()
+        {
+            LoggerConfigurator.Configure();
+            LoggerConfigurator.Configure();
+
+            Assert.IsType<BackgroundUnityConsoleTarget>(LogManager.Configuration.FindTargetByName("UnityConsole"));
+            var log = SydenorLogger.GetLogger();
+            Assert.True(log.IsInfoEnabled);
+            Assert.False(log.IsDebugEnabled);
+        }
+
+        private class RecordingConfigurer : ContainerConfigurerBase
+        {
+            private readonly List<string> calls;
+            private readonly string name;
+
+            public RecordingConfigurer(List<string> calls, string name)
+            {
+                this.calls = calls;
+                this.name = name;
+            }
+
+            public override void Configure(SimpleContainer container)
+            {
+                calls.Add(name + ".Configure");
+                container.Instance(this);
+            }
+
+            public override void Start(SimpleContainer container)
+            {
+                calls.Add(name + ".Start");
+            }
+        }
+
+        private class RecordingBootstrapper : UnityBootstrapperBase
+        {
+            public readonly List<string> Calls = new List<string>();
+
+            public override void Configure(SimpleContainer container)
+            {
+                Calls.Add("Configure");
+                AddConfigurer(new RecordingConfigurer(Calls, "A"));
+                AddConfigurer(new RecordingConfigurer(Calls, "B"));
+                base.Configure(container);
+            }
+        }
+
+        [Fact]
+        public void BootstrapperConfiguresEveryPartBeforeStartingAny()
+        {
+            var previous = IoC.GetInstance;
+            try
+            {
+                var bootstrapper = new RecordingBootstrapper();
+                bootstrapper.Initialize();
+
+                Assert.Equal(new[] { "Configure", "A.Configure", "B.Configure", "A.Start", "B.Start" }, bootstrapper.Calls);
+                Assert.NotNull(IoC.Get<RecordingConfigurer>());
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
         }
     }
 }
