@@ -75,6 +75,9 @@ namespace UnityEngine
 
         public bool CompareTag(string value) => tag == value;
 
+        /// <summary>The scene the object is in (the one scene of the player).</summary>
+        public UnityEngine.SceneManagement.Scene scene => default;
+
         /// <summary>Activates or deactivates the object; behaviours below it get Awake/OnEnable or OnDisable.</summary>
         public void SetActive(bool value)
         {
@@ -274,12 +277,21 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>A new object with a mesh filter and renderer for the primitive (no mesh data is made).</summary>
+        /// <summary>A new object with a mesh filter, renderer and (for a cube, plane or quad) collider for the primitive; no mesh data is made.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>().mesh = new Mesh { name = type.ToString() };
-            go.AddComponent<MeshRenderer>().material = new Material((Shader)null);
+            var mesh = new Mesh { name = type.ToString() };
+            go.AddComponent<MeshFilter>().mesh = mesh;
+            go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+            if (type == PrimitiveType.Cube)
+            {
+                go.AddComponent<BoxCollider>();
+            }
+            else if (type == PrimitiveType.Plane || type == PrimitiveType.Quad)
+            {
+                go.AddComponent<MeshCollider>().sharedMesh = mesh;
+            }
             return go;
         }
 
@@ -351,7 +363,7 @@ namespace UnityEngine
                     continue;
                 }
                 var c = (Component)original.ShallowCopy();
-                c.InitCopy(original);
+                c.InitCopy();
                 c.Attach(copy);
                 c.ResetForCopy();
                 copy.ComponentList.Add(c);
