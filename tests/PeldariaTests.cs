@@ -4,11 +4,14 @@ using System.Text;
 using System.Threading;
 using Caliburn.Micro;
 using NLog;
+using PeldaRia.AR;
 using PeldaRia.Backend.Utils;
+using PeldaRia.GeoMaths;
 using PeldaRia.Logging;
 using PeldaRia.Maths;
 using PeldaRia.Maths.Spline;
 using PeldaRia.Utils;
+using PeldaRia.Utils.Drawing;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Security;
 using PeldaRia.Utils.Units;
@@ -16,6 +19,7 @@ using PeldaRia.Trajectories;
 using PeldaRia.Video.SydenorVideoPlayer;
 using Sydenor.Backend.Career;
 using Sydenor.Utils;
+using UnityEngine;
 using Xunit;
 
 namespace Sydenor.Tests
@@ -265,6 +269,106 @@ namespace Sydenor.Tests
             {
                 IoC.GetInstance = previous;
             }
+        }
+
+        private static Trajectory SquareRoute()
+        {
+            // North 100 m climbing 10 m, then east 100 m descending 5 m (lengths rounded).
+            var route = new Trajectory();
+            route.Load(
+                new[] { new GeoPoint(50.0, 14.0, 200), new GeoPoint(50.0009, 14.0, 210), new GeoPoint(50.0009, 14.0014, 205) },
+                new[] { 0.0, 100.0, 200.0 });
+            return route;
+        }
+
+        [Fact]
+        public void TrajectoryMeasuresAlongItsPoints()
+        {
+            var route = SquareRoute();
+
+            Assert.Equal(200, route.Length);
+            Assert.Equal(10, route.Climb, 9);
+            Assert.Equal(1, route.GetIndex(150));
+            Assert.Equal(0, route.GetIndex(-10));
+            Assert.Equal(205, route.GetElevation(50), 9);
+            Assert.Equal(50.0009, route.GetLatLon(150).x, 9);
+            Assert.Equal(14.0007, route.GetLatLon(150).y, 9);
+            Assert.Equal(0.1, route.GetSlope(50), 9);
+            Assert.Equal(-0.05, route.GetSlope(150), 9);
+            Assert.Equal(0, route.GetSlope(250));
+            Assert.Equal(5, route.GetClimb(50), 9);
+            Assert.Equal(10, route.GetClimb(180), 9);
+            Assert.Equal(0, route.GetBearingAt(0), 6);
+            Assert.Equal(90, route.GetBearingAt(1), 1);
+        }
+
+        [Fact]
+        public void TrajectoryFindsTheNearestPlaceOnTheRoute()
+        {
+            var route = SquareRoute();
+
+            // Halfway up the first leg, about 7 m to the west of it.
+            var distance = route.FindClosestPoint(50.00045, 13.9999, out var offset);
+            Assert.Equal(50, distance, 0);
+            Assert.InRange(offset, 6.5, 7.5);
+
+            Assert.True(double.IsNaN(new Trajectory().FindClosestPoint(50, 14, out _)));
+        }
+
+        [Fact]
+        public void ArRouteMapsFramesToDistancesAndBack()
+        {
+            var data = new ARRouteData
+            {
+                CameraPositions = new[] { new VectorData(new Vector3(0, 0, 0)), new VectorData(new Vector3(0, 0, 10)), new VectorData(new Vector3(0, 0, 30)) },
+                CameraRotations = new[] { new VectorData(Vector3.zero), new VectorData(Vector3.zero), new VectorData(Vector3.zero) },
+                Visibility = new[] { 100f, 200f, 300f },
+                SlamSegmentStarts = new[] { 0, 2 }
+            };
+            var route = new ARRoute(data);
+
+            Assert.Equal(20, route.GetDistanceForFrame(1.5f), 4);
+            Assert.Equal(1.5, route.GetFrameAtDistance(20), 4);
+            Assert.Equal(30, route.GetDistanceForFrame(7));
+            Assert.Equal(new Vector3(0, 0, 5), route.GetCameraPosition(0.5f));
+            Assert.Equal(150f, route.GetVisibility(0.5f));
+            route.GetSlamSegmentRange(0, out var start, out var end);
+            Assert.Equal((0, 1), (start, end));
+            route.GetSlamSegmentRange(1, out start, out end);
+            Assert.Equal((2, 2), (start, end));
+        }
+
+        [Fact]
+        public void GradientBlendsBetweenItsStops()
+        {
+            var colors = new[] { new Color(0, 0, 0, 1), new Color(1, 1, 1, 1), new Color(1, 0, 0, 1) };
+            var stops = Graphics2DUtils.GetUniformGradientLocations(3);
+
+            Assert.Equal(new[] { 0f, 0.5f, 1f }, stops);
+            Assert.Equal(0.5f, Graphics2DUtils.GetLinearGradientColor(colors, stops, 0.25f).g, 4);
+            Assert.Equal(new Color(1, 0, 0, 1), Graphics2DUtils.GetLinearGradientColor(colors, stops, 2f));
+            var pixels = Graphics2DUtils.CreateLinearGradientPixels(5, colors, stops, 0, 1);
+            Assert.Equal(new Color(1, 1, 1, 1), pixels[2]);
+        }
+
+        private enum Answer
+        {
+            [System.Runtime.Serialization.EnumMember(Value = "Road cycling")]
+            Road = 0,
+            Gravel = 1
+        }
+
+        [Fact]
+        public void EnumUtilsAcceptsOnlyNamedValues()
+        {
+            Assert.True(EnumUtils<Answer>.TryConvert("gravel", out var value, true));
+            Assert.Equal(Answer.Gravel, value);
+            Assert.False(EnumUtils<Answer>.TryConvert("gravel", out _, false));
+            Assert.False(EnumUtils<Answer>.TryConvert("7", out _, false));
+            Assert.True(EnumUtils<Answer>.TryConvert((Enum)Answer.Road, out value));
+            Assert.False(EnumUtils<Answer>.IsDefined((Answer)5));
+            Assert.Equal("Road cycling", EnumUtils<Answer>.GetDescriptionFromEnumValue(Answer.Road));
+            Assert.Equal("Gravel", EnumUtils<Answer>.GetDescriptionFromEnumValue(Answer.Gravel));
         }
     }
 }
