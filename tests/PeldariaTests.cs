@@ -1,14 +1,25 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
+using System.Threading;
+using Caliburn.Micro;
+using NLog;
+using PeldaRia.AR;
+using PeldaRia.Backend.Utils;
+using PeldaRia.GeoMaths;
 using PeldaRia.Logging;
 using PeldaRia.Maths;
 using PeldaRia.Maths.Spline;
 using PeldaRia.Utils;
+using PeldaRia.Utils.Drawing;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Security;
 using PeldaRia.Utils.Units;
+using PeldaRia.Trajectories;
+using PeldaRia.Video.SydenorVideoPlayer;
 using Sydenor.Backend.Career;
 using Sydenor.Utils;
+using UnityEngine;
 using Xunit;
 
 namespace Sydenor.Tests
@@ -146,6 +157,218 @@ namespace Sydenor.Tests
         {
             Assert.Equal(typeof(PeldariaTests).FullName, SydenorLogger.GetLogger().Name);
             Assert.Equal("Analytics", SydenorLogger.GetLogger("Analytics").Name);
+        }
+
+        [Fact]
+        public void HasherHashesTextAsItsEncodedBytes()
+        {
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", InsecureHasher.HashUtf8("abc"));
+            var longText = new string('ř', 5000);
+            Assert.Equal(InsecureHasher.Hash(Encoding.Unicode.GetBytes(longText)).ToHexString().ToLowerInvariant(), InsecureHasher.Hash(longText));
+        }
+
+        [Fact]
+        public void MovingAverageKeepsTheLastValuesOnly()
+        {
+            var average = new RollingMovingAverage(3);
+            Assert.Equal(0, average.Value);
+            average.Push(1);
+            average.Push(2);
+            Assert.Equal(1.5, average.Value, 9);
+            average.Push(3);
+            average.Push(10);
+            Assert.Equal(5, average.Value, 9);
+        }
+
+        [Fact]
+        public void LapDistanceWrapsAroundTheLap()
+        {
+            Assert.Equal(500, MultiLapRouteUtils.GetLapDistance(2500, 1000), 9);
+            Assert.Equal(999, MultiLapRouteUtils.GetLapDistance(999, 1000), 9);
+            Assert.Equal(-5, MultiLapRouteUtils.GetLapDistance(-5, 1000));
+        }
+
+        [Fact]
+        public void BufferShrinkingOverTheWindowIsReported()
+        {
+            var monitor = new BufferTrendMonitor(50);
+            monitor.IncrementCurrentBufferElementsCount(10);
+            monitor.UpdateTrend();
+            Assert.Equal(BufferTrendMonitor.BufferTrend.Stable, monitor.GetCurrentTrend());
+
+            Thread.Sleep(80);
+            monitor.DecrementCurrentBufferElementsCount(4);
+            monitor.UpdateTrend();
+            Assert.Equal(BufferTrendMonitor.BufferTrend.BufferShrinking, monitor.GetCurrentTrend());
+
+            monitor.Reset();
+            Assert.Equal(BufferTrendMonitor.BufferTrend.Stable, monitor.GetCurrentTrend());
+        }
+
+        [Fact]
+        public void LoggingGoesToTheUnityConsoleFromInfoInARelease()
+        {
+            LoggerConfigurator.Configure();
+            LoggerConfigurator.Configure();
+
+            Assert.IsType<BackgroundUnityConsoleTarget>(LogManager.Configuration.FindTargetByName("UnityConsole"));
+            var log = SydenorLogger.GetLogger();
+            Assert.True(log.IsInfoEnabled);
+            Assert.False(log.IsDebugEnabled);
+        }
+
+        private class RecordingConfigurer : ContainerConfigurerBase
+        {
+            private readonly List<string> calls;
+            private readonly string name;
+
+            public RecordingConfigurer(List<string> calls, string name)
+            {
+                this.calls = calls;
+                this.name = name;
+            }
+
+            public override void Configure(SimpleContainer container)
+            {
+                calls.Add(name + ".Configure");
+                container.Instance(this);
+            }
+
+            public override void Start(SimpleContainer container)
+            {
+                calls.Add(name + ".Start");
+            }
+        }
+
+        private class RecordingBootstrapper : UnityBootstrapperBase
+        {
+            public readonly List<string> Calls = new List<string>();
+
+            public override void Configure(SimpleContainer container)
+            {
+                Calls.Add("Configure");
+                AddConfigurer(new RecordingConfigurer(Calls, "A"));
+                AddConfigurer(new RecordingConfigurer(Calls, "B"));
+                base.Configure(container);
+            }
+        }
+
+        [Fact]
+        public void BootstrapperConfiguresEveryPartBeforeStartingAny()
+        {
+            var previous = IoC.GetInstance;
+            try
+            {
+                var bootstrapper = new RecordingBootstrapper();
+                bootstrapper.Initialize();
+
+                Assert.Equal(new[] { "Configure", "A.Configure", "B.Configure", "A.Start", "B.Start" }, bootstrapper.Calls);
+                Assert.NotNull(IoC.Get<RecordingConfigurer>());
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        private static Trajectory SquareRoute()
+        {
+            // North 100 m climbing 10 m, then east 100 m descending 5 m (lengths rounded).
+            var route = new Trajectory();
+            route.Load(
+                new[] { new GeoPoint(50.0, 14.0, 200), new GeoPoint(50.0009, 14.0, 210), new GeoPoint(50.0009, 14.0014, 205) },
+                new[] { 0.0, 100.0, 200.0 });
+            return route;
+        }
+
+        [Fact]
+        public void TrajectoryMeasuresAlongItsPoints()
+        {
+            var route = SquareRoute();
+
+            Assert.Equal(200, route.Length);
+            Assert.Equal(10, route.Climb, 9);
+            Assert.Equal(1, route.GetIndex(150));
+            Assert.Equal(0, route.GetIndex(-10));
+            Assert.Equal(205, route.GetElevation(50), 9);
+            Assert.Equal(50.0009, route.GetLatLon(150).x, 9);
+            Assert.Equal(14.0007, route.GetLatLon(150).y, 9);
+            Assert.Equal(0.1, route.GetSlope(50), 9);
+            Assert.Equal(-0.05, route.GetSlope(150), 9);
+            Assert.Equal(0, route.GetSlope(250));
+            Assert.Equal(5, route.GetClimb(50), 9);
+            Assert.Equal(10, route.GetClimb(180), 9);
+            Assert.Equal(0, route.GetBearingAt(0), 6);
+            Assert.Equal(90, route.GetBearingAt(1), 1);
+        }
+
+        [Fact]
+        public void TrajectoryFindsTheNearestPlaceOnTheRoute()
+        {
+            var route = SquareRoute();
+
+            // Halfway up the first leg, about 7 m to the west of it.
+            var distance = route.FindClosestPoint(50.00045, 13.9999, out var offset);
+            Assert.Equal(50, distance, 0);
+            Assert.InRange(offset, 6.5, 7.5);
+
+            Assert.True(double.IsNaN(new Trajectory().FindClosestPoint(50, 14, out _)));
+        }
+
+        [Fact]
+        public void ArRouteMapsFramesToDistancesAndBack()
+        {
+            var data = new ARRouteData
+            {
+                CameraPositions = new[] { new VectorData(new Vector3(0, 0, 0)), new VectorData(new Vector3(0, 0, 10)), new VectorData(new Vector3(0, 0, 30)) },
+                CameraRotations = new[] { new VectorData(Vector3.zero), new VectorData(Vector3.zero), new VectorData(Vector3.zero) },
+                Visibility = new[] { 100f, 200f, 300f },
+                SlamSegmentStarts = new[] { 0, 2 }
+            };
+            var route = new ARRoute(data);
+
+            Assert.Equal(20, route.GetDistanceForFrame(1.5f), 4);
+            Assert.Equal(1.5, route.GetFrameAtDistance(20), 4);
+            Assert.Equal(30, route.GetDistanceForFrame(7));
+            Assert.Equal(new Vector3(0, 0, 5), route.GetCameraPosition(0.5f));
+            Assert.Equal(150f, route.GetVisibility(0.5f));
+            route.GetSlamSegmentRange(0, out var start, out var end);
+            Assert.Equal((0, 1), (start, end));
+            route.GetSlamSegmentRange(1, out start, out end);
+            Assert.Equal((2, 2), (start, end));
+        }
+
+        [Fact]
+        public void GradientBlendsBetweenItsStops()
+        {
+            var colors = new[] { new Color(0, 0, 0, 1), new Color(1, 1, 1, 1), new Color(1, 0, 0, 1) };
+            var stops = Graphics2DUtils.GetUniformGradientLocations(3);
+
+            Assert.Equal(new[] { 0f, 0.5f, 1f }, stops);
+            Assert.Equal(0.5f, Graphics2DUtils.GetLinearGradientColor(colors, stops, 0.25f).g, 4);
+            Assert.Equal(new Color(1, 0, 0, 1), Graphics2DUtils.GetLinearGradientColor(colors, stops, 2f));
+            var pixels = Graphics2DUtils.CreateLinearGradientPixels(5, colors, stops, 0, 1);
+            Assert.Equal(new Color(1, 1, 1, 1), pixels[2]);
+        }
+
+        private enum Answer
+        {
+            [System.Runtime.Serialization.EnumMember(Value = "Road cycling")]
+            Road = 0,
+            Gravel = 1
+        }
+
+        [Fact]
+        public void EnumUtilsAcceptsOnlyNamedValues()
+        {
+            Assert.True(EnumUtils<Answer>.TryConvert("gravel", out var value, true));
+            Assert.Equal(Answer.Gravel, value);
+            Assert.False(EnumUtils<Answer>.TryConvert("gravel", out _, false));
+            Assert.False(EnumUtils<Answer>.TryConvert("7", out _, false));
+            Assert.True(EnumUtils<Answer>.TryConvert((Enum)Answer.Road, out value));
+            Assert.False(EnumUtils<Answer>.IsDefined((Answer)5));
+            Assert.Equal("Road cycling", EnumUtils<Answer>.GetDescriptionFromEnumValue(Answer.Road));
+            Assert.Equal("Gravel", EnumUtils<Answer>.GetDescriptionFromEnumValue(Answer.Gravel));
         }
     }
 }
