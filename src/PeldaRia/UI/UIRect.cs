@@ -73,6 +73,14 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
+        /// Creates a plain rect (a container for other views) under parent.
+        /// </summary>
+        public static UIRect Create(Transform parent, string name)
+        {
+            return Create<UIRect>(parent, name);
+        }
+
+        /// <summary>
         /// Same as Create, detached, with the GameObject given a name.
         /// </summary>
         public static T Create<T>(string name) where T : UIRect
