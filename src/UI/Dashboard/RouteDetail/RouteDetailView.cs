@@ -82,7 +82,7 @@ namespace Sydenor.UI.Dashboard.RouteDetail
             videoDownloadProgressBar.Hidden = true;
 
             // Not supported on mobile.
-            if (UIScreenUtil.Platform() != UIScreenUtil.UIPlatform.Mobile && !BuildConfig.GetInstance().IsLorvavoApp)
+            if (UIScreenUtil.Platform() != PlatformType.Mobile && !BuildConfig.GetInstance().IsLorvavoApp)
             {
                 watchButton = CreateButton("watchButton", transform, I18n.Dashboard.Get("watchOnlineRiders"), EyeIconPath, () => WatchButtonClicked.Invoke(controller.RouteInfo.Id), 8.75f);
                 watchButton.Active = false;

@@ -29,7 +29,7 @@ namespace Sydenor.UI.Device.ClassicTrainers
         /// Both list views share this height, so the two columns line up. It is static and is set
         /// once, from the platform at load time.
         /// </summary>
-        private static readonly int listViewHeight = UIScreenUtil.Platform() == UIPlatform.Mobile ? 393 : 543;
+        private static readonly int listViewHeight = UIScreenUtil.Platform() == PlatformType.Mobile ? 393 : 543;
 
         private UIWaitingIndicatorView waitingIndicator;
         private UINavigation navigation;
