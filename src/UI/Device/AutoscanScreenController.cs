@@ -11,7 +11,6 @@ using Sydenor.Backend.User;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Dialog;
-using PeldaRia.UI.Animation;
 using PeldaRia.Utils;
 
 namespace Sydenor.UI.Device

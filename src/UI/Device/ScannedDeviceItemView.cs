@@ -6,13 +6,10 @@ using Sydenor.Backend.Device.Ant.HwInterface;
 using Sydenor.Backend.Logging;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
-using PeldaRia.UI.Text;
 using Sydenor.UI.Common;
 using PeldaRia.Utils;
 using UnityEngine;
 using Sydenor.Backend.Device.Android;
-using PeldaRia.UI.AnimatedText;
-using PeldaRia.UI.Device;
 
 namespace Sydenor.UI.Device
 {

@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using System.Threading;
-using PeldaRia.Http;
-using PeldaRia.MessageBroker;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Settings;
 using Firebase.Firestore;
-using CodeStage.AntiCheat.ObscuredTypes;
 using Sydenor.Backend.Global;
 
 namespace Sydenor.Backend.Career.Levels

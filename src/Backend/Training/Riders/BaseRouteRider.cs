@@ -5,7 +5,6 @@ using MPCommon.Messages;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.Maths;
 using PeldaRia.Trajectories;
-using PeldaRia.Trajectories.Geometry;
 using Sydenor.Backend.AR.Avatar;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Avatar.Model;
@@ -14,7 +13,6 @@ using Sydenor.Backend.Network;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.User;
-using SimpleFileBrowser;
 using UnityEngine;
 using Color = UnityEngine.Color;
 

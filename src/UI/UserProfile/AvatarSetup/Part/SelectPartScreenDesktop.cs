@@ -3,7 +3,6 @@ using Sydenor.UI.Common;
 using Sydenor.UI.UserProfile.AvatarSetup.Navigation;
 using PeldaRia.UI;
 using Sydenor.UI.Workout.Dialogs;
-using PeldaRia.UI.Layout;
 using PeldaRia.UI.ListView;
 using Sydenor.Backend.Avatar.Model;
 
