@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading;
 using Caliburn.Micro;
 using PeldaRia.UI;
+using static PeldaRia.UI.UIScreen;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.FlashMessage;
 using PeldaRia.UI.Util;

@@ -11,7 +11,7 @@ namespace Sydenor.UI
     /// <summary>
     /// Screen-size, safe-area and link helpers shared by the UI.
     /// </summary>
-    public static class UIUtils
+    public static partial class UIUtils
     {
         public static float DefaultHeight => ScreenHeight(ScreenOrientation.Landscape);
         public static float PortraitHeight => ScreenHeight(ScreenOrientation.Portrait);

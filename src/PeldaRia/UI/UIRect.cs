@@ -421,6 +421,24 @@ namespace PeldaRia.UI
             positionCompleted = null;
         }
 
+        /// <summary>
+        /// True while an alpha, position, scale or size animation runs.
+        /// </summary>
+        public bool IsAnimating => alphaAnimation != null || positionAnimation != null || scaleAnimation != null || sizeAnimation != null;
+
+        /// <summary>
+        /// Stops every running animation where it is, without calling their completions.
+        /// </summary>
+        public void StopAllAnimations()
+        {
+            StopAlphaAnimation();
+            StopPositionAnimation();
+            scaleAnimation = null;
+            scaleCompleted = null;
+            sizeAnimation = null;
+            sizeCompleted = null;
+        }
+
         public void SetScaleAnimated(Vector3 scale, float duration, Action completed = null)
         {
             scaleAnimation = new Vector3Animation(Scale, scale, duration);

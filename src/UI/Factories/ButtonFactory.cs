@@ -298,7 +298,7 @@ namespace Sydenor.UI.Factories
         /// Order matters: SetStyle sets the font before TrimSize and SetPreferredWidth measure the
         /// label, so the width fits the final font size.
         /// </summary>
-        public static UIButton Create(Transform parent, string text, Sprite icon, ButtonSize size, ButtonStyle style)
+        public static UIButton Create(Transform parent, string text, Sprite icon, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = UIRect.Create<UIButton>(parent);
             button.MinWidth = MinWidth;

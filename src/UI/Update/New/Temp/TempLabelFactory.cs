@@ -9,7 +9,7 @@ namespace Sydenor.UI.Update.New.Temp
     /// </summary>
     public static class TempLabelFactory
     {
-        public static void SetHeaderStyle(UILabel label)
+        public static void SetHeaderStyle(this UILabel label)
         {
             label.Color = Colors.White;
             label.Font = Fonts.Temp.HeadingProExtraBoldItalic800;
@@ -17,7 +17,7 @@ namespace Sydenor.UI.Update.New.Temp
             label.Alignment = UnityEngine.TextAnchor.MiddleCenter;
         }
 
-        public static void SetSmallHeaderStyle(UILabel label)
+        public static void SetSmallHeaderStyle(this UILabel label)
         {
             label.Color = Colors.White;
             label.Font = Fonts.Temp.HeadingProExtraBoldItalic800;
@@ -25,7 +25,7 @@ namespace Sydenor.UI.Update.New.Temp
             label.Alignment = UnityEngine.TextAnchor.MiddleCenter;
         }
 
-        public static void SetLargeStyle(UILabel label)
+        public static void SetLargeStyle(this UILabel label)
         {
             label.Color = Colors.White;
             label.Font = Fonts.Temp.HeadingProDoubleExtraBold700;
@@ -33,7 +33,7 @@ namespace Sydenor.UI.Update.New.Temp
             label.Alignment = UnityEngine.TextAnchor.MiddleCenter;
         }
 
-        public static void SetRegularStyle(UILabel label)
+        public static void SetRegularStyle(this UILabel label)
         {
             label.Color = Colors.White;
             label.Font = Fonts.Temp.HeadingProDoubleExtraBold700;
@@ -41,7 +41,7 @@ namespace Sydenor.UI.Update.New.Temp
             label.Alignment = UnityEngine.TextAnchor.MiddleCenter;
         }
 
-        public static void SetMediumStyle(UILabel label)
+        public static void SetMediumStyle(this UILabel label)
         {
             label.Color = Colors.White;
             label.Font = Fonts.Temp.HeadingProDoubleBold600;
@@ -52,7 +52,7 @@ namespace Sydenor.UI.Update.New.Temp
         /// <summary>
         /// The only style that uses the inverted foreground color in place of white.
         /// </summary>
-        public static void SetSmallStyle(UILabel label)
+        public static void SetSmallStyle(this UILabel label)
         {
             label.Color = Colors.Temp.ForegroundInvertedNeutral;
             label.Font = Fonts.Temp.HeadingProDoubleBold600;
@@ -60,7 +60,7 @@ namespace Sydenor.UI.Update.New.Temp
             label.Alignment = UnityEngine.TextAnchor.MiddleCenter;
         }
 
-        public static void SetExtraSmallStyle(UILabel label)
+        public static void SetExtraSmallStyle(this UILabel label)
         {
             label.Color = Colors.White;
             label.Font = Fonts.Temp.HeadingProDoubleBold600;
