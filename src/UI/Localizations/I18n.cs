@@ -1,14 +1,18 @@
 using Sydenor.Translation;
 
-namespace Sydenor.UI.Localizations
+namespace Sydenor
 {
     /// <summary>
     /// The app's translated texts: one bundle a screen area, all switched by Instance.SetLang.
     /// The first supported language is the default, whose texts ship in Resources/I18n.
     /// </summary>
-    public class I18n
+    public class I18n : I18nManager
     {
-        public static I18nManager Instance { get; } = new I18nManager("en", "de", "fr");
+        protected I18n() : base("en", "de", "fr")
+        {
+        }
+
+        public static I18n Instance { get; } = new I18n();
 
         public static I18nBundle Other { get; } = Instance.Add(nameof(Other));
         public static I18nBundle Dashboard { get; } = Instance.Add(nameof(Dashboard));
@@ -21,12 +25,12 @@ namespace Sydenor.UI.Localizations
     }
 }
 
-namespace Sydenor
+namespace Sydenor.UI.Localizations
 {
     /// <summary>
-    /// The name under which code in the Sydenor namespaces reaches Sydenor.UI.Localizations.I18n.
+    /// Another name for Sydenor.I18n.
     /// </summary>
-    public class I18n : UI.Localizations.I18n
+    public class I18n : Sydenor.I18n
     {
     }
 }
@@ -34,9 +38,9 @@ namespace Sydenor
 namespace Sydenor.Localization
 {
     /// <summary>
-    /// Another name for Sydenor.UI.Localizations.I18n.
+    /// Another name for Sydenor.I18n.
     /// </summary>
-    public class I18n : UI.Localizations.I18n
+    public class I18n : Sydenor.I18n
     {
     }
 }
