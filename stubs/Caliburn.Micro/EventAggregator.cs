@@ -25,10 +25,24 @@ namespace Caliburn.Micro
         void Unsubscribe(object subscriber);
 
         /// <summary>
-        /// Delivers the message to every live subscriber that handles its type, through
-        /// <paramref name="marshal"/>.
+        /// Handlers run at once on the calling thread.
         /// </summary>
-        void Publish(object message, Action<Action> marshal);
+        void PublishOnCurrentThread(object message);
+
+        /// <summary>
+        /// Handlers run on the UI thread; the call returns when they have run.
+        /// </summary>
+        void PublishOnUIThread(object message);
+
+        /// <summary>
+        /// Handlers are queued to the UI thread; the call returns at once.
+        /// </summary>
+        void BeginPublishOnUIThread(object message);
+
+        /// <summary>
+        /// Handlers run on a thread-pool thread; the call returns at once.
+        /// </summary>
+        void PublishOnBackgroundThread(object message);
     }
 
     /// <summary>
@@ -62,7 +76,31 @@ namespace Caliburn.Micro
             }
         }
 
-        public void Publish(object message, Action<Action> marshal)
+        public void PublishOnCurrentThread(object message)
+        {
+            Publish(message, action => action());
+        }
+
+        public void PublishOnUIThread(object message)
+        {
+            Publish(message, Execute.OnUIThread);
+        }
+
+        public void BeginPublishOnUIThread(object message)
+        {
+            Publish(message, Execute.BeginOnUIThread);
+        }
+
+        public void PublishOnBackgroundThread(object message)
+        {
+            Publish(message, action => Task.Run(action));
+        }
+
+        /// <summary>
+        /// Delivers the message to every live subscriber that handles its type, through
+        /// <paramref name="marshal"/>.
+        /// </summary>
+        private void Publish(object message, Action<Action> marshal)
         {
             if (message == null)
             {
@@ -180,44 +218,6 @@ namespace Caliburn.Micro
                     System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
                 }
             }
-        }
-    }
-
-    /// <summary>
-    /// The ways of publishing: which thread the handlers run on.
-    /// </summary>
-    public static class EventAggregatorExtensions
-    {
-        /// <summary>
-        /// Handlers run at once on the calling thread.
-        /// </summary>
-        public static void PublishOnCurrentThread(this IEventAggregator eventAggregator, object message)
-        {
-            eventAggregator.Publish(message, action => action());
-        }
-
-        /// <summary>
-        /// Handlers run on the UI thread; the call returns when they have run.
-        /// </summary>
-        public static void PublishOnUIThread(this IEventAggregator eventAggregator, object message)
-        {
-            eventAggregator.Publish(message, Execute.OnUIThread);
-        }
-
-        /// <summary>
-        /// Handlers are queued to the UI thread; the call returns at once.
-        /// </summary>
-        public static void BeginPublishOnUIThread(this IEventAggregator eventAggregator, object message)
-        {
-            eventAggregator.Publish(message, Execute.BeginOnUIThread);
-        }
-
-        /// <summary>
-        /// Handlers run on a thread-pool thread; the call returns at once.
-        /// </summary>
-        public static void PublishOnBackgroundThread(this IEventAggregator eventAggregator, object message)
-        {
-            eventAggregator.Publish(message, action => Task.Factory.StartNew(action, default, TaskCreationOptions.None, TaskScheduler.Default));
         }
     }
 }

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Backtrace.Unity.Extensions;
 using Caliburn.Micro;
-using I18N;
 using NLog;
 using Sydenor.Backend;
 using Sydenor.Backend.Activity;

@@ -1,5 +1,4 @@
 using System;
-using I18N.Common;
 using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;
 using PeldaRia.Utils.Formatters;

@@ -1,5 +1,4 @@
 using System;
-using I18N.Common;
 using PeldaRia.UI;
 using Sydenor.Backend.Challenge.Models;
 using Sydenor.Backend.Utils.Threading;
