@@ -71,7 +71,6 @@ namespace SimpleFileBrowser
         /// </summary>
         public void Show()
         {
-            gameObject.SetActive(true);
             Hide();
         }
 
