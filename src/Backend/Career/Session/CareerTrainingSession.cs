@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 using NLog;
-using Sydenor.Animation;
 using Sydenor.Backend.Career.Achievements;
 using Sydenor.Backend.Career.CareerInfo;
 using Sydenor.Backend.Career.Levels;

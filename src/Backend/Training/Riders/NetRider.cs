@@ -11,7 +11,6 @@ using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.Network;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Training.Riders.Settings;
-using Sydenor.UI.ViewModels.Riders;
 using UnityEngine;
 using Color = UnityEngine.Color;
 
@@ -70,7 +69,7 @@ namespace Sydenor.Backend.Training.Riders
 			}
 			else
 			{
-				var forcePresetId = Gender == Sydenor.Backend.User.UserGender.M ? ForceMalePresetId : ForceFemalePresetId;
+				var forcePresetId = Gender == Sydenor.Backend.User.UserGender.Male ? ForceMalePresetId : ForceFemalePresetId;
 				if (forcePresetId != null)
 				{
 					var io = IoC.Get<IAssetInstanceManager>();
@@ -160,7 +159,7 @@ namespace Sydenor.Backend.Training.Riders
 			Ftp = info.Ftp;
 			Weight = info.Weight;
 			Username = info.Username;
-			Gender = info.Gender == MPCommon.Messages.UserGender.M ? Sydenor.Backend.User.UserGender.M : Sydenor.Backend.User.UserGender.F;
+			Gender = info.Gender == MPCommon.Messages.RiderGender.Male ? Sydenor.Backend.User.UserGender.Male : Sydenor.Backend.User.UserGender.Female;
 			CountryCode = info.CountryCode;
 			Team = info.Team;
 

@@ -5,7 +5,6 @@ using PeldaRia.Utils.Formatters;
 using Sydenor.Backend;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Activity.Model;
-using Sydenor.Backend.Language;
 using Sydenor.Backend.LorvaVo;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Sample;

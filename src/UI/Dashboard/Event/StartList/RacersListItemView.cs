@@ -1,10 +1,8 @@
 using PeldaRia.UI;
-using I18n;
 using Sydenor.Backend.Event;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Factories;
-using Sydenor.UI.Util;
 using PeldaRia.UI.ListView;
 using Sydenor.Utils;
 using UnityEngine;
