@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.Window;
 using Sydenor.UI.Common;
 
 namespace Sydenor.UI.Factories

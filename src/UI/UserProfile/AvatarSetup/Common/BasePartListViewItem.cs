@@ -1,13 +1,11 @@
 using Sydenor.UI.Common;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
-using PeldaRia.UI.Layout;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using PeldaRia.Debugging;
 using Sydenor.UI.Factories;
-using PeldaRia.UI.Factories;
 using Sydenor.Backend.Avatar.Model;
 using Application = UnityEngine.Device.Application;
 
