@@ -52,6 +52,9 @@ namespace UnityEngine.UI
 
         public bool preserveAspect { get; set; }
 
+        /// <summary>Draw a simple image with the sprite's own mesh rather than a quad.</summary>
+        public bool useSpriteMesh { get; set; }
+
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
 
         /// <summary>Between 0 and 1.</summary>
