@@ -15,7 +15,7 @@ namespace PeldaRia.Logging
     [Target("BackgroundUnityConsole")]
     public class BackgroundUnityConsoleTarget : TargetWithLayout
     {
-        private readonly BlockingCollection<QueuedMessage> queue = new BlockingCollection<QueuedMessage>();
+        private BlockingCollection<QueuedMessage> queue = new BlockingCollection<QueuedMessage>();
         private Thread worker;
 
         /// <summary>
@@ -33,14 +33,31 @@ namespace PeldaRia.Logging
             base.InitializeTarget();
             if (worker == null)
             {
-                worker = new Thread(Run) { IsBackground = true, Name = "UnityConsoleLog" };
+                if (queue.IsAddingCompleted)
+                {
+                    queue = new BlockingCollection<QueuedMessage>();
+                }
+
+                var messages = queue;
+                worker = new Thread(() => Run(messages)) { IsBackground = true, Name = "UnityConsoleLog" };
                 worker.Start();
             }
         }
 
+        /// <summary>
+        /// Lets the worker pass on what is queued (waiting up to a few seconds), then stops it.
+        /// </summary>
+        protected override void CloseTarget()
+        {
+            queue.CompleteAdding();
+            worker?.Join(TimeSpan.FromSeconds(5));
+            worker = null;
+            base.CloseTarget();
+        }
+
         protected override void Write(LogEventInfo logEvent)
         {
-            if (Disabled)
+            if (Disabled || queue.IsAddingCompleted)
             {
                 return;
             }
@@ -48,9 +65,9 @@ namespace PeldaRia.Logging
             queue.Add(new QueuedMessage(logEvent.Level, Layout.Render(logEvent)));
         }
 
-        private void Run()
+        private static void Run(BlockingCollection<QueuedMessage> messages)
         {
-            foreach (var item in queue.GetConsumingEnumerable())
+            foreach (var item in messages.GetConsumingEnumerable())
             {
                 try
                 {
