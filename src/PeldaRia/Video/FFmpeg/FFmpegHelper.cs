@@ -8,6 +8,11 @@ namespace PeldaRia.Video.FFmpeg {
     unsafe static class FFmpegHelper {
 
         /// <summary>
+        /// FFmpeg's AVERROR_EXIT: a blocking call stopped because its interrupt callback asked it to.
+        /// </summary>
+        internal const int AVERROR_EXIT = -('E' | ('X' << 8) | ('I' << 16) | ('T' << 24));
+
+        /// <summary>
         /// The native libraries are looked up in the Plugins/x86_64 folder next to StreamingAssets.
         /// </summary>
         internal static void RegisterFFmpegBinaries() {
