@@ -2,7 +2,6 @@ using Sydenor.Backend.Device;
 using Sydenor.Backend.Settings;
 using PeldaRia.Logging;
 using PeldaRia.Maths;
-using PeldaRia.UnityExtensions;
 using UnityEngine;
 
 namespace Sydenor.UI.Device
