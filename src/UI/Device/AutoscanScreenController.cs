@@ -8,14 +8,10 @@ using Sydenor.Backend.Device.Autoscan.Trainers;
 using Sydenor.Backend.Device.Extensions;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.User;
-using Sydenor.Types.Enums;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
-using Sydenor.UI.Device.ControllerUpdate;
 using Sydenor.UI.Dialog;
-using PeldaRia.UI.Animation;
 using PeldaRia.Utils;
-using Theme = Sydenor.UI.Common.Resources.Theme;
 
 namespace Sydenor.UI.Device
 {

@@ -1,22 +1,15 @@
-using ListView;
-using ListView.TableView;
 using System.Collections.Generic;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Ble;
 using Sydenor.Backend.Device.Ant;
 using Sydenor.Backend.Device.Ant.HwInterface;
 using Sydenor.Backend.Logging;
-using I18n;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
-using PeldaRia.UI.Text;
 using Sydenor.UI.Common;
 using PeldaRia.Utils;
 using UnityEngine;
 using Sydenor.Backend.Device.Android;
-using PeldaRia.UI.AnimatedText;
-using Sydenor.UI.Screen;
-using PeldaRia.UI.Device;
 
 namespace Sydenor.UI.Device
 {

@@ -1,0 +1,57 @@
+using Caliburn.Micro;
+using UnityEngine;
+
+namespace PeldaRia.UI.Controller
+{
+    /// <summary>
+    /// Controller component beside a view. It is subscribed to the app's event aggregator from
+    /// Awake until it is destroyed, so the IHandle interfaces of a subclass receive messages while
+    /// the view exists.
+    /// </summary>
+    public class ViewController : MonoBehaviourWithLog
+    {
+        protected IEventAggregator messenger;
+
+        /// <summary>
+        /// The screen stack this controller's view sits in, or null outside one.
+        /// </summary>
+        public ScreensController ScreensController => GetComponentInParent<ScreensController>();
+
+        /// <summary>
+        /// True once the controller's object has been destroyed; asynchronous work checks it
+        /// before touching the view.
+        /// </summary>
+        public bool IsDestroyed => this == null;
+
+        /// <summary>
+        /// The screen this controller's view belongs to.
+        /// </summary>
+        public UIScreen GetScreen()
+        {
+            return GetComponentInParent<UIScreen>();
+        }
+
+        /// <summary>
+        /// The screen of type T this controller's view belongs to, or null.
+        /// </summary>
+        public T GetScreen<T>() where T : UIScreen
+        {
+            return GetComponentInParent<T>();
+        }
+
+        protected virtual void Awake()
+        {
+            messenger = IoC.Get<IEventAggregator>();
+            messenger.Subscribe(this);
+        }
+
+        protected virtual void Start()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+            messenger?.Unsubscribe(this);
+        }
+    }
+}
