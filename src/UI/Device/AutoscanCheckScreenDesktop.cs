@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.UnityExtensions;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Login.Segmentation;
 using UnityEngine.EventSystems;

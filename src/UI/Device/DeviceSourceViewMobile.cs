@@ -2,7 +2,6 @@ using Sydenor.Backend.Device.Trainers;
 using Sydenor.UI.Device.TireSize;
 using PeldaRia.UI;
 using UnityEngine;
-using PeldaRia.Utils.Extensions;
 
 namespace Sydenor.UI.Device {
     /// <summary>

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Caliburn.Micro;
 using PeldaRia.Utils;
-using PeldaRia.Utils.LocalizationManager;
 using NLog;
 using Sydenor.UI.Training;
 using Sydenor.UI.Training.Notifications;

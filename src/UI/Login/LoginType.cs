@@ -2,7 +2,6 @@ using System;
 using Sydenor.Backend;
 using Sydenor.UI.Dashboard;
 using Sydenor.UI.RemoteAnalytics;
-using PeldaRia.AssetLoader;
 using PeldaRia.Utils;
 using UnityEngine;
 using Action = System.Action;

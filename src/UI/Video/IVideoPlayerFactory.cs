@@ -1,5 +1,4 @@
 using Sydenor.Backend.Settings;
-using PeldaRia.GeoAR;
 using PeldaRia.UI.ListView;
 using PeldaRia.Video;
 using PeldaRia.Video.FFmpeg;

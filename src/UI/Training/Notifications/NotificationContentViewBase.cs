@@ -1,5 +1,4 @@
 using System;
-using PeldaRia.Graphics;
 using PeldaRia.UI;
 using UnityEngine;
 

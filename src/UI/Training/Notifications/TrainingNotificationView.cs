@@ -1,7 +1,5 @@
 using System;
 using Sydenor.UI.Common;
-using PeldaRia.Core;
-using PeldaRia.Graphics;
 using PeldaRia.UI;
 using UnityEngine;
 using Sydenor.UI.Training.Notifications.Basic;

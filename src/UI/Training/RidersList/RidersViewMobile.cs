@@ -1,8 +1,6 @@
 using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;
-using PeldaRia.Core;
-using PeldaRia.Graphics;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.Dropdown;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Sydenor.Backend.Event;
-using PeldaRia.Geometry;
 using UnityEngine;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;

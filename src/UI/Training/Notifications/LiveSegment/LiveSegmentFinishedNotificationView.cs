@@ -1,12 +1,10 @@
 using Sydenor.UI.Common;
-using PeldaRia.Core;
 using UnityEngine;
 
 using System;
 using System.Linq;
 using Sydenor.Backend.User;
 using Sydenor.UI.Factories;
-using PeldaRia.Graphics;
 using PeldaRia.UI;
 using UnityEngine.UI;
 

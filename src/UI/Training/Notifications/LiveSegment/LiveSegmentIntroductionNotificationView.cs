@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.Localization;
 using UnityEngine;
 using Sydenor.UI.Factories;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Schema;
-using PeldaRia.Debugging;
 using PeldaRia.Utils;
 using UnityEngine;
 
