@@ -15,7 +15,6 @@ using Sydenor.UI.RemoteAnalytics;
 using PeldaRia.UI;
 using PeldaRia.UI.FlashMessage;
 using PeldaRia.Utils.Clocks;
-using PeldaRia.Utils.Extensions;
 using System;
 using System.Linq;
 

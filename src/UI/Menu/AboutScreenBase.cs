@@ -8,7 +8,6 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Title;
 using Sydenor.UI.Factories;
-using PeldaRia.Core;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -11,7 +11,6 @@ using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Api;
 using Sydenor.UI.Common.Screens;
-using PeldaRia.Support;
 using UnityEngine;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Route;

@@ -6,8 +6,6 @@ using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;
 using Sydenor.Backend.User;
-using PeldaRia.Core;
-using PeldaRia.Graphics;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.Dropdown;

@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.Utils.TextProcessing;
 using Sydenor.UI.Factories;
 using UnityEngine;
 

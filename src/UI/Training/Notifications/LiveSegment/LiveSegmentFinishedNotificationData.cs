@@ -1,6 +1,5 @@
 using Sydenor.Backend.Policies.LiveSegments;
 using Sydenor.Backend.User;
-using PeldaRia.Graphics;
 using UnityEngine;
 
 namespace Sydenor.UI.Training.Notifications.LiveSegment {

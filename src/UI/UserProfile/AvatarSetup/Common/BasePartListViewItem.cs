@@ -4,7 +4,6 @@ using PeldaRia.UI.ListView;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using PeldaRia.Debugging;
 using Sydenor.UI.Factories;
 using Sydenor.Backend.Avatar.Model;
 using Application = UnityEngine.Device.Application;

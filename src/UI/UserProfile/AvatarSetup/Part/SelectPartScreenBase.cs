@@ -2,7 +2,6 @@ using System;
 using Sydenor.UI;
 using Sydenor.UI.Common;
 using Sydenor.UI.UserProfile.AvatarSetup.Common;
-using PeldaRia.ArrayUtils;
 using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;
 using Sydenor.Backend.Avatar.Model;
