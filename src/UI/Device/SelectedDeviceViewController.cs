@@ -15,7 +15,6 @@ using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.User;
 using PeldaRia.Logging;
 using PeldaRia.UI.Controller;
-using PeldaRia.UnityExtensions;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.Utils.Units;
 using Sydenor.Backend;

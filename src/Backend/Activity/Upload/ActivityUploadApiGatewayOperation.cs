@@ -6,7 +6,6 @@ using PeldaRia;
 using PeldaRia.Logging;
 using PeldaRia.Utils;
 using NLog;
-using PeldaRia.Attributes;
 using Sydenor.Backend.Activity.Model;
 using System;
 using System.Linq;

@@ -16,7 +16,6 @@ using Sydenor.Backend.Utils.Threading;
 using Sydenor.UI.Device;
 using PeldaRia;
 using PeldaRia.Logging;
-using PeldaRia.Unity;
 using PeldaRia.Utils;
 
 namespace Sydenor.Backend.Device.Autoscan
