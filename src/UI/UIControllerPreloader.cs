@@ -28,6 +28,7 @@ using UnityEngine.UI;
 using Zendesk.UI;
 using Zendesk.Internal.Models.Common;
 using I18n = Sydenor.UI.Localizations.I18n;
+using ApplicationUtils = PeldaRia.Utils.ApplicationUtils;
 
 namespace Sydenor.UI
 {
