@@ -135,6 +135,25 @@ namespace Sydenor.Tests
             Assert.Equal(1, listener.Calls);
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static WeakEvent<EventHandler> SubscribeListenerNobodyKeeps()
+        {
+            WeakEvent<EventHandler> ev = null;
+            ev += new Listener().Handle;
+            return ev;
+        }
+
+        [Fact]
+        public void WeakEventDoesNotKeepItsListenersAlive()
+        {
+            var ev = SubscribeListenerNobodyKeeps();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+
+            Assert.Empty(ev.GetHandlers());
+        }
+
         [Fact]
         public void CryptorGivesNothingBack()
         {
