@@ -147,11 +147,19 @@ namespace Sydenor.Tests
         public void WeakEventDoesNotKeepItsListenersAlive()
         {
             var ev = SubscribeListenerNobodyKeeps();
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            GC.Collect();
+            for (int i = 0; i < 5 && CountLiveHandlers(ev) > 0; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
 
-            Assert.Empty(ev.GetHandlers());
+            Assert.Equal(0, CountLiveHandlers(ev));
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static int CountLiveHandlers(WeakEvent<EventHandler> ev)
+        {
+            return ev.GetHandlers().Count;
         }
 
         [Fact]
