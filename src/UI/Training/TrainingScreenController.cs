@@ -86,8 +86,6 @@ using PeldaRia.UI.FlashMessage;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.Utils.Units;
-using PeldaRia.Utils.Extensions;
-using PeldaRia.WebApi.RequestResult;
 using UIScreen = PeldaRia.UI.UIScreen;
 using UnityEngine;
 using Sydenor.UI.Common.CurrentValues;
