@@ -135,6 +135,33 @@ namespace Sydenor.Tests
             Assert.Equal(1, listener.Calls);
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static WeakEvent<EventHandler> SubscribeListenerNobodyKeeps()
+        {
+            WeakEvent<EventHandler> ev = null;
+            ev += new Listener().Handle;
+            return ev;
+        }
+
+        [Fact]
+        public void WeakEventDoesNotKeepItsListenersAlive()
+        {
+            var ev = SubscribeListenerNobodyKeeps();
+            for (int i = 0; i < 5 && CountLiveHandlers(ev) > 0; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+
+            Assert.Equal(0, CountLiveHandlers(ev));
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static int CountLiveHandlers(WeakEvent<EventHandler> ev)
+        {
+            return ev.GetHandlers().Count;
+        }
+
         [Fact]
         public void CryptorGivesNothingBack()
         {
