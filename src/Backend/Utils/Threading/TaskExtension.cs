@@ -1,0 +1,59 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using PeldaRia.Logging;
+
+namespace Sydenor.Backend.Utils.Threading
+{
+    /// <summary>
+    /// Fire-and-forget for tasks: <c>AsyncCall</c> lets a task run without awaiting it, logs its
+    /// failure (a cancellation is logged only at debug level), then calls onError or onComplete.
+    /// </summary>
+    public static class TaskExtension
+    {
+        private static readonly NLog.ILogger Log = SydenorLogger.GetLogger(typeof(TaskExtension));
+
+        public static async void AsyncCall(this Task task, Action<Exception> onError = null, Action onComplete = null,
+            [CallerMemberName] string caller = null)
+        {
+            try
+            {
+                await task;
+            }
+            catch (Exception ex)
+            {
+                LogFailure(ex, caller);
+                onError?.Invoke(ex);
+                return;
+            }
+            onComplete?.Invoke();
+        }
+
+        public static async void AsyncCall<T>(this Task<T> task, Action<Exception> onError, Action<T> onComplete,
+            [CallerMemberName] string caller = null)
+        {
+            T result;
+            try
+            {
+                result = await task;
+            }
+            catch (Exception ex)
+            {
+                LogFailure(ex, caller);
+                onError?.Invoke(ex);
+                return;
+            }
+            onComplete?.Invoke(result);
+        }
+
+        private static void LogFailure(Exception ex, string caller)
+        {
+            if (ex is OperationCanceledException)
+            {
+                Log.Debug($"Async call from {caller} was cancelled");
+                return;
+            }
+            Log.Error(ex, $"Async call from {caller} failed");
+        }
+    }
+}
