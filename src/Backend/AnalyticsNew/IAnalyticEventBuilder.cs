@@ -1,0 +1,11 @@
+using Sydenor.Backend.AnalyticsNew.Model;
+
+namespace Sydenor.Backend.AnalyticsNew
+{
+    /// <summary>
+    /// Builds an analytic event from its parameters.
+    /// </summary>
+    public interface IAnalyticEventBuilder : IAnalyticItemBuilder<AnalyticEvent>
+    {
+    }
+}
