@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Sydenor.Backend.User.Subscription;
+using Sydenor.Backend.User.Subscription.Model;
 
 namespace Sydenor.Backend.User
 {

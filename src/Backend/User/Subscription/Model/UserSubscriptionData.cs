@@ -1,0 +1,50 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Sydenor.Backend.User.Subscription.Model
+{
+    /// <summary>
+    /// The member's subscription as the API reports it, stamped with the time it was fetched.
+    /// Times are UTC.
+    /// </summary>
+    public class UserSubscriptionData
+    {
+        [DataMember(Name = "isTrial")]
+        public bool IsTrial { get; set; }
+
+        /// <summary>
+        /// End of the trial or paid period; none means nothing was ever granted.
+        /// </summary>
+        [DataMember(Name = "expiresAt")]
+        public DateTime? ExpiresAtUtc { get; set; }
+
+        /// <summary>
+        /// Plan of a paid subscription, present once the member has paid at least once.
+        /// </summary>
+        [DataMember(Name = "planId")]
+        public string PlanId { get; set; }
+
+        [DataMember(Name = "pendingSubscription")]
+        public bool HasPendingSubscription { get; set; }
+
+        /// <summary>
+        /// Whether this device is within the member's device limit.
+        /// </summary>
+        [DataMember(Name = "deviceAllowed")]
+        public bool DeviceAllowed { get; set; }
+
+        /// <summary>
+        /// Unix seconds of the cancellation; 0 when never cancelled.
+        /// </summary>
+        [DataMember(Name = "cancelledAt")]
+        public long CancelledAtUnix { get; set; }
+
+        [DataMember(Name = "returningUserBonusActivated")]
+        public bool HasActivatedReturningUserBonus { get; set; }
+
+        /// <summary>
+        /// When the data came from the server.
+        /// </summary>
+        public DateTime LastServerUpdateUtc { get; set; }
+    }
+}
