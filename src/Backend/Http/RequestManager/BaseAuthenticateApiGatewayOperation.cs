@@ -28,7 +28,7 @@ namespace Sydenor.Backend.Http.RequestManager
 		}
 		protected BaseAuthApiGatewayOperation(HttpMethod method,
 			string endpointPath,
-			CancellationToken cancellationToken = default)
+			CancellationToken cancellationToken)
 			: this(method, endpointPath, HttpCompletionOption.ResponseContentRead, null, cancellationToken)
 		{
 		}

@@ -50,7 +50,7 @@ namespace Sydenor.Backend.Http.RequestManager
         protected CancellationToken CancellationToken;
 
         protected BaseHttpApiOperation(HttpMethod method, Uri endpointHost, string endpointPath,
-            HttpCompletionOption completionOption = HttpCompletionOption.ResponseContentRead,
+            HttpCompletionOption completionOption,
             CancellationToken cancellationToken = default) : this(method, endpointHost, endpointPath, completionOption,
             null, cancellationToken)
         {

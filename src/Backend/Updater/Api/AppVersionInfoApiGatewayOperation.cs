@@ -11,7 +11,7 @@ namespace Sydenor.Backend.Updater.Api
     /// </summary>
     public class AppVersionInfoApiGatewayOperation : BaseHttpApiOperation<CdnVersionInfoResult>
     {
-        public AppVersionInfoApiGatewayOperation(CancellationToken ct = default) : base(HttpMethod.Get, new Uri(AppConfig.CdnUrl), CdnVersionInfoResult.ApiPath, ct: ct)
+        public AppVersionInfoApiGatewayOperation(CancellationToken ct = default) : base(HttpMethod.Get, new Uri(AppConfig.CdnUrl), CdnVersionInfoResult.ApiPath, cancellationToken: ct)
         {
         }
     }

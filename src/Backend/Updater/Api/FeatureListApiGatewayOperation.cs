@@ -12,7 +12,7 @@ namespace Sydenor.Backend.Updater.Api
         /// The app version is inserted into the path as is. For example, "2.30.0" requests
         /// new_app_features/2.30.0/features.json.
         /// </summary>
-        public FeatureListApiGatewayOperation(string appVersion, CancellationToken ct = default) : base(HttpMethod.Get, new Uri(AppConfig.CdnUrl), $"new_app_features/{appVersion}/" + CdnFeatureListResult.ApiPath, ct: ct)
+        public FeatureListApiGatewayOperation(string appVersion, CancellationToken ct = default) : base(HttpMethod.Get, new Uri(AppConfig.CdnUrl), $"new_app_features/{appVersion}/" + CdnFeatureListResult.ApiPath, cancellationToken: ct)
         {
 
         }

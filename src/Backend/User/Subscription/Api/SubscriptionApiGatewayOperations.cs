@@ -1,5 +1,6 @@
 using System.Net.Http;
 using System.Runtime.Serialization;
+using System.Threading;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.User.Subscription.Model;
 
@@ -11,7 +12,7 @@ namespace Sydenor.Backend.User.Subscription.Api
     public class GetStoreProductsApiGatewayOperation : BaseAuthApiGatewayOperation<StoreProductSettingsData[]>
     {
         public GetStoreProductsApiGatewayOperation(SubscriptionAuthorityType authority)
-            : base(HttpMethod.Get, "/subscription/products/" + AuthorityValue(authority))
+            : base(HttpMethod.Get, "/subscription/products/" + AuthorityValue(authority), CancellationToken.None)
         {
         }
 
@@ -32,7 +33,7 @@ namespace Sydenor.Backend.User.Subscription.Api
     public class BindReceiptApiGatewayOperation : BaseAuthApiGatewayOperation<object>
     {
         public BindReceiptApiGatewayOperation(StoreTransactionData transaction)
-            : base(HttpMethod.Post, "/subscription/receipts")
+            : base(HttpMethod.Post, "/subscription/receipts", CancellationToken.None)
         {
             SetStringBody(fastJSON.JSON.ToJSON(transaction), "application/json");
         }
@@ -44,7 +45,7 @@ namespace Sydenor.Backend.User.Subscription.Api
     public class GetUserSubscriptionApiGatewayOperation : BaseAuthApiGatewayOperation<UserSubscriptionData>
     {
         public GetUserSubscriptionApiGatewayOperation(string deviceId)
-            : base(HttpMethod.Get, "/subscription/me?deviceId=" + System.Uri.EscapeDataString(deviceId ?? string.Empty))
+            : base(HttpMethod.Get, "/subscription/me?deviceId=" + System.Uri.EscapeDataString(deviceId ?? string.Empty), CancellationToken.None)
         {
         }
     }
