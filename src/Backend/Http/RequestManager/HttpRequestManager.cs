@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using JetBrains.Annotations;
 using NLog;
-using Sydenor.Architecture;
 using Sydenor.Backend.Common.Cancellation;
 using Sydenor.Backend.Login;
 using Sydenor.Backend.Settings;

@@ -1,0 +1,52 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace Sydenor.Backend.Utils
+{
+    /// <summary>
+    /// Text hashes as lowercase hex: an MD5 check sum for stored files, SHA-256 for sign-in nonces.
+    /// </summary>
+    public static class SimpleHasher
+    {
+        /// <summary>
+        /// The 32-character MD5 hex of the text's UTF-8 bytes.
+        /// </summary>
+        public static string HashUtf8(string text)
+        {
+            using (var md5 = MD5.Create())
+            {
+                return ToHex(md5.ComputeHash(Encoding.UTF8.GetBytes(text ?? string.Empty)));
+            }
+        }
+
+        /// <summary>
+        /// True when the hash (any letter case) is the text's <see cref="HashUtf8"/>.
+        /// </summary>
+        public static bool CheckHashUtf8(string text, string hash)
+        {
+            return string.Equals(HashUtf8(text), hash, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The SHA-256 hex of the raw nonce, the form a sign-in request carries.
+        /// </summary>
+        public static string GenerateSHA256NonceFromRawNonce(string rawNonce)
+        {
+            using (var sha = SHA256.Create())
+            {
+                return ToHex(sha.ComputeHash(Encoding.UTF8.GetBytes(rawNonce ?? string.Empty)));
+            }
+        }
+
+        private static string ToHex(byte[] bytes)
+        {
+            var builder = new StringBuilder(bytes.Length * 2);
+            foreach (var b in bytes)
+            {
+                builder.Append(b.ToString("x2"));
+            }
+            return builder.ToString();
+        }
+    }
+}
