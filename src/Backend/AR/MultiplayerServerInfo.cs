@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
 using MPCommon.Messages;
-using Sydenor.Backend.Map.Info;
 
 // ReSharper disable once CheckNamespace
 namespace Sydenor.Backend.AR {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Sydenor.Backend.Storage;
-using Sydenor.Backend.Storage.Json;
 
 namespace Sydenor.Backend.Feature
 {

@@ -7,7 +7,6 @@ using Sydenor.Backend.AnalyticsNew;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.Device;
-using Sydenor.Backend.Network.SignalR.Model.UserState;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.VirtualPartner;

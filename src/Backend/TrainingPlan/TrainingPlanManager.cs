@@ -19,7 +19,6 @@ using Sydenor.Backend.TrainingPlan.Model;
 using Sydenor.Backend.TrainingPlan.Model.DataContainer;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.DateTimeHelper;
-using Sydenor.Backend.Utils.Messenger;
 using Sydenor.Backend.Utils.Threading;
 using PeldaRia.Logging;
 

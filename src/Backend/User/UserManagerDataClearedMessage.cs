@@ -3,7 +3,6 @@ using System.Dynamic;
 using Caliburn.Micro;
 using JetBrains.Annotations;
 using Sydenor.Backend.Api;
-using Sydenor.Backend.Http.Request;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.Threading;

@@ -1,5 +1,4 @@
 using System;
-using Sydenor.SydenorCommon.Components.ActivityUploadService.Model;
 using Sydenor.Backend.Activity.Model;
 
 namespace Sydenor.Backend.Activity.Upload

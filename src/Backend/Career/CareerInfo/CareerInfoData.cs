@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Sydenor.Backend.Storage;
 using Sydenor.Utils;
-using Sydenor.Utils.Storage.Data;
 
 namespace Sydenor.Backend.Career.CareerInfo
 {

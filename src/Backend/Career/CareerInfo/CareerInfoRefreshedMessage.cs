@@ -1,4 +1,3 @@
-using Sydenor.Backend.MessageBroker;
 
 namespace Sydenor.Backend.Career.CareerInfo
 {

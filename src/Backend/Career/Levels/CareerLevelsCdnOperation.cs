@@ -5,7 +5,6 @@ using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Settings;
 using Firebase.Firestore;
 using CodeStage.AntiCheat.ObscuredTypes;
-using Sydenor.Backend.Global;
 
 namespace Sydenor.Backend.Career.Levels
 {

@@ -1,7 +1,6 @@
 using JetBrains.Annotations;
 using Newtonsoft.Json.Linq;
 using Sydenor.Backend.Career.Levels;
-using Sydenor.Backend.Events;
 
 namespace Sydenor.Backend.Career.Session
 {

@@ -5,9 +5,7 @@ using JetBrains.Annotations;
 using Sydenor.Backend.Career.Achievements;
 using Sydenor.Backend.Career.CareerInfo;
 using Sydenor.Backend.Career.Levels;
-using Sydenor.Backend.Events;
 using Sydenor.Backend.User;
-using Sydenor.Backend.User.Session;
 
 namespace Sydenor.Backend.Career.Session
 {

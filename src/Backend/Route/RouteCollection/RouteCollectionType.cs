@@ -1,4 +1,3 @@
-using Sydenor.Backend.Localization;
 
 namespace Sydenor.Backend.Route.RouteCollection
 {

@@ -1,6 +1,5 @@
 using MPCommon.Messages;
 using Sydenor.Backend.Career.Session;
-using Sydenor.Backend.Training.GroupRide.GroupRideTraining.Util.Messages;
 using Sydenor.Backend.Training.InstantRide;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Utils.Training;

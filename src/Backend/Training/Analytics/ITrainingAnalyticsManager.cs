@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using MPCommon.Messages;
 using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.Career.Session;
-using Sydenor.Backend.Location;
 using Sydenor.Backend.Training.Route;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Utils.Training;

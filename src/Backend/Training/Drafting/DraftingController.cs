@@ -4,7 +4,6 @@ using PeldaRia.AR;
 using Sydenor.Backend.Training.Physics;
 using PeldaRia.Maths;
 using PeldaRia.Maths.Spline;
-using PeldaRia.Utils.ResourcesSydenor;
 using UnityEngine;
 
 namespace Sydenor.Backend.Training.Drafting

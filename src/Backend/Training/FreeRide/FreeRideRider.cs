@@ -1,5 +1,4 @@
 using Sydenor.Backend.Training.Riders;
-using Sydenor.Backend.Training.Riders.PhysicalModels;
 using Sydenor.Backend.Training.Riders.Settings;
 using PeldaRia.Extensions;
 

@@ -1,6 +1,5 @@
 using System.Net.Http;
 using Sydenor.Backend.Http.RequestManager;
-using Sydenor.Backend.Utils.Globalization;
 using System;
 using System.Collections.Generic;
 using System.Threading;

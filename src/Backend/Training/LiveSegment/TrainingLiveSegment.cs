@@ -1,6 +1,5 @@
 namespace Sydenor.Backend.Training.LiveSegment
 {
-    using Sydenor.Backend.EditorShared.LiveSegment;
     using Sydenor.Backend.LiveSegment.Model;
     using UnityEngine;
 

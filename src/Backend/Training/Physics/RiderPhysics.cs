@@ -1,5 +1,4 @@
 using Sydenor.Backend.Settings;
-using Sydenor.Backend.Training.Electronics;
 using Sydenor.Backend.Training.Riders;
 using PeldaRia.Maths;
 using System;

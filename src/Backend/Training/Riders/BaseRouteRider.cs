@@ -13,7 +13,6 @@ using Sydenor.Backend.Network;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.User;
-using Sydenor.UI.ViewModels.Riders;
 using SimpleFileBrowser;
 using UnityEngine;
 using Color = UnityEngine.Color;

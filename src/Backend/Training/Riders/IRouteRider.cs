@@ -1,6 +1,5 @@
 using System;
 using Sydenor.Backend.Avatar.Model;
-using Sydenor.Backend.Training.GroupRide.Ghosts;
 using PeldaRia.Trajectories;
 
 namespace Sydenor.Backend.Training.Riders

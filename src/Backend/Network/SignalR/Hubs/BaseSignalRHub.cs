@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.Backend.Network.SignalR.SignalRProvider;
 using Sydenor.UI;
-using Sydenor.UI.Core;
 
 namespace Sydenor.Backend.Network.SignalR.Hubs
 {

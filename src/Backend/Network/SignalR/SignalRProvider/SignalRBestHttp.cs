@@ -4,8 +4,6 @@ using BestHTTP.PlatformSupport.Memory;
 using BestHTTP.SignalRCore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Sydenor.Tools;
-using Sydenor.Tools.Logging;
 using Debug = UnityEngine.Debug;
 
 namespace Sydenor.Backend.Network.SignalR.SignalRProvider

@@ -1,6 +1,5 @@
 using System;
 using Caliburn.Micro;
-using Interpolation;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Training.Sample;
 using PeldaRia.Utils.Clocks;
