@@ -19,6 +19,8 @@ namespace Sydenor.Backend.Http
         private static readonly TimeSpan Validity = TimeSpan.FromDays(1);
         private static readonly TimeSpan Lifetime = TimeSpan.FromDays(30);
 
+        private static readonly System.Collections.Generic.HashSet<string> Pending = new System.Collections.Generic.HashSet<string>();
+
         private static FileUrlCache cache;
         private static SynchronizationContext context;
 
@@ -49,11 +51,22 @@ namespace Sydenor.Backend.Http
             return data;
         }
 
+        /// <summary>
+        /// One fetch at a time per URL; a Get during a running fetch starts no second one.
+        /// </summary>
         private static void Refresh(string url, byte[] current)
         {
-            cache.GetRefreshedAsync(SimpleHasher.HashUtf8(url), url, QueueId.Main, CancellationToken.None)
-                .AsyncCall(null, path =>
+            lock (Pending)
+            {
+                if (!Pending.Add(url))
                 {
+                    return;
+                }
+            }
+            cache.GetRefreshedAsync(SimpleHasher.HashUtf8(url), url, QueueId.Main, CancellationToken.None)
+                .AsyncCall(_ => Done(url), path =>
+                {
+                    Done(url);
                     if (!File.Exists(path))
                     {
                         return;
@@ -65,6 +78,14 @@ namespace Sydenor.Backend.Http
                     }
                     Raise(new MediaCacheEventArgs(url, fresh));
                 });
+        }
+
+        private static void Done(string url)
+        {
+            lock (Pending)
+            {
+                Pending.Remove(url);
+            }
         }
 
         private static void Raise(MediaCacheEventArgs args)
