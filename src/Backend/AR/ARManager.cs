@@ -58,7 +58,7 @@ namespace Sydenor.Backend.AR {
             var cacheDir = Path.Combine(dataDir, "ar");
             // Only the main AR file cache retries, up to 4 times with linear delay. The other
             // caches are built without a retry policy.
-            var retry = new RequestManager.DownloaderRetryPolicy(4, RequestManager.DownloaderRetryPolicy.LinearDelayGenerator);
+            var retry = new DownloaderRetryPolicy(4, DownloaderRetryPolicy.LinearDelayGenerator);
             // The two spans are passed as 1 day and 180 days. Models, chunks and omni panoramas
             // use 10 and 180.
             cache = new FileUrlCache(cacheDir, TimeSpan.FromDays(1), TimeSpan.FromDays(180), retry);

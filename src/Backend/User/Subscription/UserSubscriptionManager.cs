@@ -22,7 +22,6 @@ using Sydenor.Backend.Utils;
 using Sydenor.Backend.User.Subscription.Analytics;
 using Sydenor.Backend.User.Subscription.Api;
 using Sydenor.Backend.User.Subscription.ReturningUserBonus;
-using Sydenor.Backend.User.Subscription.DataContainer;
 using Sydenor.Backend.User.Subscription.Model;
 using Sydenor.Backend.User.Subscription.Store;
 using Sydenor.Backend.User.Subscription.Cache;
