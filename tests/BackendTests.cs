@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using PeldaRia.Utils.Clocks;
+using Sydenor.Backend.Api;
+using Sydenor.Backend.Http;
+using Sydenor.Backend.Http.RequestManager.ValidationHandler.Status;
+using Sydenor.Backend.Settings;
+using Sydenor.Backend.User;
+using Sydenor.Backend.User.Subscription.Model;
+using Sydenor.Backend.Utils;
+using Xunit;
+
+namespace Sydenor.Tests
+{
+    /// <summary>
+    /// The backend's rules that the app's jobs rest on: when scheduled work runs again, when a
+    /// trial or subscription has ended, how the API's answers and errors are read, how stored
+    /// files are checked, and how configuration layers override each other.
+    /// </summary>
+    public class BackendTests
+    {
+        private sealed class ManualClock : IClock
+        {
+            public TimeSpan Now { get; set; }
+        }
+
+        private static UserSubscriptionData Subscription(TimeSpan remaining, bool trial = false)
+        {
+            var fetched = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
+            return new UserSubscriptionData
+            {
+                IsTrial = trial,
+                ExpiresAtUtc = fetched + remaining,
+                LastServerUpdateUtc = fetched,
+                DeviceAllowed = true
+            };
+        }
+
+        [Fact]
+        public async Task ScheduledWorkRunsOnceThenWaitsForItsInterval()
+        {
+            var runs = 0;
+            var policy = SchedulePolicyFactory.ClockSchedulePolicyAsync(60, _ =>
+            {
+                runs++;
+                return Task.FromResult(ScheduledActionResultFactory.Failed);
+            });
+
+            await policy.RunIfScheduled();
+            await policy.RunIfScheduled();
+            Assert.Equal(1, runs);
+
+            // A hub error asks for a reconnect at the next check.
+            policy.ScheduleNextRun();
+            await policy.RunIfScheduled();
+            Assert.Equal(2, runs);
+        }
+
+        [Fact]
+        public void ScheduledWorkFollowsTheScheduleItsResultAsksFor()
+        {
+            var results = new Queue<ScheduledActionResult>(new[]
+            {
+                ScheduledActionResultFactory.FailedWithCustomSchedule(0),
+                ScheduledActionResultFactory.SuccessfulStopScheduler,
+                ScheduledActionResultFactory.Successful
+            });
+            var runs = 0;
+            var policy = SchedulePolicyFactory.ClockSchedulePolicySync(60, () =>
+            {
+                runs++;
+                return results.Dequeue();
+            });
+
+            policy.RunIfScheduled();
+            policy.RunIfScheduled();
+            policy.RunIfScheduled();
+            Assert.Equal(2, runs);
+
+            policy.ScheduleNotRun();
+            policy.RunIfScheduled();
+            Assert.Equal(2, runs);
+        }
+
+        [Fact]
+        public void TrialEndsWhenItsTimeIsUsedUpWhateverTheDeviceDate()
+        {
+            var clock = new ManualClock { Now = TimeSpan.FromHours(5) };
+            var subscription = new UserSubscription(Subscription(TimeSpan.FromMinutes(10), true), clock, TimeSpan.FromMinutes(2));
+
+            Assert.True(subscription.IsValid);
+            Assert.True(subscription.IsTrialActive);
+            Assert.Equal(TimeSpan.FromMinutes(8), subscription.ExpiresIn);
+
+            clock.Now += TimeSpan.FromMinutes(9);
+            Assert.True(subscription.IsExpired);
+            Assert.False(subscription.IsValid);
+            Assert.True(subscription.IsTrialExpired);
+
+            // A device clock set back (negative age) gives no extra time.
+            var setBack = new UserSubscription(Subscription(TimeSpan.FromMinutes(10)), clock, TimeSpan.FromDays(-3));
+            Assert.Equal(TimeSpan.FromMinutes(10), setBack.ExpiresIn);
+        }
+
+        [Fact]
+        public void SubscriptionIsNotValidWithoutGrantOrOnADeviceOverTheLimit()
+        {
+            var clock = new ManualClock();
+            var none = new UserSubscriptionData { LastServerUpdateUtc = DateTime.UtcNow, DeviceAllowed = true };
+            Assert.False(new UserSubscription(none, clock, TimeSpan.Zero).IsValid);
+
+            var data = Subscription(TimeSpan.FromDays(30));
+            data.DeviceAllowed = false;
+            var subscription = new UserSubscription(data, clock, TimeSpan.Zero);
+            Assert.False(subscription.IsExpired);
+            Assert.False(subscription.IsValid);
+        }
+
+        [Fact]
+        public async Task ErrorAnswerOfTheApiBecomesAnApiErrorWithItsCode()
+        {
+            var response = new HttpResponseMessage(HttpStatusCode.BadRequest)
+            {
+                Content = new StringContent("{\"code\":4058,\"message\":\"Workout not found\"}"),
+                RequestMessage = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/interval/detail")
+            };
+
+            var error = await Assert.ThrowsAsync<ApiErrorException>(() => new BasicResponseValidator().InvokeValidationAsync(response));
+            Assert.Equal((int)ApiErrorCode.WorkoutNotFound, error.Error.Code);
+            Assert.Equal("Workout not found", error.Error.Message);
+
+            var notJson = new HttpResponseMessage(HttpStatusCode.BadGateway)
+            {
+                Content = new StringContent("<html>bad gateway</html>"),
+                RequestMessage = new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/route/list")
+            };
+            var wrong = await Assert.ThrowsAsync<ApiWrongResponseException>(() => new BasicResponseValidator().InvokeValidationAsync(notJson));
+            Assert.Equal(HttpStatusCode.BadGateway, wrong.HttpStatusCode);
+        }
+
+        [Fact]
+        public void UserProfileFromTheApiFallsBackToValidDefaults()
+        {
+            var json = (IDictionary<string, object>)fastJSON.JSON.Parse(
+                "{\"userid\":42,\"username\":\"rider\",\"sex\":\"female\",\"units\":\"metric\",\"ftp\":5000," +
+                "\"roles\":[\"admin\"],\"zones\":{\"hr\":[{\"color\":\"ff0000\",\"abs\":150}],\"power\":[]}}");
+
+            var user = UserDataFactory.ParseUser(json);
+
+            Assert.Equal(42, user.Id);
+            Assert.Equal(UserGender.Female, user.Gender);
+            Assert.Equal(UserData.MmdFtp.Default, user.Ftp);
+            Assert.Equal(UserData.MmdWeight.Default, user.Weight, 3);
+            Assert.Equal("us", user.CountryCode);
+            Assert.Equal(150, user.GetZonesForAttribute(Sydenor.Backend.SydenorAttribute.HeartRate)[0].Value);
+            Assert.True(user.IsAdvancedUser());
+        }
+
+        [Fact]
+        public void JsonValuesSentAsNullTextReadAsAbsent()
+        {
+            var json = (IDictionary<string, object>)fastJSON.JSON.Parse("{\"a\":\"null\",\"b\":\" 7 \",\"c\":2.5}");
+
+            Assert.Null(JsonConvertor.GetIntNullable(json, "a"));
+            Assert.Null(JsonConvertor.GetIntNullable(json, "missing"));
+            Assert.Equal(3, JsonConvertor.GetInt(json, "missing", 3));
+            Assert.Equal(2.5, JsonConvertor.GetDouble(json, "c"));
+        }
+
+        [Fact]
+        public void StoredFileCheckSumRejectsChangedContent()
+        {
+            var hash = SimpleHasher.HashUtf8("{\"Id\":5}");
+
+            Assert.Equal(32, hash.Length);
+            Assert.True(SimpleHasher.CheckHashUtf8("{\"Id\":5}", hash.ToUpperInvariant()));
+            Assert.False(SimpleHasher.CheckHashUtf8("{\"Id\":6}", hash));
+        }
+
+        [Fact]
+        public void LaterConfigurationLayersOverrideEarlierOnes()
+        {
+            var parser = new ConfigParser();
+            parser.ParseString("ApiUrl = https://api.example\n# ApiUrl = commented\nDebugCaching = true\nApiCheckingInterval = 30", "Release");
+            parser.ParseString("ApiUrl = http://127.0.0.1:5000\n", "Local");
+
+            Assert.Equal("http://127.0.0.1:5000", parser.GetValue("ApiUrl"));
+            Assert.True(parser.GetBoolValue("DebugCaching"));
+            Assert.Equal(30, parser.GetIntValue("ApiCheckingInterval", 10));
+            Assert.Equal(10, parser.GetIntValue("Missing", 10));
+
+            parser.Clear();
+            Assert.Null(parser.GetValue("ApiUrl"));
+        }
+
+        [Fact]
+        public async Task RetriedRequestIsACopyWithTheSameHeadersOptionsAndBody()
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1/user/profile")
+            {
+                Content = new StringContent("ftp=250", System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")
+            };
+            request.SetJwtToken("token");
+            request.SetTimeout(TimeSpan.FromSeconds(7));
+
+            using (var copy = await request.CloneAsync())
+            {
+                Assert.NotSame(request, copy);
+                Assert.Equal("Bearer token", copy.Headers.Authorization.ToString());
+                Assert.Equal(TimeSpan.FromSeconds(7), copy.GetTimeout());
+                Assert.Equal("ftp=250", await copy.Content.ReadAsStringAsync());
+                Assert.Equal("application/x-www-form-urlencoded", copy.Content.Headers.ContentType.MediaType);
+            }
+        }
+    }
+}
