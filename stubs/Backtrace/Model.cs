@@ -10,7 +10,7 @@ using UnityEngine;
 namespace Backtrace.Unity.Model
 {
     /// <summary>
-    /// The client's settings.
+    /// The client's settings, made with ScriptableObject.CreateInstance.
     /// </summary>
     public class BacktraceConfiguration : ScriptableObject
     {
