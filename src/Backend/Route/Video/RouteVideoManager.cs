@@ -7,7 +7,7 @@ using JetBrains.Annotations;
 using NLog;
 using Sydenor.Assets.Scripts.Backend.Route.Video;
 using Sydenor.Backend.Http;
-using static Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Storage;

@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using NLog;
 using PeldaRia.Logging;
-using static Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Http.RequestManager;
 
 namespace Sydenor.Backend.Route.Video
 {
