@@ -1,12 +1,10 @@
 using Sydenor.Backend.AR;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.LiveSegment;
-using Sydenor.Backend.LiveSegment.Extensions;
 using Sydenor.Backend.LiveSegment.Model;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Extensions;
-using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.LorvaVo;
 using Sydenor.Backend.Training.InstantRide;
