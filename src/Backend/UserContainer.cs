@@ -18,6 +18,7 @@ using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.Feature;
 using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.LiveSegment;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Login;
 using Sydenor.Backend.Network.SignalR.AppState;
