@@ -3,7 +3,6 @@ using System.Linq;
 using NLog;
 using Sydenor.Backend.Cache.Model;
 using Sydenor.Backend.Cache.Provider;
-using Sydenor.Backend.Storage.Wrapper;
 using Sydenor.Backend.Utils;
 using PeldaRia.Logging;
 using PeldaRia.Utils;

@@ -9,8 +9,6 @@ using Sydenor.Backend.Cache;
 using Sydenor.Backend.Coins.Api;
 using Sydenor.Backend.Coins.Model;
 using Sydenor.Backend.Http.RequestManager;
-using Sydenor.Backend.Users.Login;
-using Sydenor.Backend.Users.Login.User;
 using PeldaRia.Logging;
 
 namespace Sydenor.Backend.Coins

@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using NLog;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Activity.Model;
-using Sydenor.Backend.Activity.Sample;
-using Sydenor.Backend.Activity.Sample.Collection;
 using Sydenor.Backend.Activity.Upload;
 using Sydenor.Backend.Career.Session;
 using Sydenor.Backend.Device;

@@ -7,7 +7,6 @@ using NLog;
 using Sydenor.Backend.AR.Avatar;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Avatar.Model;
-using Sydenor.Backend.Avatar.Sponsor;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.DeviceSet;
@@ -25,7 +24,6 @@ using Sydenor.Backend.Training.Workout;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.Backend.Workout;
-using Sydenor.Data;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
 

@@ -4,8 +4,6 @@ using BestHTTP.Connections;
 using BestHTTP.SignalRCore;
 using JetBrains.Annotations;
 using Sydenor.Backend.Login;
-using Sydenor.Tools;
-using Sydenor.Tools.Logging;
 
 namespace Sydenor.Backend.Network.SignalR.SignalRProvider
 {
