@@ -17,7 +17,7 @@ namespace Sydenor.Backend.Activity
         /// Returns nothing to the caller; use UploadActivityAsync to get the resulting
         /// ActivityData.
         /// </summary>
-        void UploadActivity(ActivityData activity, CancellationToken ct);
+        void UploadActivity(ActivityData activity, CancellationToken ct = default);
         Task<ActivityData> UploadActivityAsync(ActivityData activity, CancellationToken ct);
         /// <summary>
         /// Tells by local Guid whether an upload of that activity is in progress.

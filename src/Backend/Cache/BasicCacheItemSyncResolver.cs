@@ -406,7 +406,7 @@ namespace Sydenor.Backend.Cache
 		/// </summary>
 		private static void InvalidateItem(Task<ISydenorCacheItem<T>> itemTask)
 		{
-			if (itemTask.IsCompletedSuccessfully())
+			if (itemTask.IsCompletedSuccessfully)
 			{
 				itemTask.Result.IsInvalidated = true;
 			}
@@ -414,7 +414,7 @@ namespace Sydenor.Backend.Cache
 			{
 				var _ = itemTask.ContinueWith(task =>
 				{
-					if (task.IsCompletedSuccessfully())
+					if (task.IsCompletedSuccessfully)
 					{
 						task.Result.IsInvalidated = true;
 					}

@@ -18,7 +18,7 @@ namespace Sydenor.Backend.Login
         /// <summary>
         /// With force set, a new token is fetched even if the cached one has not expired.
         /// </summary>
-        Task<string> GetAccessTokenAsync(CancellationToken ct, bool force = false);
+        Task<string> GetAccessTokenAsync(CancellationToken cancellationToken = default, bool requestNewAccessToken = false);
 
         void InvalidateGrantToken(CancellationToken ct);
         

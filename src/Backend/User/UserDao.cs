@@ -85,7 +85,7 @@ namespace Sydenor.Backend.User
         /// The device-only settings; with create, missing settings are made (stamped with the app
         /// version) and stored.
         /// </summary>
-        public UserSettingsDataLocal LoadSettings(int id, bool create)
+        public UserSettingsDataLocal LoadSettings(int id, bool create = false)
         {
             var key = StorageManager.CreateUserKey(id, LocalSettingsKey);
             var settings = storage.LoadJson<UserSettingsDataLocal>(key);

@@ -17,7 +17,7 @@ namespace Sydenor.Backend.Utils
 		private const string DateTimeFormat = "yyyy-MM-dd HH:mm:ss";
 		private const string ActivityRecordDateTimeFormat = "yyyy-MM-ddTHH:mm:ss";
 
-		public static long ToUnixTimestamp(DateTime target)
+		public static long ToUnixTimestamp(this DateTime target)
 		{
 			// Convert.ToInt64 rounds to the nearest whole second rather than truncating, e.g. 1.6
 			// s becomes 2.

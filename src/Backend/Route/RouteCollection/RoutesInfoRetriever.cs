@@ -113,7 +113,7 @@ namespace Sydenor.Backend.Route.RouteCollection
                 var task = tasks.Dequeue();
 
                 // Unfinished or faulted tasks are dropped here and not awaited.
-                if(task.IsCompletedSuccessfully() && task.Result != null)
+                if(task.IsCompletedSuccessfully && task.Result != null)
                 {
                     result.Add(task.Result);
                 }
