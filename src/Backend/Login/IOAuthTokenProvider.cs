@@ -16,7 +16,7 @@ namespace Sydenor.Backend.Login
         IOAuthTokenContainer GetTokenContainer(CancellationToken ct);
 
         /// <summary>
-        /// With force set, a new token is fetched even if the cached one has not expired.
+        /// With requestNewAccessToken set, a new token is fetched even if the cached one has not expired.
         /// </summary>
         Task<string> GetAccessTokenAsync(CancellationToken cancellationToken = default, bool requestNewAccessToken = false);
 
