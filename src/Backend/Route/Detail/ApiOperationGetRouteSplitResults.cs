@@ -42,6 +42,11 @@ namespace Sydenor.Backend.Route.Detail
     {
         private const string PathTemplate = "/leaderboards/routes/{0}/splits";
 
+        public GetRouteSplitsResultsApiGatewayOperation(int routeId, System.Threading.CancellationToken token)
+            : base(System.Net.Http.HttpMethod.Get, string.Format(PathTemplate, routeId), token)
+        {
+        }
+
         protected override async Task<RouteSplitResultData[]> ParseResponseAsync(System.Net.Http.HttpResponseMessage response)
         {
             var result = await base.ParseResponseAsync(response);
