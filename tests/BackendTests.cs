@@ -8,7 +8,9 @@ using Sydenor.Backend.Api;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager.ValidationHandler.Status;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.Network.SignalR.AppState.Models;
 using Sydenor.Backend.User;
+using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.User.Subscription.Model;
 using Sydenor.Backend.Utils;
 using Xunit;
@@ -214,6 +216,29 @@ namespace Sydenor.Tests
                 Assert.Equal("ftp=250", await copy.Content.ReadAsStringAsync());
                 Assert.Equal("application/x-www-form-urlencoded", copy.Content.Headers.ContentType.MediaType);
             }
+        }
+
+        [Fact]
+        public void OnlyChangedSettingsAreSentToTheCloud()
+        {
+            var stored = new UserSettingsDataRemote { SelectedRouteId = 5 };
+            var changed = fastJSON.JSON.DeepCopy(stored);
+            changed.SelectedRouteId = 7;
+            changed.LastSelectedRouteFilter.LastRouteFilterCycling.CategoryId = 3;
+
+            var diff = stored.GetChangedAttributes(changed);
+
+            Assert.Equal(2, diff.Count);
+            Assert.Equal(7, diff[nameof(UserSettingsDataRemote.SelectedRouteId)]);
+            Assert.True(diff.ContainsKey(nameof(UserSettingsDataRemote.LastSelectedRouteFilter)));
+            Assert.Empty(stored.GetChangedAttributes(fastJSON.JSON.DeepCopy(stored)));
+        }
+
+        [Fact]
+        public void AppStateForTheCompanionAppNamesEnumsInCamelCase()
+        {
+            Assert.Equal("\"paused\"", Newtonsoft.Json.JsonConvert.SerializeObject(AppStateTrainingState.Paused));
+            Assert.Equal(AppStateTrainingState.Running, Newtonsoft.Json.JsonConvert.DeserializeObject<AppStateTrainingState>("\"running\""));
         }
     }
 }
