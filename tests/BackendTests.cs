@@ -31,12 +31,11 @@ namespace Sydenor.Tests
 
         private static UserSubscriptionData Subscription(TimeSpan remaining, bool trial = false)
         {
-            var fetched = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc);
             return new UserSubscriptionData
             {
                 IsTrial = trial,
-                ExpiresAtUtc = fetched + remaining,
-                LastServerUpdateUtc = fetched,
+                ExpiresInSeconds = (long)remaining.TotalSeconds,
+                LastServerUpdateUtc = new DateTime(2026, 1, 1, 12, 0, 0, DateTimeKind.Utc),
                 DeviceAllowed = true
             };
         }

@@ -25,9 +25,7 @@ namespace Sydenor.Backend.User.Subscription.Model
         {
             this.data = data ?? throw new ArgumentNullException(nameof(data));
             this.clock = clock ?? throw new ArgumentNullException(nameof(clock));
-            var remainingAtServer = data.ExpiresAtUtc.HasValue
-                ? data.ExpiresAtUtc.Value - data.LastServerUpdateUtc
-                : TimeSpan.Zero;
+            var remainingAtServer = TimeSpan.FromSeconds(data.ExpiresInSeconds ?? 0);
             // A negative age (device clock set back) must not add time.
             expiresAtClock = clock.Now + remainingAtServer - (age > TimeSpan.Zero ? age : TimeSpan.Zero);
         }
@@ -76,8 +74,9 @@ namespace Sydenor.Backend.User.Subscription.Model
             {
                 return false;
             }
+            // The same end, give or take the time between two answers.
             return data.IsTrial == other.data.IsTrial
-                   && data.ExpiresAtUtc == other.data.ExpiresAtUtc
+                   && Math.Abs((expiresAtClock - other.expiresAtClock).TotalMinutes) < 1
                    && data.PlanId == other.data.PlanId
                    && data.HasPendingSubscription == other.data.HasPendingSubscription
                    && data.DeviceAllowed == other.data.DeviceAllowed
@@ -92,7 +91,7 @@ namespace Sydenor.Backend.User.Subscription.Model
 
         public override int GetHashCode()
         {
-            return HashCode.Combine(data.IsTrial, data.ExpiresAtUtc, data.PlanId, data.DeviceAllowed);
+            return HashCode.Combine(data.IsTrial, data.PlanId, data.DeviceAllowed);
         }
 
         public override string ToString()

@@ -13,10 +13,11 @@ namespace Sydenor.Backend.User.Subscription.Model
         public bool IsTrial { get; set; }
 
         /// <summary>
-        /// End of the trial or paid period; none means nothing was ever granted.
+        /// Seconds left of the trial or paid period when the server answered, counted by the
+        /// server so the device's date plays no part; none means nothing was ever granted.
         /// </summary>
-        [DataMember(Name = "expiresAt")]
-        public DateTime? ExpiresAtUtc { get; set; }
+        [DataMember(Name = "expiresInSeconds")]
+        public long? ExpiresInSeconds { get; set; }
 
         /// <summary>
         /// Plan of a paid subscription, present once the member has paid at least once.
@@ -43,7 +44,7 @@ namespace Sydenor.Backend.User.Subscription.Model
         public bool HasActivatedReturningUserBonus { get; set; }
 
         /// <summary>
-        /// When the data came from the server.
+        /// When the data came from the server, by the device's clock.
         /// </summary>
         public DateTime LastServerUpdateUtc { get; set; }
     }
