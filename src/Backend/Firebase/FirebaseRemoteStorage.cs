@@ -5,7 +5,6 @@ using Sydenor.Backend.Utils.Threading;
 using Firebase.Storage;
 using Sydenor.Utils.Threading;
 using System.Threading.Tasks;
-using StorageException = Sydenor.Backend.Network.Storage.StorageException;
 
 namespace Sydenor.Backend.Firebase
 {

@@ -1,7 +1,6 @@
 using System.Net.Http;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
-using WebRequest = Sydenor.Backend.Http.RequestManager.WebRequest;
 using JetBrains.Annotations;
 
 namespace Sydenor.Backend.Firebase.GatewayApiOperation
