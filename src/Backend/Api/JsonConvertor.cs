@@ -42,7 +42,7 @@ namespace Sydenor.Backend.Api
 		/// </summary>
 		public static object GetValue(IDictionary<string, object> json, string key)
 		{
-			return json?.GetValueOrDefault(key);
+			return json != null && json.TryGetValue(key, out var value) ? value : null;
 		}
 
 		public static IDictionary<string, object> GetJsonObject(IDictionary<string, object> json, string key)
