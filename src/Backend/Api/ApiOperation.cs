@@ -28,10 +28,20 @@ namespace Sydenor.Backend.Api
 
         private readonly IRetryHttpRequestAsyncPolicy retryPolicy;
 
+        /// <summary>
+        /// Time the call may take; null means the HTTP client's default.
+        /// </summary>
+        private readonly TimeSpan? operationTimeout;
+
         protected ApiOperation(ApiManager apiManager = null, IRetryHttpRequestAsyncPolicy retryPolicy = null)
         {
             this.apiManager = apiManager ?? IoC.Get<ApiManager>();
             this.retryPolicy = retryPolicy;
+        }
+
+        protected ApiOperation(TimeSpan operationTimeout, ApiManager apiManager = null) : this(apiManager)
+        {
+            this.operationTimeout = operationTimeout;
         }
 
         /// <summary>
@@ -233,6 +243,10 @@ namespace Sydenor.Backend.Api
                 request.Content = new StringContent(query, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
             }
             HttpUtils.AddRequestMessageHeaderAcceptJson(request);
+            if (operationTimeout.HasValue)
+            {
+                request.SetTimeout(operationTimeout);
+            }
             return request;
         }
     }
