@@ -1,13 +1,8 @@
 using System;
 using Sydenor.Backend;
-using Sydenor.Input;
-using Sydenor.Managers;
-using Sydenor.Services;
 using Sydenor.UI.Dashboard;
 using Sydenor.UI.RemoteAnalytics;
 using PeldaRia.AssetLoader;
-using PeldaRia.UI.Components.ItemEditors;
-using PeldaRia.UI.Overlays;
 using PeldaRia.Utils;
 using UnityEngine;
 using Action = System.Action;

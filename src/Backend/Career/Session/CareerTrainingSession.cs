@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CodeStage.AntiCheat.ObscuredTypes;
 using JetBrains.Annotations;
 using NLog;
-using Sydenor.Animation;
 using Sydenor.Backend.Career.Achievements;
 using Sydenor.Backend.Career.CareerInfo;
 using Sydenor.Backend.Career.Levels;

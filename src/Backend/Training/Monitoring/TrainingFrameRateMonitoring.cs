@@ -4,7 +4,6 @@ using Sydenor.Backend.AnalyticsNew.Model;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.UI.Video;
-using Sydenor.UI.Video.Clip;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
 using PeldaRia.Platform;
@@ -14,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using Cysharp.Threading.Tasks;
 using UnityEngine;
 
 namespace Sydenor.Backend.Training.Monitoring

@@ -2,12 +2,10 @@ using System;
 using Caliburn.Micro;
 using JetBrains.Annotations;
 using PeldaRia.UI;
-using PeldaRia.UI.Animation;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.UI.Common.Title;
-using Sydenor.UI.RemoteAnalytics.Screens;
 using UnityEngine;
 using UnityEngine.Events;
 

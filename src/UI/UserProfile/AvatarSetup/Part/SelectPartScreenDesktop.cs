@@ -2,9 +2,7 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common;
 using Sydenor.UI.UserProfile.AvatarSetup.Navigation;
 using PeldaRia.UI;
-using Sydenor.UI.Common.ListView.Collection;
 using Sydenor.UI.Workout.Dialogs;
-using PeldaRia.UI.Layout;
 using PeldaRia.UI.ListView;
 using Sydenor.Backend.Avatar.Model;
 
