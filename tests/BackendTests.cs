@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.Api;
@@ -24,6 +25,53 @@ namespace Sydenor.Tests
     /// </summary>
     public class BackendTests
     {
+        /// <summary>
+        /// Answers every request with the same status and body, and keeps the last request.
+        /// </summary>
+        private sealed class FixedAnswerHandler : HttpMessageHandler
+        {
+            private readonly HttpStatusCode status;
+            private readonly string body;
+
+            public FixedAnswerHandler(HttpStatusCode status, string body)
+            {
+                this.status = status;
+                this.body = body;
+            }
+
+            public HttpRequestMessage LastRequest { get; private set; }
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                LastRequest = request;
+                return Task.FromResult(new HttpResponseMessage(status) { Content = new StringContent(body), RequestMessage = request });
+            }
+        }
+
+        private sealed class FixedClientFactory : IHttpClientFactory
+        {
+            private readonly HttpMessageHandler handler;
+
+            public FixedClientFactory(HttpMessageHandler handler)
+            {
+                this.handler = handler;
+            }
+
+            public HttpClient Create(DelegatingHandler extraHandler = null) => new HttpClient(handler);
+
+            public HttpClient CreateWithUA(DelegatingHandler extraHandler = null) => new HttpClient(handler);
+
+            public void Dispose()
+            {
+            }
+        }
+
+        private static ApiManager Api(FixedAnswerHandler handler)
+        {
+            AppConfig.Load();
+            return new ApiManager(new FixedClientFactory(handler));
+        }
+
         private sealed class ManualClock : IClock
         {
             public TimeSpan Now { get; set; }
@@ -238,6 +286,33 @@ namespace Sydenor.Tests
         {
             Assert.Equal("\"paused\"", Newtonsoft.Json.JsonConvert.SerializeObject(AppStateTrainingState.Paused));
             Assert.Equal(AppStateTrainingState.Running, Newtonsoft.Json.JsonConvert.DeserializeObject<AppStateTrainingState>("\"running\""));
+        }
+        [Fact]
+        public async Task OperationSendsItsQueryAndParsesTheAnswer()
+        {
+            var handler = new FixedAnswerHandler(HttpStatusCode.OK, "{\"userid\":7,\"username\":\"leader\",\"ftp\":260,\"roles\":[],\"zones\":{}}");
+
+            var user = await new ApiOperationGetUser(7, Api(handler)).SendAsync();
+
+            Assert.Equal(7, user.Id);
+            Assert.Equal(260, user.Ftp);
+            Assert.Equal(HttpMethod.Get, handler.LastRequest.Method);
+            Assert.EndsWith("/user/profile?userid=7", handler.LastRequest.RequestUri.ToString());
+        }
+
+        [Fact]
+        public async Task OperationErrorsThrowOrGiveNothingAsTheCallerAsks()
+        {
+            var handler = new FixedAnswerHandler(HttpStatusCode.NotFound, "{\"code\":4058,\"message\":\"Workout not found\"}");
+            var api = Api(handler);
+
+            var error = await Assert.ThrowsAsync<ApiErrorException>(() => new ApiOperationGetUser(7, api).SendAsync());
+            Assert.Equal(4058, error.Error.Code);
+            Assert.Null(await new ApiOperationGetUser(7, api).SendAsync(false));
+
+            // An answer the operation cannot read is a wrong response, not a crash.
+            var unreadable = new FixedAnswerHandler(HttpStatusCode.OK, "{\"userid\":7}");
+            await Assert.ThrowsAsync<ApiWrongResponseException>(() => new ApiOperationGetUser(7, Api(unreadable)).SendAsync());
         }
     }
 }

@@ -184,7 +184,16 @@ namespace Sydenor.Backend.Api
                     : await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
-                    return ParseBody(body);
+                    try
+                    {
+                        return ParseBody(body);
+                    }
+                    catch (Exception e) when (!(e is ApiException))
+                    {
+                        // An answer the operation cannot read is a wrong response, like an
+                        // unparsable body.
+                        throw new ApiWrongResponseException($"Answer of {Uri} cannot be parsed: {e.Message}", response.StatusCode, body, e);
+                    }
                 }
                 Error = ParseError(body);
                 if (Error == null)
