@@ -131,7 +131,7 @@ namespace Sydenor.Backend.Route
             return index;
         }
 
-        public static Trajectory TrajectoryForRoute(RouteDetailData route)
+        public static Trajectory TrajectoryForRoute(this RouteDetailData route)
         {
             var trajectory = new Trajectory();
             var list = new List<GeoPoint>();

@@ -128,7 +128,7 @@ namespace Sydenor.Backend.Training
             builder.SetTitle(Workout.Name)
                 .SetActivityPhase(ActivityPhase.Normal)
                 .SetActivityType(Workout.IsFtpTest()
-                    ? ActivityTrainingType.FtpTest
+                    ? ActivityTrainingType.WorkoutFtpTest
                     : ActivityTrainingType.Workout)
                 .SetDistance(MainRider.ActivityDistance)
                 .SetRouteId(routeData.Id);

@@ -76,7 +76,7 @@ namespace Sydenor.Backend.PersonalRecords.Analyzers
             // An undefined activity type never matches, even for "all".
             switch (activityTrainingType)
             {
-                case ActivityTrainingType.Undefined:
+                case ActivityTrainingType.Unspecified:
                     return false;
             }
 

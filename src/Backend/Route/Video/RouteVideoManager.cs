@@ -370,7 +370,7 @@ namespace Sydenor.Backend.Route.Video
 
             // Once the download has stopped, the status comes from Result; Result is non-null here
             // because every non-running entry gets one.
-            if (data.Result.Status == DownloaderResultStatus.Success)
+            if (data.Result.Status == DownloaderResultStatus.Downloaded)
             {
                 return RouteVideoDownloadStatus.Done;
             }

@@ -7,7 +7,7 @@ namespace Sydenor.Backend.Training.Riders {
             // Both names need at least 2 characters, otherwise the username is used. For example
             // "Anna", "Berg" gives "A.Berg" with First and "Anna Berg" otherwise.
             return FirstnameValid(firstName) && LastnameValid(lastName)
-                ? style == RiderDisplayStyle.First
+                ? style == RiderDisplayStyle.NameShort
                     ? $"{firstName[0]}.{lastName}"
                     : $"{firstName} {lastName}"
                 : username;
