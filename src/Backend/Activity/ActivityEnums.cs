@@ -28,6 +28,9 @@ namespace Sydenor.Backend.Activity
         Uploaded,
         Success,
         Error,
-        Pending
+        Pending,
+        Failed,
+        DuplicateNotUploaded,
+        UploadError
     }
 }
