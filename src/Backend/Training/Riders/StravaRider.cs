@@ -25,7 +25,7 @@ namespace Sydenor.Backend.Training.Riders {
         private const double SmoothingParameter = 0.5;
         private const int SmoothingPointsGap = 3;
         private static readonly ILogger Log = SydenorLogger.GetLogger();
-        private static readonly Random Rand = new Random();
+        private static readonly System.Random Rand = new System.Random();
         
         public LinearSpline TimeDistanceSpline { get; private set; } // This spline contains distance with respect to time points
         public LinearSpline DistanceTimeSpline { get; private set; }
