@@ -23,5 +23,7 @@ namespace Sydenor.UI.Device
         RunningCadence = 1 << 7,
         [Utils.ObsoleteRunningMode]
         RunningControllable = 1 << 8,
+        FootPod = 1 << 9,
+        Cscs = 1 << 10,
     }
 }

@@ -60,8 +60,8 @@ namespace Sydenor.Backend.Device.Ant.FitnessEquipment
                                         | CommandType.SetSimParameters;
                     capabilitiesRead = true;
                 },
-                TryCount: 6,
-                continueWithPartialData: false));
+                retriesCount: 6,
+                mustBeConnected: false));
         }
 
         public override bool SendCommand(Backend.Device.Commands.Command command)

@@ -7,7 +7,6 @@ using Sydenor.Backend.Device.Ant.HeartRate;
 using Sydenor.Backend.Device.Ant.HwInterface;
 using Sydenor.Backend.Device.Ant.Speed;
 using Sydenor.Backend.Device.Commands;
-using Sydenor.Backend.Device.Exceptions;
 using Sydenor.Backend.Device.Scan;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Settings;

@@ -1,0 +1,81 @@
+using System.Globalization;
+using NLog;
+using PeldaRia.Logging;
+using Sydenor.Backend.Logging;
+
+namespace Sydenor.Backend.Device.Ant.Extensions
+{
+    /// <summary>
+    /// Readable names for ANT+ manufacturer ids and model identifications.
+    /// </summary>
+    public static class ManufacturerExtensions
+    {
+        private static readonly ILogger Log = SydenorLogger.GetLogger(typeof(ManufacturerExtensions));
+
+        /// <summary>
+        /// The id's name with underscores as spaces and words capitalised, e.g. wahoo_fitness gives
+        /// "Wahoo Fitness"; an id missing from the list gives its number.
+        /// </summary>
+        public static string ManufacturerToString(this ManufacturerId id)
+        {
+            var name = id.ToString();
+            if (ushort.TryParse(name, out _))
+            {
+                return name;
+            }
+
+            var words = name.Trim('_').Split('_');
+            for (var i = 0; i < words.Length; i++)
+            {
+                if (words[i].Length > 0)
+                {
+                    words[i] = char.ToUpper(words[i][0], CultureInfo.InvariantCulture) + words[i].Substring(1);
+                }
+            }
+
+            return string.Join(" ", words);
+        }
+
+        public static string Manufacturer(this ModelIdentification value) => value.RawManufacturerId.ManufacturerToString();
+
+        /// <summary>
+        /// Model name for the manufacturers whose model numbers are known, otherwise null.
+        /// </summary>
+        public static string Model(this ModelIdentification value)
+        {
+            switch (value.RawManufacturerId)
+            {
+                case ManufacturerId._4iiiis:
+                    return Iiii.Identification.Model(value);
+                default:
+                    return null;
+            }
+        }
+
+        public static string HwRevision(this ModelIdentification value) => value.RawHwRevision.ToString(CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// Warns once per app run and identification that the identification is not known.
+        /// </summary>
+        public static void LogOnceUnknown(this ModelIdentification value, string key)
+        {
+            Log.OncePerApp(key, value.RawManufacturerId, value.RawModelNumber)?.Warn($"{key}: {value}");
+        }
+
+        public static string Manufacturer(this ManufacturerIdentificationPageValue page) => ToIdentification(page).Manufacturer();
+
+        public static string Model(this ManufacturerIdentificationPageValue page) => ToIdentification(page).Model();
+
+        public static string HwRevision(this ManufacturerIdentificationPageValue page) => ToIdentification(page).HwRevision();
+
+        private static ModelIdentification ToIdentification(ManufacturerIdentificationPageValue page)
+        {
+            return new ModelIdentification
+            {
+                RawManufacturerId = page.RawManufacturerId,
+                RawModelNumber = page.RawModelNumber,
+                RawHwRevision = page.RawHwRevision
+            };
+        }
+    }
+}
