@@ -1,6 +1,7 @@
 using PeldaRia.Utils;
+using Sydenor.Backend.Device.Ant;
 
-namespace Sydenor.Backend.Device.Ant
+namespace Sydenor.Backend.Device
 {
     /// <summary>
     /// Common page 0x50: hardware revision in byte 3, manufacturer id in bytes 4-5 and model number

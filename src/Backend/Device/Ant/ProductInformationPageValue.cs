@@ -1,6 +1,7 @@
 using PeldaRia.Utils;
+using Sydenor.Backend.Device.Ant;
 
-namespace Sydenor.Backend.Device.Ant
+namespace Sydenor.Backend.Device
 {
     /// <summary>
     /// Common page 0x51: supplemental software revision in byte 2 (0xFF when absent), main software

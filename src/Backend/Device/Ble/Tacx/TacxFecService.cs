@@ -77,11 +77,11 @@ namespace Sydenor.Backend.Device.Ble.Tacx
             switch (command.Type)
             {
                 case CommandType.SetTargetPower:
-                    return ProcessBasicCommand(command, characteristic,
+                    return ProcessBasicCommand<int, PowerParams>(command, characteristic,
                                                (power) => new PowerParams(power),
                                                SendTargetPower);
                 case CommandType.SetSimParameters:
-                    return ProcessBasicCommand(command, characteristic,
+                    return ProcessBasicCommand<SimModeParameters, ComposedParams<TrackParams, WindParams>>(command, characteristic,
                                                (simParams) => new ComposedParams<TrackParams, WindParams>(
                                                    new TrackParams(simParams, settings),
                                                    new WindParams(simParams, settings)), SendSimParams);
@@ -131,7 +131,7 @@ namespace Sydenor.Backend.Device.Ble.Tacx
             SubscribeCharacteristic(tacxFecReadCharacteristic,
                                     TacxFecReadCharacteristicSubscribed,
                                     TacxFecReadCharacteristicRead,
-                                    isRequired: true);
+                                    required: true);
         }
 
         protected override bool CheckState()
