@@ -6,7 +6,8 @@ namespace Sydenor.Backend.Device
     /// <summary>
     /// Indoor bike simulation parameters of the BLE Fitness Machine service. The bytes are its
     /// six-byte layout: wind speed (sint16, 0.001 m/s), grade (sint16, 0.01 %), rolling resistance
-    /// (uint8, 0.0001) and wind resistance coefficient (uint8, 0.01 kg/m), little-endian.
+    /// (uint8, 0.0001) and wind resistance coefficient (uint8, 0.01 kg/m), little-endian. Slope is
+    /// a fraction (0.05 for 5 %).
     /// </summary>
     public class SlopeParams : BaseParams
     {
@@ -40,7 +41,7 @@ namespace Sydenor.Backend.Device
             }
 
             WindSpeed = BitConverter.ToInt16(data, 0) * 0.001;
-            Slope = BitConverter.ToInt16(data, 2) * 0.01;
+            Slope = BitConverter.ToInt16(data, 2) * 0.0001;
             RollingResistanceCoefficient = data[4] * 0.0001;
             WindResistanceCoefficient = data[5] * 0.01;
         }
@@ -48,7 +49,7 @@ namespace Sydenor.Backend.Device
         protected override byte[] GenerateBytes()
         {
             var windSpeed = ToInt16(WindSpeed / 0.001);
-            var grade = ToInt16(Slope / 0.01);
+            var grade = ToInt16(Slope / 0.0001);
             return new byte[]
             {
                 (byte) (windSpeed & 0xFF), (byte) ((windSpeed >> 8) & 0xFF),

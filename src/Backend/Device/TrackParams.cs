@@ -5,15 +5,17 @@ using Sydenor.Backend.Device.Commands;
 namespace Sydenor.Backend.Device
 {
     /// <summary>
-    /// Slope in percent and rolling resistance coefficient. The bytes are the seven data bytes of
-    /// the ANT+ FE track resistance page (0x33): four reserved bytes of 0xFF, the grade in 0.01 %
-    /// units offset by -200 % (little-endian), and the rolling resistance in 5e-5 units.
+    /// Slope as a fraction (0.05 for 5 %) and rolling resistance coefficient. The bytes are the
+    /// seven data bytes of the ANT+ FE track resistance page (0x33): four reserved bytes of 0xFF,
+    /// the grade in 0.01 % units offset by -200 % (little-endian), and the rolling resistance in
+    /// 5e-5 units.
     /// </summary>
     public class TrackParams : BaseParams
     {
         private const int Size = 7;
         private const double GradeResolution = 0.01;
         private const double GradeOffset = 200.0;
+        private const double PercentPerFraction = 100.0;
         private const double RollingResistanceResolution = 0.00005;
 
         public double Slope { get; }
@@ -22,7 +24,7 @@ namespace Sydenor.Backend.Device
 
         public TrackParams(SimModeParameters parameters, IDeviceEnvironment environment)
         {
-            Slope = Math.Max(-GradeOffset, Math.Min(GradeOffset, parameters.Slope));
+            Slope = Math.Max(-GradeOffset, Math.Min(GradeOffset, parameters.Slope * PercentPerFraction)) / PercentPerFraction;
             RollingResistanceCoefficient = environment.RollingResistanceCoefficient;
         }
 
@@ -37,13 +39,13 @@ namespace Sydenor.Backend.Device
                 throw new ArgumentException($"{nameof(data)} must be {Size} bytes long");
             }
 
-            Slope = BitConvertHelper.ToUInt16(data, 4) * GradeResolution - GradeOffset;
+            Slope = (BitConvertHelper.ToUInt16(data, 4) * GradeResolution - GradeOffset) / PercentPerFraction;
             RollingResistanceCoefficient = data[6] * RollingResistanceResolution;
         }
 
         protected override byte[] GenerateBytes()
         {
-            var grade = (ushort) Math.Round((Slope + GradeOffset) / GradeResolution);
+            var grade = (ushort) Math.Round((Slope * PercentPerFraction + GradeOffset) / GradeResolution);
             var crr = (byte) Math.Max(0, Math.Min(byte.MaxValue, Math.Round(RollingResistanceCoefficient / RollingResistanceResolution)));
             return new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, (byte) (grade & 0xFF), (byte) (grade >> 8), crr };
         }
