@@ -177,7 +177,7 @@ namespace Sydenor.Backend.Device.Autoscan
                     string.Join(",", deviceSet.SourceDevices.Select(d => d.Name)));
                 // The scan counts as successful only when speed or power ended up assigned,
                 // whatever else was found.
-                analyticEventDataCollector.WithParameterValue(Successful, type.HasFlag(DeviceSourceType.Speed) || type.HasFlag(DeviceSourceType.CyclingPower));
+                analyticEventDataCollector.WithParameterValue(Successful, type.HasFlag(DeviceSourceType.CyclingSpeedToPower) || type.HasFlag(DeviceSourceType.CyclingPower));
 
                 // A device that failed at some point but still ended up assigned is not reported
                 // as failed.

@@ -24,12 +24,12 @@ namespace Sydenor.Backend.Device.LorvaVo {
 		private static readonly ILogger Log = SydenorLogger.GetLogger();
 
 		private static DeviceInfo BikeDeviceInfo { get; } = new DeviceInfo.DeviceInfoBuilder(ConnectionInterface.LorvaVo, "LorvavoBike")
-			.Name("Lorvavo").AddAttributes(SydenorAttribute.Power, SydenorAttribute.Cadence, SydenorAttribute.Speed, SydenorAttribute.HeartRate).AddSourceTypes(
+			.Name("Lorvavo").AddAttributes(new[] { SydenorAttribute.Power, SydenorAttribute.Cadence, SydenorAttribute.Speed, SydenorAttribute.HeartRate }).AddSourceTypes(
 				DeviceSourceType.CyclingPower | DeviceSourceType.HeartRate | DeviceSourceType.CyclingCadence | DeviceSourceType.CyclingControllable).Build();
 
 		[ObsoleteRunningMode]
 		private static DeviceInfo RunDeviceInfo { get; } = new DeviceInfo.DeviceInfoBuilder(ConnectionInterface.LorvaVo, "LorvavoRun")
-			.Name("Lorvavo").AddAttributes(SydenorAttribute.Power, SydenorAttribute.Cadence, SydenorAttribute.Speed, SydenorAttribute.HeartRate).AddSourceTypes(
+			.Name("Lorvavo").AddAttributes(new[] { SydenorAttribute.Power, SydenorAttribute.Cadence, SydenorAttribute.Speed, SydenorAttribute.HeartRate }).AddSourceTypes(
 				DeviceSourceType.HeartRate | DeviceSourceType.RunningPower | DeviceSourceType.RunningSpeed | DeviceSourceType.RunningCadence | DeviceSourceType.RunningControllable).Build();
 
 		private static readonly List<DeviceInfoData> BikeDeviceInfoData = new List<DeviceInfoData>() { BikeDeviceInfo.ToData() };

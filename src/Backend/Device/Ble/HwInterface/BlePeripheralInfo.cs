@@ -4,7 +4,7 @@ namespace Sydenor.Backend.Device.Ble.HwInterface
 {
     /// <summary>
     /// A BLE peripheral, identified by its address; the name is what it advertised, if anything.
-    /// Two infos with the same address (ignoring case) are equal.
+    /// Two infos with the same address (ignoring case) are equal, whatever their names.
     /// </summary>
     public class BlePeripheralInfo
     {
@@ -16,7 +16,10 @@ namespace Sydenor.Backend.Device.Ble.HwInterface
 
         public string Address { get; }
 
-        public string Name { get; }
+        /// <summary>
+        /// Platform interfaces update it in place when a later advertisement carries the name.
+        /// </summary>
+        public string Name { get; protected set; }
 
         public override bool Equals(object obj)
         {

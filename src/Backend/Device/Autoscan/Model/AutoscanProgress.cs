@@ -1,0 +1,13 @@
+namespace Sydenor.Backend.Device.Autoscan.Model
+{
+    /// <summary>
+    /// Phase of an automatic scan: scanning, connecting the power source, connecting the others.
+    /// </summary>
+    public enum AutoscanProgress
+    {
+        None,
+        Scan,
+        ConnectPower,
+        ConnectOther
+    }
+}
