@@ -23,7 +23,5 @@ namespace Sydenor.UI.Device
         RunningCadence = 1 << 7,
         [Utils.ObsoleteRunningMode]
         RunningControllable = 1 << 8,
-        FootPod = 1 << 9,
-        Cscs = 1 << 10,
     }
 }

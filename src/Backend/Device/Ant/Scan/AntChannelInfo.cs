@@ -181,17 +181,17 @@ namespace Sydenor.Backend.Device.Ant.Scan
                     // pages in ParseData.
                     return (new[] { SydenorAttribute.Power, SydenorAttribute.Speed }, 0);
                 case AntDeviceType.SpeedOnly:
-                    return (new[] { SydenorAttribute.Speed }, DeviceSourceType.FootPod);
+                    return (new[] { SydenorAttribute.Speed }, DeviceSourceType.CyclingSpeedToPower);
                 case AntDeviceType.CadenceOnly:
                     return (new[] { SydenorAttribute.Cadence }, DeviceSourceType.CyclingCadence);
                 case AntDeviceType.SpeedAndCadence:
                     return (new[] { SydenorAttribute.Cadence, SydenorAttribute.Speed },
-                        DeviceSourceType.CyclingCadence | DeviceSourceType.FootPod);
+                        DeviceSourceType.CyclingCadence | DeviceSourceType.CyclingSpeedToPower);
                 case AntDeviceType.BikePower:
                     return (new[] { SydenorAttribute.Power }, DeviceSourceType.CyclingPower);
                 case AntDeviceType.StrideSpeedAndDistance:
                     return (new[] { SydenorAttribute.Cadence, SydenorAttribute.Speed },
-                        DeviceSourceType.Cscs | DeviceSourceType.RunningCadence);
+                        DeviceSourceType.RunningSpeed | DeviceSourceType.RunningCadence);
                 // Unknown types give no attributes and no source types; the warning is logged
                 // every time only in debug mode, otherwise once per device type per app run.
                 default:
