@@ -347,11 +347,6 @@ namespace UnityEngine
 
         public bool Contains(Vector3 point) => Contains((Vector2)point);
 
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
-
         public static bool operator ==(Rect a, Rect b) => a.Equals(b);
         public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
 
@@ -383,6 +378,12 @@ namespace UnityEngine
         public int yMin => Math.Min(y, y + height);
         public int xMax => Math.Max(x, x + width);
         public int yMax => Math.Max(y, y + height);
+
+        /// <summary>True when the point is inside (the max edges excluded).</summary>
+        public bool Contains(Vector2Int position)
+        {
+            return position.x >= xMin && position.y >= yMin && position.x < xMax && position.y < yMax;
+        }
     }
 
     /// <summary>An axis-aligned box given by center and extents.</summary>
@@ -400,7 +401,6 @@ namespace UnityEngine
 
         public Vector3 center { get => m_Center; set => m_Center = value; }
         public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
-        public Vector3 extents { get => m_Extents; set => m_Extents = value; }
         public Vector3 min => m_Center - m_Extents;
         public Vector3 max => m_Center + m_Extents;
 

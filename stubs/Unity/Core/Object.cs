@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: UnityEngine.Object, the base of everything the engine owns.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -119,11 +118,6 @@ namespace UnityEngine
             return copy;
         }
 
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return Clone(original, parent);
-        }
-
         private static void PlaceClone(Object copy, Vector3 position, Quaternion rotation)
         {
             var t = copy is GameObject go ? go.transform : copy is Component c ? c.transform : null;
@@ -150,17 +144,17 @@ namespace UnityEngine
                 return copyComponent;
             }
             var copy = (Object)original.MemberwiseClone();
-            copy.InitCopy(original);
+            copy.InitCopy();
+            copy.name = original.name + "(Clone)";
             return copy;
         }
 
         /// <summary>Gives a memberwise copy its own identity.</summary>
-        internal void InitCopy(Object original)
+        internal void InitCopy()
         {
             instanceId = System.Threading.Interlocked.Increment(ref nextInstanceId);
             isDestroyed = false;
             destroyQueued = false;
-            name = original.name + "(Clone)";
         }
 
         /// <summary>A memberwise copy of this object (for clones made by the engine).</summary>
@@ -185,33 +179,13 @@ namespace UnityEngine
                 }
                 foreach (var c in go.ComponentList)
                 {
-                    if (type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled))
+                    if (type.IsInstanceOfType(c) && !c.isDestroyed)
                     {
                         return c;
                     }
                 }
             }
             return null;
-        }
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            var result = new List<T>();
-            foreach (var go in GameObject.AllSceneObjects())
-            {
-                if (!go.activeInHierarchy)
-                {
-                    continue;
-                }
-                foreach (var c in go.ComponentList)
-                {
-                    if (c is T t)
-                    {
-                        result.Add(t);
-                    }
-                }
-            }
-            return result.ToArray();
         }
     }
 }
