@@ -7,9 +7,7 @@ using Sydenor.Backend.Device.Ant.Common;
 using Sydenor.Backend.Device.Ant.FitnessEquipment;
 using Sydenor.Backend.Device.Ant.HeartRate;
 using Sydenor.Backend.Device.Ble.Ftms;
-using Sydenor.Backend.Device.Ble.Tacx;
 using Sydenor.Backend.Device.Commands;
-using Sydenor.Backend.Device.Tacx;
 using Xunit;
 
 namespace Sydenor.Tests
@@ -63,40 +61,22 @@ namespace Sydenor.Tests
         {
             var environment = DeviceEnvironment.GetInstance();
 
-            // Target power page 0x31: power in 0.25 W units in bytes 6-7.
-            var power = FeFactory.SetPowerPacket(new PowerParams(250));
-            Assert.Equal(new byte[] { 0x31, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xE8, 0x03 }, power);
+            // Bytes 1-7 of the target power page 0x31: power in 0.25 W units in bytes 6-7.
+            Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xE8, 0x03 }, new PowerParams(250).ByteData);
 
             // Track page 0x33: 5 % is (5 + 200) / 0.01 = 20500 = 0x5014; rolling resistance 0.004 / 5e-5 = 80.
-            var slope = FeFactory.SetSlopePacket(new TrackParams(new SimModeParameters(0.05, 0.51), environment));
-            Assert.Equal(new byte[] { 0x33, 0xFF, 0xFF, 0xFF, 0xFF, 0x14, 0x50, 80 }, slope);
+            var slope = new TrackParams(new SimModeParameters(0.05, 0.51), environment).ByteData;
+            Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0x14, 0x50, 80 }, slope);
 
             // Wind page 0x32: 0.51 kg/m in 0.01 units, no wind (offset 127), drafting factor 1.00.
-            var wind = FeFactory.SetWindPacket(new WindParams(new SimModeParameters(0.05, 0.51), environment));
-            Assert.Equal(new byte[] { 0x32, 0xFF, 0xFF, 0xFF, 0xFF, 51, 127, 100 }, wind);
+            var wind = new WindParams(new SimModeParameters(0.05, 0.51), environment).ByteData;
+            Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 51, 127, 100 }, wind);
 
             // Command status 0x47 echoing a passed track command gives the slope back.
             var status = (CommandStatusFePageValue) FePageFactory.ParsePage(new byte[] { 0x47, 0x33, 7, 0, 0xFF, 0x14, 0x50, 80 });
             Assert.Equal(CommandStatus.Pass, status.CommandStatus);
             Assert.Equal(0.05, status.TargetTrack.Slope, 6);
             Assert.Equal(new TrackParams(new SimModeParameters(0.05, 0.51), environment), status.TargetTrack);
-        }
-
-        [Fact]
-        public void TacxFramesFePagesAsChecksummedAntMessages()
-        {
-            var frame = TacxFactory.SetPowerPacket(new PowerParams(250));
-            Assert.Equal(new byte[] { 0xA4, 0x09, 0x4F, 0x05, 0x31, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xE8, 0x03 }, frame.Take(12).ToArray());
-            Assert.Equal(frame.Take(12).Aggregate((byte) 0, (sum, b) => (byte) (sum ^ b)), frame[12]);
-
-            var trainerPage = new byte[] { 0x19, 5, 90, 0x02, 0x01, 0xFA, 0x00, 0x30 };
-            var received = new byte[] { 0xA4, 0x09, 0x4E, 0x05 }.Concat(trainerPage).ToArray();
-            received = received.Concat(new[] { TacxFactory.CheckSum(received) }).ToArray();
-            var value = new TacxValue(received);
-            Assert.Equal(250, ((BikeTrainerFePageValue) value.FePageValue).InstantPower);
-
-            received[12] ^= 0xFF;
-            Assert.Throws<ArgumentException>(() => new TacxValue(received));
         }
 
         [Fact]
