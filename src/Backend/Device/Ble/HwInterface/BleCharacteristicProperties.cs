@@ -9,6 +9,7 @@ namespace Sydenor.Backend.Device.Ble.HwInterface
     [Flags]
     public enum BleCharacteristicProperties
     {
+        None = 0x00,
         Broadcast = 0x01,
         Read = 0x02,
         WriteWithoutResponse = 0x04,
