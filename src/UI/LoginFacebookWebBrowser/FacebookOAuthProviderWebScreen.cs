@@ -1,7 +1,6 @@
 using System;
 using PeldaRia.UI;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Factories;
 using Sydenor.UI.LoginGoogleWebBrowser;
@@ -64,7 +63,7 @@ namespace Sydenor.UI.LoginFacebookWebBrowser
             closeButton.Size = new Vector2(48, 48);
             closeButton.Image.Size = new Vector2(32, 32);
             closeButton.Icon = Resources.Load<Sprite>("Images/Common/closeOverlay");
-            closeButton.BackgroundColor = Colors.Colors.Clear;
+            closeButton.BackgroundColor = Colors.Clear;
             // Cancel subscribers are notified before the screen closes.
             closeButton.OnClick.AddListener(() =>
             {

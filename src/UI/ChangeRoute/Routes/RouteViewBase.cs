@@ -1,13 +1,12 @@
 using Mapbox.Json;
 using MBSnapScrollRectIntegration;
-using Sydenor.Analytics.Braze;
 using Sydenor.Backend.Route.Info;
-using Sydenor.UI.Activity.Detail.Recap.Heart;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Rating;
 using Sydenor.UI.Common.Route;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Common;
+using RatingView = Sydenor.UI.Workout.Common.RatingView;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.UI.HorizontalLayouts;

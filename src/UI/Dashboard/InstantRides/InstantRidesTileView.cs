@@ -1,9 +1,8 @@
 using System.Linq;
 using Sydenor.Backend.Training.InstantRide;
-using Sydenor.Managers.Analytics;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Dashboard.DashboardTile;
+using static Sydenor.UI.Common.Navigation.Node;
 using PeldaRia.UI;
 
 namespace Sydenor.UI.Dashboard.InstantRides
