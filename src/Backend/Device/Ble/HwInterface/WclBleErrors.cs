@@ -33,6 +33,15 @@ namespace Sydenor.Backend.Device.Ble.HwInterface
         }
 
         /// <summary>
+        /// The code's name for log lines: WCL_E_BLE_SUCCESS for success, otherwise the code in
+        /// hexadecimal.
+        /// </summary>
+        public static string Error2String(this int code)
+        {
+            return WclBleErrors.IsSuccessCode(code) ? nameof(WclBleErrors.WCL_E_BLE_SUCCESS) : $"0x{code:X8}";
+        }
+
+        /// <summary>
         /// A missing error, or a code with no entry, gives OperationFailed.
         /// </summary>
         public static CommandResponseCode ToDeviceCommandResponseType(this BleHwInterfaceError error)
