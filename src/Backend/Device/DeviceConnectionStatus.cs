@@ -1,4 +1,4 @@
-namespace Sydenor.Backend
+namespace Sydenor.Backend.Device
 {
     /// <summary>
     /// Connection state of one device. Released is final: the device is no longer used.

@@ -56,7 +56,7 @@ namespace Sydenor.Backend.Device.Ant
             {
                 // A wrapper created with mustBeConnected skips sending while the device is not
                 // Connected, and no retry is spent, so it can wait out a reconnect.
-                if (mustBeConnected && device.ConnectionStatus != Backend.DeviceConnectionStatus.Connected)
+                if (mustBeConnected && device.ConnectionStatus != DeviceConnectionStatus.Connected)
                 {
                     return;
                 }
@@ -165,13 +165,13 @@ namespace Sydenor.Backend.Device.Ant
 
         protected void Disconnect()
         {
-            if (ConnectionStatus == Backend.DeviceConnectionStatus.Disconnected ||
-                ConnectionStatus == Backend.DeviceConnectionStatus.Released)
+            if (ConnectionStatus == DeviceConnectionStatus.Disconnected ||
+                ConnectionStatus == DeviceConnectionStatus.Released)
             {
                 return;
             }
 
-            ConnectionStatus = Backend.DeviceConnectionStatus.Disconnected;
+            ConnectionStatus = DeviceConnectionStatus.Disconnected;
             hwInterface.ReleaseChannel(channelConfiguration);
         }
 
@@ -194,7 +194,7 @@ namespace Sydenor.Backend.Device.Ant
             base.Release();
         }
 
-        public override Backend.DeviceConnectionStatus ConnectionStatus
+        public override DeviceConnectionStatus ConnectionStatus
         {
             get => base.ConnectionStatus;
             protected set
@@ -206,7 +206,7 @@ namespace Sydenor.Backend.Device.Ant
                     return;
                 }
 
-                if (ConnectionStatus == Backend.DeviceConnectionStatus.Released)
+                if (ConnectionStatus == DeviceConnectionStatus.Released)
                 {
                     return;
                 }
@@ -215,7 +215,7 @@ namespace Sydenor.Backend.Device.Ant
 
                 // Leaving Connected clears receivingData, so CheckConnectedState has to see fresh
                 // data before the device counts as Connected again.
-                if (value != Backend.DeviceConnectionStatus.Connected)
+                if (value != DeviceConnectionStatus.Connected)
                 {
                     receivingData = false;
                 }
@@ -230,7 +230,7 @@ namespace Sydenor.Backend.Device.Ant
             // block all later ones.
             InvalidateCommand();
 
-            if (ConnectionStatus != Backend.DeviceConnectionStatus.Connected)
+            if (ConnectionStatus != DeviceConnectionStatus.Connected)
             {
                 // While not Connected, only page requests may go out, and only if data is still
                 // arriving.
@@ -526,7 +526,7 @@ namespace Sydenor.Backend.Device.Ant
 
                             // The radio lost the sensor and is searching; Connected returns with
                             // the next data message.
-                            ConnectionStatus = Backend.DeviceConnectionStatus.Connecting;
+                            ConnectionStatus = DeviceConnectionStatus.Connecting;
                             break;
                     }
 
@@ -613,7 +613,7 @@ namespace Sydenor.Backend.Device.Ant
         {
             if (CheckConnectedState())
             {
-                ConnectionStatus = Backend.DeviceConnectionStatus.Connected;
+                ConnectionStatus = DeviceConnectionStatus.Connected;
             }
         }
 
@@ -627,18 +627,18 @@ namespace Sydenor.Backend.Device.Ant
                 return;
             }
 
-            if (ConnectionStatus != Backend.DeviceConnectionStatus.Disconnected)
+            if (ConnectionStatus != DeviceConnectionStatus.Disconnected)
             {
                 return;
             }
 
-            ConnectionStatus = Backend.DeviceConnectionStatus.Connecting;
+            ConnectionStatus = DeviceConnectionStatus.Connecting;
             channelConfiguration = hwInterface.ConnectChannel(ChannelId, ChannelConnectedAction);
         }
 
         private void ChannelConnectedAction(IAntHwInterface source, AntChannelId channelId)
         {
-            if (ConnectionStatus == Backend.DeviceConnectionStatus.Released)
+            if (ConnectionStatus == DeviceConnectionStatus.Released)
             {
                 return;
             }
@@ -647,7 +647,7 @@ namespace Sydenor.Backend.Device.Ant
             // tries again.
             if (channelId == null)
             {
-                ConnectionStatus = Backend.DeviceConnectionStatus.Disconnected;
+                ConnectionStatus = DeviceConnectionStatus.Disconnected;
                 ConnectToChannelIfPossible();
                 return;
             }
@@ -659,7 +659,7 @@ namespace Sydenor.Backend.Device.Ant
                     $"this: {ChannelId}");
 
                 // A callback for another channel leaves the device Disconnected without retrying.
-                ConnectionStatus = Backend.DeviceConnectionStatus.Disconnected;
+                ConnectionStatus = DeviceConnectionStatus.Disconnected;
                 return;
             }
 

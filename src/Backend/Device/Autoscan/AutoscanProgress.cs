@@ -1,4 +1,4 @@
-namespace Sydenor.Backend.Device.Autoscan.Model
+namespace Sydenor.Backend.Device.Autoscan
 {
     /// <summary>
     /// Phase of an automatic scan: scanning, connecting the power source, connecting the others.
