@@ -7,7 +7,6 @@ using NLog;
 using Sydenor.Backend.AR.Avatar;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Avatar.Model;
-using Sydenor.Backend.Avatar.Sponsor;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.DeviceSet;
