@@ -16,7 +16,6 @@ using Sydenor.Backend.Recommendations;
 using Sydenor.Translation;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
-using PeldaRia.UI.Navigation;
 using PeldaRia.Utils;
 using PeldaRia.Utils.IO;
 using UnityEngine;

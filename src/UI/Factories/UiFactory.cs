@@ -1,21 +1,15 @@
 using TMPro;
 using PeldaRia.UI;
-using PeldaRia.UI.UIFramework;
-using PeldaRia.UI.Screens;
 using UnityEngine;
 using UnityEngine.UI;
 using Caliburn.Micro;
 using PeldaRia.Utils;
 using PeldaRia.Utils.LocalizationManager;
-using PeldaRia.UI.Components;
 using NLog;
 using Sydenor.UI.Training;
 using Sydenor.UI.Training.Notifications;
-using PeldaRia.UI.UIFramework.BreadCrumbs;
-using PeldaRia.UI.Components.BreadCrumbs;
 using Sydenor.UI.Workout.Common.TopBar;
 using Sydenor.UI.RemoteAnalytics;
-using PeldaRia.Inputs;
 
 namespace Sydenor.UI.Factories
 {

@@ -22,7 +22,7 @@ namespace Sydenor.UI.Common.Title
             // Desktop bars are 75 high; every other platform uses 100.
             return UIScreenUtil.Platform() switch
             {
-                UIScreenUtil.PlatformType.Desktop => 75,
+                PlatformType.Desktop => 75,
                 _ => 100
             };
         }
@@ -35,7 +35,7 @@ namespace Sydenor.UI.Common.Title
         {
             base.Initialize();
 
-            titleLabel = ImageLabelFactory.Create(transform, (float)Layout.FontSize36, FontTypeFace.Proportional);
+            titleLabel = ImageLabelFactory.Create(transform, 36f, FontTypeFace.Proportional);
             titleLabel.name = "titleLabel";
             titleLabel.Label.Color = Colors.White;
             titleLabel.RaycastTarget = false;

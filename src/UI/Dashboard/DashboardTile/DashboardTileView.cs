@@ -6,7 +6,6 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Factories;
 using Sydenor.UI.RemoteAnalytics;
 using PeldaRia.UI;
-using PeldaRia.UI.Extensions;
 using PeldaRia.UI.PageView;
 using PeldaRia.Utils;
 using TMPro;

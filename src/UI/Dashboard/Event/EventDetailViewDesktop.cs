@@ -2,7 +2,6 @@ using System;
 using Sydenor.Backend.Event;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.Navigation;
 using UnityEngine;
 
 namespace Sydenor.UI.Dashboard.Event

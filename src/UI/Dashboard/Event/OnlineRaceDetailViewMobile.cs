@@ -1,7 +1,6 @@
 using Sydenor.Backend.Event;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.Navigation;
 
 namespace Sydenor.UI.Dashboard.Event
 {
