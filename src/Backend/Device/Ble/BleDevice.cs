@@ -246,7 +246,15 @@ namespace Sydenor.Backend.Device.Ble
             }
 
             values[sample.Type] = sample;
-            sampleChanged?.Call(this, sample);
+            if (sampleChanged == null)
+            {
+                return;
+            }
+
+            foreach (var handler in sampleChanged.GetHandlers())
+            {
+                ((EventHandler<TrainingSample>) handler).Invoke(this, sample);
+            }
         }
 
         private static Guid[] PrioritiesOf(SydenorAttribute attribute)

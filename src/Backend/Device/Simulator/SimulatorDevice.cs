@@ -144,7 +144,15 @@ namespace Sydenor.Backend.Device.Simulator
         {
             var sample = new TrainingSample(type, value, Clock.Now);
             values[type] = sample;
-            sampleChanged?.Call(this, sample);
+            if (sampleChanged == null)
+            {
+                return;
+            }
+
+            foreach (var handler in sampleChanged.GetHandlers())
+            {
+                ((EventHandler<TrainingSample>) handler).Invoke(this, sample);
+            }
         }
 
         private void DisposeTimer()
