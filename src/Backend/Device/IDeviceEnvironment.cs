@@ -11,22 +11,17 @@ namespace Sydenor.Backend.Device
         /// <summary>
         /// Rider weight in kilograms.
         /// </summary>
-        double UserWeight { get; set; }
+        double UserWeight { get; }
 
         /// <summary>
         /// Bike weight in kilograms.
         /// </summary>
-        double BikeWeight { get; set; }
+        double BikeWeight { get; }
 
         /// <summary>
         /// Wheel circumference in metres.
         /// </summary>
-        double WheelCircumference { get; set; }
-
-        /// <summary>
-        /// Rider plus bike weight in kilograms.
-        /// </summary>
-        double TotalWeight { get; }
+        double WheelCircumference { get; }
 
         /// <summary>
         /// Wind speed in metres per second, positive against the rider.

@@ -8,7 +8,6 @@ namespace Sydenor.Backend.Device.Ant
         RequestDataPage0X46 = 0x46,
         CommandStatusResponse0X47 = 0x47,
         ManufacturerIdentification0X50 = 0x50,
-        ProductInformation0X51 = 0x51,
-        BatteryStatus0X52 = 0x52
+        ProductInformation0X51 = 0x51
     }
 }

@@ -21,61 +21,59 @@ namespace Sydenor.Backend.Device.Ble.Ftms
                 throw new ArgumentException($"Indoor bike data needs at least 2 bytes, got {data?.Length ?? 0}", nameof(data));
             }
 
-            Flags = (IndoorBikeDataFlag) BitConverter.ToUInt16(data, 0);
+            var flags = (IndoorBikeDataFlag) BitConverter.ToUInt16(data, 0);
             var reader = new Reader(data, 2);
 
-            if (!Flags.HasFlag(IndoorBikeDataFlag.MoreData))
+            if (!flags.HasFlag(IndoorBikeDataFlag.MoreData))
             {
                 InstantSpeed = UnitConverter.ConvertSpeed(reader.UInt16() * 0.01, Unit.KilometersPerHour, speedUnit);
             }
 
-            if (Flags.HasFlag(IndoorBikeDataFlag.AverageSpeed))
+            if (flags.HasFlag(IndoorBikeDataFlag.AverageSpeed))
             {
                 reader.Skip(2);
             }
 
-            if (Flags.HasFlag(IndoorBikeDataFlag.InstantCadence))
+            if (flags.HasFlag(IndoorBikeDataFlag.InstantCadence))
             {
                 InstantCadence = reader.UInt16() * 0.5;
             }
 
-            if (Flags.HasFlag(IndoorBikeDataFlag.AverageCadence))
+            if (flags.HasFlag(IndoorBikeDataFlag.AverageCadence))
             {
                 reader.Skip(2);
             }
 
-            if (Flags.HasFlag(IndoorBikeDataFlag.TotalDistance))
+            if (flags.HasFlag(IndoorBikeDataFlag.TotalDistance))
             {
                 reader.Skip(3);
             }
 
-            if (Flags.HasFlag(IndoorBikeDataFlag.ResistanceLevel))
+            if (flags.HasFlag(IndoorBikeDataFlag.ResistanceLevel))
             {
                 reader.Skip(2);
             }
 
-            if (Flags.HasFlag(IndoorBikeDataFlag.InstantPower))
+            if (flags.HasFlag(IndoorBikeDataFlag.InstantPower))
             {
                 InstantPower = reader.Int16();
             }
 
-            if (Flags.HasFlag(IndoorBikeDataFlag.AveragePower))
+            if (flags.HasFlag(IndoorBikeDataFlag.AveragePower))
             {
                 reader.Skip(2);
             }
 
-            if (Flags.HasFlag(IndoorBikeDataFlag.ExpendedEnergy))
+            if (flags.HasFlag(IndoorBikeDataFlag.ExpendedEnergy))
             {
                 reader.Skip(5);
             }
 
-            if (Flags.HasFlag(IndoorBikeDataFlag.HeartRate))
+            if (flags.HasFlag(IndoorBikeDataFlag.HeartRate))
             {
                 HeartRate = reader.UInt8();
             }
         }
-
-        public IndoorBikeDataFlag Flags { get; }
 
         /// <summary>
         /// In the unit given to the constructor.
