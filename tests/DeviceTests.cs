@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using PeldaRia.Utils.Units;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Ant;
