@@ -15,6 +15,11 @@ namespace PeldaRia.UI
     /// </summary>
     public class UIRect : UIBehaviourWithLog
     {
+        /// <summary>
+        /// The layout unit views space their children by, in multiples.
+        /// </summary>
+        public const int Gap = 8;
+
         private bool initialized;
         private float alpha = 1f;
         private FloatAnimation alphaAnimation;

@@ -23,6 +23,7 @@ using Sydenor.UI.Map;
 using Sydenor.UI.Update;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.UI;
+using Animations = PeldaRia.UI.Animations;
 using UnityEngine;
 
 namespace Sydenor.UI.Training

@@ -260,10 +260,33 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>An animation clip asset.</summary>
+    /// <summary>An animation clip asset, with the events it calls on its object while it plays.</summary>
     public class AnimationClip : Object
     {
+        private readonly List<AnimationEvent> clipEvents = new List<AnimationEvent>();
+
         public float length { get; set; }
+
+        public AnimationEvent[] events => clipEvents.ToArray();
+
+        public void AddEvent(AnimationEvent evt)
+        {
+            clipEvents.Add(evt);
+        }
+    }
+
+    /// <summary>A call a clip makes, by method name, at a time of the clip.</summary>
+    public sealed class AnimationEvent
+    {
+        public string functionName { get; set; }
+
+        public float time { get; set; }
+    }
+
+    /// <summary>The legacy animation component: holds its clip (nothing is played).</summary>
+    public sealed class Animation : Behaviour
+    {
+        public AnimationClip clip { get; set; }
     }
 
     /// <summary>A sound asset.</summary>

@@ -3,7 +3,6 @@ using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.Events;
-using SingleClickButton = PeldaRia.UI.SingleClickButton;
 
 namespace Sydenor.UI.Login.User
 {

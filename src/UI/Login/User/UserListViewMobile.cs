@@ -5,7 +5,6 @@ using PeldaRia.UI;
 using PeldaRia.UI.PageView;
 using UnityEngine;
 using UnityEngine.Events;
-using SingleClickButton = PeldaRia.UI.SingleClickButton;
 using Sydenor.Backend.User;
 
 namespace Sydenor.UI.Login.User
