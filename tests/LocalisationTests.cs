@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Caliburn.Micro;
+using Sydenor;
+using Sydenor.UI.Login;
+using Sydenor.UI.Login.SignUp;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public class LocalisationTests
+    {
+        public LocalisationTests()
+        {
+            // The program's src/ folder serves as the player's data folder, as in the example.
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "src", "Program.csproj")))
+            {
+                dir = dir.Parent;
+            }
+            var src = Path.Combine(dir.FullName, "src");
+            EngineHost.Configure(src, Path.Combine(Path.GetTempPath(), "program-tests"), Path.Combine(src, "Resources"),
+                RuntimePlatform.WindowsPlayer, "Program", "Sydenor", "1.0.0");
+            IoC.GetInstance = (service, key) => null;
+        }
+
+        [Fact]
+        public void TextsComeFromTheShippedDefaultsAndAMissingKeyStandsOut()
+        {
+            I18n.Instance.SetLang(I18n.Instance.DefaultLang);
+
+            Assert.Equal("Menu about", I18n.Other.Get("menuAbout"));
+            Assert.Equal("Devices more info visit web dialog text \"x\"", I18n.Settings.Get("devicesMoreInfoVisitWebDialogText", "\"x\""));
+            Assert.Equal("!noSuchKey!", I18n.Other.Get("noSuchKey"));
+
+            // A language without texts of its own falls back to the defaults key by key.
+            I18n.Instance.SetLang("de");
+            Assert.Equal("de", I18n.Instance.Lang);
+            Assert.Equal("Menu about", I18n.Other.Get("menuAbout"));
+
+            I18n.Instance.SetLang("xx");
+            Assert.Contains(I18n.Instance.Lang, I18n.Instance.SupportedLangs);
+            I18n.Instance.SetLang(I18n.Instance.DefaultLang);
+        }
+
+        [Fact]
+        public void LoginNeedsAnEmailAndAPasswordAndReportsTheFirstFailureOnly()
+        {
+            var validator = new LoginInputValidator();
+
+            Assert.False(validator.ValidateAll(new Dictionary<string, string> { { "username", " " }, { "password", "" } }));
+            Assert.Equal(I18n.Other.Get("loginEmptyUsernameFieldError"), validator.GetErrorMessage("username"));
+            Assert.Equal(I18n.Other.Get("loginEmptyPasswordFieldError"), validator.GetErrorMessage("password"));
+
+            Assert.False(validator.Validate("username", "ann"));
+            Assert.Equal(I18n.Other.Get("loginEmailOnlyFieldError"), validator.GetErrorMessage("username"));
+
+            Assert.True(validator.ValidateAll(new Dictionary<string, string> { { "username", " ann@example.com " }, { "password", "x" } }));
+        }
+
+        [Fact]
+        public void SignupConfirmationFollowsThePasswordAsItIsWhenValidated()
+        {
+            var password = "secret1";
+            var validator = new SignupInputValidator(() => password);
+            var data = new Dictionary<string, string> { { "email", "ann@example.com" }, { "password", "secret1" }, { "confirmPassword", "secret1" } };
+
+            Assert.True(validator.ValidateAll(data));
+
+            password = "secret2";
+            Assert.False(validator.ValidateAll(data));
+            Assert.Equal(I18n.Other.Get("PasswordsDoNotMatch"), validator.GetErrorMessage("confirmPassword"));
+
+            Assert.False(validator.Validate("password", "short"));
+        }
+    }
+}
