@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using PeldaRia.Utils.Units;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Ant;
@@ -6,7 +7,9 @@ using Sydenor.Backend.Device.Ant.Common;
 using Sydenor.Backend.Device.Ant.FitnessEquipment;
 using Sydenor.Backend.Device.Ant.HeartRate;
 using Sydenor.Backend.Device.Ble.Ftms;
+using Sydenor.Backend.Device.Ble.Tacx;
 using Sydenor.Backend.Device.Commands;
+using Sydenor.Backend.Device.Tacx;
 using Xunit;
 
 namespace Sydenor.Tests
@@ -76,6 +79,22 @@ namespace Sydenor.Tests
             Assert.Equal(CommandStatus.Pass, status.CommandStatus);
             Assert.Equal(0.05, status.TargetTrack.Slope, 6);
             Assert.Equal(new TrackParams(new SimModeParameters(0.05, 0.51), environment), status.TargetTrack);
+        }
+
+        [Fact]
+        public void TacxFramesFePagesAsChecksummedAntMessages()
+        {
+            var frame = TacxFactory.SetPowerPacket(new PowerParams(250));
+            Assert.Equal(new byte[] { 0xA4, 0x09, 0x4F, 0x05, 0x31, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xE8, 0x03 }, frame.Take(12).ToArray());
+            Assert.Equal(frame.Take(12).Aggregate((byte) 0, (sum, b) => (byte) (sum ^ b)), frame[12]);
+
+            var trainerPage = new byte[] { 0x19, 5, 90, 0x02, 0x01, 0xFA, 0x00, 0x30 };
+            var received = new byte[] { 0xA4, 0x09, 0x4E, 0x05 }.Concat(trainerPage).ToArray();
+            received = received.Concat(new[] { TacxFactory.CheckSum(received) }).ToArray();
+            Assert.Equal(250, ((BikeTrainerFePageValue) new TacxValue(received).FePageValue).InstantPower);
+
+            received[12] ^= 0xFF;
+            Assert.Throws<ArgumentException>(() => new TacxValue(received));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using Sydenor.Backend.Device.Ant;
 using Sydenor.Backend.Device.Ant.FitnessEquipment;
 
@@ -15,13 +16,13 @@ namespace Sydenor.Backend.Device.Tacx
         private const byte AcknowledgedData = 0x4F;
         private const byte Channel = 0x05;
 
-        public static byte[] SetPowerPacket(PowerParams p) => Frame(FeFactory.SetPowerPacket(p));
+        public static byte[] SetPowerPacket(PowerParams p) => Frame(Page(FePage.TargetPowerControlPage0X31, p));
 
-        public static byte[] SetUserConfigurationPacket(UserConfigurationParams p) => Frame(FeFactory.SetUserConfigurationPacket(p));
+        public static byte[] SetUserConfigurationPacket(UserConfigurationParams p) => Frame(Page(FePage.SetUserConfigurationPage0X37, p));
 
-        public static byte[] SetSlopePacket(TrackParams p) => Frame(FeFactory.SetSlopePacket(p));
+        public static byte[] SetSlopePacket(TrackParams p) => Frame(Page(FePage.TrackResistanceControlPage0X33, p));
 
-        public static byte[] SetWindPacket(WindParams p) => Frame(FeFactory.SetWindPacket(p));
+        public static byte[] SetWindPacket(WindParams p) => Frame(Page(FePage.WindResistanceControlPage0X32, p));
 
         public static byte[] RequestPagePacket(FePage page) => Frame(RequestPageDataFactory.RequestPage(page));
 
@@ -39,6 +40,18 @@ namespace Sydenor.Backend.Device.Tacx
             return sum;
         }
 
+        /// <summary>
+        /// The 8-byte control page: the page number, then the seven bytes of the parameters, as
+        /// FeFactory builds it for ANT.
+        /// </summary>
+        private static byte[] Page(FePage page, BaseParams parameters)
+        {
+            var data = new byte[8];
+            data[0] = (byte) page;
+            Array.Copy(parameters.ByteData, 0, data, 1, Math.Min(7, parameters.ByteData.Length));
+            return data;
+        }
+
         private static byte[] Frame(byte[] page)
         {
             var packet = new byte[4 + page.Length + 1];
@@ -48,7 +61,7 @@ namespace Sydenor.Backend.Device.Tacx
             packet[3] = Channel;
             page.CopyTo(packet, 4);
             var head = new byte[packet.Length - 1];
-            System.Array.Copy(packet, head, head.Length);
+            Array.Copy(packet, head, head.Length);
             packet[packet.Length - 1] = CheckSum(head);
             return packet;
         }
