@@ -13,6 +13,12 @@ namespace Sydenor.Backend.Event
     {
         private readonly Uri uri;
 
+        public VirtualGroupRideLeaderCdnOperation(Uri uri, IRetryHttpRequestAsyncPolicy retryPolicy, System.Threading.CancellationToken token)
+            : base(uri, HttpCompletionOption.ResponseContentRead, retryPolicy, token)
+        {
+            this.uri = uri;
+        }
+
         protected override async Task<Dictionary<SydenorAttribute, List<double>>> ParseResponseAsync(HttpResponseMessage response)
         {
             var json = await response.Content.ReadAsStringAsync();

@@ -17,8 +17,6 @@ namespace Sydenor.Backend.Training.InstantRide
     using Sydenor.Backend.User;
     using Sydenor.Backend.Utils;
     using Sydenor.Backend.Utils.Threading;
-    using Sydenor.PeldaRia.Utils.Threading;
-    using Sydenor.Unity.Backend;
 
     using Caliburn.Micro;
 
