@@ -40,5 +40,14 @@ namespace Sydenor.Backend
         /// Ids above 100, such as PowerBalance and TargetCadence, are local only.
         /// </summary>
         TargetCadence = 102,
+        // App-local ids for the values the riders and trainings also track; being over 100 they
+        // stay on the device.
+        PowerZone = 103,
+        Ftp = 104,
+        WKG = 105,
+        RealityLevel = 106,
+        TargetSlope = 107,
+        TargetPowerPerKg = 108,
+        TargetFTP = 109,
     }    
 }
