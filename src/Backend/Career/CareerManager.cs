@@ -23,8 +23,6 @@ using PeldaRia.Logging;
 using PeldaRia.Utils;
 using Sydenor.Utils;
 using PeldaRia.Maths;
-using Sydenor.Backend.Tours;
-using Sydenor.Backend.Tours.Stats;
 
 namespace Sydenor.Backend.Career
 {

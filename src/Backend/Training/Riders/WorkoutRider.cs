@@ -1,8 +1,6 @@
 using System;
-using Sydenor.Backend.Ride;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.Training.Sample;
-using Sydenor.Backend.Training.Scoring;
 using Sydenor.Backend.Training.Workout;
 using Sydenor.Backend.Workout;
 using PeldaRia.Trajectories;
