@@ -102,7 +102,7 @@ namespace Sydenor.Backend.Http
                 case DownloaderResultStatus.Downloaded:
                     Touch(id, new Entry { Url = url, ETag = downloader.ETag, LastModified = downloader.LastModified, UpdatedUtc = now }, now);
                     break;
-                case DownloaderResultStatus.NotModified:
+                case DownloaderResultStatus.NotModified when known:
                     entry.UpdatedUtc = now;
                     Touch(id, entry, now);
                     break;

@@ -23,10 +23,10 @@ namespace Sydenor.Backend.Utils.Threading
             catch (Exception ex)
             {
                 LogFailure(ex, caller);
-                onError?.Invoke(ex);
+                Run(() => onError?.Invoke(ex), caller);
                 return;
             }
-            onComplete?.Invoke();
+            Run(() => onComplete?.Invoke(), caller);
         }
 
         public static async void AsyncCall<T>(this Task<T> task, Action<Exception> onError, Action<T> onComplete,
@@ -40,10 +40,25 @@ namespace Sydenor.Backend.Utils.Threading
             catch (Exception ex)
             {
                 LogFailure(ex, caller);
-                onError?.Invoke(ex);
+                Run(() => onError?.Invoke(ex), caller);
                 return;
             }
-            onComplete?.Invoke(result);
+            Run(() => onComplete?.Invoke(result), caller);
+        }
+
+        /// <summary>
+        /// A callback that throws is logged; nothing awaits a fire-and-forget call to take it.
+        /// </summary>
+        private static void Run(Action callback, string caller)
+        {
+            try
+            {
+                callback();
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, $"Callback of async call from {caller} failed");
+            }
         }
 
         private static void LogFailure(Exception ex, string caller)
