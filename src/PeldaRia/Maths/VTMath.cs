@@ -106,6 +106,14 @@ namespace PeldaRia.Maths
         }
 
         /// <summary>
+        /// The largest whole number not above the value.
+        /// </summary>
+        public static int FloorToInt(this float value)
+        {
+            return (int)Math.Floor(value);
+        }
+
+        /// <summary>
         /// Rounded to the nearest whole number, halves away from zero.
         /// </summary>
         public static int RountToInt(double value)

@@ -33,7 +33,7 @@ namespace PeldaRia.Utils
             }
         }
 
-        public static string ToBase64GzipString(string text)
+        public static string ToBase64GzipString(this string text)
         {
             return Convert.ToBase64String(ToGzipBytes(text));
         }

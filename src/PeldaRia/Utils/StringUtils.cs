@@ -25,7 +25,7 @@ namespace PeldaRia.Utils
         /// <summary>
         /// The bytes as lowercase hex, two digits each (the usual form of a hash).
         /// </summary>
-        public static string BytesToString(byte[] bytes)
+        public static string BytesToString(this byte[] bytes)
         {
             var sb = new StringBuilder(bytes.Length * 2);
             foreach (var b in bytes)
@@ -79,6 +79,19 @@ namespace PeldaRia.Utils
             }
 
             return text;
+        }
+
+        /// <summary>
+        /// The text with its first character in upper case ("frame" gives "Frame").
+        /// </summary>
+        public static string FirstCharToUpper(this string text)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return text;
+            }
+
+            return char.ToUpperInvariant(text[0]) + text.Substring(1);
         }
 
         public static string EmptyToNull(this string text)
