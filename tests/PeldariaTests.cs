@@ -163,6 +163,15 @@ namespace Sydenor.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task SlowTasksGiveWayAfterTheirTimeLimit()
+        {
+            var never = new System.Threading.Tasks.TaskCompletionSource<List<int>>().Task;
+            Assert.Null(await never.TimeoutAfter(TimeSpan.FromMilliseconds(20), false));
+            await Assert.ThrowsAsync<TimeoutException>(() => never.TimeoutAfter(TimeSpan.FromMilliseconds(20), true));
+            Assert.Equal(7, await System.Threading.Tasks.Task.FromResult(7).TimeoutAfter(TimeSpan.FromSeconds(5), true));
+        }
+
+        [Fact]
         public void CryptorGivesNothingBack()
         {
             var stored = SimpleCryptor.EncryptAscii("remember-me-token");
