@@ -43,7 +43,7 @@ namespace Sydenor.Utils
         /// Returns an exact match at once, otherwise the nearest colour by squared RGB distance,
         /// ignoring alpha. An empty array gives -1.
         /// </summary>
-        public static int IndexOfClosest(Color[] colors, Color color)
+        public static int IndexOfClosest(this Color[] colors, Color color)
         {
             var min = float.MaxValue;
             var index = -1;

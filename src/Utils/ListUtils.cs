@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Sydenor.Utils
 {
-    public class ListUtils
+    public static class ListUtils
     {
         public static T[] GetLast<T>(List<T> list, int n)
         {
@@ -39,7 +39,7 @@ namespace Sydenor.Utils
         /// Returns the element before index; an index of 0 or beyond the list count gives
         /// default(T).
         /// </summary>
-        public static T GetPrevious<T>(List<T> list, int index)
+        public static T GetPrevious<T>(this List<T> list, int index)
         {
             if (list == null)
             {

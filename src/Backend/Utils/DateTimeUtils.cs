@@ -49,7 +49,7 @@ namespace Sydenor.Backend.Utils
 			return value?.ToUniversalTime().ToString(DateTimeFormat, CultureInfo.InvariantCulture);
 		}
 
-		public static string FormatDateUtc(DateTime value)
+		public static string FormatDateUtc(this DateTime value)
 		{
 			return value.ToUniversalTime().ToString(DateFormat, CultureInfo.InvariantCulture);
 		}
