@@ -135,6 +135,42 @@ namespace Sydenor.Tests
             Assert.Equal(1, listener.Calls);
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static WeakEvent<EventHandler> SubscribeListenerNobodyKeeps()
+        {
+            WeakEvent<EventHandler> ev = null;
+            ev += new Listener().Handle;
+            return ev;
+        }
+
+        [Fact]
+        public void WeakEventDoesNotKeepItsListenersAlive()
+        {
+            var ev = SubscribeListenerNobodyKeeps();
+            for (int i = 0; i < 5 && CountLiveHandlers(ev) > 0; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+
+            Assert.Equal(0, CountLiveHandlers(ev));
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static int CountLiveHandlers(WeakEvent<EventHandler> ev)
+        {
+            return ev.GetHandlers().Count;
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task SlowTasksGiveWayAfterTheirTimeLimit()
+        {
+            var never = new System.Threading.Tasks.TaskCompletionSource<List<int>>().Task;
+            Assert.Null(await never.TimeoutAfter(TimeSpan.FromMilliseconds(20), false));
+            await Assert.ThrowsAsync<TimeoutException>(() => never.TimeoutAfter(TimeSpan.FromMilliseconds(20), true));
+            Assert.Equal(7, await System.Threading.Tasks.Task.FromResult(7).TimeoutAfter(TimeSpan.FromSeconds(5), true));
+        }
+
         [Fact]
         public void CryptorGivesNothingBack()
         {
