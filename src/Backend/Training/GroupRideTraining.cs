@@ -136,7 +136,7 @@ namespace Sydenor.Backend.Training
         }
         
         private VirtualRider VirtualLeader => VirtualRiders.Values
-            .FirstOrDefault(r => r.RiderType == VirtualPartner.VirtualRiderType.VirtualLeader);
+            .FirstOrDefault(r => r.RiderType == global::Sydenor.Backend.Route.VirtualPartner.VirtualRiderType.VirtualLeader);
 
         private NetRider NetLeader => GetNetRiderByUserId(GetLeaderId());
 
