@@ -10,6 +10,16 @@ namespace Sydenor.UI
         public const float CornerRadiusXs = 8f;
         public const float CornerRadius2Xs = 4f;
 
+        /// <summary>
+        /// Font size, in UI units, of a full-screen page's title label.
+        /// </summary>
+        public const int TitleLabel_PreferredHeight = 80;
+
+        /// <summary>
+        /// Side inset of a full-screen page's content from the screen edges.
+        /// </summary>
+        public const float ScreenSafeArea_SideInsetUi = 160f;
+
         public static class Workouts
         {
             public const float CornerRadius = 16f;

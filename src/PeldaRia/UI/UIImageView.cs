@@ -119,6 +119,26 @@ namespace PeldaRia.UI
             }
         }
 
+        /// <summary>
+        /// Scales the raw image, keeping the texture's aspect ratio, to the largest size within
+        /// maxWidth x maxHeight (the whole box without a texture), then fits the view to it as
+        /// TrimSize(animated) does.
+        /// </summary>
+        public void TrimSize(float maxWidth, float maxHeight, bool animated = false)
+        {
+            var native = RawImage.NativeSize;
+            if (native.x > 0 && native.y > 0)
+            {
+                RawImage.Size = native * Mathf.Min(maxWidth / native.x, maxHeight / native.y);
+            }
+            else
+            {
+                RawImage.Size = new Vector2(maxWidth, maxHeight);
+            }
+
+            TrimSize(animated);
+        }
+
         protected override void Initialize()
         {
             base.Initialize();

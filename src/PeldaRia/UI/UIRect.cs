@@ -20,6 +20,11 @@ namespace PeldaRia.UI
         /// </summary>
         public const int Gap = 8;
 
+        /// <summary>
+        /// The inset views keep between their edges and the content along them.
+        /// </summary>
+        public const int StandardMargin = 20;
+
         private bool initialized;
         private float alpha = 1f;
         private FloatAnimation alphaAnimation;
@@ -274,6 +279,14 @@ namespace PeldaRia.UI
                     Destroy(mask);
                 }
             }
+        }
+
+        /// <summary>
+        /// Creates a view of type T as a child of this one.
+        /// </summary>
+        public T CreateSubview<T>() where T : UIRect
+        {
+            return Create<T>(transform);
         }
 
         public T AddComponent<T>() where T : Component

@@ -62,6 +62,14 @@ namespace PeldaRia.UI
             }
         }
 
+        /// <summary>
+        /// Creates a screen of type T, the same on every layout family.
+        /// </summary>
+        public static T CreateScreen<T>() where T : UIScreen
+        {
+            return Create<T>();
+        }
+
         public ScreenControllerBase GetController()
         {
             return GetComponent<ScreenControllerBase>();

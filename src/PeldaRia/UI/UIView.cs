@@ -78,11 +78,6 @@ namespace PeldaRia.UI
             backgroundColorAnimation = new ColorAnimation(BackgroundColor, color, duration);
         }
 
-        public T CreateSubview<T>() where T : UIRect
-        {
-            return Create<T>(transform);
-        }
-
         protected override void LateUpdate()
         {
             if (backgroundColorAnimation != null)

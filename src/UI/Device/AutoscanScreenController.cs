@@ -2,9 +2,7 @@ using System;
 using Caliburn.Micro;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Autoscan;
-using Sydenor.Backend.Device.Autoscan.Extensions;
 using Sydenor.Backend.Device.Autoscan.Model;
-using Sydenor.Backend.Device.Autoscan.Trainers;
 using Sydenor.Backend.Device.Extensions;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.User;
@@ -109,7 +107,7 @@ namespace Sydenor.UI.Device
         private void NavigatePairedDevicesScreen() {
             screen.Close();
 
-            ScreensController.Push(PairedDevicesScreenFactory.CreateScreen(BuildConfig.IsLorvavoApp, isFromTraining: false));
+            ScreensController.Push(PairedDevicesScreenFactory.CreateScreen(BuildConfig.IsLorvavoApp, firstRide: false));
         }
     }
 }

@@ -4,7 +4,6 @@ using Sydenor.Backend.Device.Calibration;
 using Sydenor.Backend.Device.Commands;
 using Sydenor.Backend.Device.Trainers;
 using Sydenor.Backend.Settings;
-using Sydenor.Backend.Training.Models.ClassicTrainers;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Device.TireSize;
@@ -60,8 +59,8 @@ namespace Sydenor.UI.Device
                     // within the required bounds.
                     var inRange = keepSpeedController.Parameters.RequiredSpeedMin <= keepSpeedController.CalibrationSpeed && keepSpeedController.CalibrationSpeed <= keepSpeedController.Parameters.RequiredSpeedMax;
                     string statusText = "Calibration warm up" +
-                        "\nCurrent speed: " + Utils.Units.FormatSpeed(keepSpeedController.CalibrationSpeed, UnitSystem.Metric) +
-                        "\nKeep speed in range " + Utils.Units.FormatSpeedParts(keepSpeedController.Parameters.RequiredSpeedMin, UnitSystem.Metric)[0] + " - " + Utils.Units.FormatSpeed(keepSpeedController.Parameters.RequiredSpeedMax, UnitSystem.Metric) +
+                        "\nCurrent speed: " + Sydenor.Utils.Units.FormatSpeed(keepSpeedController.CalibrationSpeed, UnitSystem.Metric) +
+                        "\nKeep speed in range " + Sydenor.Utils.Units.FormatSpeedParts(keepSpeedController.Parameters.RequiredSpeedMin, UnitSystem.Metric)[0] + " - " + Sydenor.Utils.Units.FormatSpeed(keepSpeedController.Parameters.RequiredSpeedMax, UnitSystem.Metric) +
                         "\n" + (inRange ? "Continue next " + TimeFormatter.Format(keepSpeedController.TimeToFinishKeepSpeed.TotalSeconds, TimeFormat.Style4) + " seconds" : "");
                     screen.SetStatus(statusText);
 
@@ -69,13 +68,13 @@ namespace Sydenor.UI.Device
 
                 case RollDownCalibrationStatus.Initializing:
                     screen.SetStatus("Initializing calibration" +
-                        "\nCurrent speed: " + Utils.Units.FormatSpeed(keepSpeedController.CalibrationSpeed, UnitSystem.Metric) +
-                        "\nKeep speed in range " + Utils.Units.FormatSpeedParts(keepSpeedController.Parameters.RequiredSpeedMin, UnitSystem.Metric)[0] + " - " + Utils.Units.FormatSpeed(keepSpeedController.Parameters.RequiredSpeedMax, UnitSystem.Metric) + "\n");
+                        "\nCurrent speed: " + Sydenor.Utils.Units.FormatSpeed(keepSpeedController.CalibrationSpeed, UnitSystem.Metric) +
+                        "\nKeep speed in range " + Sydenor.Utils.Units.FormatSpeedParts(keepSpeedController.Parameters.RequiredSpeedMin, UnitSystem.Metric)[0] + " - " + Sydenor.Utils.Units.FormatSpeed(keepSpeedController.Parameters.RequiredSpeedMax, UnitSystem.Metric) + "\n");
 
                     break;
                 case RollDownCalibrationStatus.InProgress:
                     screen.SetStatus("Stop pedalling, calibration in progress" +
-                        "\nCurrent speed: " + Utils.Units.FormatSpeed(keepSpeedController.CalibrationSpeed, UnitSystem.Metric) + "\n");
+                        "\nCurrent speed: " + Sydenor.Utils.Units.FormatSpeed(keepSpeedController.CalibrationSpeed, UnitSystem.Metric) + "\n");
                     break;
                 case RollDownCalibrationStatus.Success:
                     screen.SetStatus("Calibration succeeded, exit the screen");

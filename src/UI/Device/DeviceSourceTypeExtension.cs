@@ -113,7 +113,7 @@ namespace Sydenor.UI.Device
                 case DeviceSourceType.HeartRate:
                     return I18n.Settings.Get("devicesHeartRateSourceLabel");
                 case DeviceSourceType.CyclingPower:
-                    return UIScreenUtil.Platform() == UIScreenUtil.DevicePlatform.Android
+                    return UnityEngine.Application.platform == UnityEngine.RuntimePlatform.Android
                         ? I18n.Settings.Get("smartTrainerPowerMeterOneLine")
                         : I18n.Settings.Get("smartTrainerBikePowerMeterOneLine");
                 case DeviceSourceType.CyclingSpeedToPower:

@@ -4,7 +4,6 @@ using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.ClassicTrainers;
 using Sydenor.Backend.Device.Extensions;
 using Sydenor.Backend.DeviceSet;
-using Sydenor.Backend.DeviceSource;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils.Threading;

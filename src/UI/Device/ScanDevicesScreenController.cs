@@ -5,7 +5,6 @@ using Sydenor.Backend.Device.ClassicTrainers;
 using Sydenor.Backend.Device.Extensions;
 using Sydenor.Backend.Device.Scan;
 using Sydenor.Backend.DeviceSet;
-using Sydenor.Backend.DeviceSource;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.UI.Common.Screens;

@@ -14,7 +14,6 @@ using Sydenor.Backend.Device.Extensions;
 using Sydenor.UI.Factories;
 using Sydenor.Backend.Device.Messages;
 using Sydenor.Backend.Device.Ble;
-using Sydenor.Backend.Device.Android;
 using Caliburn.Micro;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.DeviceSet;
@@ -350,7 +349,7 @@ namespace Sydenor.UI.Device
                     flashMessage.Hide();
                 }
 
-                flashMessage = FlashMessageFactory.CreateWarning(Settings.Get("deviceAsSourceFailMessage", type.DisplayName()), FlashMessageLocation.Bottom, 6);
+                flashMessage = FlashMessageFactory.CreateWarning(I18n.Settings.Get("deviceAsSourceFailMessage", type.DisplayName()), FlashMessageLocation.Bottom, 6);
                 flashMessage.HideButton.Hidden = true;
                 flashMessage.Show();
 
@@ -454,7 +453,7 @@ namespace Sydenor.UI.Device
                     // other failures get the generic one.
                     outOfChannels = pendingConnectionDevice is BleDevice bleDeviceRef ? bleDeviceRef.OutOfChannelConnectFail : false;
 
-                    flashMessage = FlashMessageFactory.CreateWarning(outOfChannels ? Other.Get("deviceMaxChannelsLimit") : Other.Get("deviceConnectionFailMessage"), FlashMessageLocation.Bottom, 6);
+                    flashMessage = FlashMessageFactory.CreateWarning(outOfChannels ? I18n.Other.Get("deviceMaxChannelsLimit") : I18n.Other.Get("deviceConnectionFailMessage"), FlashMessageLocation.Bottom, 6);
                     flashMessage.HideButton.Hidden = true;
                     flashMessage.Show();
 

@@ -9,7 +9,6 @@ using PeldaRia.UI.ListView;
 using Sydenor.UI.Common;
 using PeldaRia.Utils;
 using UnityEngine;
-using Sydenor.Backend.Device.Android;
 
 namespace Sydenor.UI.Device
 {

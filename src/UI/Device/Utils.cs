@@ -24,7 +24,7 @@ namespace Sydenor.UI.Device
             }
         }
 
-        public static Sprite GetSignalStrengthSprite(Backend.Device.SignalStrength signalStrength)
+        public static Sprite GetSignalStrengthSprite(this Backend.Device.SignalStrength signalStrength)
         {
             var index = SignalStrength2SpriteIndex(signalStrength.Value);
             return SignalStrengthSprites[index];

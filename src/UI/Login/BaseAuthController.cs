@@ -3,7 +3,6 @@ using Caliburn.Micro;
 using Sydenor.Backend;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Api.OAuth2;
-using Sydenor.Backend.Authentication;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Login.Analytics;
 using Sydenor.Backend.Settings;
@@ -99,9 +98,9 @@ namespace Sydenor.UI.Login {
                             FlashMessageFactory.CreateActionMessage(
                                 text: I18n.Other.Get("passwordResetRequired")
                                 , buttonText: I18n.Other.Get("passwordResetButtonText")
-                                , action: ForgottenPassword
+                                , buttonAction: ForgottenPassword
                                 , location: FlashMessageLocation.Bottom
-                                , showDuration: 0);
+                                , timeout: 0);
                                 resetPasswordFlashMessage.Type = FlashMessageType.Error;
                                 FlashMessageFactory.SetStyle(resetPasswordFlashMessage);
                                 resetPasswordFlashMessage.Show();

@@ -97,7 +97,7 @@ namespace Sydenor.UI.Login
 
             LanguageDropdown = Sydenor.UI.Factories.DropdownFactory.Create(RectTransform, "LanguageDropdown", ButtonSize.Plain);
             LanguageDropdown.SetItems(I18n.Instance.SupportedLangLongs);
-            LanguageDropdown.SelectedIndex = I18n.Instance.SupportedLangLongs.IndexOf(I18n.Instance.LangLong);
+            LanguageDropdown.SelectedIndex = System.Array.IndexOf(I18n.Instance.SupportedLangLongs, I18n.Instance.LangLong);
             LanguageDropdown.SetScale(0.73f);
             LanguageDropdown.BorderColor = Colors.White;
             LanguageDropdown.BorderWidth = 1f;

@@ -70,9 +70,9 @@ namespace Sydenor.UI.Login
 				navigation.Clear();
 				// While the update dialog is shown, only its main button is navigable; with no
 				// main button the selection is cleared and the graph left empty.
-				if (bxb.IsDialogDisplayed<UpdateRequiredDialog>())
+				if (dialogsView.IsDialogDisplayed<UpdateRequiredDialog>())
 				{
-					UpdateRequiredDialog dialog = bxb.GetDialog<UpdateRequiredDialog>();
+					UpdateRequiredDialog dialog = dialogsView.GetDialog<UpdateRequiredDialog>();
 					if (dialog.MainButton == null)
 					{
 						navigation.Deselect();

@@ -1,4 +1,3 @@
-using Sydenor.Backend.GooglePlayGames;
 using Sydenor.UI.Common.Screens;
 
 namespace Sydenor.UI.LoginGoogleWebBrowser

@@ -9,7 +9,6 @@ using Sydenor.Backend.User.Subscription;
 using Sydenor.Backend.User.Subscription.Model;
 using Sydenor.Backend.User.Subscription.Store;
 using Sydenor.Backend.User.Subscription.Store.Exceptions;
-using Sydenor.Backend.User.Subscription.Utils;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Common.Navigation;

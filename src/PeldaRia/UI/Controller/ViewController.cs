@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using PeldaRia.Configurations;
 using UnityEngine;
 
 namespace PeldaRia.UI.Controller
@@ -22,6 +23,19 @@ namespace PeldaRia.UI.Controller
         /// before touching the view.
         /// </summary>
         public bool IsDestroyed => this == null;
+
+        /// <summary>
+        /// What this build is and the platform it runs on, from the app's container.
+        /// </summary>
+        public IBuildConfig BuildConfig => IoC.Get<IBuildConfig>();
+
+        /// <summary>
+        /// Adds a component of type T to this controller's object.
+        /// </summary>
+        public T AddComponent<T>() where T : Component
+        {
+            return gameObject.AddComponent<T>();
+        }
 
         /// <summary>
         /// The screen this controller's view belongs to.

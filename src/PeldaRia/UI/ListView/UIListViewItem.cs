@@ -40,12 +40,12 @@ namespace PeldaRia.UI.ListView
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            SelectInList();
+            Select();
         }
 
         public virtual void OnSubmit(BaseEventData eventData)
         {
-            SelectInList();
+            Select();
         }
 
         protected override void Initialize()
@@ -63,7 +63,10 @@ namespace PeldaRia.UI.ListView
             Separator.Position = new Vector2(0, Height - 1);
         }
 
-        private void SelectInList()
+        /// <summary>
+        /// Selects this row in the list it sits in, as a click on it does.
+        /// </summary>
+        public void Select()
         {
             var listView = GetComponentInParent<UIListView>();
             if (listView != null)

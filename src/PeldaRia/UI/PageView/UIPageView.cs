@@ -14,6 +14,7 @@ namespace PeldaRia.UI.PageView
         private readonly List<UIRect> pages = new List<UIRect>();
         private int currentPage;
         private int visiblePageCount = 1;
+        private Insets pageInsets;
 
         public UnityEvent<int> OnCurrentPageChanged { get; } = new UnityEvent<int>();
 
@@ -32,6 +33,19 @@ namespace PeldaRia.UI.PageView
             set
             {
                 visiblePageCount = Mathf.Max(1, value);
+                NeedsLayoutChildren = true;
+            }
+        }
+
+        /// <summary>
+        /// Space kept inside each page's slot around the page.
+        /// </summary>
+        public Insets PageInsets
+        {
+            get => pageInsets;
+            set
+            {
+                pageInsets = value;
                 NeedsLayoutChildren = true;
             }
         }
@@ -195,8 +209,9 @@ namespace PeldaRia.UI.PageView
             var size = PageSize;
             for (var i = 0; i < pages.Count; i++)
             {
-                pages[i].Size = size;
-                pages[i].Position = Horizontal ? new Vector2(size.x * i, 0) : new Vector2(0, size.y * i);
+                pages[i].Size = new Vector2(size.x - pageInsets.leftRight, size.y - pageInsets.topBottom);
+                pages[i].Position = (Horizontal ? new Vector2(size.x * i, 0) : new Vector2(0, size.y * i))
+                    + new Vector2(pageInsets.left, pageInsets.top);
             }
 
             Content.Size = Horizontal ? new Vector2(size.x * pages.Count, size.y) : new Vector2(size.x, size.y * pages.Count);

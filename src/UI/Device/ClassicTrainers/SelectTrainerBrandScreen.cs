@@ -17,7 +17,7 @@ namespace Sydenor.UI.Device.ClassicTrainers
         /// Android gets a shorter list (393 vs 543) while both lists keep the same 447 width.
         /// </summary>
         private static readonly int listViewHeight =
-            UIScreenUtil.Platform() == RuntimePlatform.Android ? 393 : 543;
+            UnityEngine.Application.platform == UnityEngine.RuntimePlatform.Android ? 393 : 543;
 
         public UIListView                         BrandsListView  { get; private set; }
         public UIListView                         TrainersListView   { get; private set; }
@@ -34,7 +34,7 @@ namespace Sydenor.UI.Device.ClassicTrainers
 
         public static SelectTrainerBrandScreen CreateScreen(ClassicTrainerHelper trainerHelper)
         {
-            var screen = CreateScreen<SelectTrainerBrandScreen>();
+            var screen = UIScreen.CreateScreen<SelectTrainerBrandScreen>();
             screen.Controller.SetTrainer(trainerHelper);
 
             return screen;

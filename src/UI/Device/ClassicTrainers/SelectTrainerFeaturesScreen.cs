@@ -45,7 +45,7 @@ namespace Sydenor.UI.Device.ClassicTrainers
         /// </summary>
         public static SelectTrainerFeaturesScreen CreateScreen(Backend.Device.ClassicTrainers.ClassicTrainerHelper trainerHelper)
         {
-            var screen = CreateScreen<SelectTrainerFeaturesScreen>();
+            var screen = UIScreen.CreateScreen<SelectTrainerFeaturesScreen>();
             screen.Controller.SetTrainer(trainerHelper);
             return screen;
         }

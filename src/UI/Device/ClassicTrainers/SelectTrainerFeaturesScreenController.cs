@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using Sydenor.Backend.Authentication;
 using Sydenor.Backend.Device.ClassicTrainers;
 using Sydenor.Backend.Device.Trainers;
 using Sydenor.Backend.Device.Trainers.Extensions;

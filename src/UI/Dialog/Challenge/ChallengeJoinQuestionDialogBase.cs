@@ -1,4 +1,3 @@
-using Sydenor.Backend.Analytics;
 using Sydenor.Backend.AnalyticsNew;
 using Sydenor.UI.Common;
 using Sydenor.UI.RemoteAnalytics;
@@ -106,7 +105,7 @@ namespace Sydenor.UI.Dialog.Challenge
             dialogTitleLabel.FontSize = 25;
 
             // The display event is sent once, on initialization, without being awaited.
-            GetAnalytics().GetElementDisplayEvent("ChallengeJoinQuestionDialogView").SendAsync()
+            this.GetAnalytics().GetElementDisplayEvent("ChallengeJoinQuestionDialogView").SendAsync()
                 .AsyncCall();
 
             MainButton.GetAnalytics().Init("ChallengeJoinQuestion_Join", "ChallengeJoinQuestionDialog_MainButton");

@@ -32,8 +32,8 @@ namespace Sydenor.UI.Dialog.Marketing
                 .WithImageUrl(Sydenor.Backend.Http.HttpUtils.CreateEndpointUri(
                     new Uri(Sydenor.Backend.Settings.AppConfig.CdnUrl), BonusDialogImageUrl
                 ))
-                .WithPrimaryButton(new MarketingButtonViewModel(title: I18n.Dashboard.Get("subscriptionButtonUpgradeText"), style: DialogActionStyle.Default, analyticId: new AnalyticsComponentButtonId(fullButtonIdentifier: "LimitedAccessDialog_BuyButton", unityAnalyticsId: "MarketingDialog_LimitedAccessDialog_BuyButton")))
-                .WithAnalyticsCloseButton(new AnalyticsComponentButtonId(fullButtonIdentifier: "LimitedAccessDialog_CloseButton", unityAnalyticsId: "MarketingDialog_LimitedAccessDialog_CloseButton"))
+                .WithPrimaryButton(new MarketingButtonViewModel(title: I18n.Dashboard.Get("subscriptionButtonUpgradeText"), style: DialogActionStyle.Default, analyticId: new AnalyticsComponentButtonId(interactionId: "LimitedAccessDialog_BuyButton", uiId: "MarketingDialog_LimitedAccessDialog_BuyButton")))
+                .WithAnalyticsCloseButton(new AnalyticsComponentButtonId(interactionId: "LimitedAccessDialog_CloseButton", uiId: "MarketingDialog_LimitedAccessDialog_CloseButton"))
                 .Build();
         }
         
@@ -44,7 +44,7 @@ namespace Sydenor.UI.Dialog.Marketing
         public static BasicMarketingDialogViewModel CreateExtendedTrialDialog(ExtendTrialApiGatewayOperationResult result)
         {
             return new Builder()
-                .WithTitle(result.Success ? I18n.Dashboard.Get("extendedTrialDialogSuccessMessage") : result.FailureReason.ToLocalizationString())
+                .WithTitle(result.Success ? I18n.Dashboard.Get("extendedTrialDialogSuccessMessage") : EnumLocalizationHelper.ToLocalizationString(result.FailureReason))
                 .WithPrimaryButton(new MarketingButtonViewModel(title: I18n.General.Get("continueButton"), style: DialogActionStyle.Default))
                 .Build();
         }
@@ -57,7 +57,7 @@ namespace Sydenor.UI.Dialog.Marketing
                 .WithImageUrl(Sydenor.Backend.Http.HttpUtils.CreateEndpointUri(
                     new Uri(Backend.Settings.AppConfig.CdnUrl), BonusDialogImageUrl
                 ))
-                .WithPrimaryButton(new MarketingButtonViewModel(title: I18n.Other.Get("returningUserBonusDialogPrimaryButtonTitle"), style: DialogActionStyle.Default, analyticId: new AnalyticsComponentButtonId(fullButtonIdentifier: "LimitedAccessDialog_BuyButton", unityAnalyticsId: "MarketingDialog_LimitedAccessDialog_BuyButton")))
+                .WithPrimaryButton(new MarketingButtonViewModel(title: I18n.Other.Get("returningUserBonusDialogPrimaryButtonTitle"), style: DialogActionStyle.Default, analyticId: new AnalyticsComponentButtonId(interactionId: "LimitedAccessDialog_BuyButton", uiId: "MarketingDialog_LimitedAccessDialog_BuyButton")))
                 .Build();
         }
 

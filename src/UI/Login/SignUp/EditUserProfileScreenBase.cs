@@ -347,12 +347,12 @@ namespace Sydenor.UI.Login.SignUp
             {
                 // Backend API errors show the server's message. Any other failure shows the
                 // exception text.
-                FlashMessageFactory.CreateError(error.Error.Message, FlashMessage.FlashMessageLocation.Bottom).Show();
+                FlashMessageFactory.CreateError(error.Error.Message, PeldaRia.UI.FlashMessage.FlashMessageLocation.Bottom).Show();
                 return;
             }
             catch (Exception ex)
             {
-                FlashMessageFactory.CreateError(ex.Message, FlashMessage.FlashMessageLocation.Bottom).Show();
+                FlashMessageFactory.CreateError(ex.Message, PeldaRia.UI.FlashMessage.FlashMessageLocation.Bottom).Show();
                 return;
             }
             finally
@@ -376,7 +376,7 @@ namespace Sydenor.UI.Login.SignUp
             // example, someone born 10 years ago gives date+15y, which lies in the future.
             if (date > DateTime.MinValue && date.AddYears(15) > DateTime.Now)
             {
-                FlashMessageFactory.CreateError(I18n.General.Get("minimumAgeErrorMessage"), FlashMessage.FlashMessageLocation.Bottom).Show();
+                FlashMessageFactory.CreateError(I18n.General.Get("minimumAgeErrorMessage"), PeldaRia.UI.FlashMessage.FlashMessageLocation.Bottom).Show();
             }
             // Error labels change the height of the fields, so the layout is rebuilt after errors
             // are set.

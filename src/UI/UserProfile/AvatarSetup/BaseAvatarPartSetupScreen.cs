@@ -70,7 +70,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
             colorSlider.HandleSize = 40f;
             // The slider starts hidden with a single black colour until the controller supplies
             // real colours.
-            colorSlider.SetColors(Color.black);
+            colorSlider.SetColors(new[] { Color.black });
             colorSlider.Active = false;
         }
 

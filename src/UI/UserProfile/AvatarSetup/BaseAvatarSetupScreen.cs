@@ -238,7 +238,11 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
 		/// </summary>
 		public enum Status
 		{
-			Started, Failed, Skipped, Done
+			Started, Failed, Skipped, Done,
+			/// <summary>
+			/// Not saved, because the selected part is not owned yet.
+			/// </summary>
+			NotReady
 		}
 		
 		public UserAvatarSetup NewAvatarSetup { get; }

@@ -60,9 +60,9 @@ namespace Sydenor.UI.UserProfile.Career
 
             DetailsButton = ButtonFactory.Workouts.CreateMalachite(
                 transform,
-                title: I18n.Other.Get("profileDetails"),
+                text: I18n.Other.Get("profileDetails"),
                 icon: null,
-                buttonSize: ButtonSize.Small,
+                size: ButtonSize.Small,
                 style: ButtonFactory.Workouts.ButtonStyle.Plain,
                 iconPosition: IconPosition.Left
                 );

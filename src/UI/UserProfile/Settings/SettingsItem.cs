@@ -66,7 +66,7 @@ namespace Sydenor.UI.UserProfile.Settings
             titleIcon.Size = new Vector2(32, 32);
             titleIcon.Hidden = true;
 
-            titleLabel = LabelFactory.Create(transform, fontFace: FontTypeFace.Proportional);
+            titleLabel = LabelFactory.Create(transform, typeFace: FontTypeFace.Proportional);
             titleLabel.name = "titleLabel";
             titleLabel.Alignment = TextAnchor.MiddleRight;
             titleLabel.HorizontalOverflow = HorizontalWrapMode.Overflow;
@@ -74,7 +74,7 @@ namespace Sydenor.UI.UserProfile.Settings
             titleLabel.FontSize = 24;
             titleLabel.Color = Colors.Workouts.White40;
 
-            valueLabel = LabelFactory.Create(transform, fontFace: FontTypeFace.Proportional);
+            valueLabel = LabelFactory.Create(transform, typeFace: FontTypeFace.Proportional);
             valueLabel.name = "valueLabel";
             valueLabel.Alignment = TextAnchor.MiddleLeft;
             valueLabel.HorizontalOverflow = HorizontalWrapMode.Wrap;
@@ -83,7 +83,7 @@ namespace Sydenor.UI.UserProfile.Settings
             valueLabel.FontSize = 24;
             valueLabel.Color = Colors.Workouts.White;
 
-            wrongValueLabel = LabelFactory.Create(transform, fontFace: FontTypeFace.Proportional);
+            wrongValueLabel = LabelFactory.Create(transform, typeFace: FontTypeFace.Proportional);
             wrongValueLabel.name = "wrongValueLabel";
             wrongValueLabel.Alignment = TextAnchor.MiddleRight;
             wrongValueLabel.HorizontalOverflow = HorizontalWrapMode.Overflow;
@@ -98,7 +98,7 @@ namespace Sydenor.UI.UserProfile.Settings
             editIcon.Size = new Vector2(32, 32);
 
             SaveButton = ButtonFactory.Workouts.CreateJonquil(transform, I18n.Other.Get("save"),
-                size: ButtonSize.Small, icon: IconPosition.Left);
+                size: ButtonSize.Small, iconPosition: IconPosition.Left);
             SaveButton.Label.FontSize = 16;
             SaveButton.OnClick.AddListener(SaveChanges);
             SaveButton.Hidden = true;

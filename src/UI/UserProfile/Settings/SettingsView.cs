@@ -45,7 +45,7 @@ namespace Sydenor.UI.UserProfile.Settings
         {
             base.Initialize();
 
-            titleLabel = LabelFactory.Create(transform, fontFace: FontTypeFace.Proportional);
+            titleLabel = LabelFactory.Create(transform, typeFace: FontTypeFace.Proportional);
             titleLabel.name = "titleLabel";
             titleLabel.HorizontalOverflow = HorizontalWrapMode.Wrap;
             titleLabel.VerticalOverflow = VerticalWrapMode.Truncate;

@@ -8,7 +8,6 @@ using Sydenor.Backend.Avatar.Model;
 using Sydenor.UI.UserProfile.AvatarSetup.Part;
 using Sydenor.UI.Factories;
 using UnityEngine.UI;
-using Sydenor.Backend.Avatar.Managers;
 using UnityEngine.EventSystems;
 using System.Linq;
 using UnityEngine;
@@ -62,12 +61,12 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Part
             bikeParametersDialog.AddAction(closeAction);
             
             bikeParametersDialog.SetPreferredSize();
-            ckr.ShowDialog(bikeParametersDialog);
+            ShowDialog(bikeParametersDialog);
         }
         
         protected virtual void HideBikeParametersDialog()
         {
-            ckr.HideDialog(bikeParametersDialog);
+            HideDialog(bikeParametersDialog);
             // Clearing the field matters: the desktop navigation treats a non-null dialog as open
             // and would keep focus trapped in it.
             bikeParametersDialog = null;

@@ -10,7 +10,6 @@ using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Common;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using static Sydenor.Backend.Career.CareerService;
 using PeldaRia.UI.ListView;
 
 namespace Sydenor.UI.UserProfile.Career.Achievement

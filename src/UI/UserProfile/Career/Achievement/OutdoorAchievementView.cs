@@ -1,7 +1,6 @@
 using Sydenor.Backend.Career.Achievements;
 using Sydenor.Backend.Settings;
 using UnityEngine;
-using static Sydenor.Backend.Career.CareerService;
 
 namespace Sydenor.UI.UserProfile.Career.Achievement
 {
