@@ -240,7 +240,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
 		{
 			Started, Failed, Skipped, Done,
 			/// <summary>
-			/// Not saved, because the selected part is not owned yet.
+			/// Not saved, because the selected part is not owned and saving was not forced.
 			/// </summary>
 			NotReady
 		}
