@@ -83,7 +83,7 @@ namespace Sydenor.UI.Factories
             return button;
         }
         
-        public static UIButton CreateTransparent(Transform parent, string text, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        public static UIButton CreateTransparent(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = Create(parent, text, icon, size, style);
             button.BackgroundColor = Colors.Clear;
@@ -141,7 +141,7 @@ namespace Sydenor.UI.Factories
         /// Same steps as Create, on a UIButtonWithBorder, with the border applied last. SetStyle
         /// runs after width is set here, unlike Create where it runs first.
         /// </summary>
-        public static UIButtonWithBorder CreateWithBorder(Transform parent, string text, Color backgroundColor, Color labelColor, Color borderColor, int borderSize, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        public static UIButtonWithBorder CreateWithBorder(Transform parent, string text, Color backgroundColor, Color labelColor, Color borderColor, int borderSize = 1, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = UIRect.Create<UIButtonWithBorder>(parent);
             button.MinWidth = MinWidth;
@@ -298,7 +298,7 @@ namespace Sydenor.UI.Factories
         /// Order matters: SetStyle sets the font before TrimSize and SetPreferredWidth measure the
         /// label, so the width fits the final font size.
         /// </summary>
-        public static UIButton Create(Transform parent, string text, Sprite icon, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        public static UIButton Create(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = UIRect.Create<UIButton>(parent);
             button.MinWidth = MinWidth;

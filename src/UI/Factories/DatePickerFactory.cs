@@ -11,7 +11,7 @@ namespace Sydenor.UI.Factories
         /// <summary>
         /// Fixed 225x44 picker with label and error text, then styled.
         /// </summary>
-        public static Sydenor.UI.Common.UIDatePicker Create(Transform parent, string label, string validationErrorMessage)
+        public static Sydenor.UI.Common.UIDatePicker Create(Transform parent, string label, string validationErrorMessage = null)
         {
             var datePicker = PeldaRia.UI.UIRect.Create<Sydenor.UI.Common.UIDatePicker>(parent);
             datePicker.LabelText = label;
