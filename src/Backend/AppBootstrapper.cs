@@ -2,17 +2,10 @@ using System;
 using System.IO;
 using Caliburn.Micro;
 using NLog;
-using Sydenor.Backend.Authentication;
-using Sydenor.Backend.Database;
-using Sydenor.Backend.FileSystem;
 using Sydenor.Backend.Logging;
-using Sydenor.Backend.Music.Persistence;
 using Sydenor.Backend.Platform.Windows;
-using Sydenor.Backend.RemoteConfig;
 using Sydenor.Backend.Settings;
 using Sydenor.Utils;
-using Sydenor.Backend.Configuration;
-using Sydenor.Backend.Recommendations;
 using Sydenor.Translation;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
@@ -20,7 +13,6 @@ using PeldaRia.Utils;
 using PeldaRia.Utils.IO;
 using UnityEngine;
 using Backtrace.Unity;
-using Sydenor.Backend.Social.Channels.Facebook;
 using ApplicationUtils = PeldaRia.Utils.ApplicationUtils;
 
 namespace Sydenor.Backend
