@@ -133,6 +133,11 @@ namespace Sydenor.Tests
             ev -= listener.Handle;
             ExceptionUtils.SafeInvoke(ev, this, EventArgs.Empty);
             Assert.Equal(1, listener.Calls);
+
+            // A plain call lets a listener's exception through as it was thrown.
+            Assert.Throws<InvalidOperationException>(() => ev.Call(this, EventArgs.Empty));
+            ev.RemoveAllHandlers();
+            ev.Call(this, EventArgs.Empty);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

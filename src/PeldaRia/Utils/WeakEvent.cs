@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.ExceptionServices;
 
 namespace PeldaRia.Utils
 {
@@ -55,6 +56,33 @@ namespace PeldaRia.Utils
             }
 
             return weakEvent;
+        }
+
+        /// <summary>
+        /// Calls each live listener with the arguments, in subscription order; an exception from a
+        /// listener stops the call and reaches the caller as the listener threw it.
+        /// </summary>
+        public void Call(params object[] args)
+        {
+            foreach (var handler in GetHandlers())
+            {
+                try
+                {
+                    handler.DynamicInvoke(args);
+                }
+                catch (TargetInvocationException e) when (e.InnerException != null)
+                {
+                    ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                }
+            }
+        }
+
+        public void RemoveAllHandlers()
+        {
+            lock (entries)
+            {
+                entries.Clear();
+            }
         }
 
         /// <summary>
