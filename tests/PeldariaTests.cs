@@ -85,6 +85,7 @@ namespace Sydenor.Tests
             Assert.Equal(0, spline.Y(-3));
             Assert.Equal(0, spline.Y(25));
             Assert.Equal(2, spline.Index(10));
+            Assert.Equal(20, spline.Interval);
 
             // The career intensity factor reads its spline: ratio 0.95 lies halfway from 1.07 to 1.15.
             Assert.Equal(1.11, CareerHelper.GetIntensityFactor(190, 200), 9);
@@ -339,6 +340,7 @@ namespace Sydenor.Tests
             Assert.Equal(0, route.GetSlope(250));
             Assert.Equal(5, route.GetClimb(50), 9);
             Assert.Equal(10, route.GetClimb(180), 9);
+            Assert.Equal(5, route.GetClimbBetween(50, 150), 9);
             Assert.Equal(0, route.GetBearingAt(0), 6);
             Assert.Equal(90, route.GetBearingAt(1), 1);
         }

@@ -183,6 +183,15 @@ namespace PeldaRia.Trajectories
         }
 
         /// <summary>
+        /// The metres climbed from one distance to another: the climb up to the second less the
+        /// climb up to the first (negative when going back).
+        /// </summary>
+        public double GetClimbBetween(double fromDistance, double toDistance)
+        {
+            return GetClimb(toDistance) - GetClimb(fromDistance);
+        }
+
+        /// <summary>
         /// Initial bearing from the segment's first point to its second.
         /// </summary>
         public double GetBearingAt(int segment)

@@ -19,6 +19,11 @@ namespace PeldaRia.Maths.Spline
 
         public double LastX => xs[xs.Count - 1];
 
+        /// <summary>
+        /// The span of x the points cover (last x less first x); 0 without points.
+        /// </summary>
+        public double Interval => xs.Count == 0 ? 0 : LastX - FirstX;
+
         public double FirstY => ys[0];
 
         public double LastY => ys[ys.Count - 1];
