@@ -33,6 +33,11 @@ namespace PeldaRia.UI
         /// </summary>
         public bool KeepActive { get; set; }
 
+        /// <summary>
+        /// How many dialogs this screen shows over itself.
+        /// </summary>
+        public int DialogCount => dialogs == null ? 0 : dialogs.DialogCount;
+
         public bool IsOnTop
         {
             get
@@ -60,6 +65,14 @@ namespace PeldaRia.UI
                 default:
                     return Create<TDesktop>();
             }
+        }
+
+        /// <summary>
+        /// Creates a screen that has the same layout on every platform.
+        /// </summary>
+        public static T CreateScreen<T>() where T : UIScreen
+        {
+            return Create<T>();
         }
 
         public ScreenControllerBase GetController()

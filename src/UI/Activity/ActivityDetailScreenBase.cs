@@ -14,7 +14,6 @@ using Sydenor.UI.Activity.MultiLap;
 using Sydenor.UI.Activity.Career;
 using Sydenor.UI.Activity.LiveSegments;
 using Sydenor.Backend;
-using Sydenor.Backend.Queues;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Activity;
 

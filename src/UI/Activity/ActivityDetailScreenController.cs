@@ -290,7 +290,7 @@ namespace Sydenor.UI.Activity
             var url = await urlProvider?.GetAuthenticatedUrl(SydenorComAuthenticatedUrl.ConnectedApps);
             // No URL means nothing is opened.
             if (url == null) return;
-            url.OpenUrl();
+            UIUtils.OpenUrl(url);
         }
 
         private async void ShowActivityDetail(string activityId)
@@ -306,7 +306,7 @@ namespace Sydenor.UI.Activity
                 url = await mySydenorUris.GetUrlForActivityDetail(activityId);
             }
 
-            url.OpenUrl();
+            UIUtils.OpenUrl(url);
         }
 
         private void Reupload()
@@ -390,7 +390,7 @@ namespace Sydenor.UI.Activity
             // The field is cleared before composing so the same level-up is not shown twice.
             LevelUpScreenshot = default;
 
-            var composer = AddComponent<LevelUpScreenshotComposer>();
+            var composer = gameObject.AddComponent<LevelUpScreenshotComposer>();
             Texture2D resultImage = null;
             yield return composer.Compose(rawScreenshot, change, screenshot => resultImage = screenshot);
             // If composition produced no image, the screen is skipped.
@@ -429,7 +429,7 @@ namespace Sydenor.UI.Activity
             if (videoScreen == null)
                 yield break;
 
-            var composer = AddComponent<PersonalRecordsImageComposer>();
+            var composer = gameObject.AddComponent<PersonalRecordsImageComposer>();
             Texture2D resultImage = null;
             yield return composer.Compose(videoScreen, records, user.UnitSystem, screenshot => resultImage = screenshot);
             if (resultImage == null)

@@ -25,38 +25,38 @@ namespace Sydenor.UI.Activity
 
 		protected override TitleViewBase CreateTitleView()
 		{
-			return ScrollViewTransform.Create<TitleViewDesktop>();
+			return Create<TitleViewDesktop>(ScrollViewTransform);
 		}
 
 		protected override ActivityInfoViewBase CreateActivityInfoView()
 		{
-			return ScrollViewTransform.Create<ActivityInfoViewDesktop>();
+			return Create<ActivityInfoViewDesktop>(ScrollViewTransform);
 		}
 
 		protected override ActivityRouteViewBase CreateRouteView()
 		{
-			return ScrollViewTransform.Create<ActivityRouteViewDesktop>();
+			return Create<ActivityRouteViewDesktop>(ScrollViewTransform);
 		}
 
 		protected override ActivityZonesViewBase CreateZonesView()
 		{
-			return ScrollViewTransform.Create<ActivityZonesViewDesktop>();
+			return Create<ActivityZonesViewDesktop>(ScrollViewTransform);
 		}
 
 		protected override ActivityRatingViewBase CreateRatingView()
 		{
-			return ScrollViewTransform.Create<ActivityRatingViewDesktop>();
+			return Create<ActivityRatingViewDesktop>(ScrollViewTransform);
 		}
 
 		protected override ActivityCareerViewBase CreateCareerView()
 		{
-			return ScrollViewTransform.Create<ActivityCareerViewDesktop>();
+			return Create<ActivityCareerViewDesktop>(ScrollViewTransform);
 		}
 
 		protected override void Initialize()
 		{
 			base.Initialize();
-			uploadStateView = ScrollViewTransform.Create<ActivityImportStateView>();
+			uploadStateView = Create<ActivityImportStateView>(ScrollViewTransform);
 			navigation = this.AddComponent<UINavigation>();
 			// B2B guests never see the upload-state view.
 			uploadStateView.Hidden = TgManager.IsB2BGuest();
@@ -70,7 +70,7 @@ namespace Sydenor.UI.Activity
 			if (Controller.UseCompactViews && !(careerView is ActivityCareerViewDesktopCompact))
 			{
 				Destroy(careerView.gameObject);
-				careerView = ScrollViewTransform.Create<ActivityCareerViewDesktopCompact>();
+				careerView = Create<ActivityCareerViewDesktopCompact>(ScrollViewTransform);
 				NeedsLayoutChildren = true;
 			}
 
@@ -92,13 +92,13 @@ namespace Sydenor.UI.Activity
 		public override void SetMultiLapResult(MultiLapResultData resultData)
 		{
 			// The result view must exist before the base call fills it in.
-			resultView = ScrollViewTransform.Create<MultiLapResultViewBase>();
+			resultView = Create<MultiLapResultViewBase>(ScrollViewTransform);
 			base.SetMultiLapResult(resultData);
 		}
 
 		public override void SetPowerSavingsResult(PowerSavingsResultData resultData, string title)
 		{
-			resultView = ScrollViewTransform.Create<PowerSavingsResultViewBase>();
+			resultView = Create<PowerSavingsResultViewBase>(ScrollViewTransform);
 			base.SetPowerSavingsResult(resultData, title);
 		}
 

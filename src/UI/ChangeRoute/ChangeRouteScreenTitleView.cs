@@ -27,7 +27,7 @@ namespace Sydenor.UI.ChangeRoute
         {
             // Desktop title bar is 75 px and other platforms use 100; layout and the title label
             // height both use this.
-            if (UIScreenUtil.Platform() != Platform.Desktop) return 100;
+            if (UIScreenUtil.Platform() != PlatformType.Desktop) return 100;
             return 75;
         }
 

@@ -608,7 +608,7 @@ namespace Sydenor.UI.Dashboard
             // values.
             if (careerMainLevelData == null)
             {
-                userView.HideCareerInfo(animated: true);
+                userView.HideCareerInfo(hide: true);
                 return;
             }
 

@@ -11,7 +11,6 @@ using Sydenor.Backend.Activity;
 using Sydenor.Backend.AnalyticsNew;
 using Sydenor.Backend.AR;
 using Sydenor.Backend.AR.Avatar;
-using Sydenor.Backend.AR.Model;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Career.Levels;
@@ -53,7 +52,6 @@ using Sydenor.Backend.User.Subscription.Store;
 using Sydenor.Backend.User.Subscription.Store.Exceptions;
 using Sydenor.Backend.User.Subscription.TrialExtension;
 using Sydenor.Backend.Utils.Training;
-using Sydenor.Backend.Utils.Training.Models;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.TrainingPlan.Model;
 using Sydenor.UI.ChangeRoute;
@@ -81,7 +79,6 @@ using PeldaRia.UI;
 using PeldaRia.UI.FlashMessage;
 using Sydenor.UI.Dashboard.Event;
 using Sydenor.Backend.Utils.Threading;
-using Sydenor.Backend.TrainingPlan.Controller;
 using Sydenor.ABTesting;
 using PeldaRia.Utils;
 
@@ -899,7 +896,7 @@ namespace Sydenor.UI.Dashboard
 
                     ReleaseStartCancellationTokenSource();
 
-                    if (result == TrainingPreparedResult.Ok)
+                    if (result == TrainingPreparedResult.Success)
                     {
                         SetLoadingScreenProgressValueAnimated(1f, 0.5f);
                         HideLoadingScreen(true);
@@ -1127,7 +1124,7 @@ namespace Sydenor.UI.Dashboard
                     SetProgressLabel(I18n.Dashboard.Get("subscriptionPurchaseProgressLabel"));
                     await userSubscriptionManager
                         .PurchasePlan(userSubscriptionManager.InAppSubscriptionPlans.First());
-                    inAppSubscriptionPurchaseAnalytics?.WithSubscriptionPurchased();
+                    inAppSubscriptionPurchaseAnalytics?.WithSubscriptionPurchased(true);
                 }
                 catch (InAppStoreException e)
                 {
@@ -1662,7 +1659,7 @@ namespace Sydenor.UI.Dashboard
 
                     ReleaseStartCancellationTokenSource();
 
-                    if (result == TrainingPreparedResult.Ok)
+                    if (result == TrainingPreparedResult.Success)
                     {
                         HideLoadingScreen();
                         ScreensController.Push(workoutTrainingScreen);

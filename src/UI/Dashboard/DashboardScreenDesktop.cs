@@ -361,7 +361,7 @@ namespace Sydenor.UI.Dashboard
             
             var dialog = dialogsView.GetDialog<NextRideDialog>();
             var doneNode = Navigation.Add(dialog.MainButton.ButtonComponent);
-            var tilesButtons = dialog.GetTilesButtonComponents();
+            var tilesButtons = dialog.GetTilesButtonComponents().ToArray();
             var rideTilesNodes = new List<Node>();
             for (var i = 0; i < tilesButtons.Length; ++i)
             {

@@ -49,7 +49,7 @@ namespace Sydenor.UI.Dashboard {
       RaycastTarget = false;
 
       StartButton = ButtonFactory.CreateGreen(transform, I18n.Dashboard.Get("startButton"), null,
-        widthSize: ButtonSize.Large, style: ButtonStyle.Plain);
+        size: ButtonSize.Large, style: ButtonStyle.Plain);
       StartButton.MinWidth = 200f;
       StartButton.MaxWidth = 400f;
       StartButton.LeftInset = 35f;

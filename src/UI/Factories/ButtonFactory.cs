@@ -51,7 +51,7 @@ namespace Sydenor.UI.Factories
             return button;
         }
         
-        public static UIButton CreateBlue(Transform parent, string text, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        public static UIButton CreateBlue(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = Create(parent, text, icon, size, style);
             button.BackgroundColor = Colors.Blue;
@@ -75,7 +75,7 @@ namespace Sydenor.UI.Factories
             return button;
         }
         
-        public static UIButton CreateYellow(Transform parent, string text, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        public static UIButton CreateYellow(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = Create(parent, text, icon, size, style);
             button.BackgroundColor = Colors.Yellow;
@@ -298,7 +298,7 @@ namespace Sydenor.UI.Factories
         /// Order matters: SetStyle sets the font before TrimSize and SetPreferredWidth measure the
         /// label, so the width fits the final font size.
         /// </summary>
-        public static UIButton Create(Transform parent, string text, Sprite icon, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        public static UIButton Create(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = UIRect.Create<UIButton>(parent);
             button.MinWidth = MinWidth;

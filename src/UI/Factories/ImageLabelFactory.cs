@@ -20,7 +20,7 @@ namespace Sydenor.UI.Factories
             return Create(parent, null, null, fontSize, font);
         }
 
-        public static UIImageLabel Create(Transform parent, Sprite sprite, string text, int fontSize = 16,
+        public static UIImageLabel Create(Transform parent, Sprite sprite, string text = null, int fontSize = 16,
             FontTypeFace typeFace = FontTypeFace.Proportional)
         {
             // The font is chosen from both size and typeface, so changing the size can change the

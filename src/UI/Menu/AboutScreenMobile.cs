@@ -47,8 +47,8 @@ namespace Sydenor.UI.Menu
             title.Size = new Vector2(Width, 32);
             title.Layout(0.5f, 0, 0.5f, 0);
 
-            logo.Layout(anchorMinX: 0.5f, anchorMinY: 0f, anchorMaxX: 0.5f, anchorMaxY: 0f, offsetMinX: 0f,
-                offsetMinY: title.Bottom + sp40, offsetMaxX: 0f, offsetMaxY: 0f);
+            logo.Layout(anchorMinX: 0.5f, anchorMinY: 0f, anchorMaxX: 0.5f, anchorMaxY: 0f,
+                top: title.Bottom + sp40);
         }
 
         protected override void UpdateBackgroundColumnsHeight(int leftHeight, int rightHeight)

@@ -1,7 +1,5 @@
 using Caliburn.Micro;
 using fastJSON;
-using Sydenor.Backend.Http.Rest;
-using Sydenor.Backend.Http.Rest.Retrier;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.Backend.LorvaVo;

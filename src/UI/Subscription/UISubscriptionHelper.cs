@@ -1,3 +1,4 @@
+using Sydenor.Backend.User.Subscription;
 using Sydenor.Backend.User.Subscription.Model;
 using Sydenor.Backend.User.Subscription.Store;
 using Sydenor.UI.Dialog;
@@ -14,7 +15,7 @@ namespace Sydenor.UI.Subscription
         /// analytics. Analytics may be null. Exception types not matched below give the generic
         /// unknown-error text.
         /// </summary>
-        public static string HandleException(InAppStoreException exception, InAppSubscriptionPurchaseAnalytics analytics)
+        public static string HandleException(this InAppStoreException exception, InAppSubscriptionPurchaseAnalytics analytics)
         {
             // Every path records a failed purchase first, including the deferred case.
             analytics?.WithSubscriptionPurchased(false);

@@ -258,6 +258,8 @@ namespace UnityEngine
     /// <summary>An animator's state machine asset.</summary>
     public class RuntimeAnimatorController : Object
     {
+        /// <summary>The clips the controller's states play, in the controller's order.</summary>
+        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
 
     /// <summary>An animation clip asset, with the events it calls on its object while it plays.</summary>

@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using PeldaRia.Configurations;
 using UnityEngine;
 
 namespace PeldaRia.UI.Controller
@@ -39,8 +40,14 @@ namespace PeldaRia.UI.Controller
             return GetComponentInParent<T>();
         }
 
+        /// <summary>
+        /// What this build is and where it runs, taken from the container when the controller wakes.
+        /// </summary>
+        public IBuildConfig BuildConfig { get; private set; }
+
         protected virtual void Awake()
         {
+            BuildConfig = IoC.Get<IBuildConfig>();
             messenger = IoC.Get<IEventAggregator>();
             messenger.Subscribe(this);
         }

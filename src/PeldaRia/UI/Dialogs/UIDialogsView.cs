@@ -17,6 +17,11 @@ namespace PeldaRia.UI.Dialogs
 
         private bool IsModalDialogDisplayed => modalDialogs.Count > 0;
 
+        /// <summary>
+        /// How many dialogs are shown.
+        /// </summary>
+        public int DialogCount => dialogs.Count;
+
         public void ShowDialog(UIView dialog, bool modal, Action completed)
         {
             dialog.Parent = transform;

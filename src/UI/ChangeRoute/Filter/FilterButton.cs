@@ -14,7 +14,7 @@ namespace Sydenor.UI.ChangeRoute.Filter {
             AddComponent<Common.MouseOverPointer>();
 
             // Linux gets a smaller font than the style size of 19.
-            if (UIScreenUtil.Platform() == UIScreenUtil.Os.Linux) {
+            if (Application.platform == RuntimePlatform.LinuxPlayer) {
                 Label.FontSize = 16;
             }
 

@@ -320,7 +320,7 @@ namespace Sydenor.UI.ChangeRoute.Routes {
 
 			overlayBottom.Width = Width;
 			overlayBottom.Height = overlayBottom.Sprite.texture.height / 2;
-			overlayBottom.Layout(x: 0.5f, y: 0.5f);
+			overlayBottom.Layout(0.5f, 0.5f, 0.5f, 0.5f);
 
 			// The rating sits in the top-left corner and its vertical center is the baseline for
 			// the first row.
@@ -377,7 +377,7 @@ namespace Sydenor.UI.ChangeRoute.Routes {
 
 			// The flag is laid out with the card inset, and the name fills the rest of the width
 			// to its right.
-			flagImage.Layout(x: 0, xWidth: 1, y: 0, yHeight: 1, inset: Inset);
+			flagImage.Layout(0, 0, 1, 1, Inset, Inset, Inset, Inset);
 
 			// The name width subtracts the inset on both sides of the name so long names are
 			// truncated inside the card.

@@ -6,6 +6,7 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
+using PeldaRia.Utils;
 using PeldaRia.Utils.Units;
 using UnityEngine;
 

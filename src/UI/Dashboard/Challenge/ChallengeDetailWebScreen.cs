@@ -118,7 +118,7 @@ namespace Sydenor.UI.Dashboard.Challenge
         {
             base.LayoutChildren();
 
-            closeButton.Layout(left: 1, bottom: 0, right: 1, top: 0, marginRight: 10, marginTop: 10);
+            closeButton.Layout(anchorMinX: 1, anchorMinY: 0, anchorMaxX: 1, anchorMaxY: 0, right: 10, top: 10);
 
             // The web view is 90% of the screen height. Its width is 90% of the screen width,
             // capped at 900. A 1920-wide screen gives 900, and an 800-wide screen gives 720.

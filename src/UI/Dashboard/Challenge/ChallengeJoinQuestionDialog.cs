@@ -1,6 +1,7 @@
 using Sydenor.UI.ChangeRoute.Routes;
 using Sydenor.UI.Dialog.Challenge;
 using Sydenor.UI.Training.Dialog;
+using Sydenor.Backend.Utils.Threading;
 using PeldaRia.UI;
 using System;
 using UnityEngine;

@@ -103,7 +103,7 @@ namespace Sydenor.UI.Dashboard.Challenge
 			// before running because ordering is descending on the status value; within each group
 			// the earliest end date comes first.
 			challenges = challenges
-				.Where(c => c.Status == ChallengeStatus.Actual || (c.Status == ChallengeStatus.Upcoming && DateTime.Now.Add(UpcomingChallengeDisplayLimit) > c.DateFrom))
+				.Where(c => c.Status == ChallengeStatus.Actual || (c.Status == ChallengeStatus.Planned && DateTime.Now.Add(UpcomingChallengeDisplayLimit) > c.DateFrom))
 				.OrderByDescending(c => c.Status)
 				.ThenBy(c => c.DateTo)
 				.ToList();

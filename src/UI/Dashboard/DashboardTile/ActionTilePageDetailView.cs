@@ -23,7 +23,7 @@ namespace Sydenor.UI.Dashboard.DashboardTile {
         protected override void Initialize() {
             base.Initialize();
 
-            ActionButton = ButtonFactory.CreateYellow(transform, "Action Button", onClick: null, ButtonSize.Plain, ButtonStyle.Plain);
+            ActionButton = ButtonFactory.CreateYellow(transform, "Action Button", icon: null, ButtonSize.Plain, ButtonStyle.Plain);
             ActionButton.name = "ActionButton";
             ActionButton.MinWidth = 0;
             // The button stays hidden until a page turns it on. Navigation and surroundings treat

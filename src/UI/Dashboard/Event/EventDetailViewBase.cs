@@ -121,7 +121,7 @@ namespace Sydenor.UI.Dashboard.Event
 
             // DashboardController is dereferenced here without a null check, so it must be
             // assigned before Start runs.
-            if (UIScreenUtil.Platform() == RuntimePlatform.OSXEditor || DashboardController.BuildConfig.IsLorvavoApp)
+            if (Application.platform == RuntimePlatform.OSXEditor || DashboardController.BuildConfig.IsLorvavoApp)
             {
                 WatchButton.Hidden = true;
             }

@@ -586,7 +586,7 @@ namespace Sydenor.UI.Dashboard.Event
             {
                 return orderType switch
                        {
-                           EventOrderType.Date => r.StartTimeUtc.Ticks,
+                           EventOrderType.StartTime => r.StartTimeUtc.Ticks,
                            _                   => r.Distance
                        };
             }

@@ -54,7 +54,7 @@ namespace Sydenor.UI.Dashboard.InstantRides
 
         private async Task LoadRouteRidersCount()
         {
-            var ridersCount = await instantRideManager.GetLiveRidersCountAsync(Data!.RouteId);
+            var ridersCount = await instantRideManager.GetLiveRidersCountAsync(Data!.RouteId, default);
             // The await can finish after the view is destroyed, and this check skips touching it
             // then.
             if (IsDestroyed) return;

@@ -1,7 +1,6 @@
 #nullable enable
 
 using Sydenor.Backend.Event;
-using Sydenor.Backend.Inventory.Experience;
 using Sydenor.Backend.Utils.Training;
 
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using Sydenor.Backend.Route.RideMode;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using PeldaRia.UI;

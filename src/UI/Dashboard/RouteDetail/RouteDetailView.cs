@@ -306,7 +306,7 @@ namespace Sydenor.UI.Dashboard.RouteDetail
 
             // Up goes to the watch button when present, otherwise to download; the other
             // directions always go to download.
-            return new Node.NavBox(left: download, up: live ?? download, down: download, right: download);
+            return new Node.NavBox(left: download, top: live ?? download, bottom: download, right: download);
         }
 
         public override void SetSurrounding(UINavigation navigation, Node.NavBox surrounding)

@@ -1,5 +1,4 @@
 using System;
-using Sydenor.Backend.Route.RouteList;
 using Sydenor.UI.Dashboard.DashboardTile;
 using Sydenor.UI.Dashboard.Enums;
 using UnityEngine;

@@ -15,7 +15,7 @@ namespace Sydenor.UI.Dashboard.RouteDetail
 
         protected override int DefaultTabId()
         {
-            return (int) RouteSelectionType.Short;
+            return (int) RouteSelectionType.TrialShort;
         }
 
         protected override int MyRouteTabId()

@@ -92,10 +92,10 @@ namespace Sydenor.UI.Dashboard.RouteDetail
             // Title.
             title.Width = Width;
 
-            title.Layout(vAnchor: 0, vPivot: 0, vMargin: 0, hAnchor: 0.5f, hPivot: 0.5f, hMargin: 0);
+            title.Layout(0.5f, 0, 0.5f, 0);
 
             // SelectVideoQualityInfoText
-            selectVideoQualityInfoText.Layout(vAnchor: 0, vPivot: 0, vMargin: 114, hAnchor: 0.5f, hPivot: 0.5f, hMargin: 0);
+            selectVideoQualityInfoText.Layout(0.5f, 0, 0.5f, 0, top: 114);
             
             // StreamingInfoText
             streamingInfoText.Top = selectVideoQualityInfoText.Bottom + 24;

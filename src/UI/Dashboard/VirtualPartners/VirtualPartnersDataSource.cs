@@ -75,7 +75,7 @@ namespace Sydenor.UI.Dashboard.VirtualPartners
             view.SetTime(virtualPartner.Duration.TotalSeconds);
 
             // In W/kg mode the average power per kg is shown; otherwise the user's FTP is shown.
-            if (powerUnit == PowerUnit.Wkg)
+            if (powerUnit == PowerUnit.WattPerKg)
             {
                 view.SetPower(virtualPartner.AveragePowerPerKg);
             }

@@ -7,8 +7,6 @@ using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using System;
 using System.Linq;
-using Sydenor.Backend.Systems;
-using Sydenor.Backend.Tracking.Analytics;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.Threading;
 

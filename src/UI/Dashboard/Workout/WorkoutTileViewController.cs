@@ -8,7 +8,6 @@ using NLog;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.Activity.Upload;
-using Sydenor.Backend.Route.Models;
 using Sydenor.Backend.TrainingPlan;
 using Sydenor.Backend.TrainingPlan.Model;
 using Sydenor.Backend.Workout;

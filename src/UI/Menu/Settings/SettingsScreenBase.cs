@@ -1,4 +1,3 @@
-using Sydenor.Backend.Http.Socket.HttpSocket;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Title;
 using Sydenor.UI.Dialog;

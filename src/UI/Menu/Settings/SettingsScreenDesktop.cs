@@ -90,7 +90,7 @@ namespace Sydenor.UI.Menu.Settings
 				// a single dialog both nodes come from the same button.
 				Node firstDialogButtonNode = navigation.Add(dialogsView.GetDialog(0).MainButton.ButtonComponent);
 				Node lastDialogButtonNode = navigation.Add(dialogsView.GetDialog(dialogsView.GetDialogsCount() - 1).MainButton.ButtonComponent);
-				NavigationNodesFactory.CreateDialogsNavigation(navigation, dialogsView, firstDialogButtonNode, lastDialogButtonNode);
+				NavigationNodesFactory.CreateDialogsNavigation(navigation, dialogsView, firstDialogButtonNode, lastDialogButtonNode, null, null);
 
 				navigation.UpdateTopology();
 				return;

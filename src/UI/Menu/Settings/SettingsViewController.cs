@@ -304,8 +304,8 @@ namespace Sydenor.UI.Menu.Settings
 
 		public void UpdateVideoPlayer(int index)
 		{
-			// Index 0 maps to Native and any other index maps to Legacy.
-			VideoPlayerPreference playerType = ((index == 0) ? VideoPlayerPreference.Native : VideoPlayerPreference.Legacy);
+			// Index 0 maps to HighQuality and any other index maps to Compatibility.
+			VideoPlayerPreference playerType = ((index == 0) ? VideoPlayerPreference.HighQuality : VideoPlayerPreference.Compatibility);
 			// Nothing is saved when the preference is unchanged.
 			if (userManager.GetRemoteSettings().VideoPlayerPreference == playerType)
 			{
@@ -436,7 +436,7 @@ namespace Sydenor.UI.Menu.Settings
 		{
 			userManager.Save(delegate(UserSettingsDataRemote s)
 			{
-				s.RiderLabelsVisibility = (enable ? RiderLabelsVisibility.On : RiderLabelsVisibility.Off);
+				s.RiderLabelsVisibility = (enable ? RiderLabelsVisibility.Show : RiderLabelsVisibility.Hide);
 			});
 		}
 

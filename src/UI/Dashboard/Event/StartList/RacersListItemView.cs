@@ -6,6 +6,7 @@ using Sydenor.UI.Factories;
 using PeldaRia.UI.ListView;
 using Sydenor.Utils;
 using UnityEngine;
+using static Sydenor.I18n;
 
 namespace Sydenor.UI.Dashboard.Event.StartList
 {
@@ -101,7 +102,7 @@ namespace Sydenor.UI.Dashboard.Event.StartList
             NeedsLayoutChildren = true;
 
             //Gender
-            genderImage.Sprite =  Resources.Load<Sprite>(data.Gender == EventRiderGender.Male ? MaleIconPath : FemaleIconPath);
+            genderImage.Sprite =  Resources.Load<Sprite>(data.Gender == Sydenor.Backend.User.UserGender.Male ? MaleIconPath : FemaleIconPath);
         }
 
         protected override void Initialize()

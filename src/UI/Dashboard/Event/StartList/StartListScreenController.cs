@@ -79,7 +79,7 @@ namespace Sydenor.UI.Dashboard.Event.StartList {
         private async Task LoadData() {
             screen.ShowLoading(true);
             lastLoadDataAttempt = Clock.Now;
-            if (EventType == EventType.OnlineRace) {
+            if (EventType == EventType.Race) {
                 eventDetail = await eventManager.GetOnlineRaceDetailFromApi(Id, default);
             } else if (EventType == EventType.GroupRide) {
                 eventDetail = await eventManager.GetGroupRideDetailFromApi(Id, default);

@@ -69,7 +69,7 @@ namespace Sydenor.UI.Dashboard.Event.StartList {
 			var (nameSortButton, ftpSortButton, ascendingButton, descendingButton, searchButton, searchInput) = GetFilterNodes();
 			var (racerItemNodes, firstRacerRow, selectedRacerRow) = NavigationNodesFactory.GetListNodes(navigation, racersListView);
 			
-			NavigationNodesFactory.CreateListNavigation(racerItemNodes, closeButton, closeButton, closeButton, cancelButton: searchInput);
+			NavigationNodesFactory.CreateListNavigation(racerItemNodes, closeButton, closeButton, closeButton, up: searchInput);
 
 			// firstRacerRow and selectedRacerRow are null when the list is empty, so these fall
 			// back to filter nodes.
