@@ -190,6 +190,14 @@ namespace Sydenor.UI.Factories
         }
 
         /// <summary>
+        /// The plain bordered button: faint white fill, white80 text and a 1-pixel white80 border.
+        /// </summary>
+        public static UIButtonWithBorder CreateWithBorder(Transform parent, string text)
+        {
+            return CreateWithBorder(parent, text, Colors.White8, Colors.White80, Colors.White80, 1);
+        }
+
+        /// <summary>
         /// Faint white fill, white80 text and a 1-pixel white80 border. The insets are widened to
         /// 24, and the width is recomputed so they take effect.
         /// </summary>
