@@ -9,9 +9,9 @@ namespace Sydenor.UI
     /// </summary>
     public static class GraphicsQuality
     {
-        public const int Low = 0;
-        public const int Normal = 1;
-        public const int High = 2;
+        public const int LowLevel = 0;
+        public const int NormalLevel = 1;
+        public const int HighLevel = 2;
 
         /// <summary>
         /// Width and height are read once and cached; a later display change is not seen.

@@ -14,7 +14,6 @@ using Sydenor.Backend;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.AnalyticsNew;
 using Sydenor.Backend.AnalyticsNew.Basic;
-using Sydenor.Backend.Analytics.Basic;
 using Sydenor.Backend.Common.Messages;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.Feature;
@@ -717,7 +716,7 @@ namespace Sydenor.UI
             {
                 flashMessagesController.HideAllMessagesWithoutDelay();
 
-                if (UIScreenUtil.Platform() == PlatformType.MacOSX)
+                if (Application.platform == RuntimePlatform.OSXPlayer)
                 {
                     canvasScaler.referenceResolution = new Vector2(1600, 900);
                 }

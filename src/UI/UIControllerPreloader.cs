@@ -216,7 +216,7 @@ namespace Sydenor.UI
         {
             try
             {
-                await IoC.Get<UserContainer>().MandatoryDataInit();
+                await IoC.Get<UserContainer>().MandatoryDataInit(System.Threading.CancellationToken.None);
             }
             catch (Exception e)
             {
@@ -242,7 +242,7 @@ namespace Sydenor.UI
                 // Cached update info is used when it is still fresh for startup. Otherwise the
                 // check runs, and when the check returns false the result falls through to false.
                 if (appVersionManager.IsUpdateInfoFreshForStartup() ||
-                    await appVersionManager.CheckForUpdateAsync())
+                    await appVersionManager.CheckForUpdateAsync(System.Threading.CancellationToken.None))
                 {
                     return appVersionManager.IsRequiredUpdate;
                 }

@@ -143,7 +143,7 @@ namespace Sydenor.UI
                     // is destroyed.
                     SetupNavigation(true);
 
-                    this.Destroy(false);
+                    Destroy(this);
                     return;
                 }
 

@@ -1,6 +1,5 @@
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
-using Sydenor.Backend.Analytics;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.UI.RemoteAnalytics;

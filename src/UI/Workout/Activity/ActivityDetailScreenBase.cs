@@ -8,7 +8,6 @@ using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.LorvaVo;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Sample;
-using Sydenor.Backend.Version;
 using Sydenor.Backend.Workout;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Chart;

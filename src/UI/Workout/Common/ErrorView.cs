@@ -1,5 +1,4 @@
 using System;
-using Sydenor.Backend.Common.Fonts;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using UnityEngine;

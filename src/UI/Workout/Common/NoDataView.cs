@@ -1,5 +1,4 @@
 using Sydenor.UI.Common;
-using Sydenor.Backend.Common.Fonts;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Sydenor.Backend.Career;
-using Sydenor.Backend.Common.Fonts;
 using Sydenor.UI.Factories;
 using PeldaRia.UI;
 using PeldaRia.UI.Animations;

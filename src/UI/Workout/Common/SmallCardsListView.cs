@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.Common;
-using Sydenor.Backend.Common.Fonts;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Workout.Common.Cards;

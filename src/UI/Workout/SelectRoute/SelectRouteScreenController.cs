@@ -1,6 +1,5 @@
 using System;
 using Sydenor.Backend.Route.Info;
-using Sydenor.Backend.Route.Managers;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Workout.SelectRoute.Routes;
 using UnityEngine;

@@ -8,7 +8,6 @@ using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Network.SignalR.AppState;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
-using Sydenor.Backend.Route.Extension;
 using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Settings;
