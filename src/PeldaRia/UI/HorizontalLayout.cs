@@ -34,7 +34,7 @@ namespace PeldaRia.UI
         /// <summary>
         /// Keeps the views' sizes and lines their top edges up from origin.
         /// </summary>
-        public static void LayoutGroup(IEnumerable<UIRect> views, Vector2 origin, float spacing = 0)
+        public static void LayoutGroup(this IEnumerable<UIRect> views, Vector2 origin, float spacing = 0)
         {
             var left = origin.x;
             foreach (var view in views)

@@ -386,6 +386,17 @@ namespace PeldaRia.UI
             return current == parent;
         }
 
+        /// <summary>
+        /// Finds the screen this view is on and this view's top-left corner in that screen's
+        /// space; false when the view is on no screen.
+        /// </summary>
+        public bool TryGetPositionOnScreen(out Vector2 position, out UIScreen screen)
+        {
+            position = Vector2.zero;
+            screen = GetComponentInParent<UIScreen>();
+            return screen != null && TryGetPositionInParent(screen, out position);
+        }
+
         public void SetAlphaAnimated(float alpha, float duration, Action completed = null)
         {
             StopAlphaAnimation();

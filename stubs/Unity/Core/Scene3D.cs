@@ -115,7 +115,7 @@ namespace UnityEngine
 
         public int cullingMask { get; set; } = -1;
 
-        public uint renderingLayerMask { get; set; } = 1;
+        public int renderingLayerMask { get; set; } = 1;
     }
 
     /// <summary>Kinds of light.</summary>
@@ -202,6 +202,7 @@ namespace UnityEngine
 
         public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName);
         public void CrossFade(int stateHashName, float normalizedTransitionDuration) => Play(stateHashName);
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) => Play(stateHashName);
 
         /// <summary>Clears the parameters and the current state.</summary>
         public void Rebind()

@@ -46,7 +46,7 @@ namespace Sydenor.UI.Update.New
 		private void SetAppUpdatedScreenDisplayed()
 		{
 			// Clearing the flag on first start means the screen is not shown again automatically.
-			userManager.Save<UserSettingsDataLocal>(s => s.ShowAppUpdatedScreen = false);
+			userManager.Save((UserSettingsDataLocal s) => s.ShowAppUpdatedScreen = false);
 		}
 
 		public void ProcessDeepLink(string url)

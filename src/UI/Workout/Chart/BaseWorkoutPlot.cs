@@ -15,7 +15,7 @@ namespace Sydenor.UI.Workout.Chart
 
         // generic texture helpers
 
-        protected static Texture2D CreateTexture(int width, int height, bool transparent)
+        protected static Texture2D CreateTexture(int width, int height, bool transparent = true)
         {
             // Point filtering and clamping keep sharp pixel edges between intervals without
             // bleeding at the borders.

@@ -190,7 +190,7 @@ namespace Sydenor.UI.Workout.Chart
             int intervalMaxValueY = textureHeight - CapThickness / 2;
             MaxValuePosition = (float)intervalMaxValueY / (float)textureHeight;
             MaxIntervalValuePosition = MaxValuePosition;
-            float maxWorkoutValue = workout.Type.GetMaximumIntervalValue();
+            float maxWorkoutValue = WorkoutHelper.GetMaximumIntervalValue(workout.Type);
 
             Color32[] columnColors = new Color32[textureHeight];
 
@@ -213,7 +213,7 @@ namespace Sydenor.UI.Workout.Chart
 
                 // Fill
 
-                Color color = intervalValue.GetIntervalColor(workout.Type);
+                Color color = WorkoutHelper.GetIntervalColor(intervalValue, workout.Type);
                 Color capColor = color;
                 // The bar body reuses the interval colour at low alpha, and the cap keeps it fully
                 // opaque.

@@ -94,7 +94,7 @@ namespace Sydenor.UI.Workout.Chart
                 float intervalValue = valueFunc(interval);
                 float intervalT = intervalValue / intervalMaxValue;
                 int barHeight = Mathf.RoundToInt(intervalMaxValueY * intervalT);
-                Color intervalColor = intervalValue.GetIntervalColor(workout.Type);
+                Color intervalColor = WorkoutHelper.GetIntervalColor(intervalValue, workout.Type);
 
                 // Fill
 

@@ -61,16 +61,16 @@ namespace Sydenor.UI.Workout.SelectRoute {
 
             var topBarNodes = this.topBar.UpdateNavigation(this.navigation);
             // When the top bar reports an error, the rest of the graph is not built.
-            if (topBarNodes.hasError) {
+            if (topBarNodes.Item4) {
                 return;
             }
 
             var closeRouteListNode = this.navigation.Add(this.routeListView.FilterHeader.CloseButton.ButtonComponent);
             var searchNode = this.navigation.Add(this.routeListView.FilterHeader.SearchInput.InputFieldComponent);
 
-            if(topBarNodes.settings != null) {
-                topBarNodes.settings.Down(closeRouteListNode);
-                closeRouteListNode.Up(topBarNodes.settings);
+            if(topBarNodes.Item1 != null) {
+                topBarNodes.Item1.Down(closeRouteListNode);
+                closeRouteListNode.Up(topBarNodes.Item1);
             }
 
             Node firstRouteNode;

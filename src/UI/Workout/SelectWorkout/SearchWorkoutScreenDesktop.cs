@@ -87,7 +87,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
                 // Hidden and placeholder cards are skipped, so the node index is used as a dense
                 // row-major grid position.
                 var nodes = new List<Node>();
-                foreach (var item in workoutListView.VisibleItems)
+                foreach (WorkoutListViewItem item in workoutListView.VisibleItems)
                 {
                     for (int i = 0; i < item.Count; i++)
                     {

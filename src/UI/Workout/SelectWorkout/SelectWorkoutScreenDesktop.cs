@@ -131,7 +131,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
 
             var topBarResult = topBar.UpdateNavigation(navigation);
             // A modal top bar owns navigation, so no screen nodes are added.
-            if (topBarResult.Modal)
+            if (topBarResult.Item4)
             {
                 return;
             }
@@ -151,12 +151,12 @@ namespace Sydenor.UI.Workout.SelectWorkout
             var addWorkoutNode = addWorkoutButton == null ? null : navigation.Add(addWorkoutButton.ButtonComponent);
             var searchNode = navigation.Add(searchButton.ButtonComponent);
 
-            if (topBarResult.FirstNode)
+            if (topBarResult.Item1)
             {
-                topBarResult.FirstNode.Down(searchNode);
-                leftNode.Up(topBarResult.FirstNode);
-                addWorkoutNode?.Up(topBarResult.FirstNode);
-                searchNode.Up(topBarResult.FirstNode);
+                topBarResult.Item1.Down(searchNode);
+                leftNode.Up(topBarResult.Item1);
+                addWorkoutNode?.Up(topBarResult.Item1);
+                searchNode.Up(topBarResult.Item1);
             }
 
             var tabNodes = GetWorkoutCategoriesNodes();

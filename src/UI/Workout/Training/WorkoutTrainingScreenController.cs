@@ -634,7 +634,7 @@ namespace Sydenor.UI.Workout.Training
             // and the buttons all read this frame's state.
             Training.Update();
             CheckAndSetEffortDataPower();
-            updateResolver.Update(Training.MainRider.UserId);
+            updateResolver.Update(Training.MainRider.UserId, -1);
             CheckAndPerformAutoPause();
             IntervalProgressViewAnimator.UpdateAnimator(Training.WorkoutTime);
             UpdateSkipAndPauseButton();
@@ -747,7 +747,7 @@ namespace Sydenor.UI.Workout.Training
                 // No activity was created, so only the analytics are sent and the app session is
                 // ended.
                 trainingAnalytics.Send(false);
-                signalRAppStateProvider?.EndTrainingSessionState(training);
+                signalRAppStateProvider?.EndTrainingSessionState(training, null);
             }
         }
 
