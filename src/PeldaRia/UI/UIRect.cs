@@ -297,6 +297,14 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
+        /// Scales x and y, leaving z as it is.
+        /// </summary>
+        public void SetScaleXY(float scale)
+        {
+            transform.localScale = new Vector3(scale, scale, transform.localScale.z);
+        }
+
+        /// <summary>
         /// Places the view by anchors and margins. Anchors are fractions of the parent (y down).
         /// On an axis whose two anchors are equal the view keeps its size and its matching edge or
         /// centre sits on the anchor, moved by the margins (left/top push towards right/bottom,

@@ -52,11 +52,11 @@ namespace Sydenor.UI.Common
             Hidden = true;
             BackgroundColor = new UnityEngine.Color(0.15f, 0.15f, 0.15f, 0.8f);
 
-            label = LabelFactory.Create(transform, 16f, FontTypeFace.Proportional);
+            label = LabelFactory.Create(transform, 16, FontTypeFace.Proportional);
             label.Font = Fonts.WorkSansBold;
             label.Color = Colors.Yellow;
 
-            labelValue = LabelFactory.Create(transform, 20f, FontTypeFace.Proportional);
+            labelValue = LabelFactory.Create(transform, 20, FontTypeFace.Proportional);
             labelValue.Font = Fonts.WorkSansBold;
             labelValue.Color = Colors.Yellow;
 

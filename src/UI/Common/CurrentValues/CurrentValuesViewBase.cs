@@ -73,7 +73,7 @@ namespace Sydenor.UI.Common.CurrentValues
             ConnectTrainerButton.RaycastTarget = false;
 
             cadenceLabel = LabelFactory.Create(this.transform, null, 18,
-                fontTypeFace: FontTypeFace.Monospaced);
+                typeFace: FontTypeFace.Monospaced);
             cadenceLabel.name = nameof(cadenceLabel);
             cadenceLabel.Color = Colors.White;
             cadenceLabel.Size = new UnityEngine.Vector2(35, 22);

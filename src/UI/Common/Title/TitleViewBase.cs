@@ -35,7 +35,7 @@ namespace Sydenor.UI.Common.Title
         {
             base.Initialize();
 
-            titleLabel = ImageLabelFactory.Create(transform, 36f, FontTypeFace.Proportional);
+            titleLabel = ImageLabelFactory.Create(transform, 36, FontTypeFace.Proportional);
             titleLabel.name = "titleLabel";
             titleLabel.Label.Color = Colors.White;
             titleLabel.RaycastTarget = false;

@@ -47,7 +47,7 @@ namespace Sydenor.UI.DebugBar.Cache
 			this.nameLabel.HorizontalOverflow = HorizontalWrapMode.Overflow;
 
 			// Button text is fixed; each row differs only by name and handler.
-			clearButton = ButtonFactory.CreateOrange(this.transform);
+			clearButton = ButtonFactory.CreateOrange(this.transform, null);
 			clearButton.OnClick.AddListener(this.OnRightButtonClicked);
 			clearButton.Text = "Clear cache";
 		}

@@ -76,7 +76,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
 
 			screen = GetComponent<SelectWorkoutScreenBase>();
 
-			loadWorkoutController = this.AddComponent<LoadWorkoutController>();
+			loadWorkoutController = gameObject.AddComponent<LoadWorkoutController>();
 			loadWorkoutController.WorkoutFileLoadedAction = new Action<string, string>(ImportWorkout);
 			
 			trainingPlanManager = IoC.Get<ITrainingPlanManager>();
@@ -633,7 +633,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
 				if(savedCategory != null)
 				{
 					// Update the categories and keep the selected category.
-					var selectedIndex = message.Categories.IndexOf(savedCategory);
+					var selectedIndex = message.Categories.ToList().IndexOf(savedCategory);
 					SetCategories(message.Categories, selectedIndex);
 				}
 				else

@@ -16,13 +16,13 @@ namespace Sydenor.UI.Workout.Training
 			timeBackground = UIRect.Create<UIView>(base.transform);
 			timeBackground.BorderWidth = 1f;
 			timeBackground.BorderColor = Colors.Workouts.White;
-			timeLabel = LabelFactory.Create(timeBackground.transform, 16f, FontTypeFace.Proportional);
+			timeLabel = LabelFactory.Create(timeBackground.transform, 16, FontTypeFace.Proportional);
 			timeLabel.Font = Fonts.Workouts.Roboto700;
 			timeLabel.Color = Colors.Workouts.White;
 			timeLabel.HorizontalOverflow = HorizontalWrapMode.Overflow;
 			timeValueBackground = UIRect.Create<UIView>(base.transform);
 			timeValueBackground.BackgroundColor = Colors.Workouts.White;
-			timeValueLabel = LabelFactory.Create(timeValueBackground.transform, 16f, FontTypeFace.Proportional);
+			timeValueLabel = LabelFactory.Create(timeValueBackground.transform, 16, FontTypeFace.Proportional);
 			timeValueLabel.Font = Fonts.Workouts.Roboto900;
 			timeValueLabel.Color = Colors.Workouts.Black;
 			timeValueLabel.HorizontalOverflow = HorizontalWrapMode.Overflow;

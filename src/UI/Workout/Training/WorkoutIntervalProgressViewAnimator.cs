@@ -20,7 +20,7 @@ namespace Sydenor.UI.Workout.Training
 			base.Initialize();
 			currentView = UIRect.Create<WorkoutIntervalProgressBarView>(base.transform, "View Alfa");
 			nextView = UIRect.Create<WorkoutIntervalProgressBarView>(base.transform, "View Beta");
-			targetValueLabel = LabelFactory.Create(base.transform, 28f, Fonts.Workouts.FiraSansCondensed700);
+			targetValueLabel = LabelFactory.Create(base.transform, 28, Fonts.Workouts.FiraSansCondensed700);
 			targetValueLabel.FontStyle = FontStyles.Bold;
 			targetValueLabel.Color = Colors.Workouts.White;
 			targetValueLabel.name = "targetValueLabel";

@@ -12,6 +12,7 @@ using Sydenor.UI.Workout.SelectWorkout;
 using Sydenor.UI.Workout.WorkoutDetail;
 using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;
+using PeldaRia.Utils;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -215,7 +216,7 @@ namespace Sydenor.UI.Workout.TrainingPlan
 			foreach (var unit in block.TrainingUnits)
 			{
 				CardSmall card;
-				if (unit.UnitType == TrainingUnitType.Workout)
+				if (unit.UnitType == TrainingPlanUnitType.Workout)
 				{
 					// Cards are created under the screen's transform and reparented when AddLine
 					// takes them.

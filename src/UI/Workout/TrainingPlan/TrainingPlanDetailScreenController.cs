@@ -135,7 +135,7 @@ namespace Sydenor.UI.Workout.TrainingPlan
 				return;
 			}
 
-			if (detailData.NextUnit.UnitType == TrainingUnitType.Workout)
+			if (detailData.NextUnit.UnitType == TrainingPlanUnitType.Workout)
 			{
 				var workout = GetWorkout(detailData.NextUnit.UnitId);
 				ShowWorkoutDetailScreen(workout);

@@ -130,9 +130,9 @@ namespace Sydenor.UI.Workout.WorkoutDetail {
 
             videoManager.StartVideoDownloadAsync(
                 routeId: routeInfo.Id, 
-                videoData: videoData, 
-                sport: SportFlags.Cycling, 
-                displayName: routeInfo.Name
+                routeVideoData: videoData, 
+                sports: SportFlags.Cycling, 
+                name: routeInfo.Name
             );
             UpdateVideoDownload();
         }

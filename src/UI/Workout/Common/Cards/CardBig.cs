@@ -28,14 +28,14 @@ namespace Sydenor.UI.Workout.Common.Cards
             base.Initialize();
             Size = new Vector2(DefaultCardWidth, DefaultCardHeight);
 
-            TitleLabel = LabelFactory.Create(transform, fontSizeInPixels: 56, font: Fonts.Workouts.BarlowCondensed500);
+            TitleLabel = LabelFactory.Create(transform, fontSize: 56, font: Fonts.Workouts.BarlowCondensed500);
             TitleLabel.name = "TitleLabel";
             TitleLabel.Color = Colors.Workouts.White;
             TitleLabel.HorizontalAlignment = TMPro.HorizontalAlignmentOptions.Left;
             TitleLabel.VerticalAlignment = TMPro.VerticalAlignmentOptions.Middle;
             TitleLabel.Height = 56;
 
-            DescriptionLabel = LabelFactory.Create(transform, fontSizeInPixels: 18, font: Fonts.Workouts.Roboto400);
+            DescriptionLabel = LabelFactory.Create(transform, fontSize: 18, font: Fonts.Workouts.Roboto400);
             DescriptionLabel.OverflowMode = TMPro.TextOverflowModes.Truncate;
             DescriptionLabel.EnableWordWrapping = true;
             DescriptionLabel.name = "DescriptionLabel";
