@@ -34,7 +34,7 @@ namespace Sydenor.UI.Common.CurrentValues
             base.Initialize();
 
             powerLabel = LabelFactory.Create(this.transform, null, 40,
-                fontTypeFace: FontTypeFace.Monospaced);
+                typeFace: FontTypeFace.Monospaced);
             powerLabel.name = nameof(powerLabel);
             powerLabel.EnableAutoSizing = true;
             powerLabel.FontSizeMax = 40;
@@ -45,7 +45,7 @@ namespace Sydenor.UI.Common.CurrentValues
             // attribute left unregistered is silently ignored there.
             deviceSourceViews.Add(UiSydenorAttribute.Power, powerLabel);
 
-            powerZoneLabel = LabelFactory.Create(this.transform, null, 14, fontTypeFace: FontTypeFace.Monospaced);
+            powerZoneLabel = LabelFactory.Create(this.transform, null, 14, typeFace: FontTypeFace.Monospaced);
             powerZoneLabel.name = nameof(powerZoneLabel);
             powerZoneLabel.Color = Colors.White;
             powerZoneLabel.Size = new UnityEngine.Vector2(18, 15);
@@ -57,7 +57,7 @@ namespace Sydenor.UI.Common.CurrentValues
             powerIcon.Size = powerIcon.NativeSize / 2;
             
             powerUnitLabel = LabelFactory.Create(this.transform, null, 40,
-                fontTypeFace: FontTypeFace.Monospaced);
+                typeFace: FontTypeFace.Monospaced);
             
             powerUnitLabel.name = nameof(powerUnitLabel);
             powerUnitLabel.Color = Colors.White;
@@ -76,7 +76,7 @@ namespace Sydenor.UI.Common.CurrentValues
             ftpIcon.Color = Colors.LightGray;
 
             heartRateLabel = LabelFactory.Create(this.transform, null, 18,
-                fontTypeFace: FontTypeFace.Monospaced);
+                typeFace: FontTypeFace.Monospaced);
             heartRateLabel.name = nameof(heartRateLabel);
             heartRateLabel.Color = Colors.White;
             heartRateLabel.Size = new UnityEngine.Vector2(35, 22);
@@ -84,7 +84,7 @@ namespace Sydenor.UI.Common.CurrentValues
             deviceSourceViews.Add(UiSydenorAttribute.HeartRate, heartRateLabel);
 
             heartRateZoneLabel = LabelFactory.Create(this.transform, null, 14,
-                fontTypeFace: FontTypeFace.Monospaced);
+                typeFace: FontTypeFace.Monospaced);
             heartRateZoneLabel.name = nameof(heartRateZoneLabel);
             heartRateZoneLabel.Color = Colors.White;
             heartRateZoneLabel.Size = new UnityEngine.Vector2(18, 22);
@@ -101,7 +101,7 @@ namespace Sydenor.UI.Common.CurrentValues
             cadenceIcon.Size = cadenceIcon.NativeSize / 2;
 
             speedLabel = LabelFactory.Create(this.transform, null, 18,
-                fontTypeFace: FontTypeFace.Monospaced);
+                typeFace: FontTypeFace.Monospaced);
             speedLabel.name = nameof(speedLabel);
             speedLabel.Color = Colors.White;
             speedLabel.Size = new UnityEngine.Vector2(40, 22);
@@ -109,8 +109,8 @@ namespace Sydenor.UI.Common.CurrentValues
             deviceSourceViews.Add(UiSydenorAttribute.Speed, speedLabel);
 
             speedUnitsLabel = LabelFactory.Create(this.transform,
-                size: 9, 
-                fontTypeFace: FontTypeFace.Proportional);
+                fontSize: 9, 
+                typeFace: FontTypeFace.Proportional);
             speedUnitsLabel.name = nameof(speedUnitsLabel);
             speedUnitsLabel.Color = Colors.White;
             speedUnitsLabel.Size = new UnityEngine.Vector2(16, 22);
@@ -133,18 +133,18 @@ namespace Sydenor.UI.Common.CurrentValues
         {
             base.LayoutChildren();
 
-            powerLabel.Layout(y: 15);
-            powerZoneLabel.Layout(x: 92, y: 33.0f);
-            powerIcon.Layout(x: 94, y: 19);
-            powerUnitLabel.Layout(x: 106, y: 15);
-            ftpIcon.Layout(x: 185, y: 21);
-            heartRateLabel.Layout(x: 12, y: 53);
-            heartRateZoneLabel.Layout(x: 48, y: 53);
-            heartRateIcon.Layout(x: 67, y: 58);
-            cadenceLabel.Layout(x: 81, y: 53);
-            cadenceIcon.Layout(x: 117, y: 58.0f);
-            speedLabel.Layout(x: 131, y: 53);
-            speedUnitsLabel.Layout(x: 174, y: 52);
+            powerLabel.Position = new Vector2(0, 15);
+            powerZoneLabel.Position = new Vector2(92, 33.0f);
+            powerIcon.Position = new Vector2(94, 19);
+            powerUnitLabel.Position = new Vector2(106, 15);
+            ftpIcon.Position = new Vector2(185, 21);
+            heartRateLabel.Position = new Vector2(12, 53);
+            heartRateZoneLabel.Position = new Vector2(48, 53);
+            heartRateIcon.Position = new Vector2(67, 58);
+            cadenceLabel.Position = new Vector2(81, 53);
+            cadenceIcon.Position = new Vector2(117, 58.0f);
+            speedLabel.Position = new Vector2(131, 53);
+            speedUnitsLabel.Position = new Vector2(174, 52);
         }
 
         /// <summary>
