@@ -33,6 +33,11 @@ namespace PeldaRia.UI
         /// </summary>
         public bool KeepActive { get; set; }
 
+        /// <summary>
+        /// How many dialogs this screen shows over itself.
+        /// </summary>
+        public int DialogCount => dialogs == null ? 0 : dialogs.DialogCount;
+
         public bool IsOnTop
         {
             get

@@ -51,7 +51,7 @@ namespace Sydenor.UI.Factories
             return button;
         }
         
-        public static UIButton CreateBlue(Transform parent, string text, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        public static UIButton CreateBlue(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = Create(parent, text, icon, size, style);
             button.BackgroundColor = Colors.Blue;
@@ -75,7 +75,7 @@ namespace Sydenor.UI.Factories
             return button;
         }
         
-        public static UIButton CreateYellow(Transform parent, string text, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        public static UIButton CreateYellow(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = Create(parent, text, icon, size, style);
             button.BackgroundColor = Colors.Yellow;
@@ -187,6 +187,14 @@ namespace Sydenor.UI.Factories
             button.AddComponent<MouseOverPointer>();
             
             return button;
+        }
+
+        /// <summary>
+        /// The plain bordered button: faint white fill, white80 text and a 1-pixel white80 border.
+        /// </summary>
+        public static UIButtonWithBorder CreateWithBorder(Transform parent, string text)
+        {
+            return CreateWithBorder(parent, text, Colors.White8, Colors.White80, Colors.White80, 1);
         }
 
         /// <summary>

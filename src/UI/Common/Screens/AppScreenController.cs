@@ -1,6 +1,6 @@
+using PeldaRia.Configurations;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
-using Sydenor.Backend.Analytics;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.UI.RemoteAnalytics;
@@ -14,12 +14,18 @@ namespace Sydenor.UI.Common.Screens
         /// </summary>
         public string CrashHandlerScreenName { get; private set; }
 
+        /// <summary>
+        /// The build's platform and flavour, read by screens and their controllers.
+        /// </summary>
+        public IBuildConfig BuildConfig { get; private set; }
+
         protected ILoggingManager loggingManager;
 
         protected override void Awake()
         {
             base.Awake();
             loggingManager = Caliburn.Micro.IoC.Get<ILoggingManager>(null);
+            BuildConfig = Caliburn.Micro.IoC.Get<IBuildConfig>(null);
         }
 
         public override void OnAppear(bool pushed)
