@@ -19,6 +19,7 @@ namespace Sydenor.Backend.Updater
     using Backend.Utils.Threading;
     using global::PeldaRia.Utils;
     using Sydenor.Utils;
+    using ApplicationUtils = Sydenor.Utils.ApplicationUtils;
     using UnityEngine;
 
     /// <summary>
