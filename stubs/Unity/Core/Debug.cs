@@ -42,4 +42,34 @@ namespace UnityEngine
             Application.RaiseLogMessage(condition, stackTrace, type);
         }
     }
+
+    /// <summary>Native crash reports kept from earlier runs: none are recorded here.</summary>
+    public sealed class CrashReport
+    {
+        private static readonly System.Collections.Generic.List<CrashReport> reports = new System.Collections.Generic.List<CrashReport>();
+
+        /// <summary>The text of the crash.</summary>
+        public string text { get; private set; }
+
+        /// <summary>The latest report, or null when there is none.</summary>
+        public static CrashReport lastReport
+        {
+            get
+            {
+                lock (reports)
+                {
+                    return reports.Count == 0 ? null : reports[reports.Count - 1];
+                }
+            }
+        }
+
+        /// <summary>Deletes every kept report.</summary>
+        public static void RemoveAll()
+        {
+            lock (reports)
+            {
+                reports.Clear();
+            }
+        }
+    }
 }

@@ -88,4 +88,46 @@ namespace UnityEngine
     public sealed class MeshRenderer : Renderer
     {
     }
+
+    /// <summary>Draws a mesh bent by a skeleton: keeps the bones and root bone it is bound to.</summary>
+    public sealed class SkinnedMeshRenderer : Renderer
+    {
+        public Transform[] bones { get; set; } = new Transform[0];
+
+        public Transform rootBone { get; set; }
+    }
+
+    /// <summary>One level of detail: the renderers drawn at that level.</summary>
+    public struct LOD
+    {
+        public Renderer[] renderers;
+    }
+
+    /// <summary>Groups an object's levels of detail; keeps the levels set on it.</summary>
+    public sealed class LODGroup : Component
+    {
+        private LOD[] lods = new LOD[0];
+
+        /// <summary>A copy of the levels, so that a caller changes them through SetLODs.</summary>
+        public LOD[] GetLODs() => (LOD[])lods.Clone();
+
+        public void SetLODs(LOD[] value)
+        {
+            lods = (LOD[])value.Clone();
+        }
+
+        /// <summary>Would fit the group's bounds to its renderers; there are no bounds to draw by here.</summary>
+        public void RecalculateBounds()
+        {
+        }
+    }
+
+    /// <summary>Low-level drawing commands; nothing is drawn.</summary>
+    public static class GL
+    {
+        /// <summary>Would fill the camera's view with its skybox.</summary>
+        public static void ClearWithSkybox(bool clearDepth, Camera camera)
+        {
+        }
+    }
 }

@@ -128,6 +128,9 @@ namespace UnityEngine
         public static string graphicsDeviceName => "Null Device";
 
         public static int graphicsShaderLevel => 0;
+
+        /// <summary>There is no graphics device, so no texture format is read by one.</summary>
+        public static bool SupportsTextureFormat(TextureFormat format) => false;
     }
 
     /// <summary>Operating system families.</summary>

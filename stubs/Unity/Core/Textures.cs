@@ -311,6 +311,7 @@ namespace UnityEngine
         BGRA32 = 14,
         RG16 = 62,
         R8 = 63,
+        ASTC_4x4 = 48,
         NV12 = 1000
     }
 

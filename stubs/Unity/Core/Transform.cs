@@ -237,6 +237,23 @@ namespace UnityEngine
 
         public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
 
+        /// <summary>Rotates by Euler angles in degrees around the local or the world axes.</summary>
+        public void Rotate(Vector3 eulers, Space relativeTo)
+        {
+            if (relativeTo == Space.Self)
+            {
+                Rotate(eulers);
+                return;
+            }
+            rotation = Quaternion.Euler(eulers.x, eulers.y, eulers.z) * rotation;
+        }
+
+        /// <summary>Rotates by <paramref name="angle"/> degrees around a local axis.</summary>
+        public void Rotate(Vector3 axis, float angle)
+        {
+            localRotationValue = localRotationValue * Quaternion.AngleAxis(angle, axis);
+        }
+
         /// <summary>Rotates around <paramref name="axis"/> through world point <paramref name="point"/>.</summary>
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
@@ -429,6 +446,14 @@ namespace UnityEngine
     public class UnityException : Exception
     {
         public UnityException(string message) : base(message)
+        {
+        }
+    }
+
+    /// <summary>Raised when a destroyed object is used through a reference that still holds it.</summary>
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message)
         {
         }
     }
