@@ -69,7 +69,7 @@ namespace Sydenor.Utils
         /// <summary>
         /// Returns the unit-formatter parts for a distance. Null for an unsupported unit system.
         /// </summary>
-        public static string[] FormatDistanceParts(double meters, UnitSystem unitSystem)
+        public static string[] FormatDistanceParts(this double meters, UnitSystem unitSystem)
         {
             if (unitSystem == UnitSystem.Metric)
             {
@@ -205,7 +205,7 @@ namespace Sydenor.Utils
             return null;
         }
 
-        public static string FormatSpeedValue(double metersPerSecond, UnitSystem unitSystem)
+        public static string FormatSpeedValue(this double metersPerSecond, UnitSystem unitSystem)
         {
             if (unitSystem == UnitSystem.Metric)
             {

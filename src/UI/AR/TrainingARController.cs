@@ -2218,7 +2218,7 @@ namespace Sydenor.UI.AR
                         var formattedPower = PercentFormatter.FormatValue(relativePower);
                         valueView.SetValue(formattedPower);
                     }
-                    else if (PowerUnit == PowerUnit.WattKg)
+                    else if (PowerUnit == PowerUnit.WattPerKg)
                     {
                         double relativePower = 0;
                         if (rider.Weight > 0)

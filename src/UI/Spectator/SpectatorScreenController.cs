@@ -1043,7 +1043,7 @@ namespace Sydenor.UI.Spectator
             int? forcedPresetId = null;
             switch (leaderSettings.Gender)
             {
-                case GenderType.Male:
+                case UserGender.Male:
                     forcedPresetId = settings.EventData?.ForcePresetMaleId ?? settings.GroupRide?.ForcePresetMaleId ?? null;
                     break;
                 default:

@@ -92,7 +92,7 @@ namespace Sydenor.UI.Training
             // Icons are scaled to 0.163 of the sprite's native size and centered in the button.
             videoModeRearButton.Image.Size  = videoModeRearButton.Image.NativeSize * 0.163f;
             videoModeRearButton.Image.Layout(0.5f,0.5f,0.5f, 0.5f, 0, 0, 0,0);
-            videoModeRearButton.GetAnalytics().Init(screenName: "Training_CameraRear", eventName: "RouteTrainingScreen_VideoModeRearButton");
+            videoModeRearButton.GetAnalytics().Init(interactionId: "Training_CameraRear", uiId: "RouteTrainingScreen_VideoModeRearButton");
             videoModeFrontButton = ButtonFactory.CreateBlack(transform, null, null, ButtonSize.Plain, ButtonStyle.Round);
             videoModeFrontButton.name = "videoModeFrontButton";
             videoModeFrontButton.OnClick.AddListener(VideoModeFrontClicked);
@@ -103,7 +103,7 @@ namespace Sydenor.UI.Training
             colors.normalColor = Colors.Blue;
             videoModeFrontButton.ButtonComponent.colors = colors;
             
-            videoModeFrontButton.GetAnalytics().Init(screenName: "Training_CameraFront", eventName: "RouteTrainingScreen_VideoModeFrontButton");
+            videoModeFrontButton.GetAnalytics().Init(interactionId: "Training_CameraFront", uiId: "RouteTrainingScreen_VideoModeFrontButton");
 
             videoModePanoButton = ButtonFactory.CreateBlack(transform, null, null, ButtonSize.Plain, ButtonStyle.Round);
             videoModePanoButton.name = "videoModePanoButton";
@@ -111,7 +111,7 @@ namespace Sydenor.UI.Training
             videoModePanoButton.Icon = Resources.Load<Sprite>(VideoModeButtonIconPanoPath);
             videoModePanoButton.Image.Size  = videoModePanoButton.Image.NativeSize * 0.163f;
             videoModePanoButton.Image.Layout(0.5f,0.5f,0.5f, 0.5f, 0, 0, 0,0);
-            videoModePanoButton.GetAnalytics().Init(screenName: "Training_CameraPanorama", eventName: "RouteTrainingScreen_VideoModePanoButton");
+            videoModePanoButton.GetAnalytics().Init(interactionId: "Training_CameraPanorama", uiId: "RouteTrainingScreen_VideoModePanoButton");
             
             panoLoadImage = Create<UIImage>(transform);
             panoLoadImage.name = "panoLoadImage";

@@ -4,14 +4,11 @@ using Caliburn.Micro;
 using MPCommon;
 using Sydenor.Utils;
 using Sydenor.Backend.AR;
-using Sydenor.Backend.AR.Session;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Career.Session;
 using Sydenor.Backend.Common;
-using Sydenor.Backend.Entity;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.Feature;
-using Sydenor.Backend.Map;
 using Sydenor.Backend.Network;
 using Sydenor.Backend.Network.SignalR.AppState;
 using Sydenor.Backend.Platform;
@@ -24,6 +21,7 @@ using Sydenor.UI.Update;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.UI;
 using Animations = PeldaRia.UI.Animations;
+using FlashMessage = PeldaRia.UI.FlashMessage;
 using UnityEngine;
 
 namespace Sydenor.UI.Training

@@ -33,10 +33,15 @@ namespace Sydenor.UI.Training
             AcceptViaCompApp,
             DeclineViaClick,
             DeclineViaCompApp,
-            ShowRideNextVariant
+            ShowRideNextVariant,
+            EndRide,
+            CompAppEndRide,
+            NextRide,
+            CompAppNextRide,
+            NextRideWithPedaling
         }
 
-        public ISimpleAnalyticsBase SetAction(ActionType actionType, bool confirmed, int routeId)
+        public ISimpleAnalyticsBase SetAction(ActionType actionType, bool confirmed = false, int routeId = 0)
         {
             this.confirmed = confirmed;
             this.actionType = actionType;
@@ -52,7 +57,7 @@ namespace Sydenor.UI.Training
                .WithParameterValue("action_type", actionType.ToString("G"))
                .WithParameterValue("ride_next_type", dialogType switch
                 {
-                    RideNextDialogType.JustRide => "JustRide",
+                    RideNextDialogType.RideNextDialogJustRide => "JustRide",
                     RideNextDialogType.RideNextDialogInstantRide => "InstantRide",
                     _ => "Unknown"
                 });

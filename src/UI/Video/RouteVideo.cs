@@ -9,6 +9,7 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using PeldaRia.UI.Controller;
 using PeldaRia.Video;
+using SydenorVideoPlayer = PeldaRia.Video.SydenorVideoPlayer;
 using UnityEngine;
 
 namespace Sydenor.UI.Video

@@ -54,9 +54,9 @@ namespace Sydenor.UI.Video
             statusLabel.Alignment = TextAnchor.MiddleLeft;
             statusLabel.HorizontalOverflow = HorizontalWrapMode.Overflow;
 
-            LeftButton = ButtonFactory.CreateBlue(transform);
+            LeftButton = ButtonFactory.CreateBlue(transform, null);
             LeftButton.OnClick.AddListener(OnLeftButtonClicked);
-            RightButton = ButtonFactory.CreateOrange(transform);
+            RightButton = ButtonFactory.CreateOrange(transform, null);
             RightButton.OnClick.AddListener(OnRightButtonClicked);
 
             downloadProgressBar = UIRect.Create<UIProgressBar>(transform, "downloadProgressBar");

@@ -161,7 +161,7 @@ namespace Sydenor.UI.Video
 
         public void SelectRoute(int routeId)
         {
-            messenger.PublishOnUIThread(new RouteSelectedMessage(routeId));
+            messenger.PublishOnUIThread(new RouteSelectedMessage(routeId, null));
             // The selection is published before the screen stack is popped, so listeners receive
             // it while the app returns to the first screen.
             ScreensController.PopToFirst();

@@ -69,7 +69,14 @@ namespace UnityEngine
 
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
 
-        public float aspect => pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight;
+        private float? customAspect;
+
+        /// <summary>Width over height: one that was set, else that of the target or screen.</summary>
+        public float aspect
+        {
+            get => customAspect ?? (pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight);
+            set => customAspect = value;
+        }
 
         /// <summary>Would draw the camera's view into its target; nothing is drawn.</summary>
         public void Render()

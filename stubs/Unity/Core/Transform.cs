@@ -237,6 +237,19 @@ namespace UnityEngine
 
         public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
 
+        /// <summary>Rotates by Euler angles in degrees around the local axes (Self) or the world axes (World).</summary>
+        public void Rotate(Vector3 eulers, Space relativeTo)
+        {
+            if (relativeTo == Space.Self)
+            {
+                Rotate(eulers);
+            }
+            else
+            {
+                rotation = Quaternion.Euler(eulers.x, eulers.y, eulers.z) * rotation;
+            }
+        }
+
         /// <summary>Rotates around <paramref name="axis"/> through world point <paramref name="point"/>.</summary>
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {

@@ -282,7 +282,7 @@ namespace Sydenor.UI.Training.Magnet
             foregroundView.Layout(.5f, 0f, 0.5f, 0f);
             leaderImage.Layout(0, .5f, .5f, .5f, 128f);
             mainRiderImage.Layout(0, .5f, .5f, .5f, 20);
-            riderGapLabel.Layout(0f, 1, 0f, 1, 15f, y: 5);
+            riderGapLabel.Layout(0f, 1, 0f, 1, 15f, bottom: 5);
             riderSavingLabel.Layout(1f, 1f, 1f, 1f, 0f, 0f, 15f, 5f);
         }
     }

@@ -6,6 +6,7 @@ using Sydenor.UI.Menu;
 using Sydenor.UI.Menu.Settings;
 using PeldaRia.UI;
 using UnityEngine;
+using static Sydenor.I18n;
 
 namespace Sydenor.UI.Training.Menu
 {

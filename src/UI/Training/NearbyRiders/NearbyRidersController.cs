@@ -306,7 +306,7 @@ namespace Sydenor.UI.Training.NearbyRiders
 
             switch (PowerUnit)
             {
-                case PowerUnit.WPerKg: return power / rider.Weight;
+                case PowerUnit.WattPerKg: return power / rider.Weight;
                 case PowerUnit.Ftp: return power / rider.Ftp * 100f;
 
                 default: return power;

@@ -262,7 +262,7 @@ namespace Sydenor.UI.Training.NearbyRiders
             int itemLimit = Controller.DisplayLimit;
 
             // The list height counts at most DisplayLimit rows, even when more are active.
-            var menuHeight = Mathf.Min(itemLimit, activeItems.Count) * RiderView.Height;
+            var menuHeight = Mathf.Min(itemLimit, activeItems.Count) * RiderView.DefaultHeight;
 
             Height = HeaderHeight + menuHeight + FooterHeight;
 
@@ -280,12 +280,12 @@ namespace Sydenor.UI.Training.NearbyRiders
                 {
                     if (order > itemLimit - 1)
                     {
-                        riderView.Position = pos + new Vector2(0, RiderView.Height * order);
+                        riderView.Position = pos + new Vector2(0, RiderView.DefaultHeight * order);
                         riderView.Scale = new Vector3(1f, Mathf.Max(1 - (order - itemLimit + 1), 0f), 1f);
                     }
                     else if (order >= 0)
                     {
-                        riderView.Position = pos + new Vector2(0, RiderView.Height * order);
+                        riderView.Position = pos + new Vector2(0, RiderView.DefaultHeight * order);
                         riderView.Scale = Vector3.one;
                     }
                     else

@@ -24,7 +24,7 @@ namespace Sydenor.UI.Training.NearbyRiders
 	public class RiderView : UIView
 	{
 		private const int DefaultWidth = 200;
-		private const int DefaultHeight = 44;
+		public const int DefaultHeight = 44;
 		private const float AvatarBorderWidth = 2f;
 		private const string IconGroupRideLeaderPath = "Images/Icons/icon-leader-star";
 

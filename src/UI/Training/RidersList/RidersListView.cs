@@ -43,7 +43,7 @@ namespace Sydenor.UI.Training.RidersList
         {
             // With no filter callback, ranks are computed for everyone. With no rank callback, the
             // rank is 0.
-            return GetRiderRankFunc?.Invoke(riderId, userId, GetGenderFilterFunc != null ? GetGenderFilterFunc() : GenderFilter.Everyone) ?? 0;
+            return GetRiderRankFunc?.Invoke(riderId, userId, GetGenderFilterFunc != null ? GetGenderFilterFunc() : GenderFilter.All) ?? 0;
         }
 
         private void ItemSelected(int section, int row)

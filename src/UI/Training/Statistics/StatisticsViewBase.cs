@@ -1,3 +1,4 @@
+using Sydenor.Backend.Utils.Threading;
 using Sydenor.UI.Factories;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,6 +6,16 @@ namespace Sydenor.UI.Training.Dialog.RideNext
     public enum RideNextDialogType
     {
         RideNextDialogJustRide,
-        RideNextDialogInstantRide
+        RideNextDialogInstantRide,
+
+        /// <summary>
+        /// The dialog shown after a ride outside an instant group ride: the just-ride variant.
+        /// </summary>
+        Default = RideNextDialogJustRide,
+
+        /// <summary>
+        /// The dialog shown after an instant group ride: the instant-ride variant.
+        /// </summary>
+        InstantGroupRide = RideNextDialogInstantRide
     }
 }

@@ -1,4 +1,3 @@
-using Sydenor.Backend.Policies.LiveSegments;
 using Sydenor.Backend.User;
 using UnityEngine;
 

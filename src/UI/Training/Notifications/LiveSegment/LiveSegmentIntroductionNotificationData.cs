@@ -1,4 +1,3 @@
-using Sydenor.Backend.Policies.LiveSegments;
 
 namespace Sydenor.UI.Training.Notifications.LiveSegment {
     public class LiveSegmentIntroductionNotificationData : INotificationData {
