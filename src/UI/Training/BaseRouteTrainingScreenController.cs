@@ -479,10 +479,10 @@ namespace Sydenor.UI.Training
         private static void ShowMpClientStateMessage(ClientState state)
         {
             FlashMessageFactory
-                .Create(message: UIMpClientStateHelper.UIMessageString(state), 
+                .Create(text: UIMpClientStateHelper.UIMessageString(state), 
                     type: FlashMessage.FlashMessageType.Error,
                     location:  FlashMessage.FlashMessageLocation.Bottom,
-                    displayTime: 6.0f)
+                    timeout: 6.0f)
                 .Show();
         }
 

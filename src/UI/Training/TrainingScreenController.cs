@@ -2360,7 +2360,7 @@ namespace Sydenor.UI.Training
             var activeSegment = liveSegmentsController.FirstActiveSegment;
             if (activeSegment?.Segment == null || !liveSegmentsController.LiveSegmentsEnabled)
             {
-                Screen.HideLiveSegmentProgressView(shouldAnimate: true);
+                Screen.HideLiveSegmentProgressView(animated: true);
                 return;
             }
 

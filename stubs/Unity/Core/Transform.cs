@@ -237,6 +237,12 @@ namespace UnityEngine
 
         public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
 
+        /// <summary>Rotates by <paramref name="angle"/> degrees around <paramref name="axis"/> in local space.</summary>
+        public void Rotate(Vector3 axis, float angle)
+        {
+            localRotationValue = localRotationValue * Quaternion.AngleAxis(angle, axis);
+        }
+
         /// <summary>Rotates by Euler angles in degrees around the local axes (Self) or the world axes (World).</summary>
         public void Rotate(Vector3 eulers, Space relativeTo)
         {

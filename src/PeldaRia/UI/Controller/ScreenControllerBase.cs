@@ -1,6 +1,3 @@
-using Caliburn.Micro;
-using PeldaRia.Configurations;
-
 namespace PeldaRia.UI.Controller
 {
     /// <summary>
@@ -10,13 +7,6 @@ namespace PeldaRia.UI.Controller
     /// </summary>
     public abstract class ScreenControllerBase : ViewController
     {
-        private IBuildConfig buildConfig;
-
-        /// <summary>
-        /// What this build is and where it runs, taken from the container when first read.
-        /// </summary>
-        public IBuildConfig BuildConfig => buildConfig ?? (buildConfig = IoC.Get<IBuildConfig>());
-
         public virtual void OnAppear(bool pushed)
         {
         }
