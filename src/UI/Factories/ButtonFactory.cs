@@ -51,7 +51,7 @@ namespace Sydenor.UI.Factories
             return button;
         }
         
-        public static UIButton CreateBlue(Transform parent, string text, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        public static UIButton CreateBlue(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = Create(parent, text, icon, size, style);
             button.BackgroundColor = Colors.Blue;
@@ -75,7 +75,7 @@ namespace Sydenor.UI.Factories
             return button;
         }
         
-        public static UIButton CreateYellow(Transform parent, string text, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        public static UIButton CreateYellow(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = Create(parent, text, icon, size, style);
             button.BackgroundColor = Colors.Yellow;
@@ -190,6 +190,14 @@ namespace Sydenor.UI.Factories
         }
 
         /// <summary>
+        /// The plain bordered button: faint white fill, white80 text and a 1-pixel white80 border.
+        /// </summary>
+        public static UIButtonWithBorder CreateWithBorder(Transform parent, string text)
+        {
+            return CreateWithBorder(parent, text, Colors.White8, Colors.White80, Colors.White80, 1);
+        }
+
+        /// <summary>
         /// Faint white fill, white80 text and a 1-pixel white80 border. The insets are widened to
         /// 24, and the width is recomputed so they take effect.
         /// </summary>
@@ -298,7 +306,7 @@ namespace Sydenor.UI.Factories
         /// Order matters: SetStyle sets the font before TrimSize and SetPreferredWidth measure the
         /// label, so the width fits the final font size.
         /// </summary>
-        public static UIButton Create(Transform parent, string text, Sprite icon, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
+        public static UIButton Create(Transform parent, string text = null, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = UIRect.Create<UIButton>(parent);
             button.MinWidth = MinWidth;
