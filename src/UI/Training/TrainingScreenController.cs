@@ -816,7 +816,7 @@ namespace Sydenor.UI.Training
 
                 var leaderSkinHexColor = Training?.MainRider?.AvatarSetup?.Parts
                     ?.FirstOrDefault(x => x.Category == "body")?.Color;
-                avatarSetup.OverrideColors(skinColor: leaderSkinHexColor);
+                avatarSetup.OverrideColors(skinColor: leaderSkinHexColor, clothesColor: null);
             }
 
             int? forcedPresetOverride;
