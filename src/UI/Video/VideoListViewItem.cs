@@ -54,7 +54,7 @@ namespace Sydenor.UI.Video
             statusLabel.Alignment = TextAnchor.MiddleLeft;
             statusLabel.HorizontalOverflow = HorizontalWrapMode.Overflow;
 
-            LeftButton = ButtonFactory.CreateBlue(transform, null);
+            LeftButton = ButtonFactory.CreateBlue(transform);
             LeftButton.OnClick.AddListener(OnLeftButtonClicked);
             RightButton = ButtonFactory.CreateOrange(transform, null);
             RightButton.OnClick.AddListener(OnRightButtonClicked);
