@@ -4,18 +4,16 @@ using UnityEngine;
 namespace PeldaRia.UI
 {
     /// <summary>
-    /// Places views in rows of a fixed number of columns, left to right and top to bottom;
-    /// inactive views take no place.
+    /// Places views in a grid, left to right and then row by row; inactive views take no place.
     /// </summary>
     public static class GridLayout
     {
         /// <summary>
-        /// Keeps the views' sizes and lines them up from origin (y down): a row's views sit
-        /// horizontalSpacing apart, and each row starts verticalSpacing below the lowest bottom
-        /// of the row above.
+        /// Keeps the views' sizes and starts the first row at origin (in the parent's space, y
+        /// down). A row holds columns views; the next row starts spacingY below the tallest view of
+        /// the row above.
         /// </summary>
-        public static void LayoutGroup(IEnumerable<UIRect> views, Vector2 origin, float verticalSpacing,
-            float horizontalSpacing, int columns)
+        public static void LayoutGroup(this IEnumerable<UIRect> views, Vector2 origin, float spacingX, float spacingY, int columns)
         {
             var left = origin.x;
             var top = origin.y;
@@ -32,11 +30,11 @@ namespace PeldaRia.UI
                 {
                     column = 0;
                     left = origin.x;
-                    top = rowBottom + verticalSpacing;
+                    top = rowBottom + spacingY;
                 }
 
                 view.Position = new Vector2(left, top);
-                left = view.Right + horizontalSpacing;
+                left = view.Right + spacingX;
                 rowBottom = column == 0 ? view.Bottom : Mathf.Max(rowBottom, view.Bottom);
                 column++;
             }

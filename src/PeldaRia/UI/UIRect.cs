@@ -20,6 +20,11 @@ namespace PeldaRia.UI
         /// </summary>
         public const int Gap = 8;
 
+        /// <summary>
+        /// The inset views keep between their edges and the content along them.
+        /// </summary>
+        public const int StandardMargin = 20;
+
         private bool initialized;
         private float alpha = 1f;
         private FloatAnimation alphaAnimation;
@@ -276,6 +281,14 @@ namespace PeldaRia.UI
             }
         }
 
+        /// <summary>
+        /// Creates a view of type T as a child of this one.
+        /// </summary>
+        public T CreateSubview<T>() where T : UIRect
+        {
+            return Create<T>(transform);
+        }
+
         public T AddComponent<T>() where T : Component
         {
             return gameObject.AddComponent<T>();
@@ -294,6 +307,14 @@ namespace PeldaRia.UI
         public void SetScale(float scale)
         {
             transform.localScale = new Vector3(scale, scale, 1f);
+        }
+
+        /// <summary>
+        /// Scales x and y, leaving z as it is.
+        /// </summary>
+        public void SetScaleXY(float scale)
+        {
+            transform.localScale = new Vector3(scale, scale, transform.localScale.z);
         }
 
         /// <summary>
@@ -384,6 +405,17 @@ namespace PeldaRia.UI
             }
 
             return current == parent;
+        }
+
+        /// <summary>
+        /// Finds the screen this view is on and this view's top-left corner in that screen's
+        /// space; false when the view is on no screen.
+        /// </summary>
+        public bool TryGetPositionOnScreen(out Vector2 position, out UIScreen screen)
+        {
+            position = Vector2.zero;
+            screen = GetComponentInParent<UIScreen>();
+            return screen != null && TryGetPositionInParent(screen, out position);
         }
 
         public void SetAlphaAnimated(float alpha, float duration, Action completed = null)

@@ -68,7 +68,7 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
-        /// Creates a screen that has the same layout on every platform.
+        /// Creates a screen of type T, the same on every layout family.
         /// </summary>
         public static T CreateScreen<T>() where T : UIScreen
         {

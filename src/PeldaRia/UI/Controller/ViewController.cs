@@ -25,6 +25,19 @@ namespace PeldaRia.UI.Controller
         public bool IsDestroyed => this == null;
 
         /// <summary>
+        /// What this build is and the platform it runs on, from the app's container.
+        /// </summary>
+        public IBuildConfig BuildConfig => IoC.Get<IBuildConfig>();
+
+        /// <summary>
+        /// Adds a component of type T to this controller's object.
+        /// </summary>
+        public T AddComponent<T>() where T : Component
+        {
+            return gameObject.AddComponent<T>();
+        }
+
+        /// <summary>
         /// The screen this controller's view belongs to.
         /// </summary>
         public UIScreen GetScreen()
@@ -40,14 +53,8 @@ namespace PeldaRia.UI.Controller
             return GetComponentInParent<T>();
         }
 
-        /// <summary>
-        /// What this build is and where it runs, taken from the container when the controller wakes.
-        /// </summary>
-        public IBuildConfig BuildConfig { get; private set; }
-
         protected virtual void Awake()
         {
-            BuildConfig = IoC.Get<IBuildConfig>();
             messenger = IoC.Get<IEventAggregator>();
             messenger.Subscribe(this);
         }
