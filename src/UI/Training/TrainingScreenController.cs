@@ -9,7 +9,6 @@ using Sydenor.ABTesting;
 using Sydenor.Backend;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Activity.Model;
-using Sydenor.Backend.Api.Logging;
 using Sydenor.Backend.Logging;
 using Sydenor.UI.Braze;
 using Sydenor.UI.Braze.Data.CustomEvent;
@@ -20,12 +19,10 @@ using Sydenor.Backend.AR.Avatar;
 using Sydenor.Backend.AnalyticsNew.Model;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Career.Session;
-using Sydenor.Backend.Career.UseCases;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.LiveSegment.Model;
 using Sydenor.Backend.Network;
-using Sydenor.Backend.Network.Requests;
 using Sydenor.Backend.Network.SignalR.AppState;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Messages;
@@ -39,14 +36,9 @@ using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Storage;
-using Sydenor.Backend.Strava.UseCases;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Analytics;
 using Sydenor.Backend.Training.GroupRide;
-using Sydenor.Backend.Training.GroupRideStart;
-using Sydenor.Backend.Training.GroupRideStart.LeaderReady;
-using Sydenor.Backend.Training.GroupRideStart.RiderReady;
-using Sydenor.Backend.Training.GroupRideStart.Starter;
 using Sydenor.Backend.Training.InstantRide;
 using Sydenor.Backend.Training.LiveSegment;
 using Sydenor.Backend.Training.Monitoring;
@@ -54,11 +46,8 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Riders.Checkers;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.Training.Route;
-using Sydenor.Backend.Training.Settings;
 using Sydenor.Backend.TrialChallenge.Model;
-using Sydenor.Backend.TrialChallenge.UseCases;
 using Sydenor.Backend.User;
-using Sydenor.Backend.User.SessionMonitor;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.Threading;
@@ -96,15 +85,9 @@ using Sydenor.UI.Activity;
 using Sydenor.UI.Activity.LiveSegments;
 using Sydenor.UI.Dashboard;
 using Sydenor.UI.Device;
-using Sydenor.Backend.Achievement.UseCases;
 using Sydenor.UI.Training.AltitudeChart;
 using Sydenor.UI.Training.GhostRiders;
 using Sydenor.UI.Training.Splits;
-using Sydenor.Backend.Api.Analytics;
-using Sydenor.Backend.Career.Analytics;
-using Sydenor.Backend.Challenge.Analytics;
-using Sydenor.Backend.Challenge.UseCases;
-using Sydenor.Backend.Training.Assistance;
 using Sydenor.UI.Training.NearbyRiders;
 using Sydenor.UI.Training.RidersList;
 using Sydenor.UI.Training.Magnet;
@@ -833,7 +816,7 @@ namespace Sydenor.UI.Training
 
                 var leaderSkinHexColor = Training?.MainRider?.AvatarSetup?.Parts
                     ?.FirstOrDefault(x => x.Category == "body")?.Color;
-                avatarSetup.OverrideColors(skinColor: leaderSkinHexColor);
+                avatarSetup.OverrideColors(skinColor: leaderSkinHexColor, clothesColor: null);
             }
 
             int? forcedPresetOverride;
@@ -2377,7 +2360,7 @@ namespace Sydenor.UI.Training
             var activeSegment = liveSegmentsController.FirstActiveSegment;
             if (activeSegment?.Segment == null || !liveSegmentsController.LiveSegmentsEnabled)
             {
-                Screen.HideLiveSegmentProgressView(shouldAnimate: true);
+                Screen.HideLiveSegmentProgressView(animated: true);
                 return;
             }
 
