@@ -77,7 +77,6 @@ namespace UnityEngine
             get => customAspect ?? (pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight);
             set => customAspect = value;
         }
-        /// <summary>Width over height: one that was set, else that of the target or screen.</summary>
 
         /// <summary>Would draw the camera's view into its target; nothing is drawn.</summary>
         public void Render()
