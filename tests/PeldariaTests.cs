@@ -85,6 +85,7 @@ namespace Sydenor.Tests
             Assert.Equal(0, spline.Y(-3));
             Assert.Equal(0, spline.Y(25));
             Assert.Equal(2, spline.Index(10));
+            Assert.Equal(20, spline.Interval);
 
             // The career intensity factor reads its spline: ratio 0.95 lies halfway from 1.07 to 1.15.
             Assert.Equal(1.11, CareerHelper.GetIntensityFactor(190, 200), 9);
@@ -133,6 +134,11 @@ namespace Sydenor.Tests
             ev -= listener.Handle;
             ExceptionUtils.SafeInvoke(ev, this, EventArgs.Empty);
             Assert.Equal(1, listener.Calls);
+
+            // A plain call lets a listener's exception through as it was thrown.
+            Assert.Throws<InvalidOperationException>(() => ev.Call(this, EventArgs.Empty));
+            ev.RemoveAllHandlers();
+            ev.Call(this, EventArgs.Empty);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -334,6 +340,7 @@ namespace Sydenor.Tests
             Assert.Equal(0, route.GetSlope(250));
             Assert.Equal(5, route.GetClimb(50), 9);
             Assert.Equal(10, route.GetClimb(180), 9);
+            Assert.Equal(5, route.GetClimbBetween(50, 150), 9);
             Assert.Equal(0, route.GetBearingAt(0), 6);
             Assert.Equal(90, route.GetBearingAt(1), 1);
         }
