@@ -1,4 +1,3 @@
-using PeldaRia.Configurations;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using Sydenor.Backend.Logging;
@@ -14,18 +13,12 @@ namespace Sydenor.UI.Common.Screens
         /// </summary>
         public string CrashHandlerScreenName { get; private set; }
 
-        /// <summary>
-        /// The build's platform and flavour, read by screens and their controllers.
-        /// </summary>
-        public IBuildConfig BuildConfig { get; private set; }
-
         protected ILoggingManager loggingManager;
 
         protected override void Awake()
         {
             base.Awake();
             loggingManager = Caliburn.Micro.IoC.Get<ILoggingManager>(null);
-            BuildConfig = Caliburn.Micro.IoC.Get<IBuildConfig>(null);
         }
 
         public override void OnAppear(bool pushed)

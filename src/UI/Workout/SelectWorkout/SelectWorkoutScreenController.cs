@@ -76,7 +76,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
 
 			screen = GetComponent<SelectWorkoutScreenBase>();
 
-			loadWorkoutController = gameObject.AddComponent<LoadWorkoutController>();
+			loadWorkoutController = this.AddComponent<LoadWorkoutController>();
 			loadWorkoutController.WorkoutFileLoadedAction = new Action<string, string>(ImportWorkout);
 			
 			trainingPlanManager = IoC.Get<ITrainingPlanManager>();

@@ -94,7 +94,7 @@ namespace Sydenor.UI.Workout.Common.TopBar
         public void GoToSensorsScreen()
         {
             // Opens the paired-devices screen on top of the current stack.
-            UIScreen sensorsScreen = PairedDevicesScreenFactory.CreateScreen(Caliburn.Micro.IoC.Get<PeldaRia.Configurations.IBuildConfig>().IsLorvavoApp, false);
+            UIScreen sensorsScreen = PairedDevicesScreenFactory.CreateScreen(BuildConfig.IsLorvavoApp, false);
             screensController.Push(sensorsScreen);
         }
     }
