@@ -12,11 +12,6 @@ namespace Sydenor.Utils
             return Units.FormatMemory(bytes);
         }
 
-        public static string[] FormatDistanceParts(this double meters, UnitSystem unitSystem)
-        {
-            return Units.FormatDistanceParts(meters, unitSystem);
-        }
-
         public static string FormatDistance(this double meters, UnitSystem unitSystem)
         {
             return Units.FormatDistance(meters, unitSystem);
