@@ -56,7 +56,7 @@ namespace Sydenor.UI.Video
 
             LeftButton = ButtonFactory.CreateBlue(transform);
             LeftButton.OnClick.AddListener(OnLeftButtonClicked);
-            RightButton = ButtonFactory.CreateOrange(transform);
+            RightButton = ButtonFactory.CreateOrange(transform, null);
             RightButton.OnClick.AddListener(OnRightButtonClicked);
 
             downloadProgressBar = UIRect.Create<UIProgressBar>(transform, "downloadProgressBar");
