@@ -254,10 +254,6 @@ namespace UnityEngine
             localRotationValue = localRotationValue * Quaternion.AngleAxis(angle, axis);
         }
 
-        /// <summary>Rotates by <paramref name="angle"/> degrees around <paramref name="axis"/> in local space.</summary>
-        /// <summary>Rotates by Euler angles in degrees around the local axes (Self) or the world axes (World).</summary>
-            else
-                rotation = Quaternion.Euler(eulers.x, eulers.y, eulers.z) * rotation;
         /// <summary>Rotates around <paramref name="axis"/> through world point <paramref name="point"/>.</summary>
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
