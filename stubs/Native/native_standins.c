@@ -46,6 +46,40 @@ uint32_t WCLWait(void **handles, uint32_t count, uint32_t timeoutMs)
 uint32_t WCLFlushApc(void) { return 0; }
 void WCLSetApcSync(void) { }
 
+/* No Bluetooth radio exists: opening one fails, so nothing can scan or connect. */
+#define WCL_E_BLE_HARDWARE_NOT_AVAILABLE 0x00050001
+#define WCL_E_BLE_NOT_CONNECTED 0x00050031
+
+int32_t WCLManagerOpen(void **radio)
+{
+    *radio = NULL;
+    return WCL_E_BLE_HARDWARE_NOT_AVAILABLE;
+}
+
+int32_t WCLManagerClose(void) { return 0; }
+uint8_t WCLRadioIsOn(void *radio) { return 0; }
+int32_t WCLWatcherStart(void *radio, void *info, void *uuid) { return WCL_E_BLE_HARDWARE_NOT_AVAILABLE; }
+int32_t WCLWatcherStop(void) { return 0; }
+
+int32_t WCLGattConnect(void *radio, int64_t address, void *changed, void **client)
+{
+    *client = NULL;
+    return WCL_E_BLE_HARDWARE_NOT_AVAILABLE;
+}
+
+int32_t WCLGattDisconnect(void *client) { return WCL_E_BLE_NOT_CONNECTED; }
+int32_t WCLGattReadServices(void *client, void *services) { return WCL_E_BLE_NOT_CONNECTED; }
+int32_t WCLGattReadCharacteristics(void *client, void *service, void *characteristics) { return WCL_E_BLE_NOT_CONNECTED; }
+
+int32_t WCLGattReadValue(void *client, void *characteristic, uint8_t *buffer, uint32_t size, uint32_t *length)
+{
+    *length = 0;
+    return WCL_E_BLE_NOT_CONNECTED;
+}
+
+int32_t WCLGattSubscribe(void *client, void *characteristic) { return WCL_E_BLE_NOT_CONNECTED; }
+int32_t WCLGattWriteValue(void *client, void *characteristic, const uint8_t *data, uint32_t length) { return WCL_E_BLE_NOT_CONNECTED; }
+
 /* VideoWinRenderingPlugin and VideoWinRenderingPluginHLS: no GPU textures to fill. */
 int PluginUpdateFrameTextureD3D11(void *texture, uint32_t textureIndex, int textureId) { return 0; }
 void PluginUpdateFrameTextureDX2(void *texture) { }

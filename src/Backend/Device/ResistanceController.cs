@@ -42,7 +42,7 @@ namespace Sydenor.Backend.Device
         /// uphill slope by frc and downhill by 2 - frc, e.g. frc 0.8: 5% becomes 4%, -5% becomes
         /// -6%.
         /// </summary>
-        public bool SetTargetSlope(RiderPhysics model, double slope, double draftingFactor, double frc = 1,
+        public bool SetTargetSlope(RiderPhysics model, double slope, double draftingFactor = 0, double frc = 1,
             bool flattenSlope = true)
         {
             if (!SupportTargetSlopeMode) return false;

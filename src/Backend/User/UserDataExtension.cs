@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Sydenor.Backend.Activity;
 using Sydenor.Backend.User.Subscription.Model;
 
 namespace Sydenor.Backend.User
@@ -42,6 +43,14 @@ namespace Sydenor.Backend.User
                 default:
                     return null;
             }
+        }
+
+        /// <summary>
+        /// The 0-based index of the zone the value falls in.
+        /// </summary>
+        public static int GetZone(this IReadOnlyList<UserZoneData> zones, double value)
+        {
+            return ActivityHelper.GetZone(zones as List<UserZoneData> ?? zones.ToList(), value);
         }
 
         /// <summary>

@@ -9,7 +9,6 @@ using Sydenor.Backend.Device.LorvaVo.HwInterface.Simulator;
 using Sydenor.Backend.Training.Sample;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.Device.Commands.Extensions;
-using Sydenor.Backend.Extensions;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Utils.Threading;

@@ -13,7 +13,7 @@ namespace Sydenor.Backend.Login.Analytics
         /// </summary>
         Task SendLoginSucceededAsync(AuthType authType, UserData userData);
      
-        Task SendLoginFailedAsync(AuthType authType, string reason);
+        Task SendLoginFailedAsync(AuthType authType, string reason = null);
 
         Task SendSignUpSucceededAsync(AuthType authType);
         

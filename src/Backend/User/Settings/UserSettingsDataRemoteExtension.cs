@@ -17,6 +17,22 @@ namespace Sydenor.Backend.User.Settings
         }
 
         /// <summary>
+        /// Chooses the dashboard's route.
+        /// </summary>
+        public static void SetSelectedRouteId(this UserSettingsDataRemote settings, int routeId)
+        {
+            settings.SelectedRouteId = routeId;
+        }
+
+        /// <summary>
+        /// Rider labels show unless the user chose to hide them.
+        /// </summary>
+        public static bool AreRiderLabelsEnabled(this UserSettingsDataRemote settings)
+        {
+            return settings.RiderLabelsVisibility != RiderLabelsVisibility.Hide;
+        }
+
+        /// <summary>
         /// The settings that differ between the stored and the changed copy, by property name with
         /// the changed value; nested values are compared by their content.
         /// </summary>

@@ -113,7 +113,7 @@ namespace Sydenor.Backend.Training.Sample.Power
             return double.IsNaN(Average) ? 0.0 : Average * ValidCount;
         }
 
-        public double GetBurnedKCal(int gme)
+        public double GetBurnedKCal(int gme = 24)
         {
             if (double.IsNaN(Average) || gme == 0)
             {
