@@ -85,7 +85,7 @@ namespace Sydenor.Backend.Avatar
         /// <summary>
         /// Any unknown or null id falls back to Male.
         /// </summary>
-        public static UserGender ConvertGender(string genderId)
+        public static UserGender ConvertGender(this string genderId)
         {
             UserGender result;
             switch (genderId)

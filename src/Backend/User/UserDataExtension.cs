@@ -30,6 +30,30 @@ namespace Sydenor.Backend.User
         }
 
         /// <summary>
+        /// Choosing between the user's own and the machine-wide device sets is an admin tool.
+        /// </summary>
+        public static bool CanChangeBikeSource(this UserData user)
+        {
+            return user.IsAdvancedUser();
+        }
+
+        /// <summary>
+        /// The simulated trainers are an admin tool.
+        /// </summary>
+        public static bool CanUseSimulators(this UserData user)
+        {
+            return user.IsAdvancedUser();
+        }
+
+        /// <summary>
+        /// Showing a route's hash is an admin tool.
+        /// </summary>
+        public static bool CanShowRouteHash(this UserData user)
+        {
+            return user.IsAdvancedUser();
+        }
+
+        /// <summary>
         /// The user's heart-rate or power zones; null for any other attribute.
         /// </summary>
         public static List<UserZoneData> GetZonesForAttribute(this UserData user, SydenorAttribute attribute)

@@ -17,7 +17,7 @@ namespace Sydenor.Backend.User.Settings
     {
         public int? CategoryId { get; set; }
 
-        public RouteOrder RouteOrder { get; set; }
+        public RouteOrder? RouteOrder { get; set; }
 
         public RouteOrderType RouteOrderType { get; set; }
     }
