@@ -19,6 +19,6 @@ namespace Sydenor.Backend.User.Settings
 
         public RouteOrder? RouteOrder { get; set; }
 
-        public RouteOrderType RouteOrderType { get; set; }
+        public RouteOrderType? RouteOrderType { get; set; }
     }
 }

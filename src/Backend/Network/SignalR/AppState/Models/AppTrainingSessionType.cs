@@ -9,7 +9,7 @@ namespace Sydenor.Backend.Network.SignalR.AppState.Models
     [JsonConverter(typeof(CamelCaseEnumConverter))]
     public enum AppTrainingSessionType {
         Training,
-        TimeTrial,
+        FreeRide,
         Workout,
         Race,
         GroupRide,
