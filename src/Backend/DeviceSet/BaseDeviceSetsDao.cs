@@ -24,6 +24,20 @@ namespace Sydenor.Backend.DeviceSet
             storage.SaveJson(GetBikeKey(), deviceSets);
         }
 
+        /// <summary>
+        /// Brings sets stored before version 1.1.0, which had no run set, to that version's form
+        /// by adding an empty run set; nothing stored means nothing to update.
+        /// </summary>
+        public void TryUpdateTo_1_1_0()
+        {
+            DeviceSetData deviceSets = Load();
+            if (deviceSets != null && deviceSets.RunDeviceSet == null)
+            {
+                deviceSets.RunDeviceSet = new RunDeviceSetData();
+                Save(deviceSets);
+            }
+        }
+
         public override void RemoveAll()
         {
             storage.Delete(GetBikeKey());

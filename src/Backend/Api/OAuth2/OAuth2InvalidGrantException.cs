@@ -6,7 +6,7 @@ namespace Sydenor.Backend.Api.OAuth2
     public class OAuth2InvalidGrantException : OAuth2Exception
     {
         public bool PasswordResetRequired { get; }
-        public OAuth2InvalidGrantException(string message, bool resetRequired) : base(message)
+        public OAuth2InvalidGrantException(string message, bool resetRequired = false) : base(message)
         {
             PasswordResetRequired = resetRequired;
         }

@@ -7,6 +7,7 @@ using Sydenor.Backend.Device.Ble.Service;
 using Sydenor.Backend.Device.Commands;
 using Sydenor.Backend.Device.Logging;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.Device.LorvaVo;
 using PeldaRia.Logging;
 using PeldaRia.Utils;
 using CommandType = Sydenor.Backend.Device.Commands.CommandType;

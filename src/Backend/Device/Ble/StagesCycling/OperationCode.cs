@@ -5,6 +5,7 @@ namespace Sydenor.Backend.Device.Ble.StagesCycling
     /// </summary>
     public enum OperationCode
     {
-        GetSetWeight = 3
+        GetSetWeight = 3,
+        SetSystemWeight = GetSetWeight
     }
 }
