@@ -209,7 +209,7 @@ namespace Sydenor.Backend.Route
             return recommendedCacheSync.Get();
         }
 
-        public async Task<RouteDetailData> GetFreshRouteDetailAsync(int routeId, CancellationToken token)
+        public async Task<RouteDetailData> GetFreshRouteDetailAsync(int routeId, CancellationToken token = default)
         {
             return await detailCacheSync.GetFreshAsync(routeId, token);
         }

@@ -47,6 +47,22 @@ namespace Sydenor.Backend.Utils.Threading
         }
 
         /// <summary>
+        /// Lets a task whose outcome nothing depends on (e.g. sending analytics) run without
+        /// awaiting it; its failure is only a warning in the log.
+        /// </summary>
+        public static async void SafeAsyncCall(this Task task, [CallerMemberName] string caller = null)
+        {
+            try
+            {
+                await task;
+            }
+            catch (Exception ex)
+            {
+                Log.Warn(ex, $"Async call from {caller} failed");
+            }
+        }
+
+        /// <summary>
         /// A callback that throws is logged; nothing awaits a fire-and-forget call to take it.
         /// </summary>
         private static void Run(Action callback, string caller)
