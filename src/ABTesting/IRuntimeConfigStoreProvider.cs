@@ -10,3 +10,5 @@ namespace Sydenor.ABTesting
         IRuntimeConfig Store { get; }
     }
 }
+    /// Gives the current runtime configuration store, whose values may change once a fetch
+    /// completes.
