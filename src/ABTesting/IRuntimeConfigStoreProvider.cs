@@ -10,5 +10,3 @@ namespace Sydenor.ABTesting
         IRuntimeConfig Store { get; }
     }
 }
-    /// Gives the current runtime configuration store, whose values may change once a fetch
-    /// completes.
