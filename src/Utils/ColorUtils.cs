@@ -9,7 +9,7 @@ namespace Sydenor.Utils
         /// Accepts the colour with or without a leading #; e.g. "FF0000" and "#FF0000" both give
         /// red.
         /// </summary>
-        public static Color FromHex(string hexString)
+        public static Color FromHex(this string hexString)
         {
             if (string.IsNullOrEmpty(hexString))
             {
