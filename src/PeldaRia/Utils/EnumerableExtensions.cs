@@ -44,5 +44,24 @@ namespace PeldaRia.Utils
                 action(item);
             }
         }
+
+        /// <summary>
+        /// The position of the first item equal to the given one, or -1 when none is.
+        /// </summary>
+        public static int IndexOf<T>(this IEnumerable<T> source, T item)
+        {
+            var comparer = EqualityComparer<T>.Default;
+            int index = 0;
+            foreach (var element in source)
+            {
+                if (comparer.Equals(element, item))
+                {
+                    return index;
+                }
+                index++;
+            }
+
+            return -1;
+        }
     }
 }

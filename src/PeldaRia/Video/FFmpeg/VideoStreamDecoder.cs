@@ -107,6 +107,162 @@ namespace PeldaRia.Video.FFmpeg
 
         public IntPtr lumaSrcPtr { get; private set; }
 
+        private GCHandle selfHandle;
+
+        private AVIOInterruptCB_callback interruptCallback;
+
+        /// <summary>
+        /// Opens the video at url and its best video stream's decoder. With a target acceleration
+        /// other than None the decoder is given a D3D11VA or DXVA2 device; when that device
+        /// cannot be created, GPUProcessing stays None (the provider then falls back). A failed
+        /// open throws.
+        /// </summary>
+        public unsafe VideoStreamDecoder(string url, GPUProcessingType targetGPUProcessing, FFmpegFrameProvider frameProvider, Thread thread)
+        {
+            ffmpegFrameProvider = frameProvider;
+            localThread = thread;
+            TargetGPUProcessing = targetGPUProcessing;
+
+            var pFormatContext = ffmpeg.avformat_alloc_context();
+            selfHandle = GCHandle.Alloc(this);
+            interruptCallback = InterruptCallback;
+            pFormatContext->interrupt_callback.callback = interruptCallback;
+            pFormatContext->interrupt_callback.opaque = (void*)GCHandle.ToIntPtr(selfHandle);
+            ffmpeg.avformat_open_input(&pFormatContext, url, null, null).ThrowExceptionIfError();
+            _pFormatContext = pFormatContext;
+            ffmpeg.avformat_find_stream_info(_pFormatContext, null).ThrowExceptionIfError();
+
+            AVCodec* codec = null;
+            _streamIndex = ffmpeg.av_find_best_stream(_pFormatContext, AVMediaType.AVMEDIA_TYPE_VIDEO, -1, -1, &codec, 0).ThrowExceptionIfError();
+            _pCodecContext = ffmpeg.avcodec_alloc_context3(codec);
+            ffmpeg.avcodec_parameters_to_context(_pCodecContext, _pFormatContext->streams[_streamIndex]->codecpar).ThrowExceptionIfError();
+
+            GPUProcessing = GPUProcessingType.None;
+            HWDeviceType = AVHWDeviceType.AV_HWDEVICE_TYPE_NONE;
+            if (targetGPUProcessing != GPUProcessingType.None)
+            {
+                var deviceType = targetGPUProcessing == GPUProcessingType.D3D11
+                    ? AVHWDeviceType.AV_HWDEVICE_TYPE_D3D11VA
+                    : AVHWDeviceType.AV_HWDEVICE_TYPE_DXVA2;
+                if (ffmpeg.av_hwdevice_ctx_create(&_pCodecContext->hw_device_ctx, deviceType, null, null, 0) >= 0)
+                {
+                    HWDeviceType = deviceType;
+                    GPUProcessing = targetGPUProcessing;
+                }
+            }
+
+            ffmpeg.avcodec_open2(_pCodecContext, codec, null).ThrowExceptionIfError();
+
+            CodecName = ffmpeg.avcodec_get_name(codec->id);
+            FrameSize = new Vector2Int(_pCodecContext->width, _pCodecContext->height);
+            PixelFormat = _pCodecContext->pix_fmt;
+
+            _pPacket = ffmpeg.av_packet_alloc();
+            _pFrame = ffmpeg.av_frame_alloc();
+        }
+
+        /// <summary>
+        /// Moves the stream to the key frame at or before the given frame (at 29.97 frames a
+        /// second) and drops what the decoder holds; the next loaded packet ends the seek.
+        /// </summary>
+        public unsafe void Seek(int frame)
+        {
+            var timeBase = _pFormatContext->streams[_streamIndex]->time_base;
+            long timestamp = (long)(frame / FrameRate * timeBase.den / timeBase.num);
+            Seeking = true;
+            is_seeked = true;
+            ffmpeg.av_seek_frame(_pFormatContext, _streamIndex, timestamp, ffmpeg.AVSEEK_FLAG_BACKWARD).ThrowExceptionIfError();
+            ffmpeg.avcodec_flush_buffers(_pCodecContext);
+        }
+
+        /// <summary>
+        /// Sends a loaded packet to the decoder and takes a frame if one is ready; false when the
+        /// decoder needs more packets. With GPU processing the frame's texture is handed to the
+        /// rendering plugin and the plugin's texture pointers are read back.
+        /// </summary>
+        public unsafe bool TryDecodeLoadedPacket(PacketCache.AVPacketWrapper packetWrapper, out AVFrame frame)
+        {
+            ffmpeg.av_frame_unref(_pFrame);
+            ffmpeg.avcodec_send_packet(_pCodecContext, packetWrapper.p).ThrowExceptionIfError();
+            return TakeFrame(out frame);
+        }
+
+        /// <summary>
+        /// Reads packets of this stream and decodes them until a frame comes out; false at end of
+        /// stream or on interrupt.
+        /// </summary>
+        public unsafe bool TryDecodeNextFrame(out AVFrame frame)
+        {
+            ffmpeg.av_frame_unref(_pFrame);
+            var packetWrapper = new PacketCache.AVPacketWrapper { p = _pPacket };
+            while (true)
+            {
+                ffmpeg.av_packet_unref(_pPacket);
+                if (!TryLoadNextPacket(packetWrapper))
+                {
+                    frame = default;
+                    return false;
+                }
+
+                ffmpeg.avcodec_send_packet(_pCodecContext, _pPacket).ThrowExceptionIfError();
+                if (TakeFrame(out frame))
+                {
+                    return true;
+                }
+            }
+        }
+
+        private unsafe bool TakeFrame(out AVFrame frame)
+        {
+            int error = ffmpeg.avcodec_receive_frame(_pCodecContext, _pFrame);
+            if (error == ffmpeg.AVERROR(ffmpeg.EAGAIN) || error == ffmpeg.AVERROR_EOF)
+            {
+                frame = default;
+                return false;
+            }
+            error.ThrowExceptionIfError();
+
+            var timeBase = _pFormatContext->streams[_streamIndex]->time_base;
+            FrameIndex = (int)Math.Round(_pFrame->best_effort_timestamp * (double)timeBase.num / timeBase.den * FrameRate);
+            is_seeked = false;
+
+            if (GPUProcessing != GPUProcessingType.None)
+            {
+                lock (this)
+                {
+                    UpdatePluginTextures();
+                }
+            }
+
+            frame = *_pFrame;
+            return true;
+        }
+
+        /// <summary>
+        /// D3D11VA frames carry the texture in data[0] and its array index in data[1]; DXVA2
+        /// frames carry the surface in data[3].
+        /// </summary>
+        private unsafe void UpdatePluginTextures()
+        {
+            if (GPUProcessing == GPUProcessingType.D3D11)
+            {
+                PluginUpdateFrameTextureD3D11((nint)_pFrame->data[0], (uint)_pFrame->data[1]);
+                nint luma = 0;
+                nint chroma = 0;
+                PluginGetLumaTexId((nint)(&luma));
+                PluginGetChromaTexId((nint)(&chroma));
+                lumaSrcPtr = luma;
+                chromaSrcPtr = chroma;
+            }
+            else
+            {
+                PluginUpdateFrameTextureDX2((nint)_pFrame->data[3]);
+                nint texture = 0;
+                PluginGetFrameTexId((nint)(&texture));
+                frameSrcPtr = texture;
+            }
+        }
+
         public enum GPUProcessingType
         {
             None = 0,
