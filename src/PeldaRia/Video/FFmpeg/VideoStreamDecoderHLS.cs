@@ -301,6 +301,212 @@ namespace PeldaRia.Video.FFmpeg
             return true;
         }
 
+        private GCHandle selfHandle;
+
+        private AVIOInterruptCB_callback interruptCallback;
+
+        /// <summary>
+        /// Opens the HLS playlist at url with all its video variants. The variant whose height is
+        /// preferredQuality (else the best stream) becomes current and target, the others are
+        /// discarded, and decoding waits for its first key frame. With a target acceleration other
+        /// than None the decoder is given a D3D11VA or DXVA2 device; when that device cannot be
+        /// created, GPUProcessing stays None. A failed open throws.
+        /// </summary>
+        public unsafe VideoStreamDecoderHLS(string url, VideoStreamDecoder.GPUProcessingType targetGPUProcessing, FFmpegFrameProviderHLS frameProvider, Thread thread, int preferredQuality)
+        {
+            ffmpegFrameProvider = frameProvider;
+            localThread = thread;
+            TargetGPUProcessing = targetGPUProcessing;
+            chromaSrcPtr = new Dictionary<int, nint>();
+            lumaSrcPtr = new Dictionary<int, nint>();
+
+            var pFormatContext = ffmpeg.avformat_alloc_context();
+            selfHandle = GCHandle.Alloc(this);
+            interruptCallback = InterruptCallback;
+            pFormatContext->interrupt_callback.callback = interruptCallback;
+            pFormatContext->interrupt_callback.opaque = (void*)GCHandle.ToIntPtr(selfHandle);
+            ffmpeg.avformat_open_input(&pFormatContext, url, null, null).ThrowExceptionIfError();
+            _pFormatContext = pFormatContext;
+            ffmpeg.avformat_find_stream_info(_pFormatContext, null).ThrowExceptionIfError();
+
+            AVCodec* codec = null;
+            _streamIndex = ffmpeg.av_find_best_stream(_pFormatContext, AVMediaType.AVMEDIA_TYPE_VIDEO, -1, -1, &codec, 0).ThrowExceptionIfError();
+
+            videoQualityStreams = new List<IntPtr>();
+            for (int i = 0; i < _pFormatContext->nb_streams; i++)
+            {
+                AVStream* stream = _pFormatContext->streams[i];
+                if (stream->codecpar->codec_type != AVMediaType.AVMEDIA_TYPE_VIDEO)
+                {
+                    continue;
+                }
+                if (i == _streamIndex || stream->codecpar->height == preferredQuality)
+                {
+                    QualityIndexCurrent = videoQualityStreams.Count;
+                }
+                videoQualityStreams.Add((IntPtr)stream);
+            }
+            QualityIndexTarget = QualityIndexCurrent;
+            for (int i = 0; i < videoQualityStreams.Count; i++)
+            {
+                ((AVStream*)videoQualityStreams[i])->discard = i == QualityIndexCurrent ? AVDiscard.AVDISCARD_NONE : AVDiscard.AVDISCARD_ALL;
+            }
+            wait_for_key_current = true;
+
+            _pCodecContext = ffmpeg.avcodec_alloc_context3(codec);
+            ffmpeg.avcodec_parameters_to_context(_pCodecContext, ((AVStream*)videoQualityStreams[QualityIndexCurrent])->codecpar).ThrowExceptionIfError();
+
+            GPUProcessing = VideoStreamDecoder.GPUProcessingType.None;
+            HWDeviceType = AVHWDeviceType.AV_HWDEVICE_TYPE_NONE;
+            if (targetGPUProcessing != VideoStreamDecoder.GPUProcessingType.None)
+            {
+                var deviceType = targetGPUProcessing == VideoStreamDecoder.GPUProcessingType.D3D11
+                    ? AVHWDeviceType.AV_HWDEVICE_TYPE_D3D11VA
+                    : AVHWDeviceType.AV_HWDEVICE_TYPE_DXVA2;
+                if (ffmpeg.av_hwdevice_ctx_create(&_pCodecContext->hw_device_ctx, deviceType, null, null, 0) >= 0)
+                {
+                    HWDeviceType = deviceType;
+                    GPUProcessing = targetGPUProcessing;
+                }
+            }
+
+            ffmpeg.avcodec_open2(_pCodecContext, codec, null).ThrowExceptionIfError();
+
+            CodecName = ffmpeg.avcodec_get_name(codec->id);
+            FrameSize = new Vector2Int(_pCodecContext->width, _pCodecContext->height);
+            PixelFormat = _pCodecContext->pix_fmt;
+            _pFrame = ffmpeg.av_frame_alloc();
+        }
+
+        /// <summary>
+        /// Moves the current variant to the key frame at or before the given frame (at 29.97
+        /// frames a second), drops what the decoder holds and waits for the next key frame; the
+        /// next delivered packet ends the seek.
+        /// </summary>
+        public unsafe void Seek(int frame)
+        {
+            AVStream* stream = (AVStream*)videoQualityStreams[QualityIndexCurrent];
+            long timestamp = (long)(frame / FrameRate * stream->time_base.den / stream->time_base.num);
+            Seeking = true;
+            is_seeked = true;
+            wait_for_key_current = true;
+            ffmpeg.av_seek_frame(_pFormatContext, stream->index, timestamp, ffmpeg.AVSEEK_FLAG_BACKWARD).ThrowExceptionIfError();
+            ffmpeg.avcodec_flush_buffers(_pCodecContext);
+        }
+
+        /// <summary>
+        /// Sends a delivered packet to the decoder and takes a frame if one is ready; false when
+        /// the decoder needs more packets, or when skip is set (the frame is decoded as a
+        /// reference only and not handed on).
+        /// </summary>
+        public unsafe bool TryDecodeLoadedPacket(PacketCache.AVPacketWrapper packetWrapper, out AVFrame frame, bool skip)
+        {
+            ffmpeg.av_frame_unref(_pFrame);
+            ffmpeg.avcodec_send_packet(_pCodecContext, packetWrapper.p).ThrowExceptionIfError();
+            if (!TakeFrame(packetWrapper.p->stream_index, out frame))
+            {
+                return false;
+            }
+            if (skip)
+            {
+                frame = default;
+                return false;
+            }
+
+            UpdatePluginTextures();
+            return true;
+        }
+
+        /// <summary>
+        /// Reads and decodes delivered packets until a frame comes out; false at end of stream or
+        /// on interrupt.
+        /// </summary>
+        public unsafe bool TryDecodeNextFrame(out AVFrame frame)
+        {
+            var packetWrapper = new PacketCache.AVPacketWrapper { p = ffmpeg.av_packet_alloc() };
+            try
+            {
+                while (true)
+                {
+                    ffmpeg.av_packet_unref(packetWrapper.p);
+                    if (!TryLoadNextPacket(packetWrapper))
+                    {
+                        // End of stream and interrupt leave the packet empty; a packet held back
+                        // by a quality switch or a wait for a key frame has data.
+                        if (packetWrapper.p->size == 0)
+                        {
+                            frame = default;
+                            return false;
+                        }
+                        continue;
+                    }
+                    if (TryDecodeLoadedPacket(packetWrapper, out frame, false))
+                    {
+                        return true;
+                    }
+                }
+            }
+            finally
+            {
+                var packet = packetWrapper.p;
+                ffmpeg.av_packet_free(&packet);
+            }
+        }
+
+        private unsafe bool TakeFrame(int streamIndex, out AVFrame frame)
+        {
+            int error = ffmpeg.avcodec_receive_frame(_pCodecContext, _pFrame);
+            if (error == ffmpeg.AVERROR(ffmpeg.EAGAIN) || error == ffmpeg.AVERROR_EOF)
+            {
+                frame = default;
+                return false;
+            }
+            error.ThrowExceptionIfError();
+
+            var timeBase = _pFormatContext->streams[streamIndex]->time_base;
+            FrameIndex = (int)Math.Round(_pFrame->best_effort_timestamp * (double)timeBase.num / timeBase.den * FrameRate);
+            FrameSize = new Vector2Int(_pFrame->width, _pFrame->height);
+            DecodeId = QualityIndexCurrent;
+            is_seeked = false;
+            frame = *_pFrame;
+            return true;
+        }
+
+        /// <summary>
+        /// D3D11VA frames carry the texture in data[0] and its array index in data[1] and go to
+        /// the plugin's surface pair for DecodeId; DXVA2 frames carry the surface in data[3].
+        /// </summary>
+        private unsafe void UpdatePluginTextures()
+        {
+            if (GPUProcessing == VideoStreamDecoder.GPUProcessingType.None)
+            {
+                return;
+            }
+
+            lock (this)
+            {
+                if (GPUProcessing == VideoStreamDecoder.GPUProcessingType.D3D11)
+                {
+                    if (PluginUpdateFrameTextureD3D11((nint)_pFrame->data[0], (uint)_pFrame->data[1], DecodeId))
+                    {
+                        nint luma = 0;
+                        nint chroma = 0;
+                        PluginGetLumaTexId((nint)(&luma), DecodeId);
+                        PluginGetChromaTexId((nint)(&chroma), DecodeId);
+                        lumaSrcPtr[DecodeId] = luma;
+                        chromaSrcPtr[DecodeId] = chroma;
+                    }
+                }
+                else
+                {
+                    PluginUpdateFrameTextureDX2((nint)_pFrame->data[3]);
+                    nint texture = 0;
+                    PluginGetFrameTexId((nint)(&texture));
+                    frameSrcPtr = texture;
+                }
+            }
+        }
+
         public int DecodeId { get; private set; }
 
         private static ILogger log = SydenorLogger.GetLogger();
