@@ -1,7 +1,6 @@
 using PeldaRia.AR;
 using UnityEngine;
 using System.Collections.Generic;
-using Sydenor.Backend.Video;
 
 namespace PeldaRia.AR.Objects {
     public class SimpleRendererObject : ARObject {
