@@ -63,9 +63,6 @@ namespace Sydenor.Backend.Utils.Threading
         }
 
         /// <summary>
-        /// Runs the task without awaiting it; a failure is only logged.
-        public static void SafeAsyncCall(this Task task, [CallerMemberName] string caller = null)
-            task.AsyncCall(caller: caller);
         /// A callback that throws is logged; nothing awaits a fire-and-forget call to take it.
         /// </summary>
         private static void Run(Action callback, string caller)
