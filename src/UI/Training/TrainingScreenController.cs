@@ -361,7 +361,7 @@ namespace Sydenor.UI.Training
 
             if (DraftingEnabled)
             {
-                Screen.DraftingIndicatorView.SetDraftingPositions(dMin: 1, dNormal: 15, dMax: 3);
+                Screen.DraftingIndicatorView.SetDraftingPositions(1, 15, 3);
             }
         }
 

@@ -12,7 +12,7 @@ namespace Sydenor.UI.Common.Navigation
     public static class NavigationNodesFactory
     {
         public static (List<Node> nodes, Node left, Node right) GetListNodes(
-            UINavigation navigation,
+            this UINavigation navigation,
             IListView list)
         {
             // One node per currently visible list item, in list order.

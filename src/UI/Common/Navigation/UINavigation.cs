@@ -128,9 +128,10 @@ namespace Sydenor.UI.Common.Navigation
         }
 
         public Node Add(Selectable selectable, string type = null, bool tabNavigation = true,
-            Color? baseColor = null)
+            Color? baseColor = null, bool isVisible = false)
         {
-            if (selectable == null)
+            // With isVisible set, a control that is hidden gets no node.
+            if (selectable == null || isVisible && !selectable.gameObject.activeInHierarchy)
             {
                 return null;
             }

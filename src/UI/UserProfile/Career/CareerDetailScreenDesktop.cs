@@ -56,7 +56,7 @@ namespace Sydenor.UI.UserProfile.Career
             // dropped.
             navigation.Clear();
 
-            var topBarNodes = topBar.UpdateNavigation(navigation);
+            (Node forYouTabNode, Node, Node, bool down) topBarNodes = topBar.UpdateNavigation(navigation);
             // When the top bar takes the down direction itself, no screen nodes are added.
             if (topBarNodes.down)
             {

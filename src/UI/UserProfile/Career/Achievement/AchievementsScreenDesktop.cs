@@ -42,7 +42,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
     {
       navigation.Clear();
 
-      var topBarNode = topBar.UpdateNavigation(navigation);
+      (Node lowestNode, Node, Node, bool showsDialog) topBarNode = topBar.UpdateNavigation(navigation);
       // While the top bar shows a dialog, only the top bar's nodes stay registered, so focus
       // cannot leave the dialog.
       if (topBarNode.showsDialog)
