@@ -73,7 +73,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Preset
 		{
 			navigation.Clear();
 
-			var nodes = AvatarSetupNavigationFactory.SetupNavigation(
+			(Node backButton, Node, Node, Node listTopLeft, Node listTopRight) nodes = AvatarSetupNavigationFactory.SetupNavigation(
 				navigation,
 				backButton.ButtonComponent, colorSlider, avatarView.FullScreenButton.ButtonComponent, closeFullScreenButton.ButtonComponent,
 				null,
