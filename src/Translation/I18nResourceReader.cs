@@ -67,7 +67,7 @@ namespace Sydenor.Translation
         /// <summary>
         /// A null or empty language gives the bare I18n folder that holds the default texts.
         /// </summary>
-        public static string BuildRelativeLangPath(string lang)
+        public static string BuildRelativeLangPath(string lang = null)
         {
             return string.IsNullOrEmpty(lang) ? ResourceDir : Path.Combine(ResourceDir, lang);
         }

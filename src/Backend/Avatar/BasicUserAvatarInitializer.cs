@@ -157,7 +157,7 @@ namespace Sydenor.Backend.Avatar
             InitDefaultParts(CancellationToken ct)
         {
             var allGenders = await avatarPartsManager.GetAllGendersAsync(ct);
-            var allPresets = await avatarInfoManager.GetAvatarPresetsAsync(forceRequest: false, ct);
+            var allPresets = await avatarInfoManager.GetAvatarPresetsAsync(false, ct);
             
             var parts = new Dictionary<string, List<AvatarPart>>();
             var presets = new Dictionary<string, AvatarPresetData>();
@@ -185,7 +185,7 @@ namespace Sydenor.Backend.Avatar
 
         private async Task<List<AvatarPresetData>> InitAllPresets(CancellationToken ct)
         {
-            var allPresets = await avatarInfoManager.GetAvatarPresetsAsync(forceRequest: false, ct);
+            var allPresets = await avatarInfoManager.GetAvatarPresetsAsync(false, ct);
 
             return allPresets;
         }

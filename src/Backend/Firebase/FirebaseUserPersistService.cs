@@ -135,7 +135,7 @@ namespace Sydenor.Backend.Firebase
             catch (Exception ex)
             {
                 Log.Warn(ex, "Firebase refresh token failed, cause: " + ex.Message);
-                throw new OAuth2InvalidGrantException(ex.Message, isDelayed: false);
+                throw new OAuth2InvalidGrantException(ex.Message);
             }
         }
     }

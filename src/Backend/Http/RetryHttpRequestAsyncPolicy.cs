@@ -38,7 +38,7 @@ namespace Sydenor.Backend.Http
 			/// <summary>
 			/// Use constant retry delay
 			/// </summary>
-			public Builder WithConstDelay(int retryCount, int delayInSeconds)
+			public Builder WithConstDelay(int retryCount, int delayInSeconds = 1)
 			{
 				this.retryCount = retryCount;
 				delayGenerator = i => TimeSpan.FromSeconds(delayInSeconds);

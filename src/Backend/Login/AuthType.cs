@@ -9,6 +9,7 @@ namespace Sydenor.Backend.Login
         EmailPass,
         Facebook,
         AppleId,
-        Lorvavo
+        Lorvavo,
+        Guest
     }
 }

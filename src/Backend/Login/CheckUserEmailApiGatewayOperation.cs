@@ -1,3 +1,5 @@
+using System.Net.Http;
+using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using UnityEngine.Networking;
 using Sydenor.Backend.Utils;
@@ -10,5 +12,11 @@ namespace Sydenor.Backend.Login
     public class CheckUserEmailApiGatewayOperation : BaseApiGatewayOperation<UserEmailResponseData>
     {
         private const string UriPath = "/user/email/check-state";
+
+        public CheckUserEmailApiGatewayOperation(string email, IRetryHttpRequestAsyncPolicy retryPolicy)
+            : base(HttpMethod.Get, UriPath + "?email=" + UnityWebRequest.EscapeURL(email), HttpCompletionOption.ResponseContentRead, retryPolicy)
+        {
+            AcceptJsonAsResponse = true;
+        }
     }
 }

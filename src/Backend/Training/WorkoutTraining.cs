@@ -164,7 +164,7 @@ namespace Sydenor.Backend.Training
                     // In slope mode the trainer holds a fixed slope of 0.005 while paused instead
                     // of the interval target.
                     var slope = IsRunning ? MainRider.TargetValue : PauseTargetSlope;
-                    return controller.SetTargetSlope(MainRider.PhysicalModel, slope, 0, 1, safe: true);
+                    return controller.SetTargetSlope(MainRider.PhysicalModel, slope, 0, 1, flattenSlope: true);
                 case WorkoutType.Power:
                     targetPower = MainRider.TargetValue;
                     break;

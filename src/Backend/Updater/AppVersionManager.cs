@@ -262,7 +262,7 @@ namespace Sydenor.Backend.Updater
             var downloadResult = await installerDownloader.DownloadAsync(QueueId.Main);
             installerDownloader = null;
 
-            if (downloadResult.Status == DownloaderResultStatus.Success || downloadResult.Status == DownloaderResultStatus.NotModified)
+            if (downloadResult.Status == DownloaderResultStatus.Downloaded || downloadResult.Status == DownloaderResultStatus.NotModified)
             {
                 InstallerDownloadStatus = InstallerFileDownloadStatus.Downloaded;
             }

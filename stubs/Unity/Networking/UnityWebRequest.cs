@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking.UnityWebRequest (Unity engine): the URL decoding that the callers use.
+// Stand-in for UnityEngine.Networking.UnityWebRequest (Unity engine): the URL escaping and decoding that the callers use.
 using System.Text;
 using System.Web;
 
@@ -11,6 +11,12 @@ namespace UnityEngine.Networking
         public static string UnEscapeURL(string s, Encoding e)
         {
             return HttpUtility.UrlDecode(s, e);
+        }
+
+        /// <summary>Escapes a URL part as %XX in UTF-8.</summary>
+        public static string EscapeURL(string s)
+        {
+            return HttpUtility.UrlEncode(s, Encoding.UTF8);
         }
     }
 }

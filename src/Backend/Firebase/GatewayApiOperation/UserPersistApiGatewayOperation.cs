@@ -3,8 +3,7 @@ using JetBrains.Annotations;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using System.Runtime.Serialization;
-using Sydenor.Backend.Http.RetryHttpRequestAsyncPolicy;
-using WebRequest = Sydenor.Backend.Http.RequestManager.WebRequest;
+using static Sydenor.Backend.Http.RetryHttpRequestAsyncPolicy;
 
 namespace Sydenor.Backend.Firebase.GatewayApiOperation
 {
@@ -16,7 +15,7 @@ namespace Sydenor.Backend.Firebase.GatewayApiOperation
         /// Retries with an exponential delay, using a delay step of 3 and two attempts.
         /// </summary>
         public UserPersistApiGatewayOperation(System.Threading.CancellationToken ct = default)
-            : base(HttpMethod.Post, Path, HttpCompletionOption.ResponseContentRead, new Builder().WithExponentialDelay(delayStep: 3, attempts: 2).Build(), ct)
+            : base(HttpMethod.Post, Path, HttpCompletionOption.ResponseContentRead, new Builder().WithExponentialDelay(retryCount: 2, delayInSeconds: 3).Build(), ct)
         {
         }
     }

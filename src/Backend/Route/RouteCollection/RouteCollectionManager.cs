@@ -157,7 +157,7 @@ namespace Sydenor.Backend.Route.RouteCollection
             var challengesRouteIds = challengeManager.GetChallenges()
                 .Where(c => c.IsSigned && !c.IsCompleted)
                 .SelectMany(c => c.ChallengeSegments)
-                .Where(cs => cs.SegmentTypeId == ChallengeItem.ChallengeSegmentTypeData.Route && !cs.Finished)
+                .Where(cs => cs.SegmentTypeId == ChallengeSegmentType.Route && !cs.Finished)
                 .Select(cs => cs.RouteId)
                 .Distinct()
                 .ToList();

@@ -48,7 +48,7 @@ namespace Sydenor.Backend.Training.FreeRide
                 case ActivityPhase.Cooldown:
                     // Warm-up and cool-down use a small fixed target slope scaled to the user's
                     // mass.
-                    return controller.SetTargetSlope(MainRider.PhysicalModel, 0.01f, 0, relativeToUserMass: true);
+                    return controller.SetTargetSlope(MainRider.PhysicalModel, 0.01f, 0, flattenSlope: true);
                 default:
                     return false;
             }
