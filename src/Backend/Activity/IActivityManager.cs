@@ -18,7 +18,7 @@ namespace Sydenor.Backend.Activity
         /// ActivityData.
         /// </summary>
         void UploadActivity(ActivityData activity, CancellationToken ct = default);
-        Task<ActivityData> UploadActivityAsync(ActivityData activity, CancellationToken ct);
+        Task<ActivityData> UploadActivityAsync(ActivityData activity, CancellationToken ct = default);
         /// <summary>
         /// Tells by local Guid whether an upload of that activity is in progress.
         /// </summary>

@@ -74,7 +74,7 @@ namespace Sydenor.UI.Factories
             return Create(text, FlashMessageType.Warning, location, timeout);
         }
 
-        public static UIFlashMessage CreateError(string text, FlashMessageLocation location = FlashMessageLocation.Bottom, float timeout = DefaultTimeout)
+        public static UIFlashMessage CreateError(string text = null, FlashMessageLocation location = FlashMessageLocation.Bottom, float timeout = DefaultTimeout)
         {
             return Create(text, FlashMessageType.Error, location, timeout);
         }

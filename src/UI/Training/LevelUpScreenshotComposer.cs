@@ -2,6 +2,7 @@ using PeldaRia.Logging;
 using UnityEngine;
 using System.Collections;
 using Sydenor.Backend.Career.Session;
+using Sydenor.Backend.Career.Levels;
 using PeldaRia.Scripts.Utils.Image;
 using Sydenor.UI.Training.Notifications.Basic;
 using PeldaRia.UI;

@@ -507,7 +507,7 @@ namespace Sydenor.UI.Training
             var dashboardScreenController = ScreensController.GetComponentInChildren<DashboardScreenController>(true);
             dashboardScreenController.SetRoute(nextRoute);
 
-            messenger.PublishOnUIThread(new RouteSelectedMessage(nextRoute.Id,nextRoute,isRideNext:true));
+            messenger.PublishOnUIThread(new RouteSelectedMessage(nextRoute.Id,nextRoute));
 
             Close();
 

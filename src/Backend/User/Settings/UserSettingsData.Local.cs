@@ -17,6 +17,16 @@ namespace Sydenor.Backend.User.Settings
         public float UIScale { get; set; } = DefaultUiScale;
         public bool AntEverUsed { get; set; }
         public UserAvatarSetup LastAvatarSetup { get; set; }
+
+        /// <summary>
+        /// The avatar setup last used with a road bike, kept with the other local settings.
+        /// </summary>
+        public UserAvatarSetup LastSelectedRoadBike { get; set; }
+
+        public void SetLastSelectedRoadBike(UserAvatarSetup setup)
+        {
+            LastSelectedRoadBike = setup;
+        }
         public bool ShowAppUpdatedScreen { get; set; }
     }
 }

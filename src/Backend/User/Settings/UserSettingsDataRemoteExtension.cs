@@ -25,6 +25,14 @@ namespace Sydenor.Backend.User.Settings
         }
 
         /// <summary>
+        /// How close, in metres, riders get before the overtaking view starts.
+        /// </summary>
+        public static double GetOvertakingDistance(this UserSettingsDataRemote settings)
+        {
+            return settings.OvertakingDistance;
+        }
+
+        /// <summary>
         /// Rider labels show unless the user chose to hide them.
         /// </summary>
         public static bool AreRiderLabelsEnabled(this UserSettingsDataRemote settings)

@@ -139,7 +139,7 @@ namespace Sydenor.UI.Training.Dialog
                 message.Data == null)
                 return;
 
-            if (message.Data.Dialog != CompAppIncomingActionDialogType.ResumeOrRestartJustRide)
+            if (message.Data.Dialog != CompAppDialogType.ResumeOrRestartJustRide)
                 return;
 
             // Accepts either an explicit Resume/Restart action or the generic Cancel/Button1 type;

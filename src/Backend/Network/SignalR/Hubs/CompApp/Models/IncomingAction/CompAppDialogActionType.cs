@@ -14,6 +14,8 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp.Models.IncomingAction
         Default,
         [Obsolete("Applies only to CompApp versions lower than 1.0.0.")]
         Cancel,
+        [Obsolete("Applies only to CompApp versions lower than 1.0.0.")]
+        Button1,
         /// <summary>
         /// Actions the user can pick in a dialog.
         /// </summary>
