@@ -3,8 +3,10 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using Sydenor.UI;
+using Sydenor.UI.Common;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Example
@@ -56,14 +58,21 @@ namespace Example
         }
 
         /// <summary>
-        /// The start scene: a canvas with the splash's background, logo and text, and the preloader
+        /// The start scene: a camera, an event system, a canvas (with its scaler) holding the
+        /// splash's background, logo and text, and the preloader
         /// whose serialized fields point at them. The object stays inactive while its fields are
         /// set, so Awake sees them, as in a loaded scene.
         /// </summary>
         private static void CreateStartScene()
         {
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+            camera.AddComponent<Camera>();
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+
             var canvas = new GameObject("Canvas", typeof(RectTransform));
             canvas.AddComponent<Canvas>();
+            canvas.AddComponent<MyCanvasScaler>();
+            canvas.AddComponent<GraphicRaycaster>();
             var background = new GameObject("Background", typeof(RectTransform)).AddComponent<Image>();
             background.transform.SetParent(canvas.transform, false);
             var logo = new GameObject("Logo", typeof(RectTransform)).AddComponent<Image>();

@@ -10,6 +10,9 @@ namespace Sydenor.UI
     /// </summary>
     public static partial class UIUtils
     {
+        private const float MaxSliceRadius = 256f;
+        private const int MaxTextureSize = 4096;
+
         /// <summary>
         /// A white rounded rectangle of the given size; with a borderThickness above zero only its
         /// outline of that thickness is drawn. Edges are anti-aliased over one pixel.
@@ -26,6 +29,9 @@ namespace Sydenor.UI
         /// </summary>
         public static Sprite CreateSprite(Vector4 cornerRadius, float borderWidth)
         {
+            // A radius meant as "round ends" can be any large number; the slices need no more.
+            cornerRadius = new Vector4(Mathf.Min(cornerRadius.x, MaxSliceRadius), Mathf.Min(cornerRadius.y, MaxSliceRadius),
+                Mathf.Min(cornerRadius.z, MaxSliceRadius), Mathf.Min(cornerRadius.w, MaxSliceRadius));
             var width = Mathf.Max(cornerRadius.x, cornerRadius.w) + Mathf.Max(cornerRadius.y, cornerRadius.z) + 1f;
             var height = Mathf.Max(cornerRadius.x, cornerRadius.y) + Mathf.Max(cornerRadius.z, cornerRadius.w) + 1f;
             return CreateSprite(width, height, cornerRadius, borderWidth);
@@ -74,8 +80,8 @@ namespace Sydenor.UI
 
         private static Texture2D CreateTexture2D(int width, int height, Vector4 cornerRadius, float borderThickness)
         {
-            width = Mathf.Max(width, 1);
-            height = Mathf.Max(height, 1);
+            width = Mathf.Clamp(width, 1, MaxTextureSize);
+            height = Mathf.Clamp(height, 1, MaxTextureSize);
             var texture = new Texture2D(width, height) { wrapMode = TextureWrapMode.Clamp };
             var pixels = new Color[width * height];
             for (var y = 0; y < height; y++)

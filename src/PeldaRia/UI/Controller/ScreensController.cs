@@ -158,6 +158,7 @@ namespace PeldaRia.UI.Controller
 
         private void Appear(UIScreen screen, bool pushed)
         {
+            log.Info($"Screen appeared: {screen.GetType().Name}");
             var controller = screen.GetController();
             if (controller != null)
             {
