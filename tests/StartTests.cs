@@ -53,7 +53,7 @@ namespace Tests
             {
                 EngineHost.Frame();
                 Thread.Sleep(10);
-                screens = UnityEngine.Object.FindObjectOfType<ScreensController>();
+                screens = canvas.GetComponentInChildren<ScreensController>(true);
             }
             Application.Quit();
 
