@@ -15,7 +15,7 @@ namespace PeldaRia.UI.ListView
         private readonly List<float> lefts = new List<float>();
         private readonly List<float> widths = new List<float>();
         private readonly Dictionary<int, UIListViewItem> visibleItems = new Dictionary<int, UIListViewItem>();
-        private readonly Dictionary<string, Stack<UIListViewItem>> recycledItems = new Dictionary<string, Stack<UIListViewItem>>();
+        private readonly ListViewItemPool itemPool = new ListViewItemPool();
 
         public IHorizontalListViewDataSource DataSource { get; set; }
 
@@ -31,22 +31,7 @@ namespace PeldaRia.UI.ListView
 
         public UIListViewItem GetRecycledItem(string recycleId)
         {
-            if (recycleId == null || !recycledItems.TryGetValue(recycleId, out var pool))
-            {
-                return null;
-            }
-
-            while (pool.Count > 0)
-            {
-                var item = pool.Pop();
-                if (item != null)
-                {
-                    item.Active = true;
-                    return item;
-                }
-            }
-
-            return null;
+            return itemPool.Take(recycleId);
         }
 
         /// <summary>
@@ -157,30 +142,7 @@ namespace PeldaRia.UI.ListView
 
         private void Recycle(UIListViewItem item)
         {
-            if (item == null)
-            {
-                return;
-            }
-
-            if (item.RecycleId != null)
-            {
-                item.Active = false;
-                if (!recycledItems.TryGetValue(item.RecycleId, out var pool))
-                {
-                    pool = new Stack<UIListViewItem>();
-                    recycledItems[item.RecycleId] = pool;
-                }
-
-                pool.Push(item);
-            }
-            else if (item.AutoDestroy)
-            {
-                Destroy(item.gameObject);
-            }
-            else
-            {
-                item.Active = false;
-            }
+            itemPool.Give(item);
         }
     }
 }

@@ -16,7 +16,7 @@ namespace PeldaRia.UI.ListView
     {
         private readonly List<Row> rows = new List<Row>();
         private readonly Dictionary<ListViewPath, UIListViewItem> visibleItems = new Dictionary<ListViewPath, UIListViewItem>();
-        private readonly Dictionary<string, Stack<UIListViewItem>> recycledItems = new Dictionary<string, Stack<UIListViewItem>>();
+        private readonly ListViewItemPool itemPool = new ListViewItemPool();
         private readonly List<UIRect> autoDestroyHeaders = new List<UIRect>();
         private readonly List<ListViewPath> selectedPaths = new List<ListViewPath>();
 
@@ -45,22 +45,7 @@ namespace PeldaRia.UI.ListView
         /// </summary>
         public UIListViewItem GetRecycledItem(string recycleId)
         {
-            if (recycleId == null || !recycledItems.TryGetValue(recycleId, out var pool))
-            {
-                return null;
-            }
-
-            while (pool.Count > 0)
-            {
-                var item = pool.Pop();
-                if (item != null)
-                {
-                    item.Active = true;
-                    return item;
-                }
-            }
-
-            return null;
+            return itemPool.Take(recycleId);
         }
 
         /// <summary>
@@ -353,33 +338,7 @@ namespace PeldaRia.UI.ListView
 
         private void Recycle(UIListViewItem item)
         {
-            if (item == null)
-            {
-                return;
-            }
-
-            if (item.RecycleId != null)
-            {
-                item.Active = false;
-                if (!recycledItems.TryGetValue(item.RecycleId, out var pool))
-                {
-                    pool = new Stack<UIListViewItem>();
-                    recycledItems[item.RecycleId] = pool;
-                }
-
-                if (!pool.Contains(item))
-                {
-                    pool.Push(item);
-                }
-            }
-            else if (item.AutoDestroy)
-            {
-                Destroy(item.gameObject);
-            }
-            else
-            {
-                item.Active = false;
-            }
+            itemPool.Give(item);
         }
 
         /// <summary>
