@@ -137,19 +137,8 @@ namespace PeldaRia.Video.FFmpeg
             _pCodecContext = ffmpeg.avcodec_alloc_context3(codec);
             ffmpeg.avcodec_parameters_to_context(_pCodecContext, _pFormatContext->streams[_streamIndex]->codecpar).ThrowExceptionIfError();
 
-            GPUProcessing = GPUProcessingType.None;
-            HWDeviceType = AVHWDeviceType.AV_HWDEVICE_TYPE_NONE;
-            if (targetGPUProcessing != GPUProcessingType.None)
-            {
-                var deviceType = targetGPUProcessing == GPUProcessingType.D3D11
-                    ? AVHWDeviceType.AV_HWDEVICE_TYPE_D3D11VA
-                    : AVHWDeviceType.AV_HWDEVICE_TYPE_DXVA2;
-                if (ffmpeg.av_hwdevice_ctx_create(&_pCodecContext->hw_device_ctx, deviceType, null, null, 0) >= 0)
-                {
-                    HWDeviceType = deviceType;
-                    GPUProcessing = targetGPUProcessing;
-                }
-            }
+            GPUProcessing = VideoStreamDecoder.CreateHardwareDevice(_pCodecContext, targetGPUProcessing, out var hardwareDeviceType);
+            HWDeviceType = hardwareDeviceType;
 
             ffmpeg.avcodec_open2(_pCodecContext, codec, null).ThrowExceptionIfError();
 
@@ -159,6 +148,30 @@ namespace PeldaRia.Video.FFmpeg
 
             _pPacket = ffmpeg.av_packet_alloc();
             _pFrame = ffmpeg.av_frame_alloc();
+        }
+
+        /// <summary>
+        /// Creates the D3D11 or DXVA2 device the target processing asks for on the codec context;
+        /// when it can't be created the decoder stays software-only (None).
+        /// </summary>
+        internal static unsafe GPUProcessingType CreateHardwareDevice(AVCodecContext* codecContext, GPUProcessingType target, out AVHWDeviceType deviceType)
+        {
+            deviceType = AVHWDeviceType.AV_HWDEVICE_TYPE_NONE;
+            if (target == GPUProcessingType.None)
+            {
+                return GPUProcessingType.None;
+            }
+
+            var candidate = target == GPUProcessingType.D3D11
+                ? AVHWDeviceType.AV_HWDEVICE_TYPE_D3D11VA
+                : AVHWDeviceType.AV_HWDEVICE_TYPE_DXVA2;
+            if (ffmpeg.av_hwdevice_ctx_create(&codecContext->hw_device_ctx, candidate, null, null, 0) < 0)
+            {
+                return GPUProcessingType.None;
+            }
+
+            deviceType = candidate;
+            return target;
         }
 
         /// <summary>

@@ -356,19 +356,8 @@ namespace PeldaRia.Video.FFmpeg
             _pCodecContext = ffmpeg.avcodec_alloc_context3(codec);
             ffmpeg.avcodec_parameters_to_context(_pCodecContext, ((AVStream*)videoQualityStreams[QualityIndexCurrent])->codecpar).ThrowExceptionIfError();
 
-            GPUProcessing = VideoStreamDecoder.GPUProcessingType.None;
-            HWDeviceType = AVHWDeviceType.AV_HWDEVICE_TYPE_NONE;
-            if (targetGPUProcessing != VideoStreamDecoder.GPUProcessingType.None)
-            {
-                var deviceType = targetGPUProcessing == VideoStreamDecoder.GPUProcessingType.D3D11
-                    ? AVHWDeviceType.AV_HWDEVICE_TYPE_D3D11VA
-                    : AVHWDeviceType.AV_HWDEVICE_TYPE_DXVA2;
-                if (ffmpeg.av_hwdevice_ctx_create(&_pCodecContext->hw_device_ctx, deviceType, null, null, 0) >= 0)
-                {
-                    HWDeviceType = deviceType;
-                    GPUProcessing = targetGPUProcessing;
-                }
-            }
+            GPUProcessing = VideoStreamDecoder.CreateHardwareDevice(_pCodecContext, targetGPUProcessing, out var hardwareDeviceType);
+            HWDeviceType = hardwareDeviceType;
 
             ffmpeg.avcodec_open2(_pCodecContext, codec, null).ThrowExceptionIfError();
 
