@@ -333,6 +333,13 @@ namespace PeldaRia.Video.SydenorVideoPlayer
                 // When an abort started during the open, the new decoder is not stored and the
                 // method returns.
                 if (abortThreadsNicely) return;
+                // A decoder without the asked graphics-card mode steps down before it is shared,
+                // so the loading thread never reads from one that is being disposed.
+                if (withHwAccel.GPUProcessing != withHwAccel.TargetGPUProcessing)
+                {
+                    HwAccelerationCheck(ref withHwAccel, ref threadVfc);
+                    return;
+                }
                 threadVsd = withHwAccel;
             }
             catch (ThreadAbortException)
