@@ -19,6 +19,19 @@ namespace PeldaRia.Video.FFmpeg {
             global::FFmpeg.AutoGen.ffmpeg.RootPath = Application.streamingAssetsPath.Replace("StreamingAssets", "Plugins/x86_64");
         }
 
+        /// <summary>
+        /// Opens url with a decoder's interrupt callback, whose opaque is the decoder's handle, and
+        /// reads its stream info; a failed open throws.
+        /// </summary>
+        internal static AVFormatContext* OpenInput(string url, AVIOInterruptCB_callback interruptCallback, GCHandle decoderHandle) {
+            var pFormatContext = ffmpeg.avformat_alloc_context();
+            pFormatContext->interrupt_callback.callback = interruptCallback;
+            pFormatContext->interrupt_callback.opaque = (void*)GCHandle.ToIntPtr(decoderHandle);
+            ffmpeg.avformat_open_input(&pFormatContext, url, null, null).ThrowExceptionIfError();
+            ffmpeg.avformat_find_stream_info(pFormatContext, null).ThrowExceptionIfError();
+            return pFormatContext;
+        }
+
     /// <summary>
     /// Throws an exception with the error message if the given code is negative, otherwise returns the code.
     /// </summary>

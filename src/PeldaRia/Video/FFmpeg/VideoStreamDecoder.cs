@@ -123,14 +123,9 @@ namespace PeldaRia.Video.FFmpeg
             localThread = thread;
             TargetGPUProcessing = targetGPUProcessing;
 
-            var pFormatContext = ffmpeg.avformat_alloc_context();
             selfHandle = GCHandle.Alloc(this);
             interruptCallback = InterruptCallback;
-            pFormatContext->interrupt_callback.callback = interruptCallback;
-            pFormatContext->interrupt_callback.opaque = (void*)GCHandle.ToIntPtr(selfHandle);
-            ffmpeg.avformat_open_input(&pFormatContext, url, null, null).ThrowExceptionIfError();
-            _pFormatContext = pFormatContext;
-            ffmpeg.avformat_find_stream_info(_pFormatContext, null).ThrowExceptionIfError();
+            _pFormatContext = FFmpegHelper.OpenInput(url, interruptCallback, selfHandle);
 
             AVCodec* codec = null;
             _streamIndex = ffmpeg.av_find_best_stream(_pFormatContext, AVMediaType.AVMEDIA_TYPE_VIDEO, -1, -1, &codec, 0).ThrowExceptionIfError();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using PeldaRia.Utils.Clocks;
 
@@ -66,18 +67,8 @@ namespace PeldaRia.Video.SydenorVideoPlayer
                 samples.Enqueue(new KeyValuePair<TimeSpan, int>(now, current));
 
                 // Keeps the newest sample that is at least a window old, as the reference.
-                while (samples.Count > 1)
+                while (samples.Count > 1 && now - samples.ElementAt(1).Key >= window)
                 {
-                    using (var e = samples.GetEnumerator())
-                    {
-                        e.MoveNext();
-                        e.MoveNext();
-                        if (now - e.Current.Key < window)
-                        {
-                            break;
-                        }
-                    }
-
                     samples.Dequeue();
                 }
 
