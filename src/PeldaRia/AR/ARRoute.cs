@@ -97,7 +97,7 @@ namespace PeldaRia.AR
 
         public Vector3 GetCameraPosition(float frame)
         {
-            Split(frame, out var i0, out var i1, out var t);
+            Split(frame, CameraPositions.Length, out var i0, out var i1, out var t);
             return Vector3.LerpUnclamped(CameraPositions[i0], CameraPositions[i1], t);
         }
 
@@ -120,7 +120,7 @@ namespace PeldaRia.AR
 
         public Quaternion GetCameraRotation(float frame)
         {
-            Split(frame, out var i0, out var i1, out var t);
+            Split(frame, CameraPositions.Length, out var i0, out var i1, out var t);
             return Slerp(CameraRotations[i0], CameraRotations[i1], t);
         }
 
@@ -134,11 +134,8 @@ namespace PeldaRia.AR
                 return GetCameraRotation(frame);
             }
 
-            var last = CameraRotationsRear.Length - 1;
-            var f = Mathf.Clamp(frame, 0, last);
-            var i0 = (int)f;
-            var i1 = Math.Min(i0 + 1, last);
-            return Slerp(CameraRotationsRear[i0], CameraRotationsRear[i1], f - i0);
+            Split(frame, CameraRotationsRear.Length, out var i0, out var i1, out var t);
+            return Slerp(CameraRotationsRear[i0], CameraRotationsRear[i1], t);
         }
 
         /// <summary>
@@ -160,7 +157,7 @@ namespace PeldaRia.AR
 
         public Quaternion GetTrajectoryOrientation(float frame)
         {
-            Split(frame, out var i0, out var i1, out var t);
+            Split(frame, CameraPositions.Length, out var i0, out var i1, out var t);
             return Slerp(GetTrajectoryOrientationAt(i0), GetTrajectoryOrientationAt(i1), t);
         }
 
@@ -208,7 +205,7 @@ namespace PeldaRia.AR
                 return 0;
             }
 
-            Split(frame, out var i0, out var i1, out var t);
+            Split(frame, CameraPositions.Length, out var i0, out var i1, out var t);
             return distances[i0] + (distances[i1] - distances[i0]) * t;
         }
 
@@ -326,11 +323,12 @@ namespace PeldaRia.AR
         }
 
         /// <summary>
-        /// The two frames around a fractional frame and the blend between them.
+        /// Of count frames, the two around a fractional frame (clamped to them) and the blend
+        /// between them.
         /// </summary>
-        private void Split(float frame, out int i0, out int i1, out float t)
+        private static void Split(float frame, int count, out int i0, out int i1, out float t)
         {
-            var last = Math.Max(0, CameraPositions.Length - 1);
+            var last = Math.Max(0, count - 1);
             var f = Mathf.Clamp(frame, 0, last);
             i0 = (int)f;
             i1 = Math.Min(i0 + 1, last);
@@ -344,11 +342,8 @@ namespace PeldaRia.AR
                 return fallback;
             }
 
-            var last = values.Length - 1;
-            var f = Mathf.Clamp(frame, 0, last);
-            var i0 = (int)f;
-            var i1 = Math.Min(i0 + 1, last);
-            return values[i0] + (values[i1] - values[i0]) * (f - i0);
+            Split(frame, values.Length, out var i0, out var i1, out var t);
+            return values[i0] + (values[i1] - values[i0]) * t;
         }
 
         /// <summary>
