@@ -103,9 +103,14 @@ namespace PeldaRia.UI.ToggleBar
             get
             {
                 Label.TrimSize();
-                return Icon.Active ? Icon.Width + IconSpace + Label.Width : Label.Width;
+                return ContentWidth;
             }
         }
+
+        /// <summary>
+        /// Width of the icon (when shown), the gap and the label together.
+        /// </summary>
+        private float ContentWidth => Icon.Active ? Icon.Width + IconSpace + Label.Width : Label.Width;
 
         protected override void Initialize()
         {
@@ -121,8 +126,7 @@ namespace PeldaRia.UI.ToggleBar
             base.LayoutChildren();
             Label.SetAsLastSibling();
             Icon.SetAsLastSibling();
-            var contentWidth = Icon.Active ? Icon.Width + IconSpace + Label.Width : Label.Width;
-            var left = (Width - contentWidth) / 2;
+            var left = (Width - ContentWidth) / 2;
             if (Icon.Active)
             {
                 Icon.Left = left;
