@@ -173,14 +173,14 @@ namespace PeldaRia.UI
                     continue;
                 }
 
-                connections.TryGetValue(i, out var connection);
+                var connected = connections.TryGetValue(i, out var connection);
                 selectable.navigation = new Navigation
                 {
                     mode = Navigation.Mode.Explicit,
-                    selectOnRight = connections.ContainsKey(i) ? At(connection.Right) : null,
-                    selectOnLeft = connections.ContainsKey(i) ? At(connection.Left) : null,
-                    selectOnDown = connections.ContainsKey(i) ? At(connection.Down) : null,
-                    selectOnUp = connections.ContainsKey(i) ? At(connection.Up) : null
+                    selectOnRight = connected ? At(connection.Right) : null,
+                    selectOnLeft = connected ? At(connection.Left) : null,
+                    selectOnDown = connected ? At(connection.Down) : null,
+                    selectOnUp = connected ? At(connection.Up) : null
                 };
             }
         }
