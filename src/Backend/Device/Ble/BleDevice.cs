@@ -246,15 +246,7 @@ namespace Sydenor.Backend.Device.Ble
             }
 
             values[sample.Type] = sample;
-            if (sampleChanged == null)
-            {
-                return;
-            }
-
-            foreach (var handler in sampleChanged.GetHandlers())
-            {
-                ((EventHandler<TrainingSample>) handler).Invoke(this, sample);
-            }
+            sampleChanged?.Call(this, sample);
         }
 
         private static Guid[] PrioritiesOf(SydenorAttribute attribute)

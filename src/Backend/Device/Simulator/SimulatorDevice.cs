@@ -144,15 +144,7 @@ namespace Sydenor.Backend.Device.Simulator
         {
             var sample = new TrainingSample(type, value, Clock.Now);
             values[type] = sample;
-            if (sampleChanged == null)
-            {
-                return;
-            }
-
-            foreach (var handler in sampleChanged.GetHandlers())
-            {
-                ((EventHandler<TrainingSample>) handler).Invoke(this, sample);
-            }
+            sampleChanged?.Call(this, sample);
         }
 
         private void DisposeTimer()
