@@ -5,6 +5,7 @@ using System.Threading;
 using Caliburn.Micro;
 using NLog;
 using PeldaRia.Logging;
+using PeldaRia.Maths;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.Device.Commands;
 using Sydenor.Backend.Settings;
@@ -121,11 +122,11 @@ namespace Sydenor.Backend.Device.Simulator
             }
             else
             {
-                power = Clamp(power + random.Next(-10, 11), Math.Max(0, seed - PowerSpread), seed + PowerSpread);
+                power = VTMath.Clamp(power + random.Next(-10, 11), Math.Max(0, seed - PowerSpread), seed + PowerSpread);
             }
 
-            cadence = power > 0 ? Clamp(cadence + random.Next(-3, 4), 75, 95) : 0;
-            heartRate = Clamp(heartRate + random.Next(-2, 3), 90, 160);
+            cadence = power > 0 ? VTMath.Clamp(cadence + random.Next(-3, 4), 75, 95) : 0;
+            heartRate = VTMath.Clamp(heartRate + random.Next(-2, 3), 90, 160);
             physics.RiderWeight = Settings.UserWeight;
             speed = physics.CalculateSpeed(speed, power, slope, 0, SampleIntervalMs / 1000.0);
 
@@ -152,7 +153,5 @@ namespace Sydenor.Backend.Device.Simulator
             timer?.Dispose();
             timer = null;
         }
-
-        private static double Clamp(double value, double min, double max) => Math.Max(min, Math.Min(max, value));
     }
 }
