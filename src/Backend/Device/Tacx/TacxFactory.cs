@@ -5,9 +5,9 @@ using Sydenor.Backend.Device.Ant.FitnessEquipment;
 namespace Sydenor.Backend.Device.Tacx
 {
     /// <summary>
-    /// Frames ANT+ FE pages for the Tacx FE-C over BLE characteristic as ANT messages: sync byte
-    /// 0xA4, length 9, acknowledged data id 0x4F, channel 5, the 8-byte page, and the XOR of all
-    /// preceding bytes as checksum.
+    /// Frames the ANT+ FE pages of <see cref="FeFactory"/> for the Tacx FE-C over BLE characteristic
+    /// as ANT messages: sync byte 0xA4, length 9, acknowledged data id 0x4F, channel 5, the 8-byte
+    /// page, and the XOR of all preceding bytes as checksum.
     /// </summary>
     public static class TacxFactory
     {
@@ -16,13 +16,13 @@ namespace Sydenor.Backend.Device.Tacx
         private const byte AcknowledgedData = 0x4F;
         private const byte Channel = 0x05;
 
-        public static byte[] SetPowerPacket(PowerParams p) => Frame(Page(FePage.TargetPowerControlPage0X31, p));
+        public static byte[] SetPowerPacket(PowerParams p) => Frame(FeFactory.SetPowerPacket(p));
 
-        public static byte[] SetUserConfigurationPacket(UserConfigurationParams p) => Frame(Page(FePage.SetUserConfigurationPage0X37, p));
+        public static byte[] SetUserConfigurationPacket(UserConfigurationParams p) => Frame(FeFactory.SetUserConfigurationPacket(p));
 
-        public static byte[] SetSlopePacket(TrackParams p) => Frame(Page(FePage.TrackResistanceControlPage0X33, p));
+        public static byte[] SetSlopePacket(TrackParams p) => Frame(FeFactory.SetSlopePacket(p));
 
-        public static byte[] SetWindPacket(WindParams p) => Frame(Page(FePage.WindResistanceControlPage0X32, p));
+        public static byte[] SetWindPacket(WindParams p) => Frame(FeFactory.SetWindPacket(p));
 
         public static byte[] RequestPagePacket(FePage page) => Frame(RequestPageDataFactory.RequestPage(page));
 
@@ -38,18 +38,6 @@ namespace Sydenor.Backend.Device.Tacx
             }
 
             return sum;
-        }
-
-        /// <summary>
-        /// The 8-byte control page: the page number, then the seven bytes of the parameters, as
-        /// FeFactory builds it for ANT.
-        /// </summary>
-        private static byte[] Page(FePage page, BaseParams parameters)
-        {
-            var data = new byte[8];
-            data[0] = (byte) page;
-            Array.Copy(parameters.ByteData, 0, data, 1, Math.Min(7, parameters.ByteData.Length));
-            return data;
         }
 
         private static byte[] Frame(byte[] page)
