@@ -30,6 +30,11 @@ namespace Sydenor.Backend.Device
 
 		protected abstract byte[] GenerateBytes();
 
+		/// <summary>
+		/// The value rounded and held to 0-255, for a one-byte field.
+		/// </summary>
+		protected static byte ToByte(double value) => (byte)Math.Max(0, Math.Min(byte.MaxValue, Math.Round(value)));
+
 		private byte[] byteData;
 
 		public bool Equals(BaseParams other)

@@ -60,7 +60,5 @@ namespace Sydenor.Backend.Device
         }
 
         private static short ToInt16(double value) => (short) Math.Max(short.MinValue, Math.Min(short.MaxValue, Math.Round(value)));
-
-        private static byte ToByte(double value) => (byte) Math.Max(0, Math.Min(byte.MaxValue, Math.Round(value)));
     }
 }

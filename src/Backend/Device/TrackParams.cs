@@ -46,7 +46,7 @@ namespace Sydenor.Backend.Device
         protected override byte[] GenerateBytes()
         {
             var grade = (ushort) Math.Round((Slope * PercentPerFraction + GradeOffset) / GradeResolution);
-            var crr = (byte) Math.Max(0, Math.Min(byte.MaxValue, Math.Round(RollingResistanceCoefficient / RollingResistanceResolution)));
+            var crr = ToByte(RollingResistanceCoefficient / RollingResistanceResolution);
             return new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, (byte) (grade & 0xFF), (byte) (grade >> 8), crr };
         }
     }

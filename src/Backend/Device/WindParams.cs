@@ -60,7 +60,5 @@ namespace Sydenor.Backend.Device
                 ToByte(DraftingFactor / DraftingFactorResolution)
             };
         }
-
-        private static byte ToByte(double value) => (byte) Math.Max(0, Math.Min(byte.MaxValue, Math.Round(value)));
     }
 }
