@@ -1,4 +1,5 @@
 using PeldaRia.UI;
+using PeldaRia.Utils.Drawing;
 using UnityEngine;
 
 namespace Sydenor.UI
@@ -31,7 +32,7 @@ namespace Sydenor.UI
             var texture = LoadFlag(countryCode);
             return texture == null
                 ? null
-                : Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                : texture.CreateSprite();
         }
 
         public void SetNativeSize()

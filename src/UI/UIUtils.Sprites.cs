@@ -1,3 +1,4 @@
+using PeldaRia.Utils.Drawing;
 using UnityEngine;
 
 namespace Sydenor.UI
@@ -20,7 +21,7 @@ namespace Sydenor.UI
         public static Sprite CreateSprite(float width, float height, Vector4 borderSlices, float borderThickness)
         {
             var texture = CreateTexture2D(Mathf.CeilToInt(width), Mathf.CeilToInt(height), borderSlices, borderThickness);
-            return Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+            return texture.CreateSprite();
         }
 
         /// <summary>
@@ -50,7 +51,7 @@ namespace Sydenor.UI
             var texture = CreateTexture(data);
             return texture == null
                 ? null
-                : Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+                : texture.CreateSprite();
         }
 
         /// <summary>
