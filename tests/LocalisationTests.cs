@@ -1,11 +1,9 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Caliburn.Micro;
 using Sydenor;
 using Sydenor.UI.Login;
 using Sydenor.UI.Login.SignUp;
-using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -16,15 +14,7 @@ namespace Tests
     {
         public LocalisationTests()
         {
-            // The program's src/ folder serves as the player's data folder, as in the example.
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "src", "Program.csproj")))
-            {
-                dir = dir.Parent;
-            }
-            var src = Path.Combine(dir.FullName, "src");
-            EngineHost.Configure(src, Path.Combine(Path.GetTempPath(), "program-tests"), Path.Combine(src, "Resources"),
-                RuntimePlatform.WindowsPlayer, "Program", "Sydenor", "1.0.0");
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
             IoC.GetInstance = (service, key) => null;
         }
 

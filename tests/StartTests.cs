@@ -23,14 +23,7 @@ namespace Tests
         [Fact]
         public void TheStartEndsOnTheLoginScreenWhenNobodyIsRemembered()
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "src", "Program.csproj")))
-            {
-                dir = dir.Parent;
-            }
-            var src = Path.Combine(dir.FullName, "src");
-            var data = Path.Combine(Path.GetTempPath(), "program-start-test-" + Guid.NewGuid().ToString("N"));
-            EngineHost.Configure(src, data, Path.Combine(src, "Resources"), RuntimePlatform.WindowsPlayer, "Program", "Sydenor", "1.0.0");
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-start-test-" + Guid.NewGuid().ToString("N")));
 
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             new GameObject("EventSystem").AddComponent<EventSystem>();

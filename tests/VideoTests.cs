@@ -34,19 +34,12 @@ namespace Tests
         [Fact]
         public void TheOwnPlayerDecodesARouteVideoIntoItsFrame()
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "src", "Program.csproj")))
-            {
-                dir = dir.Parent;
-            }
-            var src = Path.Combine(dir.FullName, "src");
-            var data = Path.Combine(Path.GetTempPath(), "program-video-test-" + Guid.NewGuid().ToString("N"));
-            EngineHost.Configure(src, data, Path.Combine(src, "Resources"), RuntimePlatform.WindowsPlayer, "Program", "Sydenor", "1.0.0");
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-video-test-" + Guid.NewGuid().ToString("N")));
 
             var gameObject = new GameObject("Video");
             var player = new VideoPlayerFactory(BuildConfig.GetInstance(), new Flags()).CreatePlayer(VideoPlayerPreference.None, gameObject, 1080);
             EngineHost.Frame();
-            player.OpenVideo(Path.Combine(dir.FullName, "tests", "Data", "route.mp4"), 30);
+            player.OpenVideo(Path.Combine(TestEngine.RepositoryRoot, "tests", "Data", "route.mp4"), 30);
 
             Texture frame = null;
             var clock = Stopwatch.StartNew();
