@@ -63,8 +63,9 @@ namespace Sydenor.Tests
         {
             var environment = DeviceEnvironment.GetInstance();
 
-            // Bytes 1-7 of the target power page 0x31: power in 0.25 W units in bytes 6-7.
-            Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xE8, 0x03 }, new PowerParams(250).ByteData);
+            // Target power page 0x31 (ERG mode): five reserved bytes, then the power in 0.25 W
+            // units, little-endian, in one 8-byte ANT payload.
+            Assert.Equal(new byte[] { 0x31, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xE8, 0x03 }, FeFactory.SetPowerPacket(new PowerParams(250)));
 
             // Track page 0x33: 5 % is (5 + 200) / 0.01 = 20500 = 0x5014; rolling resistance 0.004 / 5e-5 = 80.
             var slope = new TrackParams(new SimModeParameters(0.05, 0.51), environment).ByteData;
