@@ -1,5 +1,5 @@
-// Stand-in for Firebase.Storage: a file store kept in memory for the app's run. Uploads are
-// kept by path with their metadata, and answered with the path and MD5 hash as the service does.
+// Stand-in for Firebase.Storage: a file store whose uploads are answered with the path and MD5
+// hash as the service does. Nothing reads a file back, so the bytes are not kept.
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
@@ -46,8 +46,6 @@ namespace Firebase.Storage
     {
         private static readonly Dictionary<FirebaseApp, FirebaseStorage> Instances = new Dictionary<FirebaseApp, FirebaseStorage>();
 
-        private readonly Dictionary<string, StoredFile> files = new Dictionary<string, StoredFile>();
-
         private FirebaseStorage()
         {
             RootReference = new StorageReference(this, string.Empty);
@@ -72,35 +70,12 @@ namespace Firebase.Storage
             }
         }
 
-        internal StorageMetadata Put(string path, byte[] bytes, MetadataChange metadata)
+        internal StorageMetadata Put(string path, byte[] bytes)
         {
-            string md5;
             using (MD5 hasher = MD5.Create())
             {
-                md5 = Convert.ToBase64String(hasher.ComputeHash(bytes));
+                return new StorageMetadata(path, Convert.ToBase64String(hasher.ComputeHash(bytes)));
             }
-
-            lock (files)
-            {
-                files[path] = new StoredFile((byte[])bytes.Clone(), metadata?.ContentType,
-                    metadata?.CustomMetadata != null ? new Dictionary<string, string>(metadata.CustomMetadata) : null);
-            }
-
-            return new StorageMetadata(path, md5);
-        }
-
-        private sealed class StoredFile
-        {
-            public StoredFile(byte[] bytes, string contentType, Dictionary<string, string> customMetadata)
-            {
-                Bytes = bytes;
-                ContentType = contentType;
-                CustomMetadata = customMetadata;
-            }
-
-            public byte[] Bytes { get; }
-            public string ContentType { get; }
-            public Dictionary<string, string> CustomMetadata { get; }
         }
     }
 
@@ -133,11 +108,11 @@ namespace Firebase.Storage
         }
 
         /// <summary>
-        /// Stores the bytes at this path, replacing a file already there.
+        /// Uploads the bytes to this path, replacing a file already there.
         /// </summary>
         public Task<StorageMetadata> PutBytesAsync(byte[] bytes, MetadataChange customMetadata)
         {
-            return Task.FromResult(storage.Put(path, bytes, customMetadata));
+            return Task.FromResult(storage.Put(path, bytes));
         }
     }
 }
