@@ -1,5 +1,5 @@
-// Stand-in for the Backtrace crash-reporting client (Backtrace.Unity): it keeps the attributes
-// and the reports it is given, after its skip filter, and sends nothing.
+// Stand-in for the Backtrace crash-reporting client (Backtrace.Unity): it keeps the attributes,
+// runs its skip filter on each report and adds the attributes to it, and sends nothing.
 using System;
 using System.Collections.Generic;
 using Backtrace.Unity.Model;
@@ -8,14 +8,12 @@ using Backtrace.Unity.Types;
 namespace Backtrace.Unity
 {
     /// <summary>
-    /// Collects reports in memory (at most the configuration's MaxRecordCount, oldest dropped
-    /// first) with the attributes set so far.
+    /// Gives each report it is sent the attributes set so far; no report is kept or sent.
     /// </summary>
     public class BacktraceClient
     {
         private readonly BacktraceConfiguration configuration;
         private readonly Dictionary<string, string> attributes = new Dictionary<string, string>();
-        private readonly List<BacktraceReport> reports = new List<BacktraceReport>();
 
         private BacktraceClient(BacktraceConfiguration configuration)
         {
@@ -67,16 +65,6 @@ namespace Backtrace.Unity
                     {
                         report.Attributes[pair.Key] = pair.Value;
                     }
-                }
-            }
-
-            lock (reports)
-            {
-                reports.Add(report);
-                int limit = Math.Max(configuration.MaxRecordCount, 1);
-                if (reports.Count > limit)
-                {
-                    reports.RemoveRange(0, reports.Count - limit);
                 }
             }
         }

@@ -7,19 +7,11 @@ namespace SimpleFileBrowser
 {
     /// <summary>
     /// A file picker with no one to pick a file: each Show ends as a cancel, so the dialog hides
-    /// itself and the success callback is never called. Filters, excluded extensions and quick
-    /// links are kept as static settings.
+    /// itself and the success callback is never called. With no picker to show them, filters,
+    /// excluded extensions and quick links are not kept.
     /// </summary>
     public class FileBrowser : MonoBehaviour
     {
-        private static readonly List<Filter> filters = new List<Filter>();
-        private static readonly List<string> excludedExtensions = new List<string>();
-        private static readonly Dictionary<string, string> quickLinks = new Dictionary<string, string>();
-        private static bool showAllFilesFilter;
-        private static Filter defaultFilter;
-
-        private Action<string> onSuccess;
-
         /// <summary>
         /// A named set of file extensions offered in the picker.
         /// </summary>
@@ -37,33 +29,25 @@ namespace SimpleFileBrowser
 
         public static void SetFilters(bool showAllFiles, params Filter[] newFilters)
         {
-            showAllFilesFilter = showAllFiles;
-            filters.Clear();
-            filters.AddRange(newFilters);
         }
 
         public static void SetDefaultFilter(Filter filter)
         {
-            defaultFilter = filter;
         }
 
         public static void SetExcludedExtensions(params string[] extensions)
         {
-            excludedExtensions.Clear();
-            excludedExtensions.AddRange(extensions);
         }
 
         public static void AddQuickLink(string name, string path)
         {
-            quickLinks[name] = path;
         }
 
         /// <summary>
-        /// The callback that receives the path of a picked file.
+        /// The callback that would receive the path of a picked file; none is ever picked.
         /// </summary>
         public void SetCallback(Action<string> onSuccess)
         {
-            this.onSuccess = onSuccess;
         }
 
         /// <summary>
