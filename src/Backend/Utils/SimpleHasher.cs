@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using PeldaRia.Utils;
 
 namespace Sydenor.Backend.Utils
 {
@@ -16,7 +17,7 @@ namespace Sydenor.Backend.Utils
         {
             using (var md5 = MD5.Create())
             {
-                return ToHex(md5.ComputeHash(Encoding.UTF8.GetBytes(text ?? string.Empty)));
+                return md5.ComputeHash(Encoding.UTF8.GetBytes(text ?? string.Empty)).BytesToString();
             }
         }
 
@@ -35,18 +36,8 @@ namespace Sydenor.Backend.Utils
         {
             using (var sha = SHA256.Create())
             {
-                return ToHex(sha.ComputeHash(Encoding.UTF8.GetBytes(rawNonce ?? string.Empty)));
+                return sha.ComputeHash(Encoding.UTF8.GetBytes(rawNonce ?? string.Empty)).BytesToString();
             }
-        }
-
-        private static string ToHex(byte[] bytes)
-        {
-            var builder = new StringBuilder(bytes.Length * 2);
-            foreach (var b in bytes)
-            {
-                builder.Append(b.ToString("x2"));
-            }
-            return builder.ToString();
         }
     }
 }
