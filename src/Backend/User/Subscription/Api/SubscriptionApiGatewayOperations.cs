@@ -1,6 +1,7 @@
 using System.Net.Http;
-using System.Runtime.Serialization;
 using System.Threading;
+using PeldaRia.Utils;
+using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.User.Subscription.Model;
 
@@ -12,18 +13,9 @@ namespace Sydenor.Backend.User.Subscription.Api
     public class GetStoreProductsApiGatewayOperation : BaseAuthApiGatewayOperation<StoreProductSettingsData[]>
     {
         public GetStoreProductsApiGatewayOperation(SubscriptionAuthorityType authority)
-            : base(HttpMethod.Get, "/subscription/products/" + AuthorityValue(authority), CancellationToken.None)
+            : base(HttpMethod.Get, "/subscription/products/" + EnumUtils<SubscriptionAuthorityType>.GetDescriptionFromEnumValue(authority),
+                CancellationToken.None)
         {
-        }
-
-        /// <summary>
-        /// The channel's name as the API spells it (the enum's EnumMember value).
-        /// </summary>
-        internal static string AuthorityValue(SubscriptionAuthorityType authority)
-        {
-            var member = typeof(SubscriptionAuthorityType).GetField(authority.ToString());
-            var attribute = (EnumMemberAttribute)System.Attribute.GetCustomAttribute(member, typeof(EnumMemberAttribute));
-            return attribute?.Value ?? authority.ToString();
         }
     }
 
@@ -45,7 +37,7 @@ namespace Sydenor.Backend.User.Subscription.Api
     public class GetUserSubscriptionApiGatewayOperation : BaseAuthApiGatewayOperation<UserSubscriptionData>
     {
         public GetUserSubscriptionApiGatewayOperation(string deviceId)
-            : base(HttpMethod.Get, "/subscription/me?deviceId=" + System.Uri.EscapeDataString(deviceId ?? string.Empty), CancellationToken.None)
+            : base(HttpMethod.Get, "/subscription/me?deviceId=" + HttpUtils.UrlEncode(deviceId), CancellationToken.None)
         {
         }
     }
