@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using PeldaRia.Utils;
 using PeldaRia.Utils.Security;
 using UnityEngine;
 
@@ -121,9 +122,7 @@ namespace Sydenor.Backend.Settings
         /// </summary>
         public T? GetEnum<T>(string key) where T : struct, Enum
         {
-            return Enum.TryParse(GetValue(key), true, out T result) && Enum.IsDefined(typeof(T), result)
-                ? result
-                : (T?)null;
+            return EnumUtils<T>.TryConvert(GetValue(key), out var result, true) ? result : (T?)null;
         }
 
         /// <summary>
@@ -145,7 +144,7 @@ namespace Sydenor.Backend.Settings
                 {
                     continue;
                 }
-                result.Add(Enum.TryParse(trimmed, true, out T item) && Enum.IsDefined(typeof(T), item) ? item : unknownValue);
+                result.Add(EnumUtils<T>.TryConvert(trimmed, out var item, true) ? item : unknownValue);
             }
             return result;
         }
