@@ -1,4 +1,4 @@
-using System;
+using PeldaRia.Utils;
 
 namespace Sydenor.Backend.User.Settings
 {
@@ -13,9 +13,7 @@ namespace Sydenor.Backend.User.Settings
         /// </summary>
         public static RideMode ToRideMode(this string value)
         {
-            return !string.IsNullOrWhiteSpace(value) && Enum.TryParse(value.Trim(), true, out RideMode mode) && Enum.IsDefined(typeof(RideMode), mode)
-                ? mode
-                : RideMode.Unset;
+            return EnumUtils<RideMode>.TryConvert(value, out var mode, true) ? mode : RideMode.Unset;
         }
     }
 }
