@@ -130,11 +130,6 @@ namespace UnityEngine
             }
         }
 
-        public void StopAllCoroutines()
-        {
-            PlayerLoop.StopCoroutines(this);
-        }
-
         /// <summary>Calls the method named <paramref name="methodName"/> after <paramref name="time"/> seconds (also when disabled or inactive, until cancelled or destroyed).</summary>
         public void Invoke(string methodName, float time)
         {

@@ -84,11 +84,6 @@ namespace UnityEngine
             PlayerLoop.DestroyNow(obj);
         }
 
-        /// <summary>Keeps the object across scene loads (there is only one scene here).</summary>
-        public static void DontDestroyOnLoad(Object target)
-        {
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Clone(original, null);

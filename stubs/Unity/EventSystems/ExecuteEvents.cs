@@ -9,53 +9,14 @@ namespace UnityEngine.EventSystems
         /// <summary>Calls one handler with the event data.</summary>
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } =
-            (h, e) => h.OnPointerEnter((PointerEventData)e);
-
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } =
-            (h, e) => h.OnPointerExit((PointerEventData)e);
-
-        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } =
-            (h, e) => h.OnPointerDown((PointerEventData)e);
-
-        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } =
-            (h, e) => h.OnPointerUp((PointerEventData)e);
-
         public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } =
             (h, e) => h.OnPointerClick((PointerEventData)e);
-
-        public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag { get; } =
-            (h, e) => h.OnInitializePotentialDrag((PointerEventData)e);
-
-        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } =
-            (h, e) => h.OnBeginDrag((PointerEventData)e);
-
-        public static EventFunction<IDragHandler> dragHandler { get; } =
-            (h, e) => h.OnDrag((PointerEventData)e);
-
-        public static EventFunction<IEndDragHandler> endDragHandler { get; } =
-            (h, e) => h.OnEndDrag((PointerEventData)e);
-
-        public static EventFunction<IScrollHandler> scrollHandler { get; } =
-            (h, e) => h.OnScroll((PointerEventData)e);
 
         public static EventFunction<ISelectHandler> selectHandler { get; } =
             (h, e) => h.OnSelect(e);
 
         public static EventFunction<IDeselectHandler> deselectHandler { get; } =
             (h, e) => h.OnDeselect(e);
-
-        public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } =
-            (h, e) => h.OnUpdateSelected(e);
-
-        public static EventFunction<IMoveHandler> moveHandler { get; } =
-            (h, e) => h.OnMove((AxisEventData)e);
-
-        public static EventFunction<ISubmitHandler> submitHandler { get; } =
-            (h, e) => h.OnSubmit(e);
-
-        public static EventFunction<ICancelHandler> cancelHandler { get; } =
-            (h, e) => h.OnCancel(e);
 
         /// <summary>
         /// Calls the function on every enabled component of the object that implements T; true if

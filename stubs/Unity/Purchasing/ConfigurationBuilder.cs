@@ -45,8 +45,6 @@ namespace UnityEngine.Purchasing
 
         internal List<ProductDefinition> Products { get; } = new List<ProductDefinition>();
 
-        internal StoreConfiguration Configuration => configuration;
-
         public ConfigurationBuilder AddProducts(IEnumerable<ProductDefinition> products)
         {
             Products.AddRange(products);

@@ -25,7 +25,6 @@ namespace TMPro
 
         private string textValue = string.Empty;
         private Material instanceMaterial;
-        private TextAlignmentOptions textAlignment = TextAlignmentOptions.TopLeft;
 
         public virtual string text
         {
@@ -42,8 +41,6 @@ namespace TMPro
 
         public float fontSize { get; set; } = 36f;
 
-        public float fontSizeMin { get; set; } = 18f;
-
         public float fontSizeMax { get; set; } = 72f;
 
         /// <summary>When on, the text is measured at fontSizeMax.</summary>
@@ -51,25 +48,7 @@ namespace TMPro
 
         public FontStyles fontStyle { get; set; } = FontStyles.Normal;
 
-        public TextAlignmentOptions alignment
-        {
-            get => textAlignment;
-            set => textAlignment = value;
-        }
-
-        public HorizontalAlignmentOptions horizontalAlignment
-        {
-            get => (HorizontalAlignmentOptions)((int)textAlignment & 0xFF);
-            set => textAlignment = (TextAlignmentOptions)((int)value | ((int)textAlignment & 0xFF00));
-        }
-
-        public VerticalAlignmentOptions verticalAlignment
-        {
-            get => (VerticalAlignmentOptions)((int)textAlignment & 0xFF00);
-            set => textAlignment = (TextAlignmentOptions)((int)value | ((int)textAlignment & 0xFF));
-        }
-
-        public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
+        public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
 
         public bool enableWordWrapping { get; set; } = true;
 
@@ -124,24 +103,6 @@ namespace TMPro
 
         public virtual void CalculateLayoutInputVertical()
         {
-        }
-
-        /// <summary>The preferred width and height of this text, unconstrained.</summary>
-        public Vector2 GetPreferredValues()
-        {
-            return GetPreferredValues(text, float.PositiveInfinity, float.PositiveInfinity);
-        }
-
-        /// <summary>The preferred width and height of this text within the given size.</summary>
-        public Vector2 GetPreferredValues(float width, float height)
-        {
-            return GetPreferredValues(text, width, height);
-        }
-
-        /// <summary>The preferred width and height of a text in this style.</summary>
-        public Vector2 GetPreferredValues(string value)
-        {
-            return GetPreferredValues(value, float.PositiveInfinity, float.PositiveInfinity);
         }
 
         /// <summary>

@@ -12,10 +12,6 @@ namespace UnityEngine.UI
         private readonly List<Vector4> uv0 = new List<Vector4>();
         private readonly List<int> indices = new List<int>();
 
-        public int currentVertCount => positions.Count;
-
-        public int currentIndexCount => indices.Count;
-
         public void Clear()
         {
             positions.Clear();
