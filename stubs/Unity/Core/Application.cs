@@ -19,8 +19,6 @@ namespace UnityEngine
 
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
 
-        public static string temporaryCachePath { get; internal set; } = Path.GetTempPath();
-
         public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.WindowsPlayer;
 
         public static string productName { get; internal set; } = string.Empty;

@@ -46,30 +46,15 @@ namespace UnityEngine
     /// <summary>Native crash reports kept from earlier runs: none are recorded here.</summary>
     public sealed class CrashReport
     {
-        private static readonly System.Collections.Generic.List<CrashReport> reports = new System.Collections.Generic.List<CrashReport>();
-
         /// <summary>The text of the crash.</summary>
-        public string text { get; private set; }
+        public string text { get; }
 
-        /// <summary>The latest report, or null when there is none.</summary>
-        public static CrashReport lastReport
-        {
-            get
-            {
-                lock (reports)
-                {
-                    return reports.Count == 0 ? null : reports[reports.Count - 1];
-                }
-            }
-        }
+        /// <summary>The latest report: null, as there is none.</summary>
+        public static CrashReport lastReport => null;
 
-        /// <summary>Deletes every kept report.</summary>
+        /// <summary>Deletes every kept report (there are none).</summary>
         public static void RemoveAll()
         {
-            lock (reports)
-            {
-                reports.Clear();
-            }
         }
     }
 }

@@ -33,7 +33,6 @@ namespace UnityEngine
         {
             Application.dataPath = dataPath;
             Application.persistentDataPath = persistentDataPath;
-            Application.temporaryCachePath = Path.Combine(Path.GetTempPath(), companyName, productName);
             Application.platform = platform;
             Application.productName = productName;
             Application.companyName = companyName;

@@ -17,10 +17,6 @@ namespace UnityEngine
         /// <summary>Seconds from the last frame to this one.</summary>
         public static float deltaTime { get; private set; }
 
-        public static float unscaledTime { get; private set; }
-
-        public static float unscaledDeltaTime { get; private set; }
-
         /// <summary>Real seconds since the engine started (read live).</summary>
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
 
@@ -42,9 +38,7 @@ namespace UnityEngine
             }
             frameCount++;
             deltaTime = step;
-            unscaledDeltaTime = step;
             time += step;
-            unscaledTime += step;
         }
     }
 }

@@ -84,13 +84,5 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject;
-
-        public float distance;
-
-        public int index;
-
-        public int depth;
-
-        public Vector2 screenPosition;
     }
 }

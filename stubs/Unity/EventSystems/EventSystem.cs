@@ -89,15 +89,9 @@ namespace UnityEngine.EventSystems
 
             // Later in the hierarchy is drawn later, so on top.
             hits.Sort((a, b) => Graphic.CompareDrawOrder(b, a));
-            for (var i = 0; i < hits.Count; i++)
+            foreach (var hit in hits)
             {
-                raycastResults.Add(new RaycastResult
-                {
-                    gameObject = hits[i].gameObject,
-                    index = i,
-                    depth = hits.Count - i,
-                    screenPosition = eventData.position
-                });
+                raycastResults.Add(new RaycastResult { gameObject = hit.gameObject });
             }
         }
     }

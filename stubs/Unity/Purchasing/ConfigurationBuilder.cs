@@ -57,23 +57,20 @@ namespace UnityEngine.Purchasing
         }
     }
 
-    /// <summary>The configuration of the Apple and Google stores: payments allowed, listeners kept.</summary>
+    /// <summary>
+    /// The configuration of the Apple and Google stores: payments allowed; no purchase is deferred and the
+    /// service never disconnects, so the listeners are not called.
+    /// </summary>
     internal class StoreConfiguration : IAppleConfiguration, IGooglePlayConfiguration
     {
         public bool canMakePayments => true;
 
-        internal Action<Product> DeferredPurchaseListener { get; private set; }
-
-        internal Action ServiceDisconnectAtInitializeListener { get; private set; }
-
         public void SetDeferredPurchaseListener(Action<Product> action)
         {
-            DeferredPurchaseListener = action;
         }
 
         public void SetServiceDisconnectAtInitializeListener(Action action)
         {
-            ServiceDisconnectAtInitializeListener = action;
         }
     }
 }

@@ -74,11 +74,9 @@ namespace UnityEngine.Purchasing
             }
         }
 
-        /// <summary>Gives one object for the Apple and Google extensions.</summary>
+        /// <summary>Gives one object for the Apple and Google extensions; no purchase is deferred, so the listener is not called.</summary>
         private class ExtensionProvider : IExtensionProvider, IAppleExtensions, IGooglePlayStoreExtensions
         {
-            private Action<Product> deferredListener;
-
             public T GetExtension<T>() where T : IStoreExtension
             {
                 return this is T extension ? extension : default;
@@ -86,7 +84,6 @@ namespace UnityEngine.Purchasing
 
             public void RegisterPurchaseDeferredListener(Action<Product> callback)
             {
-                deferredListener = callback;
             }
         }
     }

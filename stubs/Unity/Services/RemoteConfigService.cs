@@ -63,18 +63,14 @@ namespace Unity.Services.RemoteConfig
 
         public event Action<ConfigResponse> FetchCompleted;
 
-        private string environmentId;
-
-        private string customUserId;
-
+        /// <summary>Would choose the environment fetched from; there is no service to fetch from.</summary>
         public void SetEnvironmentID(string environmentId)
         {
-            this.environmentId = environmentId;
         }
 
+        /// <summary>Would name the user in fetches; there is no service to fetch from.</summary>
         public void SetCustomUserID(string customUserId)
         {
-            this.customUserId = customUserId;
         }
 
         /// <summary>Ends as failed with the default values, and tells FetchCompleted so.</summary>

@@ -46,9 +46,6 @@ namespace UnityEngine.UI
 
         public float scrollSensitivity { get; set; } = 1f;
 
-        /// <summary>Speed of the content in pixels per second; nothing moves it here but drags.</summary>
-        public Vector2 velocity { get; set; }
-
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
         protected RectTransform viewRect => viewportRect != null ? viewportRect : transform as RectTransform;
@@ -102,7 +99,6 @@ namespace UnityEngine.UI
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
-            velocity = Vector2.zero;
         }
 
         public virtual void OnDrag(PointerEventData eventData)

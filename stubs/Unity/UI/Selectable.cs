@@ -60,7 +60,7 @@ namespace UnityEngine.UI
 
     /// <summary>
     /// An interactive control: whether it takes input, its state colours and navigation, and the
-    /// pointer and selection state that events bring.
+    /// pointer and selection events it receives (a left press selects it).
     /// </summary>
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
@@ -102,15 +102,6 @@ namespace UnityEngine.UI
             get => targetGraphic as Image;
             set => targetGraphic = value;
         }
-
-        /// <summary>The pointer is over the control.</summary>
-        protected bool isPointerInside { get; private set; }
-
-        /// <summary>The left button went down on the control and is not up yet.</summary>
-        protected bool isPointerDown { get; private set; }
-
-        /// <summary>The control is the event system's selected object.</summary>
-        protected bool hasSelection { get; private set; }
 
         /// <summary>True when the control takes input.</summary>
         public virtual bool IsInteractable()
@@ -166,44 +157,26 @@ namespace UnityEngine.UI
             {
                 EventSystem.current.SetSelectedGameObject(gameObject, eventData);
             }
-
-            isPointerDown = true;
         }
 
         public virtual void OnPointerUp(PointerEventData eventData)
         {
-            if (eventData.button == PointerEventData.InputButton.Left)
-            {
-                isPointerDown = false;
-            }
         }
 
         public virtual void OnPointerEnter(PointerEventData eventData)
         {
-            isPointerInside = true;
         }
 
         public virtual void OnPointerExit(PointerEventData eventData)
         {
-            isPointerInside = false;
         }
 
         public virtual void OnSelect(BaseEventData eventData)
         {
-            hasSelection = true;
         }
 
         public virtual void OnDeselect(BaseEventData eventData)
         {
-            hasSelection = false;
-        }
-
-        protected override void OnDisable()
-        {
-            isPointerInside = false;
-            isPointerDown = false;
-            hasSelection = false;
-            base.OnDisable();
         }
     }
 }
