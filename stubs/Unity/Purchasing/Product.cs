@@ -95,7 +95,7 @@ namespace UnityEngine.Purchasing
 
         public ProductMetadata metadata { get; }
 
-        public string receipt { get; internal set; }
+        public string receipt { get; }
 
         public override string ToString()
         {

@@ -9,12 +9,6 @@ namespace UnityEngine.Purchasing
     public static class UnityPurchasing
     {
         /// <summary>
-        /// How the store ends a purchase: the failure reason reported, or null for a paid purchase.
-        /// It stays UserCancelled unless a test sets it.
-        /// </summary>
-        public static PurchaseFailureReason? PurchaseFailure { get; set; } = PurchaseFailureReason.UserCancelled;
-
-        /// <summary>
         /// Answers at once: OnInitialized with the products asked for (no price, no receipt), or
         /// OnInitializeFailed with NoProductsAvailable when none were asked for.
         /// </summary>
@@ -45,10 +39,7 @@ namespace UnityEngine.Purchasing
 
             public ProductCollection products { get; }
 
-            /// <summary>
-            /// Answers with OnPurchaseFailed (UserCancelled unless a test set PurchaseFailure), or
-            /// ProductUnavailable for an unknown id.
-            /// </summary>
+            /// <summary>Answers with OnPurchaseFailed: UserCancelled, or ProductUnavailable for an unknown id.</summary>
             public void InitiatePurchase(string productId)
             {
                 var product = products.all.FirstOrDefault(p => p.definition.id == productId || p.definition.storeSpecificId == productId);
@@ -58,15 +49,7 @@ namespace UnityEngine.Purchasing
                     return;
                 }
 
-                var failure = PurchaseFailure;
-                if (failure.HasValue)
-                {
-                    listener.OnPurchaseFailed(product, failure.Value);
-                    return;
-                }
-
-                product.receipt = "{\"Store\":\"StandIn\",\"TransactionID\":\"" + Guid.NewGuid().ToString("N") + "\"}";
-                listener.ProcessPurchase(new PurchaseEventArgs(product));
+                listener.OnPurchaseFailed(product, PurchaseFailureReason.UserCancelled);
             }
 
             public void ConfirmPendingPurchase(Product product)

@@ -25,7 +25,7 @@ namespace UnityEngine.Video
 
     /// <summary>
     /// Plays a video from a URL: Prepare marks it ready, Play runs the clock at the playback speed,
-    /// Pause holds it, Stop resets it, and setting frame moves it and reports the seek completed.
+    /// Pause holds it, Stop resets it, and setting frame reports the seek completed.
     /// </summary>
     public class VideoPlayer : Behaviour
     {
@@ -106,27 +106,11 @@ namespace UnityEngine.Video
             }
         }
 
-        /// <summary>The frame at the clock; setting it moves the clock there (when the frame rate is known).</summary>
+        /// <summary>The frame at the clock: -1, as the frame rate is not known; setting it reports the seek completed.</summary>
         public long frame
         {
-            get => frameRate > 0 ? (long)(clockTime * frameRate) : -1;
-            set
-            {
-                if (frameRate > 0)
-                {
-                    clockAtPlay = value / frameRate;
-                    if (playClock.IsRunning)
-                    {
-                        playClock.Restart();
-                    }
-                    else
-                    {
-                        playClock.Reset();
-                    }
-                }
-
-                seekCompleted?.Invoke(this);
-            }
+            get => -1;
+            set => seekCompleted?.Invoke(this);
         }
 
         public void Prepare()
