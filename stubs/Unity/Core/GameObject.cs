@@ -363,7 +363,6 @@ namespace UnityEngine
                     continue;
                 }
                 var c = (Component)original.ShallowCopy();
-                c.InitCopy();
                 c.Attach(copy);
                 c.ResetForCopy();
                 copy.ComponentList.Add(c);

@@ -138,22 +138,20 @@ namespace UnityEngine
                 GameObject.CloneHierarchy(component.gameObject, parent, component, out var copyComponent);
                 return copyComponent;
             }
-            var copy = (Object)original.MemberwiseClone();
-            copy.InitCopy();
+            var copy = original.ShallowCopy();
             copy.name = original.name + "(Clone)";
             return copy;
         }
 
-        /// <summary>Gives a memberwise copy its own identity.</summary>
-        internal void InitCopy()
+        /// <summary>A memberwise copy of this object with its own identity (for clones made by the engine).</summary>
+        internal Object ShallowCopy()
         {
-            instanceId = System.Threading.Interlocked.Increment(ref nextInstanceId);
-            isDestroyed = false;
-            destroyQueued = false;
+            var copy = (Object)MemberwiseClone();
+            copy.instanceId = System.Threading.Interlocked.Increment(ref nextInstanceId);
+            copy.isDestroyed = false;
+            copy.destroyQueued = false;
+            return copy;
         }
-
-        /// <summary>A memberwise copy of this object (for clones made by the engine).</summary>
-        internal Object ShallowCopy() => (Object)MemberwiseClone();
 
         public static T FindObjectOfType<T>() where T : Object
         {
