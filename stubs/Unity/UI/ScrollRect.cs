@@ -27,16 +27,10 @@ namespace UnityEngine.UI
         {
         }
 
-        private RectTransform viewportRect;
-
         public RectTransform content { get; set; }
 
         /// <summary>The visible area; the ScrollRect's own rect when not set.</summary>
-        public RectTransform viewport
-        {
-            get => viewportRect;
-            set => viewportRect = value;
-        }
+        public RectTransform viewport { get; set; }
 
         public bool horizontal { get; set; } = true;
 
@@ -48,7 +42,7 @@ namespace UnityEngine.UI
 
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
-        protected RectTransform viewRect => viewportRect != null ? viewportRect : transform as RectTransform;
+        protected RectTransform viewRect => viewport != null ? viewport : transform as RectTransform;
 
         public Vector2 normalizedPosition
         {
