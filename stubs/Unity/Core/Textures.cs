@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: textures and sprites, kept as pixel arrays (nothing is drawn).
 using System;
+using System.Buffers.Binary;
 using System.IO;
 using System.IO.Compression;
 
@@ -354,8 +355,8 @@ namespace UnityEngine
             // PNG: 8-byte signature, then the IHDR chunk with big-endian width and height.
             if (data.Length >= 24 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G')
             {
-                width = BigEndian(data, 16);
-                height = BigEndian(data, 20);
+                width = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(16));
+                height = BinaryPrimitives.ReadInt32BigEndian(data.AsSpan(20));
                 return width > 0 && height > 0;
             }
             // JPEG: walk the segments to a start-of-frame marker (SOF0..SOF15 but DHT, JPG and DAC).
@@ -385,11 +386,6 @@ namespace UnityEngine
                 }
             }
             return false;
-        }
-
-        private static int BigEndian(byte[] data, int offset)
-        {
-            return (data[offset] << 24) | (data[offset + 1] << 16) | (data[offset + 2] << 8) | data[offset + 3];
         }
     }
 
@@ -427,8 +423,8 @@ namespace UnityEngine
             {
                 png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
                 var header = new byte[13];
-                PutBigEndian(header, 0, (uint)width);
-                PutBigEndian(header, 4, (uint)height);
+                BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(0), (uint)width);
+                BinaryPrimitives.WriteUInt32BigEndian(header.AsSpan(4), (uint)height);
                 header[8] = 8;
                 header[9] = 6;
                 WriteChunk(png, "IHDR", header);
@@ -441,7 +437,7 @@ namespace UnityEngine
         private static void WriteChunk(Stream s, string type, byte[] data)
         {
             var lengthBytes = new byte[4];
-            PutBigEndian(lengthBytes, 0, (uint)data.Length);
+            BinaryPrimitives.WriteUInt32BigEndian(lengthBytes, (uint)data.Length);
             s.Write(lengthBytes, 0, 4);
             var typeAndData = new byte[4 + data.Length];
             for (var i = 0; i < 4; i++)
@@ -456,16 +452,8 @@ namespace UnityEngine
                 crc = crcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
             }
             var crcBytes = new byte[4];
-            PutBigEndian(crcBytes, 0, crc ^ 0xFFFFFFFFu);
+            BinaryPrimitives.WriteUInt32BigEndian(crcBytes, crc ^ 0xFFFFFFFFu);
             s.Write(crcBytes, 0, 4);
-        }
-
-        private static void PutBigEndian(byte[] b, int o, uint v)
-        {
-            b[o] = (byte)(v >> 24);
-            b[o + 1] = (byte)(v >> 16);
-            b[o + 2] = (byte)(v >> 8);
-            b[o + 3] = (byte)v;
         }
 
         private static uint[] MakeCrcTable()
