@@ -114,22 +114,6 @@ namespace UnityEngine
             return PlayerLoop.StartCoroutine(this, routine);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-            {
-                PlayerLoop.StopCoroutine(this, routine, null);
-            }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            if (routine != null)
-            {
-                PlayerLoop.StopCoroutine(this, null, routine);
-            }
-        }
-
         /// <summary>Calls the method named <paramref name="methodName"/> after <paramref name="time"/> seconds (also when disabled or inactive, until cancelled or destroyed).</summary>
         public void Invoke(string methodName, float time)
         {
@@ -151,8 +135,6 @@ namespace UnityEngine
         {
             PlayerLoop.CancelInvoke(this, methodName);
         }
-
-        public bool IsInvoking(string methodName) => PlayerLoop.IsInvoking(this, methodName);
     }
 
     /// <summary>Where a behaviour is in its life: awoken, enabled (OnEnable called), started.</summary>

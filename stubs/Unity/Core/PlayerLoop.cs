@@ -247,17 +247,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine coroutine, IEnumerator routine)
-        {
-            foreach (var c in coroutines.ToArray())
-            {
-                if (ReferenceEquals(c.Owner, owner) && (ReferenceEquals(c, coroutine) || (routine != null && ReferenceEquals(c.Routine, routine))))
-                {
-                    Finish(c);
-                }
-            }
-        }
-
         internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (var c in coroutines.ToArray())
@@ -359,11 +348,6 @@ namespace UnityEngine
         internal static void CancelInvoke(MonoBehaviour owner, string methodName)
         {
             invokes.RemoveAll(i => ReferenceEquals(i.Owner, owner) && (methodName == null || i.MethodName == methodName));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-        {
-            return invokes.Exists(i => ReferenceEquals(i.Owner, owner) && i.MethodName == methodName);
         }
 
         private static void RunInvokes()

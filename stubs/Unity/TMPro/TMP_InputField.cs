@@ -102,9 +102,6 @@ namespace TMPro
 
         public LineType lineType { get; set; } = LineType.SingleLine;
 
-        /// <summary>Longest text kept; 0 for no limit.</summary>
-        public int characterLimit { get; set; }
-
         public bool readOnly { get; set; }
 
         public int caretPosition { get; set; }
@@ -176,11 +173,6 @@ namespace TMPro
         private void SetText(string value)
         {
             var newText = value ?? string.Empty;
-            if (characterLimit > 0 && newText.Length > characterLimit)
-            {
-                newText = newText.Substring(0, characterLimit);
-            }
-
             if (newText == textValue)
             {
                 return;

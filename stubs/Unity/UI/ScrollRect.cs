@@ -7,20 +7,11 @@ namespace UnityEngine.UI
 {
     /// <summary>
     /// Moves the content rect within the viewport when scroll or drag events reach it, keeping the
-    /// content inside unless the movement is unrestricted, and calls onValueChanged with the
-    /// normalized position after each move. The position is read from where the content lies in
+    /// content over the view, and calls onValueChanged with the normalized position after each move. The position is read from where the content lies in
     /// the viewport (content a child of the viewport).
     /// </summary>
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
     {
-        /// <summary>What happens at the content's edges.</summary>
-        public enum MovementType
-        {
-            Unrestricted,
-            Elastic,
-            Clamped
-        }
-
         /// <summary>The event of a move, with the new normalized position.</summary>
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2>
@@ -35,10 +26,6 @@ namespace UnityEngine.UI
         public bool horizontal { get; set; } = true;
 
         public bool vertical { get; set; } = true;
-
-        public MovementType movementType { get; set; } = MovementType.Elastic;
-
-        public float scrollSensitivity { get; set; } = 1f;
 
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
@@ -88,7 +75,7 @@ namespace UnityEngine.UI
                 delta.x = delta.y;
             }
 
-            MoveContent(delta * scrollSensitivity);
+            MoveContent(delta);
         }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
@@ -123,10 +110,7 @@ namespace UnityEngine.UI
 
             var before = content.anchoredPosition;
             content.anchoredPosition = before + delta;
-            if (movementType != MovementType.Unrestricted)
-            {
-                content.anchoredPosition += ClampOffset();
-            }
+            content.anchoredPosition += ClampOffset();
 
             if (content.anchoredPosition != before)
             {

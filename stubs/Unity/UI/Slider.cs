@@ -29,7 +29,6 @@ namespace UnityEngine.UI
         private float sliderValue;
         private float min;
         private float max = 1f;
-        private bool whole;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
@@ -51,16 +50,6 @@ namespace UnityEngine.UI
             set
             {
                 max = value;
-                Set(sliderValue);
-            }
-        }
-
-        public bool wholeNumbers
-        {
-            get => whole;
-            set
-            {
-                whole = value;
                 Set(sliderValue);
             }
         }
@@ -122,11 +111,6 @@ namespace UnityEngine.UI
         private void Set(float input)
         {
             var newValue = Mathf.Clamp(input, minValue, maxValue);
-            if (wholeNumbers)
-            {
-                newValue = Mathf.Round(newValue);
-            }
-
             if (sliderValue == newValue)
             {
                 return;
