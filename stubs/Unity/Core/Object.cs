@@ -84,11 +84,6 @@ namespace UnityEngine
             PlayerLoop.DestroyNow(obj);
         }
 
-        /// <summary>Keeps the object across scene loads (there is only one scene here).</summary>
-        public static void DontDestroyOnLoad(Object target)
-        {
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Clone(original, null);
@@ -143,22 +138,20 @@ namespace UnityEngine
                 GameObject.CloneHierarchy(component.gameObject, parent, component, out var copyComponent);
                 return copyComponent;
             }
-            var copy = (Object)original.MemberwiseClone();
-            copy.InitCopy();
+            var copy = original.ShallowCopy();
             copy.name = original.name + "(Clone)";
             return copy;
         }
 
-        /// <summary>Gives a memberwise copy its own identity.</summary>
-        internal void InitCopy()
+        /// <summary>A memberwise copy of this object with its own identity (for clones made by the engine).</summary>
+        internal Object ShallowCopy()
         {
-            instanceId = System.Threading.Interlocked.Increment(ref nextInstanceId);
-            isDestroyed = false;
-            destroyQueued = false;
+            var copy = (Object)MemberwiseClone();
+            copy.instanceId = System.Threading.Interlocked.Increment(ref nextInstanceId);
+            copy.isDestroyed = false;
+            copy.destroyQueued = false;
+            return copy;
         }
-
-        /// <summary>A memberwise copy of this object (for clones made by the engine).</summary>
-        internal Object ShallowCopy() => (Object)MemberwiseClone();
 
         public static T FindObjectOfType<T>() where T : Object
         {
