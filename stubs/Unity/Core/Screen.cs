@@ -176,6 +176,7 @@ namespace UnityEngine
         None = 0,
         Tab = 9,
         Return = 13,
+        Escape = 27,
         Space = 32,
         Alpha0 = 48,
         Alpha1 = 49,

@@ -13,11 +13,6 @@ namespace PeldaRia.UI.Controller
     /// </summary>
     public class ScreensController : MonoBehaviourWithLog
     {
-        /// <summary>
-        /// Unity's key code of the Escape key.
-        /// </summary>
-        private const KeyCode EscapeKey = (KeyCode)27;
-
         private readonly List<UIScreen> screens = new List<UIScreen>();
 
         /// <summary>
@@ -132,7 +127,7 @@ namespace PeldaRia.UI.Controller
 
         private void Update()
         {
-            if (Input.GetKeyDown(EscapeKey) && Top != null)
+            if (Input.GetKeyDown(KeyCode.Escape) && Top != null)
             {
                 Top.OnEscape();
             }
