@@ -1,6 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using PeldaRia.Backend.Utils;
 using PeldaRia.Utils;
 
 namespace Sydenor.Backend.Utils
@@ -11,14 +12,11 @@ namespace Sydenor.Backend.Utils
     public static class SimpleHasher
     {
         /// <summary>
-        /// The 32-character MD5 hex of the text's UTF-8 bytes.
+        /// The 32-character MD5 hex of the text's UTF-8 bytes, as <see cref="InsecureHasher"/> makes it.
         /// </summary>
         public static string HashUtf8(string text)
         {
-            using (var md5 = MD5.Create())
-            {
-                return md5.ComputeHash(Encoding.UTF8.GetBytes(text ?? string.Empty)).BytesToString();
-            }
+            return InsecureHasher.HashUtf8(text);
         }
 
         /// <summary>
@@ -26,7 +24,7 @@ namespace Sydenor.Backend.Utils
         /// </summary>
         public static bool CheckHashUtf8(string text, string hash)
         {
-            return string.Equals(HashUtf8(text), hash, StringComparison.OrdinalIgnoreCase);
+            return InsecureHasher.CheckHashUtf8(text, hash);
         }
 
         /// <summary>
