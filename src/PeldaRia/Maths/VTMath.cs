@@ -74,7 +74,7 @@ namespace PeldaRia.Maths
             return value < min ? min : value > max ? max : value;
         }
 
-        public static double Clamp(double value, double min, double max)
+        public static double Clamp(this double value, double min, double max)
         {
             return value < min ? min : value > max ? max : value;
         }

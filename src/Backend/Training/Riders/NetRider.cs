@@ -375,7 +375,7 @@ namespace Sydenor.Backend.Training.Riders
 			if (riderData.Status == RiderStatus.Running)
 			{
 				// Extrapolation is capped at the valid window and never moves backward.
-				double deltaDistance = Math.Clamp(GetCurrentRiderDataDeltaTime(), 0, maxInterval) * speed;
+				double deltaDistance = GetCurrentRiderDataDeltaTime().Clamp(0, maxInterval) * speed;
 				return riderData.Distance + Math.Max(0, deltaDistance);
 			}
 
@@ -387,7 +387,7 @@ namespace Sydenor.Backend.Training.Riders
 			if (riderData == null || riderData.Status != RiderStatus.Running)
 				return 0;
 
-			return Math.Clamp((double)riderData.Speed, 0, 20);
+			return ((double)riderData.Speed).Clamp(0, 20);
 		}
 
 		private double GetCurrentRiderDataDeltaTime()
