@@ -633,7 +633,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
 				if(savedCategory != null)
 				{
 					// Update the categories and keep the selected category.
-					var selectedIndex = message.Categories.ToList().IndexOf(savedCategory);
+					var selectedIndex = message.Categories.IndexOf(savedCategory);
 					SetCategories(message.Categories, selectedIndex);
 				}
 				else
