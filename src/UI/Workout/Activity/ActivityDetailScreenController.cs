@@ -117,7 +117,7 @@ namespace Sydenor.UI.Workout.Activity
             {
                 // The returned instance replaces the local one because it holds the ServerId
                 // assigned on upload.
-                activityData = await activityManager.UploadActivityAsync(activityData, System.Threading.CancellationToken.None);
+                activityData = await activityManager.UploadActivityAsync(activityData);
 
                 // Snapshots need the server id. With an empty id they are dropped, but challenges
                 // still reload.
