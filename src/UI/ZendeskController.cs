@@ -10,6 +10,7 @@ using Sydenor.UI.Sounds;
 using PeldaRia.Logging;
 using PeldaRia.UI;
 using PeldaRia.Utils.Clocks;
+using PeldaRia.Video.Layers.VideoPlayers;
 using UnityEngine;
 using Zendesk.Internal.Models.Common;
 using Zendesk.UI;
@@ -143,7 +144,7 @@ namespace Sydenor.UI
                     // is destroyed.
                     SetupNavigation(true);
 
-                    Destroy(this);
+                    this.Destroy(false);
                     return;
                 }
 

@@ -11,7 +11,7 @@ namespace PeldaRia.Video.Layers.VideoPlayers
         /// Destroys the object now when immediate is set, else at the end of the frame as Unity
         /// does; null is ignored.
         /// </summary>
-        public static void Destroy(Object obj, bool immediate)
+        public static void Destroy(this Object obj, bool immediate)
         {
             if (obj == null)
             {
