@@ -9,7 +9,7 @@ namespace Sydenor.UI.Update.New.Temp
     /// </summary>
     public static class TempLabelFactory
     {
-        public static void SetHeaderStyle(this UILabel label)
+        public static void SetHeaderStyle(UILabel label)
         {
             label.Color = Colors.White;
             label.Font = Fonts.Temp.HeadingProExtraBoldItalic800;
@@ -33,7 +33,7 @@ namespace Sydenor.UI.Update.New.Temp
             label.Alignment = UnityEngine.TextAnchor.MiddleCenter;
         }
 
-        public static void SetRegularStyle(this UILabel label)
+        public static void SetRegularStyle(UILabel label)
         {
             label.Color = Colors.White;
             label.Font = Fonts.Temp.HeadingProDoubleExtraBold700;
@@ -60,7 +60,7 @@ namespace Sydenor.UI.Update.New.Temp
             label.Alignment = UnityEngine.TextAnchor.MiddleCenter;
         }
 
-        public static void SetExtraSmallStyle(this UILabel label)
+        public static void SetExtraSmallStyle(UILabel label)
         {
             label.Color = Colors.White;
             label.Font = Fonts.Temp.HeadingProDoubleBold600;
