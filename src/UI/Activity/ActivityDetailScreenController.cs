@@ -390,7 +390,7 @@ namespace Sydenor.UI.Activity
             // The field is cleared before composing so the same level-up is not shown twice.
             LevelUpScreenshot = default;
 
-            var composer = gameObject.AddComponent<LevelUpScreenshotComposer>();
+            var composer = AddComponent<LevelUpScreenshotComposer>();
             Texture2D resultImage = null;
             yield return composer.Compose(rawScreenshot, change, screenshot => resultImage = screenshot);
             // If composition produced no image, the screen is skipped.
@@ -429,7 +429,7 @@ namespace Sydenor.UI.Activity
             if (videoScreen == null)
                 yield break;
 
-            var composer = gameObject.AddComponent<PersonalRecordsImageComposer>();
+            var composer = AddComponent<PersonalRecordsImageComposer>();
             Texture2D resultImage = null;
             yield return composer.Compose(videoScreen, records, user.UnitSystem, screenshot => resultImage = screenshot);
             if (resultImage == null)
