@@ -96,7 +96,7 @@ namespace Sydenor.UI.Common.AltitudeChart
                 {
                     // Hashes the whole AR file and shows the first 8 characters of its string
                     // form.
-                    string arHash = StringUtils.BytesToString(PeldaRia.Backend.Utils.InsecureHasher.Hash(File.ReadAllBytes(arFile))).Substring(0, 8);
+                    string arHash = PeldaRia.Backend.Utils.InsecureHasher.Hash(File.ReadAllBytes(arFile)).BytesToString().Substring(0, 8);
                     chartView.SetRouteHash($"AR: {arHash} | Geom: {geoHash}");
                 }
             }
