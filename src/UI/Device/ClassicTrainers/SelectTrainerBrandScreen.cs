@@ -34,7 +34,7 @@ namespace Sydenor.UI.Device.ClassicTrainers
 
         public static SelectTrainerBrandScreen CreateScreen(ClassicTrainerHelper trainerHelper)
         {
-            var screen = UIScreen.CreateScreen<SelectTrainerBrandScreen>();
+            var screen = CreateScreen<SelectTrainerBrandScreen>();
             screen.Controller.SetTrainer(trainerHelper);
 
             return screen;

@@ -45,7 +45,7 @@ namespace Sydenor.UI.Device.ClassicTrainers
         /// </summary>
         public static SelectTrainerFeaturesScreen CreateScreen(Backend.Device.ClassicTrainers.ClassicTrainerHelper trainerHelper)
         {
-            var screen = UIScreen.CreateScreen<SelectTrainerFeaturesScreen>();
+            var screen = CreateScreen<SelectTrainerFeaturesScreen>();
             screen.Controller.SetTrainer(trainerHelper);
             return screen;
         }
