@@ -92,7 +92,7 @@ namespace Sydenor.UI.Common.Route
             routeLengthClimb = Create<UIRect>(routeInfo.transform, "routeLengthClimb");
             routeLengthClimbLayout = routeLengthClimb.AddComponent<HorizontalLayoutGroup>();
 
-            routeLengthLabel = ImageLabelFactory.Create(routeLengthClimb.transform, Resources.Load<Sprite>(DistanceIconPath), null);
+            routeLengthLabel = ImageLabelFactory.Create(routeLengthClimb.transform, Resources.Load<Sprite>(DistanceIconPath));
             routeLengthLabel.name = "routeLengthLabel";
             routeLengthLabel.Label.Color = Colors.LightGray;
             routeLengthLabel.Label.Alignment = TextAnchor.MiddleLeft;
@@ -100,7 +100,7 @@ namespace Sydenor.UI.Common.Route
             // shows as 16x16.
             routeLengthLabel.Image.Size = routeLengthLabel.Image.NativeSize / 2.0f;
 
-            routeClimbLabel = ImageLabelFactory.Create(routeLengthClimb.transform, Resources.Load<Sprite>(ClimbIconPath), null);
+            routeClimbLabel = ImageLabelFactory.Create(routeLengthClimb.transform, Resources.Load<Sprite>(ClimbIconPath));
             routeClimbLabel.name = "routeClimbLabel";
             routeClimbLabel.Label.Color = Colors.LightGray;
             routeClimbLabel.Label.Alignment = TextAnchor.MiddleLeft;
@@ -112,7 +112,7 @@ namespace Sydenor.UI.Common.Route
             // Icon height 35 / 4 = 8.75, the same as the CreateButton default.
             DownloadButton = CreateButton("DownloadButton", routeVideo.transform, "", DownloadIconPath, OnDownloadButtonClicked, 35.0f / 4);
 
-            estimatedRouteTimeLabel = ImageLabelFactory.Create(routeInfo.transform, Resources.Load<Sprite>(StopWatchIconPath), null);
+            estimatedRouteTimeLabel = ImageLabelFactory.Create(routeInfo.transform, Resources.Load<Sprite>(StopWatchIconPath));
             estimatedRouteTimeLabel.Label.Color = Colors.LightGray;
             estimatedRouteTimeLabel.Image.Size = new Vector2(64.0f / 4, 64.0f / 4);
 			estimatedRouteTimeLabel.Image.Color = Colors.LightGray;
