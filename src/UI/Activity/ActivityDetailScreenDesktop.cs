@@ -25,38 +25,38 @@ namespace Sydenor.UI.Activity
 
 		protected override TitleViewBase CreateTitleView()
 		{
-			return Create<TitleViewDesktop>(ScrollViewTransform);
+			return ScrollViewTransform.Create<TitleViewDesktop>();
 		}
 
 		protected override ActivityInfoViewBase CreateActivityInfoView()
 		{
-			return Create<ActivityInfoViewDesktop>(ScrollViewTransform);
+			return ScrollViewTransform.Create<ActivityInfoViewDesktop>();
 		}
 
 		protected override ActivityRouteViewBase CreateRouteView()
 		{
-			return Create<ActivityRouteViewDesktop>(ScrollViewTransform);
+			return ScrollViewTransform.Create<ActivityRouteViewDesktop>();
 		}
 
 		protected override ActivityZonesViewBase CreateZonesView()
 		{
-			return Create<ActivityZonesViewDesktop>(ScrollViewTransform);
+			return ScrollViewTransform.Create<ActivityZonesViewDesktop>();
 		}
 
 		protected override ActivityRatingViewBase CreateRatingView()
 		{
-			return Create<ActivityRatingViewDesktop>(ScrollViewTransform);
+			return ScrollViewTransform.Create<ActivityRatingViewDesktop>();
 		}
 
 		protected override ActivityCareerViewBase CreateCareerView()
 		{
-			return Create<ActivityCareerViewDesktop>(ScrollViewTransform);
+			return ScrollViewTransform.Create<ActivityCareerViewDesktop>();
 		}
 
 		protected override void Initialize()
 		{
 			base.Initialize();
-			uploadStateView = Create<ActivityImportStateView>(ScrollViewTransform);
+			uploadStateView = ScrollViewTransform.Create<ActivityImportStateView>();
 			navigation = this.AddComponent<UINavigation>();
 			// B2B guests never see the upload-state view.
 			uploadStateView.Hidden = TgManager.IsB2BGuest();
@@ -70,7 +70,7 @@ namespace Sydenor.UI.Activity
 			if (Controller.UseCompactViews && !(careerView is ActivityCareerViewDesktopCompact))
 			{
 				Destroy(careerView.gameObject);
-				careerView = Create<ActivityCareerViewDesktopCompact>(ScrollViewTransform);
+				careerView = ScrollViewTransform.Create<ActivityCareerViewDesktopCompact>();
 				NeedsLayoutChildren = true;
 			}
 
@@ -92,13 +92,13 @@ namespace Sydenor.UI.Activity
 		public override void SetMultiLapResult(MultiLapResultData resultData)
 		{
 			// The result view must exist before the base call fills it in.
-			resultView = Create<MultiLapResultViewBase>(ScrollViewTransform);
+			resultView = ScrollViewTransform.Create<MultiLapResultViewBase>();
 			base.SetMultiLapResult(resultData);
 		}
 
 		public override void SetPowerSavingsResult(PowerSavingsResultData resultData, string title)
 		{
-			resultView = Create<PowerSavingsResultViewBase>(ScrollViewTransform);
+			resultView = ScrollViewTransform.Create<PowerSavingsResultViewBase>();
 			base.SetPowerSavingsResult(resultData, title);
 		}
 
