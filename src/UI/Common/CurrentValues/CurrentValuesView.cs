@@ -208,7 +208,7 @@ namespace Sydenor.UI.Common.CurrentValues
 
         private void SetSpeedIcon()
         {
-            var speedIcon = unitSystem == UnitSystem.Metric ? UnitFormatter.FormatUnit(Unit.KilometersPerHour) : UnitFormatter.FormatUnit(Unit.MilesPerHour);
+            var speedIcon = unitSystem == UnitSystem.Metric ? Unit.KilometersPerHour.FormatUnit() : Unit.MilesPerHour.FormatUnit();
             // Splits the unit onto two lines at the slash, for example "km/h" becomes "km" and
             // "/h".
             speedUnitsLabel.Text = speedIcon.Replace("/", "\n/");
