@@ -5,10 +5,11 @@ namespace Sydenor.UI.Localizations
     public static class EnumLocalizationHelper
     {
         /// <summary>
-        /// A null or unknown reason falls back to the general trial-extension error text.
+        /// The translated text for a trial-extension failure reason. A null or unknown reason
+        /// falls back to the general trial-extension error text.
         /// </summary>
         public static string ToLocalizationString(
-            ExtendTrialFailureReason? reason)
+            this ExtendTrialFailureReason? reason)
         {
             return reason switch
             {

@@ -44,7 +44,7 @@ namespace Sydenor.UI.Dialog.Marketing
         public static BasicMarketingDialogViewModel CreateExtendedTrialDialog(ExtendTrialApiGatewayOperationResult result)
         {
             return new Builder()
-                .WithTitle(result.Success ? I18n.Dashboard.Get("extendedTrialDialogSuccessMessage") : EnumLocalizationHelper.ToLocalizationString(result.FailureReason))
+                .WithTitle(result.Success ? I18n.Dashboard.Get("extendedTrialDialogSuccessMessage") : result.FailureReason.ToLocalizationString())
                 .WithPrimaryButton(new MarketingButtonViewModel(title: I18n.General.Get("continueButton"), style: DialogActionStyle.Default))
                 .Build();
         }
