@@ -1,3 +1,4 @@
+using static Sydenor.I18n;
 using Sydenor.UI.Common;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
@@ -349,7 +350,7 @@ namespace Sydenor.UI.Device
                     flashMessage.Hide();
                 }
 
-                flashMessage = FlashMessageFactory.CreateWarning(I18n.Settings.Get("deviceAsSourceFailMessage", type.DisplayName()), FlashMessageLocation.Bottom, 6);
+                flashMessage = FlashMessageFactory.CreateWarning(Settings.Get("deviceAsSourceFailMessage", type.DisplayName()), FlashMessageLocation.Bottom, 6);
                 flashMessage.HideButton.Hidden = true;
                 flashMessage.Show();
 
@@ -453,7 +454,7 @@ namespace Sydenor.UI.Device
                     // other failures get the generic one.
                     outOfChannels = pendingConnectionDevice is BleDevice bleDeviceRef ? bleDeviceRef.OutOfChannelConnectFail : false;
 
-                    flashMessage = FlashMessageFactory.CreateWarning(outOfChannels ? I18n.Other.Get("deviceMaxChannelsLimit") : I18n.Other.Get("deviceConnectionFailMessage"), FlashMessageLocation.Bottom, 6);
+                    flashMessage = FlashMessageFactory.CreateWarning(outOfChannels ? Other.Get("deviceMaxChannelsLimit") : Other.Get("deviceConnectionFailMessage"), FlashMessageLocation.Bottom, 6);
                     flashMessage.HideButton.Hidden = true;
                     flashMessage.Show();
 
