@@ -121,7 +121,7 @@ namespace PeldaRia.AR
         public Quaternion GetCameraRotation(float frame)
         {
             Split(frame, CameraPositions.Length, out var i0, out var i1, out var t);
-            return Slerp(CameraRotations[i0], CameraRotations[i1], t);
+            return Quaternion.Slerp(CameraRotations[i0], CameraRotations[i1], t);
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace PeldaRia.AR
             }
 
             Split(frame, CameraRotationsRear.Length, out var i0, out var i1, out var t);
-            return Slerp(CameraRotationsRear[i0], CameraRotationsRear[i1], t);
+            return Quaternion.Slerp(CameraRotationsRear[i0], CameraRotationsRear[i1], t);
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace PeldaRia.AR
         public Quaternion GetTrajectoryOrientation(float frame)
         {
             Split(frame, CameraPositions.Length, out var i0, out var i1, out var t);
-            return Slerp(GetTrajectoryOrientationAt(i0), GetTrajectoryOrientationAt(i1), t);
+            return Quaternion.Slerp(GetTrajectoryOrientationAt(i0), GetTrajectoryOrientationAt(i1), t);
         }
 
         /// <summary>
@@ -344,41 +344,6 @@ namespace PeldaRia.AR
 
             Split(frame, values.Length, out var i0, out var i1, out var t);
             return values[i0] + (values[i1] - values[i0]) * t;
-        }
-
-        /// <summary>
-        /// Spherical blend of two rotations along the shorter way.
-        /// </summary>
-        private static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-        {
-            double dot = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-            var sign = 1.0;
-            if (dot < 0)
-            {
-                dot = -dot;
-                sign = -1.0;
-            }
-
-            double wa, wb;
-            if (dot > 0.9995)
-            {
-                wa = 1 - t;
-                wb = t * sign;
-            }
-            else
-            {
-                var theta = Math.Acos(dot);
-                var sin = Math.Sin(theta);
-                wa = Math.Sin((1 - t) * theta) / sin;
-                wb = Math.Sin(t * theta) / sin * sign;
-            }
-
-            var x = wa * a.x + wb * b.x;
-            var y = wa * a.y + wb * b.y;
-            var z = wa * a.z + wb * b.z;
-            var w = wa * a.w + wb * b.w;
-            var len = Math.Sqrt(x * x + y * y + z * z + w * w);
-            return new Quaternion((float)(x / len), (float)(y / len), (float)(z / len), (float)(w / len));
         }
     }
 }

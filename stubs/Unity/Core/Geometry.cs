@@ -70,6 +70,40 @@ namespace UnityEngine
             return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(half));
         }
 
+        /// <summary>
+        /// Spherical blend of two rotations along the shorter way, worked out in double precision.
+        /// </summary>
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
+        {
+            double dot = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+            var sign = 1.0;
+            if (dot < 0)
+            {
+                dot = -dot;
+                sign = -1.0;
+            }
+
+            double wa, wb;
+            if (dot > 0.9995)
+            {
+                wa = 1 - t;
+                wb = t * sign;
+            }
+            else
+            {
+                var theta = Math.Acos(dot);
+                var sin = Math.Sin(theta);
+                wa = Math.Sin((1 - t) * theta) / sin;
+                wb = Math.Sin(t * theta) / sin * sign;
+            }
+
+            var x = wa * a.x + wb * b.x;
+            var y = wa * a.y + wb * b.y;
+            var z = wa * a.z + wb * b.z;
+            var w = wa * a.w + wb * b.w;
+            var len = Math.Sqrt(x * x + y * y + z * z + w * w);
+            return new Quaternion((float)(x / len), (float)(y / len), (float)(z / len), (float)(w / len));
+        }
         public static Quaternion Inverse(Quaternion q)
         {
             var n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;

@@ -102,33 +102,7 @@ namespace PeldaRia.UI.Animations
         /// </summary>
         protected override Quaternion Interpolate(Quaternion from, Quaternion to, float t)
         {
-            var dot = from.x * to.x + from.y * to.y + from.z * to.z + from.w * to.w;
-            var sign = 1f;
-            if (dot < 0)
-            {
-                dot = -dot;
-                sign = -1f;
-            }
-
-            float a;
-            float b;
-            if (dot > 0.9995f)
-            {
-                a = 1 - t;
-                b = t;
-            }
-            else
-            {
-                var angle = (float)System.Math.Acos(dot);
-                var sin = Mathf.Sin(angle);
-                a = Mathf.Sin((1 - t) * angle) / sin;
-                b = Mathf.Sin(t * angle) / sin;
-            }
-
-            b *= sign;
-            var result = new Quaternion(a * from.x + b * to.x, a * from.y + b * to.y, a * from.z + b * to.z, a * from.w + b * to.w);
-            var length = Mathf.Sqrt(result.x * result.x + result.y * result.y + result.z * result.z + result.w * result.w);
-            return new Quaternion(result.x / length, result.y / length, result.z / length, result.w / length);
+            return Quaternion.Slerp(from, to, t);
         }
     }
 }
