@@ -15,6 +15,7 @@ using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.User.Subscription.Model;
 using Sydenor.Backend.Utils;
 using Xunit;
+using IHttpClientFactory = Sydenor.Backend.Http.IHttpClientFactory;
 
 namespace Sydenor.Tests
 {

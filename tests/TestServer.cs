@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Microsoft.AspNetCore.Builder;
+using Sydenor.Backend.Settings;
+
+namespace Tests
+{
+    /// <summary>
+    /// The server stand-in started in-process on a free port of this machine, with its own data folder.
+    /// </summary>
+    internal sealed class TestServer : IDisposable
+    {
+        private readonly WebApplication app;
+
+        public TestServer()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            DataDir = Path.Combine(Path.GetTempPath(), "appserver-test-" + Guid.NewGuid().ToString("N"));
+            app = AppServer.Server.Create(Url, DataDir);
+            app.StartAsync().Wait();
+        }
+
+        public string Url { get; }
+
+        public string DataDir { get; }
+
+        /// <summary>
+        /// Loads the program's settings with the app's servers pointed at this server, as the
+        /// local sydenor.ini points them at 127.0.0.1:5080.
+        /// </summary>
+        public void PointSettings()
+        {
+            typeof(AppConfig).GetMethod("LoadForTests", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[]
+            {
+                $"ApiUrl = {Url}\nApiGatewayUrl = {Url}\nCdnUrl = {Url}/cdn\nAppControlCompAppHubUrl = {Url}/ar\nGaUrl = {Url}/mp/collect\nSnowplowEndpoint = {Url}\n"
+            });
+        }
+
+        public void Dispose()
+        {
+            app.StopAsync().Wait();
+        }
+    }
+}
