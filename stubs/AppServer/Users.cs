@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.Http;
 
 namespace AppServer
@@ -18,6 +19,22 @@ namespace AppServer
         public string Email;
         public int UserId;
         public JsonObject Profile = new JsonObject();
+
+        /// <summary>What else the user made: segmentation answers, devices, the avatar setup (null
+        /// until set), the parts and presets bought ("part:id", "preset:id"), coins spent and the
+        /// persistence tokens of remembered sign-ins.</summary>
+        public JsonObject Segmentation;
+        public JsonObject Devices = new JsonObject();
+        public JsonObject Avatar;
+        public List<string> Bought = new List<string>();
+        public int CoinsSpent;
+        public List<string> PersistenceTokens = new List<string>();
+
+        /// <summary>A paid plan and its end: set only by a test's own call, never saved.</summary>
+        [JsonIgnore]
+        public string PlanId;
+        [JsonIgnore]
+        public DateTime PaidUntil;
     }
 
     /// <summary>
@@ -92,6 +109,17 @@ namespace AppServer
             lock (users)
             {
                 store.Save(Name, users);
+            }
+        }
+
+        /// <summary>Changes a user under the accounts' lock and saves them; gives what change gives.</summary>
+        public T Change<T>(User user, Func<User, T> change)
+        {
+            lock (users)
+            {
+                var result = change(user);
+                store.Save(Name, users);
+                return result;
             }
         }
 

@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using PeldaRia.Utils.Clocks;
+using Sydenor.Backend.User;
+using Sydenor.Backend.User.Subscription.Model;
+using Sydenor.Backend.User.Subscription.ReturningUserBonus;
+using Sydenor.Backend.User.Subscription.TrialExtension;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Rules of the server stand-in's accounts, billing and wallet, read as the program reads them.
+    /// </summary>
+    public class AccountServerTests
+    {
+        [Fact]
+        public void NewUserCompletesTheProfileAndIsKnownAfterARestart()
+        {
+            var server = new TestServer();
+            var http = new HttpClient { BaseAddress = new Uri(server.Url) };
+            var token = Token("uid-new", "new@rider.test");
+            Assert.False(Profile(http, token).AccountSet);
+
+            var form = new Dictionary<string, string> { ["username"] = "newrider", ["weight"] = "68.5", ["sex"] = "female", ["lastupdate"] = "0" };
+            Send(http, HttpMethod.Put, "/user/profile", token, new FormUrlEncodedContent(form));
+            Send(http, HttpMethod.Put, "/user/socials/activateaccount", token);
+            Send(http, HttpMethod.Post, "/user/segmentation", token, new StringContent("{\"sport\":1}", Encoding.UTF8, "application/json"));
+            server.Dispose();
+
+            var app = AppServer.Server.Create(server.Url, server.DataDir);
+            app.StartAsync().Wait();
+            UserData user = Profile(http, token);
+            app.StopAsync().Wait();
+            Assert.Equal(1, user.Id);
+            Assert.Equal("newrider", user.Username);
+            Assert.Equal(68.5f, user.Weight);
+            Assert.Equal(UserGender.Female, user.Gender);
+            Assert.True(user.AccountSet && user.SegmentationDone);
+            Assert.True(user.LastUpdate > 0);
+        }
+
+        [Fact]
+        public void BillingRefusesWithTheProgramsReasonsAndLeavesTheUserUnpaid()
+        {
+            using var server = new TestServer();
+            var http = new HttpClient { BaseAddress = new Uri(server.Url) };
+            var token = Token("uid-unpaid", "unpaid@rider.test");
+
+            var voucher = Send(http, HttpMethod.Post, "/subscription/campaigns/spring/voucher-apply", token);
+            Assert.Equal(ExtendTrialFailureReason.SubscriptionNotInTrial, ExtendTrialFailureReasonExtension.ParseString(Code(voucher)));
+            var bonus = Send(http, HttpMethod.Post, "/subscription/users/subscriptions/create-reactivation-subscription", token);
+            Assert.Equal(ActivateBonusFailureReason.UserNotInCampaign, ActivateBonusFailureReasonExtension.ParseString(Code(bonus)));
+            Send(http, HttpMethod.Post, "/subscription/receipts", token, new StringContent("{\"authority\":1,\"receipt\":\"r\"}", Encoding.UTF8, "application/json"));
+
+            var data = fastJSON.JSON.ToObject<UserSubscriptionData>(Send(http, HttpMethod.Get, "/subscription/me?deviceId=d1", token).Content.ReadAsStringAsync().Result);
+            var subscription = new UserSubscription(data, Clock.ClockInstance, TimeSpan.Zero);
+            Assert.False(subscription.IsValid);
+            Assert.True(subscription.DeviceAllowed);
+            Assert.False(subscription.IsTrialMode);
+        }
+
+        [Fact]
+        public void ChargeIsRefusedWhenTheBalanceIsTooLowAndNothingIsBought()
+        {
+            using var server = new TestServer();
+            var http = new HttpClient { BaseAddress = new Uri(server.Url) };
+            var token = Token("uid-poor", "poor@rider.test");
+
+            var charge = Send(http, HttpMethod.Post, "/wallet/charges/charge", token,
+                new StringContent("{\"resourceId\":\"jersey-pro-m\",\"resourceType\":\"Part\"}", Encoding.UTF8, "application/json"));
+            Assert.Equal("insufficient_balance", Code(charge));
+            var owned = Send(http, HttpMethod.Get, "/avatars/parts/categories/jersey", token).Content.ReadAsStringAsync().Result;
+            Assert.DoesNotContain("jersey-pro-m", fastJSON.JSON.ToObject<Sydenor.Backend.Avatar.Model.AvatarUserCategoryPartsData>(owned).Parts);
+        }
+
+        /// <summary>An ID token as the sign-in service gives it: its claims carry user_id and email.</summary>
+        private static string Token(string uid, string email)
+        {
+            static string Part(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            return Part("{\"alg\":\"RS256\"}") + "." + Part($"{{\"user_id\":\"{uid}\",\"email\":\"{email}\"}}") + ".signature";
+        }
+
+        private static HttpResponseMessage Send(HttpClient http, HttpMethod method, string path, string token, HttpContent body = null)
+        {
+            var request = new HttpRequestMessage(method, path) { Content = body };
+            request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            return http.SendAsync(request).Result;
+        }
+
+        private static UserData Profile(HttpClient http, string token)
+        {
+            var json = Send(http, HttpMethod.Get, "/user/profile", token).Content.ReadAsStringAsync().Result;
+            return UserDataFactory.ParseUser((IDictionary<string, object>)fastJSON.JSON.Parse(json));
+        }
+
+        /// <summary>The code of a gateway refusal (422), as the program reads it.</summary>
+        private static string Code(HttpResponseMessage response)
+        {
+            Assert.Equal((HttpStatusCode)422, response.StatusCode);
+            return ((IDictionary<string, object>)fastJSON.JSON.Parse(response.Content.ReadAsStringAsync().Result))["code"].ToString();
+        }
+    }
+}
