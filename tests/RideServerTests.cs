@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Sydenor.Backend;
+using Sydenor.Backend.Activity.Model;
+using Sydenor.Backend.Activity.Upload;
+using Sydenor.Backend.Api;
+using Sydenor.Backend.Api.OAuth2;
+using Sydenor.Backend.Common.Cancellation;
+using Sydenor.Backend.Http;
+using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Jwt;
+using Sydenor.Backend.Login;
+using Sydenor.Backend.Route;
+using Sydenor.Backend.Route.Detail;
+using Sydenor.Backend.Route.Extensions;
+using Sydenor.Backend.Training.Sample;
+using Sydenor.Backend.Utils.DateTimeHelper;
+using Xunit;
+
+namespace Tests
+{
+    public class RideServerTests
+    {
+        /// <summary>
+        /// A finished ride on route 1, sent by the program's upload operation with a signed-in
+        /// token, is kept: the check call finds it and the route's leaderboard times its splits.
+        /// </summary>
+        [Fact]
+        public async Task AnUploadedRideIsCheckedAndTimedAtTheRouteSplits()
+        {
+            using var server = new TestServer();
+            server.PointSettings();
+            var previous = IoC.GetInstance;
+            var messenger = new EventAggregator();
+            IoC.GetInstance = (service, key) => service == typeof(IEventAggregator) ? messenger : null;
+            try
+            {
+                var tokens = new BasicOAuthTokenService(messenger, new RealDateTimeProvider(), new JwtTokenDataProvider());
+                var claims = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"user_id\":\"u1\",\"email\":\"a@b.c\"}")).TrimEnd('=');
+                tokens.SetUserToken(new OAuth2Token { AccessToken = "eyJhbGciOiJub25lIn0." + claims + ".c2ln" });
+                var requests = new HttpRequestManager(new HttpClientFactory(), tokens, new CancellationManager(new CancellationSourceProvider()));
+
+                // One distance sample a second: 1500 m each, so 3000 m is passed at 2 s and 6000 m at 4 s.
+                var distance = new ActivityValuesBuffer();
+                new[] { 0.0, 1500, 3000, 4500, 6000 }.ToList().ForEach(distance.Add);
+                var activity = new ActivityDataBuilder().SetRouteId(1).SetActivityType(ActivityTrainingType.Route).SetDistance(6000)
+                    .SetTimeSeries(new Dictionary<SydenorAttribute, ActivityValuesBuffer> { [SydenorAttribute.Distance] = distance })
+                    .SetCareerInfo(120, 200, DateTime.UtcNow, 6000).SetRouteCompletionPercentage(1).Build();
+
+                var id = await new ActivityUploadApiGatewayOperation(activity).SendAsync(requests, QueueId.Activities);
+                Assert.False(string.IsNullOrEmpty(id));
+                await new ActivityUploadCheckApiGatewayOperation(id, CancellationToken.None, null).SendAsync(requests, QueueId.Activities);
+
+                var splits = await new GetRouteSplitsResultsApiGatewayOperation(1, CancellationToken.None).SendAsync(requests, QueueId.Main);
+                Assert.Equal(new long[] { 2000, 4000 }, splits.Select(s => s.UserResults.Single().TimeMilliseconds));
+                Assert.Equal("u1", splits[1].UserResults[0].FirebaseUid);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// Every route the catalog lists (one plain, one with video, one for AR) comes with a
+        /// detail the program's consistency check accepts.
+        /// </summary>
+        [Fact]
+        public async Task EveryListedRouteHasADetailTheProgramAccepts()
+        {
+            using var server = new TestServer();
+            server.PointSettings();
+            var previous = IoC.GetInstance;
+            var api = new ApiManager(new HttpClientFactory());
+            IoC.GetInstance = (service, key) => service == typeof(ApiManager) ? api : null;
+            try
+            {
+                var routes = await new ApiOperationGetRoutesList(new RouteSearchFilter()).SendAsync();
+                var details = await Task.WhenAll(routes.Select(r => new ApiOperationGetRouteDetail(r.Id, api).SendAsync()));
+
+                Assert.Contains(details, d => d.RouteInfo.HasVideo && !d.RouteInfo.IsAr);
+                Assert.Contains(details, d => d.RouteInfo.IsAr);
+                Assert.All(details, d => Assert.True(d.CheckRouteConsistency(), d.RouteInfo.Name));
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+    }
+}
