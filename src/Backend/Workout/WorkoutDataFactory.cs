@@ -42,7 +42,7 @@ namespace Sydenor.Backend.Workout
                 VideoUrl = JsonConvertor.GetString(json, "videourl"),
                 IsFavourite = JsonConvertor.GetBool(json, "isfavourite"),
                 PromoPictureUrl = JsonConvertor.GetString(json, "promo_picture_url"),
-                Categories = JsonConvertor.ParseList(JsonConvertor.GetJsonArray(json, "categories"), JsonConvertor.ParseInt),
+                Categories = JsonConvertor.ParseList<object, int>(JsonConvertor.GetJsonArray(json, "categories"), JsonConvertor.ParseInt),
                 RecommendedRouteId = JsonConvertor.GetInt(json, "recommendedrouteid"),
                 CoinsForCompletion = JsonConvertor.GetInt(json, "coins_for_completion")
             };

@@ -21,7 +21,7 @@ namespace Sydenor.Backend.Device.Trainers
             {
                 TrainerId = JsonConvertor.GetInt(json, "id", 0),
                 Name = JsonConvertor.GetString(json, "name"),
-                PowerCurve = JsonConvertor.ParseList(
+                PowerCurve = JsonConvertor.ParseList<object, double>(
                         JsonConvertor.GetJsonArray(json, "powercurve"),
                         JsonConvertor.ParseDouble)
                     .ToArray(),

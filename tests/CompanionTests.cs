@@ -1,0 +1,56 @@
+using System;
+using System.Text;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Microsoft.AspNetCore.SignalR.Client;
+using PeldaRia.Configurations;
+using Sydenor.Backend.Api.OAuth2;
+using Sydenor.Backend.Jwt;
+using Sydenor.Backend.Login;
+using Sydenor.Backend.Network.SignalR.AppState;
+using Sydenor.Backend.Network.SignalR.Hubs.CompApp;
+using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Messages;
+using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Models.IncomingAction;
+using Sydenor.Backend.Network.SignalR.SignalRProvider;
+using Sydenor.Backend.Utils.DateTimeHelper;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The companion app and the program meet in the server's hub.
+    /// </summary>
+    public class CompanionTests : IHandle<CompAppActionMessage<CompAppStartWorkoutAction>>
+    {
+        private readonly TaskCompletionSource<CompAppActionMessage<CompAppStartWorkoutAction>> started =
+            new TaskCompletionSource<CompAppActionMessage<CompAppStartWorkoutAction>>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        void IHandle<CompAppActionMessage<CompAppStartWorkoutAction>>.Handle(CompAppActionMessage<CompAppStartWorkoutAction> message) => started.TrySetResult(message);
+
+        [Fact]
+        public async Task AnActionOfTheUsersCompanionReachesTheProgram()
+        {
+            using var server = new TestServer();
+            server.PointSettings();
+            var token = "e30." + Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"user_id\":\"u1\",\"email\":\"a@b.c\"}")).TrimEnd('=') + ".sig";
+            var messenger = new EventAggregator();
+            messenger.Subscribe(this);
+            var tokens = new BasicOAuthTokenService(messenger, new RealDateTimeProvider(), new JwtTokenDataProvider());
+            tokens.Init(new OAuth2Token { AccessToken = token }, null);
+            var connection = new SignalRBestHttp(new Uri(server.Url + "/ar"), new SignalRAuthenticationProvider(tokens)) { ReconnectPolicy = new CompAppRetryPolicy() };
+            var hub = new CompAppHub(connection, new SignalRAppStateProvider(new RealDateTimeProvider()), messenger, BuildConfig.GetInstance(), "1.0.0");
+            Assert.True(await hub.ConnectAsync());
+
+            await using var companion = new HubConnectionBuilder().WithUrl(server.Url + "/ar", o => o.AccessTokenProvider = () => Task.FromResult(token)).Build();
+            await companion.StartAsync();
+            await companion.InvokeAsync("Handshake", "{\"version\":\"3.1\",\"protocol\":2,\"deviceName\":\"phone\"}");
+            await companion.InvokeAsync("CompAppAction", "startWorkout", "{\"itemId\":5,\"routeId\":7}");
+
+            var message = await started.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.Equal(CompAppIncomingActionType.StartWorkout, message.Action);
+            Assert.Equal(7, message.Data.RouteId);
+            Assert.True(hub.ComAppOnline);
+            await hub.DisconnectAsync();
+        }
+    }
+}
