@@ -32,6 +32,10 @@ namespace UnityEngine
 
         private static Object Load(string path, Type type)
         {
+            if (path == null)
+            {
+                return null;
+            }
             var key = type.FullName + "|" + path;
             lock (loaded)
             {
