@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Sydenor.Backend.Settings;
 
@@ -38,13 +39,14 @@ namespace Tests
         {
             typeof(AppConfig).GetMethod("LoadForTests", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[]
             {
-                $"ApiUrl = {Url}\nApiGatewayUrl = {Url}\nCdnUrl = {Url}/cdn\nAppControlCompAppHubUrl = {Url}/ar\nGaUrl = {Url}/mp/collect\nSnowplowEndpoint = {Url}\n"
+                $"ApiUrl = {Url}\nApiGatewayUrl = {Url}\nCdnUrl = {Url}/cdn\nAppControlCompAppHubUrl = {Url}/ar\nGaUrl = {Url}/mp/collect\nSnowplowEndpoint = {Url}\nNtpServer = 127.0.0.1:{new Uri(Url).Port}\n"
             });
         }
 
         public void Dispose()
         {
-            app.StopAsync().Wait();
+            // Stopped off the calling thread, which may be the engine's main thread waiting here.
+            Task.Run(() => app.StopAsync()).Wait();
         }
     }
 }

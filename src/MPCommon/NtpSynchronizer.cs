@@ -73,7 +73,9 @@ namespace MPCommon
             using (var udp = new UdpClient())
             {
                 udp.Client.ReceiveTimeout = (int)Timeout.TotalMilliseconds;
-                udp.Connect(server, NtpPort);
+                // "host:port" names another port than NTP's.
+                var colon = server.LastIndexOf(':');
+                udp.Connect(colon < 0 ? server : server.Substring(0, colon), colon < 0 ? NtpPort : int.Parse(server.Substring(colon + 1)));
 
                 var request = new byte[48];
                 // Leap indicator 0, version 3, mode 3 (client).

@@ -35,7 +35,7 @@ namespace Sydenor.Backend.Event
                 IsMultiLap = JsonConvertor.GetBool(json, "multilap"),
                 Laps = JsonConvertor.GetInt(json, "lapscount"),
                 Drafting = JsonConvertor.GetBool(json, "isdrafting"),
-                RacerIds = JsonConvertor.ParseList(JsonConvertor.GetJsonArray(json, "registeredusers"), JsonConvertor.ParseInt),
+                RacerIds = JsonConvertor.ParseList<object, int>(JsonConvertor.GetJsonArray(json, "registeredusers"), JsonConvertor.ParseInt),
                 AllowedLateStartSeconds = JsonConvertor.GetInt(json, "latestartseconds", EventData.DefaultAllowedLateStartSecond),
                 FreeAccess = JsonConvertor.GetBool(json, "isfree"),
                 ExternalRegistrationUrl = JsonConvertor.GetString(json, "externalregistrationurl"),

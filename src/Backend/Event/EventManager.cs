@@ -11,6 +11,7 @@ using PeldaRia.Utils;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Settings;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.User;
@@ -29,7 +30,8 @@ namespace Sydenor.Backend.Event
     public class EventManager : EventAggregatorSubscriber, IServerDateTimeProvider
     {
         /// <summary>
-        /// Time is synchronized over NTP against a public time server rather than the game backend.
+        /// Time is synchronized over NTP against a public time server rather than the game backend,
+        /// unless the setting NtpServer names another.
         /// </summary>
         const string NtpServer = "time.google.com";
 
@@ -184,7 +186,7 @@ namespace Sydenor.Backend.Event
             // Only one synchronizer runs at a time; repeated calls while one is active do nothing.
             if (ServerTimeSynchronizing) return;
 
-            ntpSynchronizer = new MPCommon.NtpSynchronizer(NtpServer, true);
+            ntpSynchronizer = new MPCommon.NtpSynchronizer(AppConfig.NtpServer ?? NtpServer, true);
             ntpSynchronizer.Finished += (s, offset) =>
             {
                 // The result is applied on the UI thread so the sync fields and the Finished event

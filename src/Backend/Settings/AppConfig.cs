@@ -93,6 +93,11 @@ namespace Sydenor.Backend.Settings
         public static string SydenorComUrl => ConfigParser.GetValue("SydenorComUrl");
         public static string GraphQLEndpoint => ConfigParser.GetValue("GraphQLEndpoint");
         public static string GaUrl => ConfigParser.GetValue("GaUrl");
+        /// <summary>
+        /// The time server (host or host:port) that events synchronise their clock with; null when
+        /// not set.
+        /// </summary>
+        public static string NtpServer => ConfigParser.GetValue("NtpServer");
 
         public static bool CheckSubscription => ConfigParser.GetBoolValue("CheckSubscription");
 

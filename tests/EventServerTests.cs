@@ -1,0 +1,155 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Sydenor.Backend;
+using Sydenor.Backend.Api;
+using Sydenor.Backend.Api.OAuth2;
+using Sydenor.Backend.Common.Cancellation;
+using Sydenor.Backend.Event;
+using Sydenor.Backend.Http;
+using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Jwt;
+using Sydenor.Backend.Login;
+using Sydenor.Backend.User;
+using Sydenor.Backend.Utils.DateTimeHelper;
+using Sydenor.UI.Dashboard.Event;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Events against the server stand-in, through the program's EventManager with the API signed
+    /// in as the backend's container sets it up.
+    /// </summary>
+    public class EventServerTests
+    {
+        /// <summary>
+        /// Joining as the events dashboard does: the upcoming events, the race's detail, then
+        /// registering with a wrong password (refused with the 4090 the program reads as a wrong
+        /// password) and with the right one, after which the race lists the rider.
+        /// </summary>
+        [Fact]
+        public void ARaceIsJoinedWithItsPasswordAfterAWrongOne()
+        {
+            using var server = new TestServer();
+            var previous = IoC.GetInstance;
+            try
+            {
+                var events = SignIn(server, out var userId);
+                var upcoming = Run(events.GetEventsFromApi(ApiOnlineRaceStatusHelper.CreateFilterFor(EventsListFilter.Upcoming, true), CancellationToken.None));
+                var race = Run(events.GetOnlineRaceDetailFromApi(Assert.Single(upcoming).Id, CancellationToken.None));
+                Assert.True(race.PasswordRequired);
+
+                var refused = Assert.ThrowsAny<ApiErrorException>(() => Run(events.Register(race, "wrong", CancellationToken.None)));
+                Assert.StartsWith("4090", refused.Message);
+                Run(events.Register(race, "harbour", CancellationToken.None));
+
+                var joined = Run(events.GetOnlineRaceDetailFromApi(race.Id, CancellationToken.None));
+                Assert.Equal(new[] { userId }, joined.RacerIds);
+                Assert.Equal(EventRiderStatus.Registered, joined.Racers.Single(r => r.UserId == userId).Status);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// A running group ride comes with its virtual leader's ride, which the program downloads
+        /// and decodes (base64 of gzipped series) into the leader's settings.
+        /// </summary>
+        [Fact]
+        public void TheRunningGroupRideComesWithItsLeadersRide()
+        {
+            using var server = new TestServer();
+            var previous = IoC.GetInstance;
+            try
+            {
+                var events = SignIn(server, out _);
+                var current = Run(events.GetEventsFromApi(ApiOnlineRaceStatusHelper.CreateFilterFor(EventsListFilter.Current), CancellationToken.None));
+                var ride = Run(events.GetGroupRideDetailFromApi(current.Single(e => e.Type == EventType.GroupRide && e.Status == EventStatus.Running).Id, CancellationToken.None));
+
+                var distances = ride.VirtualLeaderSetting.TimeSeries[SydenorAttribute.Distance];
+                Assert.True(ride.FreeAccess);
+                Assert.Equal(distances.Count, ride.VirtualLeaderSetting.TimeSeries[SydenorAttribute.Power].Count);
+                Assert.True(distances.Last() > distances.First());
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// The events' clock synchronises with the time server that the setting NtpServer names
+        /// (host:port), which answers with the server's clock.
+        /// </summary>
+        [Fact]
+        public void EventTimeSynchronisesWithTheTimeServerOfTheSettings()
+        {
+            using var server = new TestServer();
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-events-test"));
+            server.PointSettings();
+            var events = new EventManager(1, null, new EventAggregator());
+
+            Run(events.SynchronizeServerTimeAsync());
+
+            Assert.True(events.ServerTimeSynchronized);
+            Assert.InRange((events.ServerTimeUtc - DateTime.UtcNow).TotalSeconds, -1, 1);
+        }
+
+
+        /// <summary>
+        /// Runs frames on this thread, the program's main thread, until the task ends (10 s at most).
+        /// </summary>
+        private static void Run(Task task)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!task.IsCompleted && clock.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                EngineHost.Frame();
+                Thread.Sleep(5);
+            }
+            task.GetAwaiter().GetResult();
+        }
+
+        private static T Run<T>(Task<T> task)
+        {
+            Run((Task)task);
+            return task.Result;
+        }
+
+        /// <summary>
+        /// The API, the request manager and the token service as the backend's container builds
+        /// them, signed in with a token for a new rider; the EventManager of that rider.
+        /// </summary>
+        private static EventManager SignIn(TestServer server, out int userId)
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-events-test"));
+            server.PointSettings();
+            var messenger = new EventAggregator();
+            var tokens = new BasicOAuthTokenService(messenger, new RealDateTimeProvider(), new JwtTokenDataProvider());
+            var container = new SimpleContainer();
+            container.Instance<IEventAggregator>(messenger);
+            container.Instance<IOAuthTokenService>(tokens);
+            container.Instance<IOAuthTokenProvider>(tokens);
+            container.Instance<ICancellationTokenProvider>(new CancellationManager(new CancellationSourceProvider()));
+            container.Singleton<IHttpClientFactory, HttpClientFactory>();
+            container.Singleton<HttpRequestManager>();
+            container.Singleton<ApiManager>();
+            IoC.GetInstance = container.GetInstance;
+
+            var claims = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"user_id\":\"" + Guid.NewGuid().ToString("N") + "\",\"email\":\"rider@example.com\"}"));
+            tokens.Init(new OAuth2Token { AccessToken = "eyJhbGciOiJub25lIn0." + claims.TrimEnd('=').Replace('+', '-').Replace('/', '_') + ".c2ln" }, null);
+            container.GetInstance<ApiManager>().SetOAuthClient(null);
+            userId = Run(new ApiOperationGetUser().SendAsync()).Id;
+            return new EventManager(userId, container.GetInstance<HttpRequestManager>(), messenger);
+        }
+    }
+}
