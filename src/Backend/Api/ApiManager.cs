@@ -47,12 +47,11 @@ namespace Sydenor.Backend.Api
         }
 
         /// <summary>
-        /// Drops the signed client; later requests go out without a user token until the next
-        /// SetOAuthClient.
+        /// Keeps the signed client for the next sign-in: once the token service holds no user
+        /// token, SendAsync sends requests without one.
         /// </summary>
         public void Logout()
         {
-            oAuthClient = null;
         }
 
         internal Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)

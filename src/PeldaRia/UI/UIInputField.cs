@@ -48,7 +48,8 @@ namespace PeldaRia.UI
                     InputFieldComponent.text = text;
                 }
 
-                Label.Text = text;
+                // A password shows one mask character per typed character, as the engine's field does.
+                Label.Text = ContentType == TMP_InputField.ContentType.Password ? new string('*', text.Length) : text;
                 UpdatePlaceholder();
                 OnValueChanged.Invoke(text);
             }

@@ -1,22 +1,40 @@
 // Stand-in for the Unity engine: AssetBundle, Unity's packed asset files.
 using System;
+using System.Collections.Generic;
+using System.IO;
 
 namespace UnityEngine
 {
     /// <summary>
     /// A file of packed assets. Bundles are built by the Unity editor in its own format, which this stand-in can't
-    /// read, so loading answers as Unity does for a missing or invalid file: null (with an error logged).
+    /// read, so a bundle stands for its file: loading gives a bundle for a file that exists (null, with an error
+    /// logged, as Unity does for a missing one) and its assets are blank placeholders of the asked type.
     /// </summary>
     public sealed class AssetBundle : Object
     {
-        private AssetBundle()
+        private static readonly List<AssetBundle> Loaded = new List<AssetBundle>();
+
+        private readonly string path;
+
+        private AssetBundle(string path)
         {
+            this.path = path;
+            name = Path.GetFileName(path);
         }
 
         public static AssetBundle LoadFromFile(string path)
         {
-            Debug.LogError("Unable to open archive file: " + path);
-            return null;
+            if (!File.Exists(path))
+            {
+                Debug.LogError("Unable to open archive file: " + path);
+                return null;
+            }
+            var bundle = new AssetBundle(path);
+            lock (Loaded)
+            {
+                Loaded.Add(bundle);
+            }
+            return bundle;
         }
 
         public static AssetBundleCreateRequest LoadFromFileAsync(string path)
@@ -26,16 +44,42 @@ namespace UnityEngine
             return request;
         }
 
-        /// <summary>No bundle is ever loaded: empty.</summary>
-        public static AssetBundle[] GetAllLoadedAssetBundles() => new AssetBundle[0];
+        /// <summary>The bundles loaded and not unloaded yet.</summary>
+        public static AssetBundle[] GetAllLoadedAssetBundles()
+        {
+            lock (Loaded)
+            {
+                return Loaded.ToArray();
+            }
+        }
 
         public static void UnloadAllAssetBundles(bool unloadAllObjects)
         {
+            foreach (var bundle in GetAllLoadedAssetBundles())
+            {
+                bundle.Unload(unloadAllObjects);
+            }
         }
 
-        public T LoadAsset<T>(string name) where T : Object => null;
+        /// <summary>A blank asset of the asked type: a manifest listing no bundles, a prefab, a texture.</summary>
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            if (typeof(T) == typeof(AssetBundleManifest))
+            {
+                return new AssetBundleManifest() as T;
+            }
+            return typeof(T) == typeof(Texture2D) ? new Texture2D(1, 1) as T : GameObject.CreateAsset(name) as T;
+        }
 
-        public Object[] LoadAllAssets() => new Object[0];
+        /// <summary>
+        /// The bundle's one asset: a blank texture of the image's size when the file is a PNG or JPEG image (as a
+        /// panorama bundle holds a texture), else a blank prefab.
+        /// </summary>
+        public Object[] LoadAllAssets()
+        {
+            var texture = new Texture2D(1, 1);
+            return new[] { texture.LoadImage(File.ReadAllBytes(path)) ? texture : (Object)GameObject.CreateAsset(name) };
+        }
 
         public AssetBundleRequest LoadAllAssetsAsync()
         {
@@ -46,6 +90,10 @@ namespace UnityEngine
 
         public void Unload(bool unloadAllLoadedObjects)
         {
+            lock (Loaded)
+            {
+                Loaded.Remove(this);
+            }
             isDestroyed = true;
         }
     }
@@ -74,7 +122,7 @@ namespace UnityEngine
         public Object asset => allAssets.Length > 0 ? allAssets[0] : null;
     }
 
-    /// <summary>The list of bundles and their dependencies.</summary>
+    /// <summary>The list of bundles and their dependencies: here none.</summary>
     public sealed class AssetBundleManifest : Object
     {
         public string[] GetAllDependencies(string assetBundleName) => Array.Empty<string>();

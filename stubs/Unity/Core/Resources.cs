@@ -30,8 +30,13 @@ namespace UnityEngine
             return Load(path, typeof(Object));
         }
 
+        /// <summary>A null path names no asset: null.</summary>
         private static Object Load(string path, Type type)
         {
+            if (path == null)
+            {
+                return null;
+            }
             var key = type.FullName + "|" + path;
             lock (loaded)
             {

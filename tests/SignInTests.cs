@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Sydenor.Backend;
+using Sydenor.Backend.Login;
+using Sydenor.Backend.Settings;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class SignInTests
+    {
+        private const BindingFlags Hidden = BindingFlags.Static | BindingFlags.NonPublic;
+
+        /// <summary>
+        /// The program's LoginManager against the server stand-in: a new user signs up, signs out,
+        /// signs in again with the same email and password, and a wrong password or a used email
+        /// gets the program's own message.
+        /// </summary>
+        [Fact]
+        public void AUserSignsUpSignsInAgainAndIsRefusedAWrongPassword()
+        {
+            var server = new TestServer();
+            var bootstrapper = new AppBootstrapper();
+            var startState = new[] { typeof(Application).GetField("quitting", Hidden), typeof(AppBootstrapper).GetField("initialized", Hidden), typeof(AppBootstrapper).GetField("initializing", Hidden) }
+                .Select(field => (field, field.GetValue(null))).ToList();
+            try
+            {
+                TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-signin-test-" + Guid.NewGuid().ToString("N")));
+                AppBootstrapper.Init();
+                // Init reads the local settings (127.0.0.1:5080): a container of this test's own talks to this server.
+                server.PointSettings();
+                bootstrapper.Initialize();
+                var login = IoC.Get<ILoginManager>();
+                var tokens = IoC.Get<IOAuthTokenProvider>();
+
+                var signedUp = Run(login.SignUpAsync("new.rider@example.com", "secret1", false));
+                Assert.True(login.IsLogged);
+                Assert.Equal("new.rider@example.com", signedUp.Data.Email);
+                Assert.Equal(AppServer.Users.Claims(Run(tokens.GetAccessTokenAsync(CancellationToken.None)))["user_id"].ToString(), tokens.FirebaseUid);
+                login.Logout();
+                Assert.False(login.IsLogged);
+
+                var signedIn = Run(login.LoginByPassword("new.rider@example.com", "secret1", false));
+                Assert.Equal(signedUp.Data.Id, signedIn.Data.Id);
+                login.Logout();
+
+                var wrongPassword = Assert.Throws<BackendException>(() => Run(login.LoginByPassword("new.rider@example.com", "secret2", false)));
+                Assert.Equal(Sydenor.I18n.Other.Get("loginInvalidEmailOrPasswordError"), wrongPassword.Message);
+                var usedEmail = Assert.Throws<BackendException>(() => Run(login.SignUpAsync("new.rider@example.com", "secret1", false)));
+                Assert.Equal(Sydenor.I18n.Other.Get("signupAlreadySydenorUserByEmailAndPass", AppConfig.MyWeb), usedEmail.Message);
+                Assert.False(login.IsLogged);
+            }
+            finally
+            {
+                // The server stops once the program's open requests end, which needs frames.
+                Run(Task.Run(() => { server.Dispose(); return true; }));
+                // The program starts once a process: the start and the quit handlers are left as found, for the test that
+                // starts the program (its quit would dispose this test's devices too, which share the one ANT interface).
+                foreach (var (field, value) in startState)
+                {
+                    field.SetValue(null, value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs frames until the task ends, as the program's continuations run on the main thread.
+        /// </summary>
+        private static T Run<T>(Task<T> task)
+        {
+            while (!task.IsCompleted)
+            {
+                EngineHost.Frame();
+                Thread.Sleep(5);
+            }
+            return task.GetAwaiter().GetResult();
+        }
+    }
+}
