@@ -30,6 +30,7 @@ namespace UnityEngine
             return Load(path, typeof(Object));
         }
 
+        /// <summary>A null path names no asset: null.</summary>
         private static Object Load(string path, Type type)
         {
             if (path == null)
