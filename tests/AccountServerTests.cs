@@ -77,6 +77,20 @@ namespace Tests
             Assert.DoesNotContain("jersey-pro-m", fastJSON.JSON.ToObject<Sydenor.Backend.Avatar.Model.AvatarUserCategoryPartsData>(owned).Parts);
         }
 
+        [Fact]
+        public void NewUserGetsRouteTileRecommendationsAndAColourForEveryAvatarPart()
+        {
+            using var server = new TestServer();
+            var http = new HttpClient { BaseAddress = new Uri(server.Url) };
+            var token = Token("uid-tile", "tile@rider.test");
+
+            var json = Send(http, HttpMethod.Get, "/route/recommended", token).Content.ReadAsStringAsync().Result;
+            var recommended = Sydenor.Backend.Route.RouteDataFactory.ParseRecommended((IList<object>)fastJSON.JSON.Parse(json));
+            Assert.Contains(recommended, r => r.Reason == Sydenor.Backend.Route.Recommendation.RecommendationType.Challenge && r.ReasonAttributes.Challenge.ChallengeId > 0);
+            var setup = fastJSON.JSON.ToObject<Sydenor.Backend.Avatar.Model.UserAvatarSetup>(Send(http, HttpMethod.Get, "/avatars/uid-tile", token).Content.ReadAsStringAsync().Result);
+            Assert.All(setup.Parts, p => Sydenor.Backend.Avatar.Model.AvatarColorExtension.ToUnityColor(p.Color));
+        }
+
         /// <summary>An ID token as the sign-in service gives it: its claims carry user_id and email.</summary>
         private static string Token(string uid, string email)
         {

@@ -176,6 +176,9 @@ namespace AppServer
             {
                 var item = Find(state, "part", part["id"].ToString());
                 part["locked"] = item == null || !Owns(user, "part", item);
+                // A part with no colour of its own is untinted: white, as the program reads every
+                // part's colour.
+                part["color"] ??= "FFFFFF";
             }
             return setup;
         }

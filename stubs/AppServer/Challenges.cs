@@ -25,9 +25,20 @@ namespace AppServer
         /// </summary>
         public static Func<User, bool> HasTrial = user => false;
 
+        /// <summary>When the service started, from which the challenges' days are counted.</summary>
+        private static DateTime started = DateTime.UtcNow;
+
+        /// <summary>The challenges running now.</summary>
+        public static IEnumerable<JsonObject> Running(ServerState state)
+        {
+            var now = DateTime.UtcNow;
+            return state.Data.Json("challenges.json").AsArray().Select(n => n.AsObject())
+                .Where(c => started.AddDays((double)c["startdays"]) <= now && now <= started.AddDays((double)c["enddays"]));
+        }
+
         public static void Map(WebApplication app, ServerState state)
         {
-            var started = DateTime.UtcNow;
+            started = DateTime.UtcNow;
             var signed = state.Store.Load<Dictionary<int, List<string>>>(Signed);
 
             app.MapGet("/challenges/list", (HttpContext context) =>

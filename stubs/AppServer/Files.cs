@@ -1,5 +1,5 @@
 // Stand-in for the app's servers: the files the program downloads by URL (route videos, AR files,
-// route, category and event images).
+// route, category, event and CDN images).
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -48,6 +48,11 @@ namespace AppServer
 
             app.MapGet("/media/categories/{id}.png", (string id) =>
                 state.Data.Json("routes-categories.json").AsArray().Any(c => ((int)c["id"]).ToString() == id) ? DataFile(state, Placeholder, "image/png") : Results.NotFound());
+
+            // The catalog's pictures on the CDN (career badges, achievements, records, avatar icons,
+            // new features).
+            app.MapGet("/cdn/{**path}", (string path) =>
+                path.EndsWith(".png") ? DataFile(state, Placeholder, "image/png") : Results.NotFound());
 
             // The default place of an event's image when the event has none of its own.
             app.MapGet("/events/{type}/{id}.jpg", (string type, int id) =>

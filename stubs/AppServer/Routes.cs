@@ -68,6 +68,8 @@ namespace AppServer
                 return route == null ? Api.Error(4040, "Route not found.", 404) : Results.Json(catalog.Detail(route, state.Users.Caller(context)));
             });
 
+            // Routes the user has not ridden: with riders on now, in a running challenge, or featured
+            // (the dashboard's route tile leaves featured ones out).
             app.MapGet("/route/recommended", (HttpContext context) =>
             {
                 var user = state.Users.Caller(context);
@@ -76,9 +78,15 @@ namespace AppServer
                 foreach (var route in catalog.All().Where(r => !ridden.Contains((int)r["routeid"])))
                 {
                     var riders = Multiplayer.RidersOn(state, (int)route["routeid"]);
+                    var challenge = Challenges.Running(state).FirstOrDefault(c => c["segments"].AsArray().Any(s => (int)s["routeid"] == (int)route["routeid"]));
                     if (riders > 0)
                     {
                         result.Add(new JsonObject { ["route"] = catalog.Info(route, user), ["reason"] = "online", ["attributes"] = new JsonObject { ["users"] = riders } });
+                    }
+                    else if (challenge != null)
+                    {
+                        var attribute = new JsonObject { ["id"] = (int)challenge["id"], ["name"] = (string)challenge["title"], ["logourl"] = state.Url("/challenges/files/" + challenge["logo"]) };
+                        result.Add(new JsonObject { ["route"] = catalog.Info(route, user), ["reason"] = "challenge", ["attributes"] = new JsonObject { ["challenge"] = attribute } });
                     }
                     else if (route["featured"] != null && (bool)route["featured"])
                     {
