@@ -13,6 +13,7 @@ using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Messages;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Models.IncomingAction;
 using Sydenor.Backend.Network.SignalR.SignalRProvider;
 using Sydenor.Backend.Utils.DateTimeHelper;
+using Sydenor.Backend.Utils.Training;
 using Xunit;
 
 namespace Tests
@@ -20,12 +21,22 @@ namespace Tests
     /// <summary>
     /// The companion app and the program meet in the server's hub.
     /// </summary>
-    public class CompanionTests : IHandle<CompAppActionMessage<CompAppStartWorkoutAction>>
+    public class CompanionTests : IHandle<CompAppActionMessage<CompAppStartWorkoutAction>>, IHandle<CompAppActionMessage>
     {
         private readonly TaskCompletionSource<CompAppActionMessage<CompAppStartWorkoutAction>> started =
             new TaskCompletionSource<CompAppActionMessage<CompAppStartWorkoutAction>>(TaskCreationOptions.RunContinuationsAsynchronously);
 
+        private readonly TaskCompletionSource<CompAppActionMessage> paused = new TaskCompletionSource<CompAppActionMessage>(TaskCreationOptions.RunContinuationsAsynchronously);
+
         void IHandle<CompAppActionMessage<CompAppStartWorkoutAction>>.Handle(CompAppActionMessage<CompAppStartWorkoutAction> message) => started.TrySetResult(message);
+
+        void IHandle<CompAppActionMessage>.Handle(CompAppActionMessage message)
+        {
+            if (message.Action == CompAppIncomingActionType.Pause)
+            {
+                paused.TrySetResult(message);
+            }
+        }
 
         [Fact]
         public async Task AnActionOfTheUsersCompanionReachesTheProgram()
@@ -38,7 +49,8 @@ namespace Tests
             var tokens = new BasicOAuthTokenService(messenger, new RealDateTimeProvider(), new JwtTokenDataProvider());
             tokens.Init(new OAuth2Token { AccessToken = token }, null);
             var connection = new SignalRBestHttp(new Uri(server.Url + "/ar"), new SignalRAuthenticationProvider(tokens)) { ReconnectPolicy = new CompAppRetryPolicy() };
-            var hub = new CompAppHub(connection, new SignalRAppStateProvider(new RealDateTimeProvider()), messenger, BuildConfig.GetInstance(), "1.0.0");
+            var appState = new SignalRAppStateProvider(new RealDateTimeProvider());
+            var hub = new CompAppHub(connection, appState, messenger, BuildConfig.GetInstance(), "1.0.0");
             Assert.True(await hub.ConnectAsync());
 
             await using var companion = new HubConnectionBuilder().WithUrl(server.Url + "/ar", o => o.AccessTokenProvider = () => Task.FromResult(token)).Build();
@@ -50,6 +62,11 @@ namespace Tests
             Assert.Equal(CompAppIncomingActionType.StartWorkout, message.Action);
             Assert.Equal(7, message.Data.RouteId);
             Assert.True(hub.ComAppOnline);
+
+            // During the ride the started workout brings, a pause of the companion reaches the program.
+            appState.StartTrainingSessionState(new TrainingPrepareSettingsData { WorkoutId = 5, RouteId = 7 });
+            await companion.InvokeAsync("CompAppAction", "pause", "");
+            await paused.Task.WaitAsync(TimeSpan.FromSeconds(10));
             await hub.DisconnectAsync();
         }
     }

@@ -140,9 +140,12 @@ namespace PeldaRia.UI.Dialogs
             Height = height + Mathf.Max(0, blocks - 1) * Spacing;
         }
 
+        /// <summary>
+        /// Creates the title label and keeps it as the dialog's title label.
+        /// </summary>
         protected virtual UILabel CreateTitleLabel()
         {
-            var label = Create<UILabel>(transform, "titleLabel");
+            var label = titleLabel = Create<UILabel>(transform, "titleLabel");
             label.HorizontalOverflow = HorizontalWrapMode.Wrap;
             return label;
         }

@@ -76,7 +76,7 @@ namespace Sydenor.UI.Dashboard.Workout
                     break;
 
                 case WorkoutTileTab.Workout:
-                    return recyclablePage as WorkoutPageView ?? UIRect.Create<WorkoutPageView>(transform);
+                    return recyclablePage as WorkoutPageView ?? UIRect.Create<WorkoutPageView>();
             }
 
             // Reached only for a tab type without a case above.

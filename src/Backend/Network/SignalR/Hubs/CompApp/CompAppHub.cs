@@ -602,7 +602,7 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
             }
             
             //this part is for actions when command start seems to be lost.
-            if (!message.Action.IsStartTrainingSessionAction() && appStateProvider.AppState.State == AppStateType.NoRide)
+            if (!message.Action.IsStartTrainingSessionAction() && appStateProvider.AppState.State != AppStateType.NoRide)
             {
                 messenger?.PublishOnCurrentThread(message);
                 return;
