@@ -27,14 +27,21 @@ namespace Sydenor.Tests
             parent.Size = new Vector2(200, 100);
 
             var stretched = UIRect.Create<UIView>(parent.transform, "stretched");
-            stretched.Layout(0, 0, 1, 1, 10, 20, 30, 40);
-            Assert.Equal(new Vector2(10, 20), stretched.Position);
-            Assert.Equal(new Vector2(160, 40), stretched.Size);
+            stretched.Stretch();
+            Assert.Equal(new Vector2(200, 100), stretched.Size);
 
             // A stretched view follows its parent's size.
             parent.Size = new Vector2(300, 100);
-            Assert.Equal(260, stretched.Width);
+            Assert.Equal(300, stretched.Width);
             Assert.True(parent.NeedsLayoutChildren);
+
+            // The first commit's dialog button: its bottom-right corner on the middle of the
+            // parent's bottom edge, 10 px to the left and 15 px up, its size kept.
+            var button = UIRect.Create<UIView>(parent.transform, "button");
+            button.Size = new Vector2(40, 20);
+            button.Layout(0.5f, 1, 1, 1, 0, 0, 10, 15);
+            Assert.Equal(new Vector2(100, 65), button.Position);
+            Assert.Equal(new Vector2(40, 20), button.Size);
 
             var corner = UIRect.Create<UIView>(parent.transform, "corner");
             corner.Size = new Vector2(20, 10);

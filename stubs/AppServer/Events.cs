@@ -14,8 +14,8 @@ using Microsoft.AspNetCore.Http;
 namespace AppServer
 {
     /// <summary>
-    /// The calls on events. The events of Data/events.json start at times counted from the
-    /// server's start, so their status follows the server's clock; registrations are kept per
+    /// The calls on events. The events of Data/events.json start again and again at times counted
+    /// from the server's start, so their status follows the server's clock; registrations are kept per
     /// event id. Instant rides start again and again from the server's start.
     /// </summary>
     public static class Events
@@ -23,7 +23,7 @@ namespace AppServer
         private const string Name = "event-registrations";
 
         /// <summary>Keys of the event data that only the server reads.</summary>
-        private static readonly string[] ServerOnly = { "startminutes", "durationminutes", "password", "image", "leader" };
+        private static readonly string[] ServerOnly = { "startminutes", "durationminutes", "everyminutes", "password", "image", "leader" };
 
         /// <summary>The keys of a rider's public profile (/user/profile) and their names in an event's riders.</summary>
         private static readonly (string, string)[] RiderKeys =
@@ -46,8 +46,11 @@ namespace AppServer
                 return data["events"].AsArray().Select(item =>
                 {
                     var source = item.AsObject();
-                    var start = started.AddMinutes((double)source["startminutes"]);
-                    var end = start.AddMinutes((double)source["durationminutes"]);
+                    // The event repeats every everyminutes: this is its first run that has not ended.
+                    var first = started.AddMinutes((double)source["startminutes"]);
+                    var duration = (double)source["durationminutes"];
+                    var start = first.AddMinutes((double)source["everyminutes"] * (Math.Floor(((now - first).TotalMinutes - duration) / (double)source["everyminutes"]) + 1));
+                    var end = start.AddMinutes(duration);
                     var result = source.DeepClone().AsObject();
                     foreach (var key in ServerOnly)
                     {

@@ -318,51 +318,34 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
-        /// Places the view by anchors and margins. Anchors are fractions of the parent (y down).
-        /// On an axis whose two anchors are equal the view keeps its size and its matching edge or
-        /// centre sits on the anchor, moved by the margins (left/top push towards right/bottom,
-        /// right/bottom push back) and by anchorX/anchorY; on a stretched axis the margins inset
-        /// the edges from the anchors.
+        /// Places the view, keeping its size: its own point at (anchorMaxX, anchorMaxY) goes on the
+        /// parent's point at (anchorMinX, anchorMinY), both as fractions of the width and height (y
+        /// down), moved by the margins (left/top push towards right/bottom, right/bottom push back)
+        /// and by anchorX/anchorY. Example: (0.5, 1, 1, 1) puts the view's bottom-right corner on
+        /// the middle of the parent's bottom edge.
         /// </summary>
         public void Layout(float anchorMinX = 0.5f, float anchorMinY = 0.5f, float anchorMaxX = 0.5f, float anchorMaxY = 0.5f,
             float left = 0, float top = 0, float right = 0, float bottom = 0, float anchorX = 0, float anchorY = 0)
         {
             var rectTransform = RectTransform;
+            var size = GetSize(rectTransform);
+            rectTransform.anchorMin = rectTransform.anchorMax = new Vector2(anchorMinX, 1 - anchorMinY);
+            rectTransform.pivot = new Vector2(anchorMaxX, 1 - anchorMaxY);
+            rectTransform.sizeDelta = size;
+            rectTransform.anchoredPosition = new Vector2(left - right + anchorX, -(top - bottom + anchorY));
+        }
+
+        /// <summary>
+        /// Stretches the view over its whole parent, so that it follows the parent's size.
+        /// </summary>
+        public void Stretch()
+        {
+            var rectTransform = RectTransform;
             var oldSize = GetSize(rectTransform);
-            var pivot = rectTransform.pivot;
-            var sizeDelta = rectTransform.sizeDelta;
-            var position = rectTransform.anchoredPosition;
-
-            if (anchorMinX == anchorMaxX)
-            {
-                pivot.x = anchorMinX;
-                sizeDelta.x = oldSize.x;
-                position.x = left - right + anchorX;
-            }
-            else
-            {
-                sizeDelta.x = -(left + right);
-                position.x = left + sizeDelta.x * pivot.x + anchorX;
-            }
-
-            if (anchorMinY == anchorMaxY)
-            {
-                pivot.y = 1 - anchorMinY;
-                sizeDelta.y = oldSize.y;
-                position.y = -(top - bottom + anchorY);
-            }
-            else
-            {
-                sizeDelta.y = -(top + bottom);
-                position.y = bottom + sizeDelta.y * pivot.y - anchorY;
-            }
-
-            rectTransform.anchorMin = new Vector2(anchorMinX, 1 - anchorMaxY);
-            rectTransform.anchorMax = new Vector2(anchorMaxX, 1 - anchorMinY);
-            rectTransform.pivot = pivot;
-            rectTransform.sizeDelta = sizeDelta;
-            rectTransform.anchoredPosition = position;
-
+            rectTransform.anchorMin = Vector2.zero;
+            rectTransform.anchorMax = Vector2.one;
+            rectTransform.sizeDelta = Vector2.zero;
+            rectTransform.anchoredPosition = Vector2.zero;
             if (GetSize(rectTransform) != oldSize)
             {
                 NeedsLayoutChildren = true;

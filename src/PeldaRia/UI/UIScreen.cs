@@ -188,7 +188,7 @@ namespace PeldaRia.UI
         protected virtual UIDialogsView CreateDialogsView()
         {
             var view = Create<UIDialogsView>(transform, "dialogsView");
-            view.Layout(0, 0, 1, 1);
+            view.Stretch();
             return view;
         }
     }

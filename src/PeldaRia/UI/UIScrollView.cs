@@ -135,7 +135,7 @@ namespace PeldaRia.UI
             ScrollRectComponent = GetComponent<ScrollRect>() ?? gameObject.AddComponent<ScrollRect>();
 
             Viewport = Create<UIView>(transform, "Viewport");
-            Viewport.Layout(0, 0, 1, 1);
+            Viewport.Stretch();
             Viewport.MaskChildren = true;
 
             Content = Create<UIRect>(Viewport.transform, "Content");
@@ -162,7 +162,7 @@ namespace PeldaRia.UI
         protected override void LayoutChildren()
         {
             base.LayoutChildren();
-            Viewport.Layout(0, 0, 1, 1);
+            Viewport.Stretch();
 
             // A content size change since the last layout may have shrunk the largest offset.
             ContentOffset = contentOffset;

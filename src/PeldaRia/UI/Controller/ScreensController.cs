@@ -136,7 +136,7 @@ namespace PeldaRia.UI.Controller
         private void Attach(UIScreen screen)
         {
             screen.Parent = transform;
-            screen.Layout(0, 0, 1, 1);
+            screen.Stretch();
         }
 
         private void Discard(UIScreen screen)

@@ -14,7 +14,9 @@ namespace PeldaRia.UI.FlashMessage
         public void ShowMessage(UIFlashMessage message)
         {
             message.Parent = transform;
-            message.Layout(0, 0, 1, 0);
+            var height = message.Height;
+            message.Stretch();
+            message.Height = height;
             message.LayoutChildrenIfNeeded();
             messages.Add(message);
             LayoutMessages();
