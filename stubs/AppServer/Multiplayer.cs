@@ -161,7 +161,7 @@ namespace AppServer
                     return;
                 }
             }
-            var body = new NetDataReader(packet, 1, packet.Length - 1);
+            var body = new NetDataReader(packet, 1, packet.Length);
             switch (packet[0])
             {
                 case RidersInfo:

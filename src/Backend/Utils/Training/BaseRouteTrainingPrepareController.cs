@@ -44,7 +44,7 @@ namespace Sydenor.Backend.Utils.Training
             }
 
             progress?.Invoke(TrainingPrepareProgressState.LoadingEventData, 0);
-            var fresh = settings.EventData is GroupRideData
+            var fresh = settings.EventData.Type == EventType.GroupRide
                 ? await eventManager.GetGroupRideDetailFromApi(settings.EventData.Id, token)
                 : await eventManager.GetOnlineRaceDetailFromApi(settings.EventData.Id, token);
             token.ThrowIfCancellationRequested();
