@@ -20,6 +20,7 @@ using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Extensions;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Utils.DateTimeHelper;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -91,6 +92,19 @@ namespace Tests
             {
                 IoC.GetInstance = previous;
             }
+        }
+
+        /// <summary>
+        /// A screen stretched over the root canvas, as the screen stack places it, has the
+        /// screen's size, so the route grid of the Change route screen has room for its cards.
+        /// </summary>
+        [Fact]
+        public void AScreenOnTheRootCanvasHasTheScreenSize()
+        {
+            var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
+            var screen = PeldaRia.UI.UIRect.Create<PeldaRia.UI.UIScreen>(canvas.transform);
+            screen.Layout(0, 0, 1, 1);
+            Assert.Equal(new Vector2(Screen.width, Screen.height), screen.Size);
         }
     }
 }

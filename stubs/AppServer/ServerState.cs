@@ -14,7 +14,7 @@ namespace AppServer
             Store = store;
             Data = data;
             BaseUri = baseUri;
-            Users = new Users(store);
+            Users = new Users(store, data);
             Activities = new ActivityStore(store);
         }
 

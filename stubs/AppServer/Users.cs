@@ -47,11 +47,13 @@ namespace AppServer
         private const string Name = "users";
 
         private readonly Store store;
+        private readonly DataFiles data;
         private readonly Dictionary<string, User> users;
 
-        public Users(Store store)
+        public Users(Store store, DataFiles data)
         {
             this.store = store;
+            this.data = data;
             users = store.Load<Dictionary<string, User>>(Name);
         }
 
@@ -71,7 +73,7 @@ namespace AppServer
                 if (!users.TryGetValue(uid, out var user))
                 {
                     user = new User { Uid = uid, Email = claims["email"]?.GetValue<string>(), UserId = users.Count + 1 };
-                    user.Profile = NewProfile(user);
+                    user.Profile = NewProfile(user, data.Json("staff.json")[user.Email ?? ""]?.DeepClone() ?? new JsonArray());
                     users[uid] = user;
                     store.Save(Name, users);
                 }
@@ -143,8 +145,11 @@ namespace AppServer
             }
         }
 
-        /// <summary>A new user's profile: account not set, segmentation and tutorials not done.</summary>
-        private static JsonObject NewProfile(User user)
+        /// <summary>
+        /// A new user's profile: account not set, segmentation and tutorials not done; roles as the
+        /// staff list gives them for the email (none for others).
+        /// </summary>
+        private static JsonObject NewProfile(User user, JsonNode roles)
         {
             return new JsonObject
             {
@@ -152,7 +157,7 @@ namespace AppServer
                 ["firebaseUID"] = user.Uid,
                 ["email"] = user.Email,
                 ["username"] = "",
-                ["roles"] = new JsonArray(),
+                ["roles"] = roles,
                 ["created"] = Api.Date(DateTime.UtcNow),
                 ["accountset"] = false,
                 ["segmentation_done"] = false,

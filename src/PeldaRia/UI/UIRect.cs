@@ -598,6 +598,12 @@ namespace PeldaRia.UI
         /// </summary>
         internal static Vector2 GetSize(RectTransform rectTransform)
         {
+            // A root canvas covers the screen, whatever its own anchors and sizeDelta say.
+            if (rectTransform.parent == null && rectTransform.GetComponent<Canvas>() != null)
+            {
+                return rectTransform.rect.size;
+            }
+
             var parentSize = GetParentSize(rectTransform);
             return Vector2.Scale(parentSize, rectTransform.anchorMax - rectTransform.anchorMin) + rectTransform.sizeDelta;
         }

@@ -1412,7 +1412,7 @@ namespace Sydenor.UI.Training
             {
                 onboardingManger.SaveRideTutorialCompleted();
 
-                brazeController.LogCustomEvent(
+                brazeController?.LogCustomEvent(
                     new TutorialRideFinishedEvent(
                         RouteData.RouteInfo.Id,
                         Training.MainRider.Distance,

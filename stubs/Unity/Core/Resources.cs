@@ -85,7 +85,14 @@ namespace UnityEngine
             }
             if (type == typeof(GameObject) || type == typeof(Object))
             {
-                return GameObject.CreateAsset(assetName);
+                var prefab = GameObject.CreateAsset(assetName);
+                // A model's prefab carries its mesh and renderer, as an imported model does.
+                if (path.StartsWith("Models/", StringComparison.Ordinal))
+                {
+                    prefab.AddComponent<MeshFilter>();
+                    prefab.AddComponent<MeshRenderer>();
+                }
+                return prefab;
             }
             if (typeof(Component).IsAssignableFrom(type))
             {

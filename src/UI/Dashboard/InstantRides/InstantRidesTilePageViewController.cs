@@ -64,9 +64,8 @@ namespace Sydenor.UI.Dashboard.InstantRides
 
         void IHandle<RouteDetailRefreshedMessage>.Handle(RouteDetailRefreshedMessage message)
         {
-            // Data is assumed to be set before messages arrive; messages for other routes are
-            // ignored.
-            if (IsDestroyed || message == null || message.RouteId != Data!.RouteId) return;
+            // A page still without data and messages for other routes are ignored.
+            if (IsDestroyed || message == null || message.RouteId != Data?.RouteId) return;
 
             view.SetBackgroundImageUrl(message.RouteDetail?.RouteInfo?.VideoScreen);
         }
@@ -74,7 +73,7 @@ namespace Sydenor.UI.Dashboard.InstantRides
         void IHandle<InstantRideLiveRidesCountRefreshedMessage>.Handle(
             InstantRideLiveRidesCountRefreshedMessage message)
         {
-            if (IsDestroyed || message == null || Data!.RouteId != message.RouteId) return;
+            if (IsDestroyed || message == null || Data?.RouteId != message.RouteId) return;
 
             view.SetRiderCount(message.LiveRidesCount);
         }
