@@ -103,7 +103,7 @@ namespace Tests
         {
             var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
             var screen = PeldaRia.UI.UIRect.Create<PeldaRia.UI.UIScreen>(canvas.transform);
-            screen.Layout(0, 0, 1, 1);
+            screen.Stretch();
             Assert.Equal(new Vector2(Screen.width, Screen.height), screen.Size);
         }
     }
