@@ -22,7 +22,7 @@ namespace Tests
         {
             var server = new TestServer();
             var http = new HttpClient { BaseAddress = new Uri(server.Url) };
-            var token = Token("uid-new", "new@rider.test");
+            var token = TestServer.Token("uid-new", "new@rider.test");
             Assert.False(Profile(http, token).AccountSet);
 
             var form = new Dictionary<string, string> { ["username"] = "newrider", ["weight"] = "68.5", ["sex"] = "female", ["lastupdate"] = "0" };
@@ -48,7 +48,7 @@ namespace Tests
         {
             using var server = new TestServer();
             var http = new HttpClient { BaseAddress = new Uri(server.Url) };
-            var token = Token("uid-unpaid", "unpaid@rider.test");
+            var token = TestServer.Token("uid-unpaid", "unpaid@rider.test");
 
             var voucher = Send(http, HttpMethod.Post, "/subscription/campaigns/spring/voucher-apply", token);
             Assert.Equal(ExtendTrialFailureReason.SubscriptionNotInTrial, ExtendTrialFailureReasonExtension.ParseString(Code(voucher)));
@@ -68,7 +68,7 @@ namespace Tests
         {
             using var server = new TestServer();
             var http = new HttpClient { BaseAddress = new Uri(server.Url) };
-            var token = Token("uid-poor", "poor@rider.test");
+            var token = TestServer.Token("uid-poor", "poor@rider.test");
 
             var charge = Send(http, HttpMethod.Post, "/wallet/charges/charge", token,
                 new StringContent("{\"resourceId\":\"jersey-pro-m\",\"resourceType\":\"Part\"}", Encoding.UTF8, "application/json"));
@@ -82,20 +82,13 @@ namespace Tests
         {
             using var server = new TestServer();
             var http = new HttpClient { BaseAddress = new Uri(server.Url) };
-            var token = Token("uid-tile", "tile@rider.test");
+            var token = TestServer.Token("uid-tile", "tile@rider.test");
 
             var json = Send(http, HttpMethod.Get, "/route/recommended", token).Content.ReadAsStringAsync().Result;
             var recommended = Sydenor.Backend.Route.RouteDataFactory.ParseRecommended((IList<object>)fastJSON.JSON.Parse(json));
             Assert.Contains(recommended, r => r.Reason == Sydenor.Backend.Route.Recommendation.RecommendationType.Challenge && r.ReasonAttributes.Challenge.ChallengeId > 0);
             var setup = fastJSON.JSON.ToObject<Sydenor.Backend.Avatar.Model.UserAvatarSetup>(Send(http, HttpMethod.Get, "/avatars/uid-tile", token).Content.ReadAsStringAsync().Result);
             Assert.All(setup.Parts, p => Sydenor.Backend.Avatar.Model.AvatarColorExtension.ToUnityColor(p.Color));
-        }
-
-        /// <summary>An ID token as the sign-in service gives it: its claims carry user_id and email.</summary>
-        private static string Token(string uid, string email)
-        {
-            static string Part(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            return Part("{\"alg\":\"RS256\"}") + "." + Part($"{{\"user_id\":\"{uid}\",\"email\":\"{email}\"}}") + ".signature";
         }
 
         private static HttpResponseMessage Send(HttpClient http, HttpMethod method, string path, string token, HttpContent body = null)

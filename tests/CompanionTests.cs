@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -43,7 +42,7 @@ namespace Tests
         {
             using var server = new TestServer();
             server.PointSettings();
-            var token = "e30." + Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"user_id\":\"u1\",\"email\":\"a@b.c\"}")).TrimEnd('=') + ".sig";
+            var token = TestServer.Token("u1", "a@b.c");
             var messenger = new EventAggregator();
             messenger.Subscribe(this);
             var tokens = new BasicOAuthTokenService(messenger, new RealDateTimeProvider(), new JwtTokenDataProvider());

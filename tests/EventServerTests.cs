@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -42,15 +40,15 @@ namespace Tests
             try
             {
                 var events = SignIn(server, out var userId);
-                var upcoming = Run(events.GetEventsFromApi(ApiOnlineRaceStatusHelper.CreateFilterFor(EventsListFilter.Upcoming, true), CancellationToken.None));
-                var race = Run(events.GetOnlineRaceDetailFromApi(Assert.Single(upcoming).Id, CancellationToken.None));
+                var upcoming = TestEngine.Run(events.GetEventsFromApi(ApiOnlineRaceStatusHelper.CreateFilterFor(EventsListFilter.Upcoming, true), CancellationToken.None));
+                var race = TestEngine.Run(events.GetOnlineRaceDetailFromApi(Assert.Single(upcoming).Id, CancellationToken.None));
                 Assert.True(race.PasswordRequired);
 
-                var refused = Assert.ThrowsAny<ApiErrorException>(() => Run(events.Register(race, "wrong", CancellationToken.None)));
+                var refused = Assert.ThrowsAny<ApiErrorException>(() => TestEngine.Run(events.Register(race, "wrong", CancellationToken.None)));
                 Assert.StartsWith("4090", refused.Message);
-                Run(events.Register(race, "harbour", CancellationToken.None));
+                TestEngine.Run(events.Register(race, "harbour", CancellationToken.None));
 
-                var joined = Run(events.GetOnlineRaceDetailFromApi(race.Id, CancellationToken.None));
+                var joined = TestEngine.Run(events.GetOnlineRaceDetailFromApi(race.Id, CancellationToken.None));
                 Assert.Equal(new[] { userId }, joined.RacerIds);
                 Assert.Equal(EventRiderStatus.Registered, joined.Racers.Single(r => r.UserId == userId).Status);
             }
@@ -72,8 +70,8 @@ namespace Tests
             try
             {
                 var events = SignIn(server, out _);
-                var current = Run(events.GetEventsFromApi(ApiOnlineRaceStatusHelper.CreateFilterFor(EventsListFilter.Current), CancellationToken.None));
-                var ride = Run(events.GetGroupRideDetailFromApi(current.Single(e => e.Type == EventType.GroupRide && e.Status == EventStatus.Running).Id, CancellationToken.None));
+                var current = TestEngine.Run(events.GetEventsFromApi(ApiOnlineRaceStatusHelper.CreateFilterFor(EventsListFilter.Current), CancellationToken.None));
+                var ride = TestEngine.Run(events.GetGroupRideDetailFromApi(current.Single(e => e.Type == EventType.GroupRide && e.Status == EventStatus.Running).Id, CancellationToken.None));
 
                 var distances = ride.VirtualLeaderSetting.TimeSeries[SydenorAttribute.Distance];
                 Assert.True(ride.FreeAccess);
@@ -98,32 +96,12 @@ namespace Tests
             server.PointSettings();
             var events = new EventManager(1, null, new EventAggregator());
 
-            Run(events.SynchronizeServerTimeAsync());
+            TestEngine.Run(events.SynchronizeServerTimeAsync());
 
             Assert.True(events.ServerTimeSynchronized);
             Assert.InRange((events.ServerTimeUtc - DateTime.UtcNow).TotalSeconds, -1, 1);
         }
 
-
-        /// <summary>
-        /// Runs frames on this thread, the program's main thread, until the task ends (10 s at most).
-        /// </summary>
-        private static void Run(Task task)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!task.IsCompleted && clock.Elapsed < TimeSpan.FromSeconds(10))
-            {
-                EngineHost.Frame();
-                Thread.Sleep(5);
-            }
-            task.GetAwaiter().GetResult();
-        }
-
-        private static T Run<T>(Task<T> task)
-        {
-            Run((Task)task);
-            return task.Result;
-        }
 
         /// <summary>
         /// The API, the request manager and the token service as the backend's container builds
@@ -145,10 +123,9 @@ namespace Tests
             container.Singleton<ApiManager>();
             IoC.GetInstance = container.GetInstance;
 
-            var claims = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"user_id\":\"" + Guid.NewGuid().ToString("N") + "\",\"email\":\"rider@example.com\"}"));
-            tokens.Init(new OAuth2Token { AccessToken = "eyJhbGciOiJub25lIn0." + claims.TrimEnd('=').Replace('+', '-').Replace('/', '_') + ".c2ln" }, null);
+            tokens.Init(new OAuth2Token { AccessToken = TestServer.Token(Guid.NewGuid().ToString("N"), "rider@example.com") }, null);
             container.GetInstance<ApiManager>().SetOAuthClient(null);
-            userId = Run(new ApiOperationGetUser().SendAsync()).Id;
+            userId = TestEngine.Run(new ApiOperationGetUser().SendAsync()).Id;
             return new EventManager(userId, container.GetInstance<HttpRequestManager>(), messenger);
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -42,8 +41,7 @@ namespace Tests
             try
             {
                 var tokens = new BasicOAuthTokenService(messenger, new RealDateTimeProvider(), new JwtTokenDataProvider());
-                var claims = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"user_id\":\"u1\",\"email\":\"a@b.c\"}")).TrimEnd('=');
-                tokens.SetUserToken(new OAuth2Token { AccessToken = "eyJhbGciOiJub25lIn0." + claims + ".c2ln" });
+                tokens.SetUserToken(new OAuth2Token { AccessToken = TestServer.Token("u1", "a@b.c") });
                 var requests = new HttpRequestManager(new HttpClientFactory(), tokens, new CancellationManager(new CancellationSourceProvider()));
 
                 // One distance sample a second: 1500 m each, so 3000 m is passed at 2 s and 6000 m at 4 s.

@@ -39,27 +39,27 @@ namespace Tests
                 var login = IoC.Get<ILoginManager>();
                 var tokens = IoC.Get<IOAuthTokenProvider>();
 
-                var signedUp = Run(login.SignUpAsync("new.rider@example.com", "secret1", false));
+                var signedUp = TestEngine.Run(login.SignUpAsync("new.rider@example.com", "secret1", false));
                 Assert.True(login.IsLogged);
                 Assert.Equal("new.rider@example.com", signedUp.Data.Email);
-                Assert.Equal(AppServer.Users.Claims(Run(tokens.GetAccessTokenAsync(CancellationToken.None)))["user_id"].ToString(), tokens.FirebaseUid);
+                Assert.Equal(AppServer.Users.Claims(TestEngine.Run(tokens.GetAccessTokenAsync(CancellationToken.None)))["user_id"].ToString(), tokens.FirebaseUid);
                 login.Logout();
                 Assert.False(login.IsLogged);
 
-                var signedIn = Run(login.LoginByPassword("new.rider@example.com", "secret1", false));
+                var signedIn = TestEngine.Run(login.LoginByPassword("new.rider@example.com", "secret1", false));
                 Assert.Equal(signedUp.Data.Id, signedIn.Data.Id);
                 login.Logout();
 
-                var wrongPassword = Assert.Throws<BackendException>(() => Run(login.LoginByPassword("new.rider@example.com", "secret2", false)));
+                var wrongPassword = Assert.Throws<BackendException>(() => TestEngine.Run(login.LoginByPassword("new.rider@example.com", "secret2", false)));
                 Assert.Equal(Sydenor.I18n.Other.Get("loginInvalidEmailOrPasswordError"), wrongPassword.Message);
-                var usedEmail = Assert.Throws<BackendException>(() => Run(login.SignUpAsync("new.rider@example.com", "secret1", false)));
+                var usedEmail = Assert.Throws<BackendException>(() => TestEngine.Run(login.SignUpAsync("new.rider@example.com", "secret1", false)));
                 Assert.Equal(Sydenor.I18n.Other.Get("signupAlreadySydenorUserByEmailAndPass", AppConfig.MyWeb), usedEmail.Message);
                 Assert.False(login.IsLogged);
             }
             finally
             {
                 // The server stops once the program's open requests end, which needs frames.
-                Run(Task.Run(() => { server.Dispose(); return true; }));
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
                 // The program starts once a process: the start and the quit handlers are left as found, for the test that
                 // starts the program (its quit would dispose this test's devices too, which share the one ANT interface).
                 foreach (var (field, value) in startState)
@@ -67,19 +67,6 @@ namespace Tests
                     field.SetValue(null, value);
                 }
             }
-        }
-
-        /// <summary>
-        /// Runs frames until the task ends, as the program's continuations run on the main thread.
-        /// </summary>
-        private static T Run<T>(Task<T> task)
-        {
-            while (!task.IsCompleted)
-            {
-                EngineHost.Frame();
-                Thread.Sleep(5);
-            }
-            return task.GetAwaiter().GetResult();
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 
 namespace Tests
@@ -22,6 +24,26 @@ namespace Tests
         {
             var src = Path.Combine(RepositoryRoot, "src");
             EngineHost.Configure(src, persistentDataPath, Path.Combine(src, "Resources"), RuntimePlatform.WindowsPlayer, "Program", "Sydenor", "1.0.0");
+        }
+
+        /// <summary>
+        /// Runs frames on this thread, the program's main thread, until the task ends, as the
+        /// program's continuations run there.
+        /// </summary>
+        public static T Run<T>(Task<T> task)
+        {
+            Run((Task)task);
+            return task.Result;
+        }
+
+        public static void Run(Task task)
+        {
+            while (!task.IsCompleted)
+            {
+                EngineHost.Frame();
+                Thread.Sleep(5);
+            }
+            task.GetAwaiter().GetResult();
         }
 
         private static string FindRepositoryRoot()

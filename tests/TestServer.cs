@@ -3,8 +3,10 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Sydenor.Backend.Jwt;
 using Sydenor.Backend.Settings;
 
 namespace Tests
@@ -41,6 +43,16 @@ namespace Tests
             {
                 $"ApiUrl = {Url}\nApiGatewayUrl = {Url}\nCdnUrl = {Url}/cdn\nAppControlCompAppHubUrl = {Url}/ar\nGaUrl = {Url}/mp/collect\nSnowplowEndpoint = {Url}\nNtpServer = 127.0.0.1:{new Uri(Url).Port}\n"
             });
+        }
+
+        /// <summary>
+        /// An ID token as the sign-in service gives it: header, claims with user_id and email, and a
+        /// signature that nobody checks.
+        /// </summary>
+        public static string Token(string uid, string email)
+        {
+            static string Part(string text) => JwtHelper.Base64UrlEncode(Encoding.UTF8.GetBytes(text));
+            return Part("{\"alg\":\"none\"}") + "." + Part($"{{\"user_id\":\"{uid}\",\"email\":\"{email}\"}}") + ".c2ln";
         }
 
         public void Dispose()

@@ -8,6 +8,7 @@ using System.Text;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.WebUtilities;
 
 namespace AppServer
 {
@@ -200,7 +201,7 @@ namespace AppServer
 
         private static string Part(string text)
         {
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            return WebEncoders.Base64UrlEncode(Encoding.UTF8.GetBytes(text));
         }
     }
 }

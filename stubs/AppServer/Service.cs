@@ -10,6 +10,7 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.WebUtilities;
 
 namespace AppServer
 {
@@ -163,8 +164,7 @@ namespace AppServer
             var unstructured = e?["ue_pr"]?.GetValue<string>();
             if (unstructured == null && e?["ue_px"] != null)
             {
-                var px = e["ue_px"].GetValue<string>().Replace('-', '+').Replace('_', '/');
-                unstructured = Encoding.UTF8.GetString(Convert.FromBase64String(px.PadRight(px.Length + (4 - px.Length % 4) % 4, '=')));
+                unstructured = Encoding.UTF8.GetString(WebEncoders.Base64UrlDecode(e["ue_px"].GetValue<string>()));
             }
             if (unstructured != null)
             {
