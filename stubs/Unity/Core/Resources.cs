@@ -92,6 +92,13 @@ namespace UnityEngine
                     prefab.AddComponent<MeshFilter>();
                     prefab.AddComponent<MeshRenderer>();
                 }
+                // A rider's skeleton prefab also carries its animator and the program's skeleton script (found by
+                // name, as Unity finds a prefab's scripts), with no bones.
+                if (path.StartsWith("Models/Biker/", StringComparison.Ordinal) && assetName.Contains("Skeleton"))
+                {
+                    prefab.AddComponent<Animator>();
+                    prefab.AddComponent(Type.GetType("PeldaRia.AR.CharacterMainSkeleton, Program", true));
+                }
                 return prefab;
             }
             if (typeof(Component).IsAssignableFrom(type))
