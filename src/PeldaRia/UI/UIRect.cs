@@ -43,11 +43,11 @@ namespace PeldaRia.UI
         public static T Create<T>(Transform parent = null) where T : UIRect
         {
             var gameObject = new GameObject(typeof(T).Name, typeof(RectTransform));
-            gameObject.transform.SetParent(parent, false);
+            // Added while the new object is still active at the root, so Awake runs now, before
+            // the view is built, even under an inactive parent.
             var view = gameObject.AddComponent<T>();
-            // Under an inactive parent Awake and OnEnable wait for activation; the view is built
-            // now anyway.
             view.EnsureInitialized();
+            gameObject.transform.SetParent(parent, false);
             return view;
         }
 
@@ -75,10 +75,10 @@ namespace PeldaRia.UI
             where TController : Component
         {
             var gameObject = new GameObject(typeof(TView).Name, typeof(RectTransform));
-            gameObject.transform.SetParent(parent, false);
             gameObject.AddComponent<TController>();
             var view = gameObject.AddComponent<TView>();
             view.EnsureInitialized();
+            gameObject.transform.SetParent(parent, false);
             return view;
         }
 

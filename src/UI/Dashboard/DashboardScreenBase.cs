@@ -222,7 +222,7 @@ namespace Sydenor.UI.Dashboard
             // Without a route dashboard no tutorial is built, and Tutorial stays null.
             TrainingTypeToggleBar.SelectedIndex = 0;
 
-            var routeDashboard = Content.GetComponentInChildren<RouteDashboardViewBase>();
+            var routeDashboard = Content.GetComponentInChildren<RouteDashboardViewBase>(true);
             if (routeDashboard == null)
             {
                 return;
