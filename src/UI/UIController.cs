@@ -155,6 +155,7 @@ namespace Sydenor.UI
             InitLowMemory();
             
             GraphicsQualityController = gameObject.AddComponent<GraphicsQualityController>();
+            gameObject.AddComponent<Sydenor.Utils.FpsCounter>();
         }
 
 

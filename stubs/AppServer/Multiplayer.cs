@@ -52,8 +52,9 @@ namespace AppServer
     /// A plain multiplayer server working on the bytes of the messages: it accepts a client of
     /// protocol version 10 into the room its connect data names (app id, version, room kind and
     /// id) and refuses other versions with the one-byte client state ServerRefusedOldClient. In a
-    /// room it hands each rider the others' rider info and runtime data, answers rider-info
-    /// requests from the infos it holds, and passes split results on, keeping them for requests.
+    /// room it hands each rider the others' rider info and the room's runtime data (its own echoed
+    /// back, which confirms an event rider's state), answers rider-info requests from the infos it
+    /// holds, and passes split results on, keeping them for requests.
     /// </summary>
     public sealed class MultiplayerServer
     {
@@ -179,6 +180,7 @@ namespace AppServer
                         body.SkipBytes(RuntimeDataSize - sizeof(int));
                     }
                     SendToOthers(peer, packet, DeliveryMethod.Unreliable);
+                    peer.Send(packet, DeliveryMethod.Unreliable);
                     break;
                 case RidersInfoRequest:
                     var wanted = new HashSet<int>();

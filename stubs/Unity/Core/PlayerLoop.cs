@@ -135,7 +135,7 @@ namespace UnityEngine
                 foreach (var mb in behaviours.ToArray())
                 {
                     var state = mb.State;
-                    if (!state.Started && state.Enabled && !mb.isDestroyed)
+                    if (!state.Started && state.Enabled && !mb.isDestroyed && !DestroyQueued(mb))
                     {
                         state.Started = true;
                         any = true;
@@ -151,6 +151,22 @@ namespace UnityEngine
                     return;
                 }
             }
+        }
+
+        /// <summary>
+        /// Whether Object.Destroy has queued the behaviour or an object above it: one destroyed
+        /// before its first Update is never started.
+        /// </summary>
+        private static bool DestroyQueued(MonoBehaviour mb)
+        {
+            for (var t = mb.transform; !ReferenceEquals(t, null); t = t.parent)
+            {
+                if (t.gameObject.destroyQueued)
+                {
+                    return true;
+                }
+            }
+            return mb.destroyQueued;
         }
 
         private static void Broadcast(string message)
