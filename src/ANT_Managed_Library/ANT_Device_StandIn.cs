@@ -1,7 +1,9 @@
 // Stand-in for the rest of the ANT managed library (ANT_Device, ANT_Channel, ANT_Response,
-// ANT_ReferenceLibrary, ANT_Common, ANT_Exception): no ANT USB stick is ever found on this
-// host, so no device can be opened.
+// ANT_ReferenceLibrary, ANT_Common, ANT_Exception): one ANT USB stick is found, and its receive
+// channels hear the simulated fitness-equipment trainer of SimulatedTrainer.cs.
 using System;
+using System.Linq;
+using System.Threading;
 
 namespace ANT_Managed_Library
 {
@@ -48,11 +50,11 @@ namespace ANT_Managed_Library
     public static class ANT_Common
     {
         /// <summary>
-        /// No ANT USB stick is attached here.
+        /// One ANT USB stick is attached here.
         /// </summary>
         public static int getNumDetectedUSBDevices()
         {
-            return 0;
+            return 1;
         }
     }
 
@@ -178,41 +180,133 @@ namespace ANT_Managed_Library
     }
 
     /// <summary>
-    /// One radio channel of a stick.
+    /// One radio channel of a stick. While open, a receive channel whose id matches the simulated
+    /// trainer's (0 is a wildcard) gets the trainer's broadcast pages every 0.25 s, on a timer thread
+    /// as the library's reader thread would.
     /// </summary>
     public class ANT_Channel : IDisposable
     {
+        private readonly ANT_Device device;
+        private readonly byte number;
+        private long deviceNumber;
+        private long deviceType;
+        private long transmissionType;
+        private long radioFrequency;
+        private Timer timer;
+
+        public ANT_Channel(ANT_Device device, byte number)
+        {
+            this.device = device;
+            this.number = number;
+        }
+
         public event dChannelResponseHandler channelResponse;
 
-        public bool assignChannel(ANT_ReferenceLibrary.ChannelType channelType, long networkNumber, long responseWaitTime) => false;
+        public bool assignChannel(ANT_ReferenceLibrary.ChannelType channelType, long networkNumber, long responseWaitTime) => true;
 
-        public bool assignChannelExt(ANT_ReferenceLibrary.ChannelType channelType, long networkNumber, ANT_ReferenceLibrary.ChannelTypeExtended extendedType, long responseWaitTime) => false;
+        public bool assignChannelExt(ANT_ReferenceLibrary.ChannelType channelType, long networkNumber, ANT_ReferenceLibrary.ChannelTypeExtended extendedType, long responseWaitTime) => true;
 
-        public bool setChannelID(long deviceNumber, bool pairingEnabled, long deviceTypeId, long transmissionTypeId, long responseWaitTime) => false;
+        public bool setChannelID(long deviceNumber, bool pairingEnabled, long deviceTypeId, long transmissionTypeId, long responseWaitTime)
+        {
+            this.deviceNumber = deviceNumber;
+            deviceType = deviceTypeId;
+            transmissionType = transmissionTypeId;
+            return true;
+        }
 
-        public bool setChannelFreq(long radioFrequency, long responseWaitTime) => false;
+        public bool setChannelFreq(long radioFrequency, long responseWaitTime)
+        {
+            this.radioFrequency = radioFrequency;
+            return true;
+        }
 
-        public bool setChannelPeriod(long messagePeriod, long responseWaitTime) => false;
+        public bool setChannelPeriod(long messagePeriod, long responseWaitTime) => true;
 
-        public bool setLowPrioritySearchTimeout(long timeout, long responseWaitTime) => false;
+        public bool setLowPrioritySearchTimeout(long timeout, long responseWaitTime) => true;
 
-        public bool setChannelSearchTimeout(long timeout, long responseWaitTime) => false;
+        public bool setChannelSearchTimeout(long timeout, long responseWaitTime) => true;
 
-        public bool openChannel(long responseWaitTime) => false;
+        public bool openChannel(long responseWaitTime)
+        {
+            timer?.Dispose();
+            timer = new Timer(_ => Receive(), null, SimulatedTrainer.MessagePeriodMs, SimulatedTrainer.MessagePeriodMs);
+            return true;
+        }
 
-        public bool closeChannel() => false;
+        /// <summary>
+        /// Stops receiving and reports EVENT_CHANNEL_CLOSED.
+        /// </summary>
+        public bool closeChannel()
+        {
+            Dispose();
+            Raise(ANT_ReferenceLibrary.ANTMessageID.RESPONSE_EVENT_0x40, new byte[] { number, 0x01, (byte) ANT_ReferenceLibrary.ANTEventID.EVENT_CHANNEL_CLOSED_0x07 });
+            return true;
+        }
 
-        public bool unassignChannel() => false;
+        public bool unassignChannel() => true;
 
-        public MessagingReturnCode sendAcknowledgedData(byte[] data, long responseWaitTime) => MessagingReturnCode.Fail;
+        /// <summary>
+        /// Passes when the channel is open on the trainer, which takes the page.
+        /// </summary>
+        public MessagingReturnCode sendAcknowledgedData(byte[] data, long responseWaitTime)
+        {
+            if (timer == null || !HearsTrainer())
+            {
+                return MessagingReturnCode.Fail;
+            }
+            SimulatedTrainer.InRange.Take(data);
+            return MessagingReturnCode.Pass;
+        }
 
         public void Dispose()
         {
+            timer?.Dispose();
+            timer = null;
+        }
+
+        private bool HearsTrainer()
+        {
+            return radioFrequency == SimulatedTrainer.RadioFrequency
+                   && (deviceNumber == 0 || deviceNumber == SimulatedTrainer.DeviceNumber)
+                   && (deviceType == 0 || deviceType == SimulatedTrainer.DeviceType)
+                   && (transmissionType == 0 || transmissionType == SimulatedTrainer.TransmissionType);
+        }
+
+        /// <summary>
+        /// Broadcast data: the channel number, the 8-byte page, then, when the stick's library
+        /// config asks for them, the flag byte, the sender's id and its RSSI.
+        /// </summary>
+        private void Receive()
+        {
+            if (!HearsTrainer())
+            {
+                return;
+            }
+            var contents = new[] { number }.Concat(SimulatedTrainer.InRange.NextPage());
+            var flags = device.LibConfig;
+            if (flags != 0)
+            {
+                contents = contents.Append((byte) flags);
+            }
+            if (flags.HasFlag(ANT_ReferenceLibrary.LibConfigFlags.MESG_OUT_INC_DEVICE_ID_0x80))
+            {
+                contents = contents.Concat(new byte[] { SimulatedTrainer.DeviceNumber & 0xFF, SimulatedTrainer.DeviceNumber >> 8, SimulatedTrainer.DeviceType, SimulatedTrainer.TransmissionType });
+            }
+            if (flags.HasFlag(ANT_ReferenceLibrary.LibConfigFlags.MESG_OUT_INC_RSSI_0x40))
+            {
+                contents = contents.Concat(new byte[] { 0x20, unchecked((byte) -60), 0 });
+            }
+            Raise(ANT_ReferenceLibrary.ANTMessageID.BROADCAST_DATA_0x4E, contents.ToArray());
+        }
+
+        private void Raise(ANT_ReferenceLibrary.ANTMessageID id, byte[] contents)
+        {
+            channelResponse?.Invoke(new ANT_Response { antChannel = number, timeReceived = DateTime.Now, responseID = (byte) id, messageContents = contents });
         }
     }
 
     /// <summary>
-    /// An ANT USB stick. None is attached here, so opening one always fails.
+    /// The ANT USB stick, with eight channels.
     /// </summary>
     public class ANT_Device : IDisposable
     {
@@ -234,28 +328,36 @@ namespace ANT_Managed_Library
         {
         }
 
-        public ANT_Device()
-        {
-            throw new ANT_Exception("No ANT USB device found");
-        }
+        /// <summary>
+        /// What received messages carry after the payload, as set by setLibConfig.
+        /// </summary>
+        public ANT_ReferenceLibrary.LibConfigFlags LibConfig { get; private set; }
 
         public event dDeviceResponseHandler deviceResponse;
 
         public event dSerialErrorHandler serialError;
 
+        /// <summary>
+        /// Reports the startup message of a command reset.
+        /// </summary>
         public void ResetSystem()
         {
+            deviceResponse?.Invoke(new ANT_Response { timeReceived = DateTime.Now, responseID = (byte) ANT_ReferenceLibrary.ANTMessageID.STARTUP_MESG_0x6F, messageContents = new[] { (byte) StartupMessage.CommandReset } });
         }
 
-        public bool setLibConfig(ANT_ReferenceLibrary.LibConfigFlags flags, long responseWaitTime) => false;
+        public bool setLibConfig(ANT_ReferenceLibrary.LibConfigFlags flags, long responseWaitTime)
+        {
+            LibConfig = flags;
+            return true;
+        }
 
-        public bool enableRxExtendedMessages(bool enable, long responseWaitTime) => false;
+        public bool enableRxExtendedMessages(bool enable, long responseWaitTime) => true;
 
-        public bool setNetworkKey(long networkNumber, byte[] networkKey, long responseWaitTime) => false;
+        public bool setNetworkKey(long networkNumber, byte[] networkKey, long responseWaitTime) => true;
 
-        public int getNumChannels() => 0;
+        public int getNumChannels() => 8;
 
-        public ANT_Channel getChannel(long channelNumber) => new ANT_Channel();
+        public ANT_Channel getChannel(long channelNumber) => new ANT_Channel(this, (byte) channelNumber);
 
         public ushort getDeviceUSBVID() => 0;
 

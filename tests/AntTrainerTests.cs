@@ -1,0 +1,66 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Caliburn.Micro;
+using Sydenor.Backend;
+using Sydenor.Backend.Device;
+using Sydenor.Backend.Device.Ant;
+using Sydenor.Backend.Device.Commands;
+using Sydenor.Backend.Device.Messages;
+using Sydenor.UI.Device;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class AntTrainerTests : IHandle<DeviceDiscoveredMessage>
+    {
+        private DeviceInfo found;
+
+        void IHandle<DeviceDiscoveredMessage>.Handle(DeviceDiscoveredMessage message) => found = message.DeviceInfo;
+
+        /// <summary>
+        /// The program's ANT adapter scans the stick, finds the trainer in range as a controllable
+        /// power source, connects it, and its power follows the target power the program sends.
+        /// </summary>
+        [Fact]
+        public void TheAntTrainerIsFoundConnectedAndFollowsTargetPower()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-ant-test-" + Guid.NewGuid().ToString("N")));
+            var previous = IoC.GetInstance;
+            var messenger = new EventAggregator();
+            IoC.GetInstance = (service, key) => service == typeof(IEventAggregator) ? messenger : null;
+            messenger.Subscribe(this);
+            var adapter = new AntDeviceAdapter(DeviceEnvironment.GetInstance());
+            try
+            {
+                Assert.True(adapter.StartScan());
+                RunUntil(() => found?.SupportedSourceTypes.HasFlag(DeviceSourceType.CyclingControllable) == true);
+                adapter.StopScan();
+
+                var trainer = adapter.CreateDevice(found);
+                RunUntil(() => trainer.IsConnected && trainer.CurrentValue(SydenorAttribute.Power) != null);
+                Assert.True(trainer.SupportedCommands.HasFlag(CommandType.SetTargetPower));
+                Assert.True(trainer.SendCommand(CommandFactory.SetTargetPower(230)));
+                RunUntil(() => trainer.CurrentValue(SydenorAttribute.Power).Value == 230);
+            }
+            finally
+            {
+                adapter.Dispose();
+                IoC.GetInstance = previous;
+            }
+        }
+
+        private static void RunUntil(Func<bool> done)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out");
+                EngineHost.Frame();
+                Thread.Sleep(10);
+            }
+        }
+    }
+}
