@@ -25,7 +25,7 @@ namespace Tests
             var token = TestServer.Token("uid-new", "new@rider.test");
             Assert.False(Profile(http, token).AccountSet);
 
-            var form = new Dictionary<string, string> { ["username"] = "newrider", ["weight"] = "68.5", ["sex"] = "female", ["lastupdate"] = "0" };
+            var form = new Dictionary<string, string> { ["username"] = "newrider", ["weight"] = "68.5", ["sex"] = "female", ["ftp"] = "250", ["lastupdate"] = "0" };
             Send(http, HttpMethod.Put, "/user/profile", token, new FormUrlEncodedContent(form));
             Send(http, HttpMethod.Put, "/user/socials/activateaccount", token);
             Send(http, HttpMethod.Post, "/user/segmentation", token, new StringContent("{\"sport\":1}", Encoding.UTF8, "application/json"));
@@ -41,6 +41,9 @@ namespace Tests
             Assert.Equal(UserGender.Female, user.Gender);
             Assert.True(user.AccountSet && user.SegmentationDone);
             Assert.True(user.LastUpdate > 0);
+            // The ride's activity detail counts time in zones: zones follow the FTP, the heart-rate ones are there too.
+            Assert.Equal(2, Sydenor.Backend.Activity.ActivityHelper.GetZone(user.PowerZones, 200));
+            Assert.NotEmpty(user.HrZones);
         }
 
         [Fact]

@@ -25,6 +25,23 @@ namespace AppServer
         /// <summary>What another user's profile shows.</summary>
         private static readonly string[] Public = { "userid", "firebaseUID", "username", "firstname", "lastname", "avatar", "countryid", "sex", "team", "roles", "skincolor", "jersey_id", "jersey_color", "weight", "ftp" };
 
+        /// <summary>
+        /// The user's training zones from the rules: each zone's upper bound, a share of the user's
+        /// FTP (their own, else the estimate) for power and of 220 less their age for heart rate (the
+        /// rules' age while the profile has no birthdate).
+        /// </summary>
+        private static JsonObject Zones(ServerState state, User user)
+        {
+            var rules = state.Data.Json("rules.json");
+            var ftp = user.Profile["ftp"]?.GetValue<int>() ?? Career.EstimatedFtp(state, user);
+            var age = DateTime.TryParse(user.Profile["birthdate"]?.GetValue<string>(), CultureInfo.InvariantCulture, DateTimeStyles.None, out var born)
+                ? DateTime.UtcNow.Year - born.Year
+                : rules["defaultAge"].GetValue<int>();
+            JsonArray Bounds(string name, double of) => new JsonArray(rules[name].AsArray()
+                .Select(zone => (JsonNode)new JsonObject { ["color"] = zone["color"].DeepClone(), ["abs"] = (int)Math.Round(zone["share"].GetValue<double>() * of) }).ToArray());
+            return new JsonObject { ["power"] = Bounds("powerZones", ftp), ["hr"] = Bounds("hrZones", 220 - age) };
+        }
+
         public static void Map(WebApplication app, ServerState state)
         {
             app.MapGet("/user/profile", (HttpContext context) =>
@@ -36,7 +53,9 @@ namespace AppServer
                 }
                 if (!int.TryParse(context.Request.Query["userid"], out var userId) || userId == user.UserId)
                 {
-                    return Results.Json(user.Profile.DeepClone());
+                    var profile = user.Profile.DeepClone();
+                    profile["zones"] = Zones(state, user);
+                    return Results.Json(profile);
                 }
                 var other = state.Users.ById(userId);
                 return other == null

@@ -199,10 +199,14 @@ namespace Sydenor.Backend.Category
         /// </summary>
         protected virtual void OnItemsSaved(object sender, Dictionary<int, T> savedItems)
         {
-            Items.Clear();
-            if (savedItems != null)
+            // Saves of refreshes that end on different threads rebuild the mirror one at a time.
+            lock (Items)
             {
-                Items.AddRange(savedItems.Values);
+                Items.Clear();
+                if (savedItems != null)
+                {
+                    Items.AddRange(savedItems.Values);
+                }
             }
         }
 
