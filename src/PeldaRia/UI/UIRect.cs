@@ -42,13 +42,25 @@ namespace PeldaRia.UI
         /// </summary>
         public static T Create<T>(Transform parent = null) where T : UIRect
         {
-            var gameObject = new GameObject(typeof(T).Name, typeof(RectTransform));
+            var gameObject = CreateGameObject(typeof(T).Name);
             // Added while the new object is still active at the root, so Awake runs now, before
             // the view is built, even under an inactive parent.
             var view = gameObject.AddComponent<T>();
             view.EnsureInitialized();
             gameObject.transform.SetParent(parent, false);
             return view;
+        }
+
+        /// <summary>
+        /// A GameObject for a new view: anchored and pivoted at the parent's top-left corner, so the
+        /// view starts at Position (0, 0) and keeps its top-left corner when its size changes.
+        /// </summary>
+        private static GameObject CreateGameObject(string name)
+        {
+            var gameObject = new GameObject(name, typeof(RectTransform));
+            var rectTransform = (RectTransform)gameObject.transform;
+            rectTransform.anchorMin = rectTransform.anchorMax = rectTransform.pivot = new Vector2(0, 1);
+            return gameObject;
         }
 
         /// <summary>
@@ -74,7 +86,7 @@ namespace PeldaRia.UI
             where TView : UIRect
             where TController : Component
         {
-            var gameObject = new GameObject(typeof(TView).Name, typeof(RectTransform));
+            var gameObject = CreateGameObject(typeof(TView).Name);
             gameObject.AddComponent<TController>();
             var view = gameObject.AddComponent<TView>();
             view.EnsureInitialized();
