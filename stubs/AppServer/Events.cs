@@ -2,6 +2,7 @@
 // pictures, the virtual leaders' rides and the instant rides.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -81,10 +82,11 @@ namespace AppServer
                 return state.Data.Json("events.json")["events"].AsArray().Select(e => e.AsObject()).FirstOrDefault(e => (int)e["id"] == id);
             }
 
-            // The registered riders' public profiles, finished with the distance of their activity of the event.
+            // The registered riders' public profiles, finished with the distance of their activity of this run of the event.
             JsonArray Riders(JsonObject eventData)
             {
                 var eventId = (int)eventData["id"];
+                var start = DateTime.SpecifyKind(DateTime.Parse((string)eventData["starttime"], CultureInfo.InvariantCulture), DateTimeKind.Utc);
                 var riders = new JsonArray();
                 foreach (var userId in eventData["registeredusers"].AsArray().Select(n => (int)n))
                 {
@@ -93,7 +95,7 @@ namespace AppServer
                     {
                         continue;
                     }
-                    var ride = state.Activities.Of(user.Uid).LastOrDefault(a => (int?)a.Data["eventId"] == eventId);
+                    var ride = state.Activities.Of(user.Uid).LastOrDefault(a => (int?)a.Data["eventId"] == eventId && a.Received >= start);
                     var rider = new JsonObject
                     {
                         ["userid"] = user.UserId,
