@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Caliburn.Micro;
 using Sydenor.Backend;
 using Sydenor.Backend.Device;
@@ -9,7 +7,6 @@ using Sydenor.Backend.Device.Ant;
 using Sydenor.Backend.Device.Commands;
 using Sydenor.Backend.Device.Messages;
 using Sydenor.UI.Device;
-using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -36,30 +33,19 @@ namespace Tests
             try
             {
                 Assert.True(adapter.StartScan());
-                RunUntil(() => found?.SupportedSourceTypes.HasFlag(DeviceSourceType.CyclingControllable) == true);
+                Assert.True(TestEngine.RunUntil(() => found?.SupportedSourceTypes.HasFlag(DeviceSourceType.CyclingControllable) == true));
                 adapter.StopScan();
 
                 var trainer = adapter.CreateDevice(found);
-                RunUntil(() => trainer.IsConnected && trainer.CurrentValue(SydenorAttribute.Power) != null);
+                Assert.True(TestEngine.RunUntil(() => trainer.IsConnected && trainer.CurrentValue(SydenorAttribute.Power) != null));
                 Assert.True(trainer.SupportedCommands.HasFlag(CommandType.SetTargetPower));
                 Assert.True(trainer.SendCommand(CommandFactory.SetTargetPower(230)));
-                RunUntil(() => trainer.CurrentValue(SydenorAttribute.Power).Value == 230);
+                Assert.True(TestEngine.RunUntil(() => trainer.CurrentValue(SydenorAttribute.Power).Value == 230));
             }
             finally
             {
                 adapter.Dispose();
                 IoC.GetInstance = previous;
-            }
-        }
-
-        private static void RunUntil(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out");
-                EngineHost.Frame();
-                Thread.Sleep(10);
             }
         }
     }

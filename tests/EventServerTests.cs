@@ -4,7 +4,10 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using MPCommon;
+using MPCommon.Messages;
 using Sydenor.Backend;
+using Sydenor.Backend.AR;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Common.Cancellation;
@@ -102,6 +105,37 @@ namespace Tests
             Assert.InRange((events.ServerTimeUtc - DateTime.UtcNow).TotalSeconds, -1, 1);
         }
 
+        /// <summary>
+        /// A lone rider in the group ride's room, connected by the program's multiplayer client to
+        /// the server the event's address names, gets its own runtime data back: the program
+        /// starts an event ride only once data has come from the server.
+        /// </summary>
+        [Fact]
+        public void ALoneEventRiderGetsItsOwnRuntimeDataBack()
+        {
+            using var server = new TestServer();
+            var previous = IoC.GetInstance;
+            try
+            {
+                SignIn(server, out _);
+                var info = TestEngine.Run(MultiplayerServerInfoDownloader.GetOnlineRace(3, CancellationToken.None));
+                var rider = new Rider();
+                var client = new Client("test", rider, null);
+                client.Start(info.ConnectionString);
+                for (var i = 0; i < 300 && rider.Received == null; i++)
+                {
+                    client.Poll();
+                    Thread.Sleep(10);
+                }
+                client.Stop();
+
+                Assert.Equal(RiderStatus.Prepared, rider.Received);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
 
         /// <summary>
         /// The API, the request manager and the token service as the backend's container builds
@@ -127,6 +161,32 @@ namespace Tests
             container.GetInstance<ApiManager>().SetOAuthClient(null);
             userId = TestEngine.Run(new ApiOperationGetUser().SendAsync()).Id;
             return new EventManager(userId, container.GetInstance<HttpRequestManager>(), messenger);
+        }
+
+        /// <summary>A rider waiting for the group ride's start, as the program's event controller sends it.</summary>
+        private sealed class Rider : IRouteClientWorker
+        {
+            public RiderStatus? Received;
+
+            public RoomId RoomId => new RoomId(RideKind.OnlineRace, 3);
+
+            public void FillRidersInfo(RidersInfoMessage msg)
+            {
+            }
+
+            public void FillRidersRuntimeData(RidersRuntimeDataMessage msg)
+            {
+                msg.RidersData.Add(new RiderRuntimeData { Id = 7, Status = RiderStatus.Prepared });
+            }
+
+            public void UpdateRidersInfo(RidersInfoMessage msg)
+            {
+            }
+
+            public void UpdateRidersRuntimeData(RidersRuntimeDataMessage msg, RidersInfoRequestMessage infoRequestMsg)
+            {
+                Received = Assert.Single(msg.RidersData).Status;
+            }
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using PeldaRia.UI.Controller;
 using Sydenor.UI;
 using Sydenor.UI.Common;
@@ -41,13 +39,7 @@ namespace Tests
             preloaderObject.SetActive(true);
 
             ScreensController screens = null;
-            var clock = Stopwatch.StartNew();
-            while ((screens == null || screens.Top == null) && clock.Elapsed < TimeSpan.FromSeconds(30))
-            {
-                EngineHost.Frame();
-                Thread.Sleep(10);
-                screens = canvas.GetComponentInChildren<ScreensController>(true);
-            }
+            TestEngine.RunUntil(() => (screens = canvas.GetComponentInChildren<ScreensController>(true))?.Top != null);
             Application.Quit();
 
             Assert.NotNull(screens);

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -44,6 +45,24 @@ namespace Tests
                 Thread.Sleep(5);
             }
             task.GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Runs frames until done holds, for 30 seconds at the most; false when the time ran out.
+        /// </summary>
+        public static bool RunUntil(Func<bool> done)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed > TimeSpan.FromSeconds(30))
+                {
+                    return false;
+                }
+                EngineHost.Frame();
+                Thread.Sleep(10);
+            }
+            return true;
         }
 
         private static string FindRepositoryRoot()

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using PeldaRia.Configurations;
 using PeldaRia.Video;
 using Sydenor.Backend.Feature;
@@ -42,14 +40,12 @@ namespace Tests
             player.OpenVideo(Path.Combine(TestEngine.RepositoryRoot, "tests", "Data", "route.mp4"), 30);
 
             Texture frame = null;
-            var clock = Stopwatch.StartNew();
-            while (frame == null && clock.Elapsed < TimeSpan.FromSeconds(30))
+            TestEngine.RunUntil(() =>
             {
                 player.UpdateCurrentFrame();
-                EngineHost.Frame();
-                Thread.Sleep(10);
                 frame = gameObject.GetComponentInChildren<MeshRenderer>().material.GetTexture("_CurrentFrame");
-            }
+                return frame != null;
+            });
             UnityEngine.Object.Destroy(gameObject);
             EngineHost.Frame();
 

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -36,7 +35,7 @@ namespace AppServer
                 JsonObject activity;
                 try
                 {
-                    using var gzip = new GZipStream(new MemoryStream(Convert.FromBase64String(data ?? "")), CompressionMode.Decompress);
+                    using var gzip = Api.Gunzip(data ?? "");
                     activity = JsonNode.Parse(gzip) as JsonObject;
                 }
                 catch (Exception)

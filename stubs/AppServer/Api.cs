@@ -2,6 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 
@@ -49,6 +52,23 @@ namespace AppServer
         public static IResult NoUser()
         {
             return Results.Json(new Dictionary<string, object> { ["error"] = "invalid_token", ["message"] = "A signed-in user is needed." }, statusCode: 401);
+        }
+
+        /// <summary>The text's UTF-8 bytes, gzipped, as the program's compressed files and series are.</summary>
+        public static byte[] Gzip(string text)
+        {
+            using var output = new MemoryStream();
+            using (var gzip = new GZipStream(output, CompressionLevel.Optimal))
+            {
+                gzip.Write(Encoding.UTF8.GetBytes(text));
+            }
+            return output.ToArray();
+        }
+
+        /// <summary>A reader of gzipped bytes sent as base64, as the program uploads its files.</summary>
+        public static Stream Gunzip(string base64)
+        {
+            return new GZipStream(new MemoryStream(Convert.FromBase64String(base64)), CompressionMode.Decompress);
         }
 
         /// <summary>An ApiUrl date-time.</summary>

@@ -4,9 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -234,12 +232,7 @@ namespace AppServer
                         series["5"].Add(distance);
                     }
                 }
-                using var buffer = new MemoryStream();
-                using (var gzip = new GZipStream(buffer, CompressionLevel.Optimal))
-                {
-                    gzip.Write(Encoding.UTF8.GetBytes(JsonSerializer.Serialize(series)));
-                }
-                return Results.Json(new JsonObject { ["timeseries"] = Convert.ToBase64String(buffer.ToArray()) });
+                return Results.Json(new JsonObject { ["timeseries"] = Convert.ToBase64String(Api.Gzip(JsonSerializer.Serialize(series))) });
             });
 
             // The next start of each instant ride (of the asked difficulty).

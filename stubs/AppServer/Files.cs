@@ -1,9 +1,7 @@
 // Stand-in for the app's servers: the files the program downloads by URL (route videos, AR files,
 // route, category, event and CDN images).
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Net.Http.Headers;
@@ -34,13 +32,8 @@ namespace AppServer
                 {
                     return Results.NotFound();
                 }
-                using var output = new MemoryStream();
-                using (var gzip = new GZipStream(output, CompressionLevel.Optimal))
-                {
-                    gzip.Write(Encoding.UTF8.GetBytes(state.Data.Json(name).ToJsonString()));
-                }
                 var info = new FileInfo(state.Data.PathOf(name));
-                return Results.Bytes(output.ToArray(), "application/gzip", lastModified: info.LastWriteTimeUtc, entityTag: Tag(info), enableRangeProcessing: true);
+                return Results.Bytes(Api.Gzip(state.Data.Json(name).ToJsonString()), "application/gzip", lastModified: info.LastWriteTimeUtc, entityTag: Tag(info), enableRangeProcessing: true);
             });
 
             app.MapGet("/media/routes/{id}/{image}.png", (string id, string image) =>

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -234,7 +233,7 @@ namespace AppServer
                     return Api.NoUser();
                 }
                 var p = await Api.Params(context.Request);
-                using var gzip = new GZipStream(new MemoryStream(Convert.FromBase64String(p["file"])), CompressionMode.Decompress);
+                using var gzip = Api.Gunzip(p["file"]);
                 var workout = Parse(p["filename"], new StreamReader(gzip, Encoding.UTF8).ReadToEnd());
                 if (workout == null)
                 {

@@ -42,13 +42,7 @@ namespace PeldaRia.UI
         /// </summary>
         public static T Create<T>(Transform parent = null) where T : UIRect
         {
-            var gameObject = CreateGameObject(typeof(T).Name);
-            // Added while the new object is still active at the root, so Awake runs now, before
-            // the view is built, even under an inactive parent.
-            var view = gameObject.AddComponent<T>();
-            view.EnsureInitialized();
-            gameObject.transform.SetParent(parent, false);
-            return view;
+            return Build<T>(CreateGameObject(typeof(T).Name), parent);
         }
 
         /// <summary>
@@ -88,7 +82,16 @@ namespace PeldaRia.UI
         {
             var gameObject = CreateGameObject(typeof(TView).Name);
             gameObject.AddComponent<TController>();
-            var view = gameObject.AddComponent<TView>();
+            return Build<TView>(gameObject, parent);
+        }
+
+        /// <summary>
+        /// Adds the view to its new GameObject and builds it, then parents it: the GameObject is
+        /// still active at the root, so Awake runs first, even under an inactive parent.
+        /// </summary>
+        private static T Build<T>(GameObject gameObject, Transform parent) where T : UIRect
+        {
+            var view = gameObject.AddComponent<T>();
             view.EnsureInitialized();
             gameObject.transform.SetParent(parent, false);
             return view;
