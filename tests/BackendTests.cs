@@ -9,6 +9,8 @@ using Sydenor.Backend.Api;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager.ValidationHandler.Status;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.Training.Sample;
+using Sydenor.Backend.Training.Sample.Power;
 using Sydenor.Backend.Network.SignalR.AppState.Models;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
@@ -314,6 +316,32 @@ namespace Sydenor.Tests
             // An answer the operation cannot read is a wrong response, not a crash.
             var unreadable = new FixedAnswerHandler(HttpStatusCode.OK, "{\"userid\":7}");
             await Assert.ThrowsAsync<ApiWrongResponseException>(() => new ApiOperationGetUser(7, Api(unreadable)).SendAsync());
+        }
+
+        /// <summary>
+        /// A resume resets, on each of the rider's buffers, the moving-average windows that the
+        /// pause lasted more than a tenth of: a 3 s pause restarts the power's 5 s window but not
+        /// its 30 s one, and a buffer kept without windows (cadence) has none to reset.
+        /// </summary>
+        [Fact]
+        public void AResumeResetsTheWindowsThePauseOutlasted()
+        {
+            var power = new ActivityPowerBuffer();
+            var cadence = new ActivityValuesBuffer();
+            for (var i = 0; i < 30; i++)
+            {
+                power.Add(200);
+                cadence.Add(85);
+            }
+
+            foreach (var buffer in new[] { power, cadence })
+            {
+                buffer.ResetMovingAvgStats(windowSize => 3.0 / windowSize > 0.1);
+            }
+
+            Assert.True(double.IsNaN(power.GetMovingAverage(ValuesBufferStatsTimeSpan.TimeSpan5Seconds)));
+            Assert.Equal(200, power.GetMovingAverage(ValuesBufferStatsTimeSpan.TimeSpan30Seconds));
+            Assert.Equal(85, cadence.Average);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -13,6 +14,8 @@ using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Models.IncomingAction;
 using Sydenor.Backend.Network.SignalR.SignalRProvider;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.Backend.Utils.Training;
+using Sydenor.UI.Training;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -67,6 +70,33 @@ namespace Tests
             await companion.InvokeAsync("CompAppAction", "pause", "");
             await paused.Task.WaitAsync(TimeSpan.FromSeconds(10));
             await hub.DisconnectAsync();
+        }
+
+        /// <summary>
+        /// The companion's camera actions during a ride on a route without AR are passed over:
+        /// the ride's controller has no AR view whose camera they would switch.
+        /// </summary>
+        [Fact]
+        public void CameraActionsOfTheCompanionArePassedOverOnARouteWithoutAr()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-companion-test-" + Guid.NewGuid().ToString("N")));
+            var previous = IoC.GetInstance;
+            var messenger = new EventAggregator();
+            IoC.GetInstance = (service, key) => service == typeof(IEventAggregator) ? messenger : null;
+            try
+            {
+                var ride = new GameObject("TrainingScreenDesktop").AddComponent<TrainingScreenController>();
+
+                messenger.PublishOnCurrentThread(new CompAppActionMessage(CompAppIncomingActionType.SetCameraModeRearView));
+                messenger.PublishOnCurrentThread(new CompAppActionMessage(CompAppIncomingActionType.SetCameraModeAutoPanorama));
+                messenger.PublishOnCurrentThread(new CompAppActionMessage(CompAppIncomingActionType.SetCameraModeFrontView));
+
+                UnityEngine.Object.Destroy(ride.gameObject);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
         }
     }
 }

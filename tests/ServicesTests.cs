@@ -1,14 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Text;
+using Caliburn.Micro;
 using BestHTTP.PlatformSupport.Memory;
 using Newtonsoft.Json.Linq;
 using Sydenor.Backend.AnalyticsNew.Snowplow.NativeEvent;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp;
 using Sydenor.Backend.Network.SignalR.SignalRProvider;
+using Sydenor.UI;
 using Sydenor.UI.Braze.Data;
+using UnityEngine;
 using Xunit;
+using Zendesk.Internal.Models.Common;
+using Zendesk.UI;
 
 namespace Tests
 {
@@ -63,6 +69,50 @@ namespace Tests
             JToken screen = JObject.Parse(data)["data"]["data"];
             Assert.Equal("routes", screen.Value<string>("name"));
             Assert.Equal("dashboard", screen.Value<string>("previousName"));
+        }
+
+        /// <summary>
+        /// The customer-care chat, opened with "Chat now", sets up the support SDK from its prefab
+        /// and the settings, then waits frame after frame for the support service, which cannot
+        /// be reached: the chat stays open and nothing fails.
+        /// </summary>
+        [Fact]
+        public void TheChatWaitsForTheSupportServiceWithoutFailing()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-chat-test-" + Guid.NewGuid().ToString("N")));
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => null;
+            var failures = new List<string>();
+            Application.LogCallback record = (condition, stackTrace, type) =>
+            {
+                if (type == LogType.Exception && stackTrace.Contains(nameof(ZendeskController)))
+                {
+                    failures.Add(condition);
+                }
+            };
+            Application.logMessageReceived += record;
+            try
+            {
+                var screen = new GameObject("Screen");
+                var chat = screen.AddComponent<ZendeskController>();
+                for (var i = 0; i < 5; i++)
+                {
+                    EngineHost.Frame();
+                }
+
+                var zendesk = GameObject.Find("Zendesk(Clone)").GetComponent<ZendeskMain>();
+                Assert.Equal(InitialisationStatus.Failed, zendesk.InitialisationStatus);
+                Assert.Equal("sydenor_app", zendesk.commonTags);
+                Assert.True(chat != null);
+                Assert.Empty(failures);
+                UnityEngine.Object.Destroy(screen);
+                EngineHost.Frame();
+            }
+            finally
+            {
+                Application.logMessageReceived -= record;
+                IoC.GetInstance = previous;
+            }
         }
     }
 }

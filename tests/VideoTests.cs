@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using PeldaRia.Configurations;
 using PeldaRia.Video;
+using PeldaRia.Video.SydenorVideoPlayer;
 using Sydenor.Backend.Feature;
 using Sydenor.Backend.Settings;
 using Sydenor.UI.Video;
@@ -55,6 +56,41 @@ namespace Tests
             var right = ((Texture2D)frame).GetPixel(56, 24);
             Assert.True(left.r > 0.9f && left.b < 0.1f, left.ToString());
             Assert.True(right.b > 0.9f && right.r < 0.1f, right.ToString());
+        }
+
+        /// <summary>
+        /// Quitting while the route video of a second ride plays: the first player, long gone,
+        /// still answers the quit, and it stops the decoding threads of every player, so the
+        /// second player's threads end and the program can exit.
+        /// </summary>
+        [Fact]
+        public void QuittingDuringASecondRouteVideoEndsItsDecodingThreads()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-video-test-" + Guid.NewGuid().ToString("N")));
+            var factory = new VideoPlayerFactory(BuildConfig.GetInstance(), new Flags());
+            var video = Path.Combine(TestEngine.RepositoryRoot, "tests", "Data", "route.mp4");
+
+            var first = new GameObject("Video");
+            var player = factory.CreatePlayer(VideoPlayerPreference.None, first, 1080);
+            EngineHost.Frame();
+            player.OpenVideo(video, 30);
+            UnityEngine.Object.Destroy(first);
+            EngineHost.Frame();
+
+            var second = new GameObject("Video");
+            player = factory.CreatePlayer(VideoPlayerPreference.None, second, 1080);
+            EngineHost.Frame();
+            player.OpenVideo(video, 30);
+            var frames = second.GetComponentInChildren<FFmpegFrameProvider>();
+            Assert.True(TestEngine.RunUntil(() => frames.FirstFrameRecieved));
+
+            // An earlier test may have quit the engine already; this quit is the one under test.
+            typeof(EngineHost).GetProperty(nameof(EngineHost.QuitRequested)).SetValue(null, false);
+            Application.Quit();
+
+            Assert.True(TestEngine.RunUntil(() => frames.NeedReset));
+            UnityEngine.Object.Destroy(second);
+            EngineHost.Frame();
         }
     }
 }

@@ -35,11 +35,11 @@ namespace PeldaRia.Utils
         }
 
         /// <summary>
-        /// Runs the action on each item, in order.
+        /// Runs the action on each item, in order; a null source has no items.
         /// </summary>
         public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
         {
-            foreach (var item in source)
+            foreach (var item in source ?? Array.Empty<T>())
             {
                 action(item);
             }

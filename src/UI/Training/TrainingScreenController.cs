@@ -2022,13 +2022,13 @@ namespace Sydenor.UI.Training
                     break;
 
                 case CompAppIncomingActionType.SetCameraModeAutoPanorama:
-                    arController.SetVideoControlMode(VideoControlMode.AutoPanorama);
+                    SetVideoControlMode(VideoControlMode.AutoPanorama);
                     break;
                 case CompAppIncomingActionType.SetCameraModeFrontView:
-                    arController.SetVideoControlMode(VideoControlMode.Front);
+                    SetVideoControlMode(VideoControlMode.Front);
                     break;
                 case CompAppIncomingActionType.SetCameraModeRearView:
-                    arController.SetVideoControlMode(VideoControlMode.Rear);
+                    SetVideoControlMode(VideoControlMode.Rear);
                     break;
                 case CompAppIncomingActionType.ToggleGui:
                     ToggleGui();

@@ -99,6 +99,12 @@ namespace UnityEngine
                     prefab.AddComponent<Animator>();
                     prefab.AddComponent(Type.GetType("PeldaRia.AR.CharacterMainSkeleton, Program", true));
                 }
+                // The support desk's prefab carries the Zendesk SDK's components.
+                if (path == "Zendesk/Zendesk")
+                {
+                    prefab.AddComponent<Zendesk.UI.ZendeskUI>();
+                    prefab.AddComponent<Zendesk.UI.ZendeskMain>();
+                }
                 return prefab;
             }
             if (typeof(Component).IsAssignableFrom(type))

@@ -152,14 +152,14 @@ namespace PeldaRia.Video.SydenorVideoPlayer
 
             AbortThreadNicely();
 
-            // Threads that did not leave within the wait are aborted. The list is static and every
-            // worker adds itself, so threads from every instance are aborted here, not only this
-            // one's.
+            // Threads that did not leave within the wait are interrupted: the interrupt ends a
+            // worker's loop at its next sleep. The list is static and every worker adds itself, so
+            // threads from every instance are interrupted here, not only this one's.
             foreach (Thread th in allTimeThreads)
             {
                 if (th.IsAlive)
                 {
-                    th.Abort();
+                    th.Interrupt();
                 }
             }
             allTimeThreads.Clear();
@@ -270,22 +270,29 @@ namespace PeldaRia.Video.SydenorVideoPlayer
             ffmpegThreadsMonitor.PingFromDecodingThread();
 
             if (string.IsNullOrEmpty(videoUrlToDecode)) return;
-            while (!abortThreadsNicely && localThread == decodingThread)
+            try
             {
-                // Only the decoding thread creates the decoder; the loading thread waits in 10 ms
-                // steps until it appears.
-                DecoderInitializationCheck(localThread);
-
-                if (vsd != null)
+                while (!abortThreadsNicely && localThread == decodingThread)
                 {
-                    Decode(localThread, localPacketCache);
-                }
-                else
-                {
-                    Thread.Sleep(10);
-                }
+                    // Only the decoding thread creates the decoder; the loading thread waits in 10 ms
+                    // steps until it appears.
+                    DecoderInitializationCheck(localThread);
 
-                ffmpegThreadsMonitor.PingFromDecodingThread();
+                    if (vsd != null)
+                    {
+                        Decode(localThread, localPacketCache);
+                    }
+                    else
+                    {
+                        Thread.Sleep(10);
+                    }
+
+                    ffmpegThreadsMonitor.PingFromDecodingThread();
+                }
+            }
+            catch (ThreadInterruptedException)
+            {
+                // Interrupted by AbortThreadsAndClean: the loop ends as on the stop flag.
             }
 
             if (localThread == decodingThread)
