@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Sydenor.UI;
 using Sydenor.UI.Common;
@@ -13,8 +14,11 @@ namespace Example
 {
     /// <summary>
     /// Plays Unity's part for the program: reads the settings, creates the start scene's objects with
-    /// the fields the scene sets, runs the [RuntimeInitializeOnLoadMethod] methods and then frames
-    /// until the program quits or Ctrl+C is pressed.
+    /// the fields the scene sets, runs the [RuntimeInitializeOnLoadMethod] methods of every load stage
+    /// in the player's order and then frames until the program quits or Ctrl+C is pressed. Keys
+    /// pressed in its terminal are pressed in the program (not when its input is redirected, nor in
+    /// a background job).
+    /// Arguments are the program's command line, e.g. a deep link.
     /// Settings (environment variables): PROGRAM_DATA_DIR (the app's data folder), PROGRAM_PLATFORM
     /// (a RuntimePlatform name), PROGRAM_PRODUCT, PROGRAM_COMPANY, PROGRAM_VERSION, PROGRAM_FRAMES
     /// (stop after this many frames; 0 runs until told to quit).
@@ -40,12 +44,18 @@ namespace Example
 
             var programAssembly = typeof(UIControllerPreloader).Assembly;
             EngineHost.RunRuntimeInitializeMethods(programAssembly, RuntimeInitializeLoadType.SubsystemRegistration);
+            EngineHost.RunRuntimeInitializeMethods(programAssembly, RuntimeInitializeLoadType.AfterAssembliesLoaded);
+            EngineHost.RunRuntimeInitializeMethods(programAssembly, RuntimeInitializeLoadType.BeforeSplashScreen);
             EngineHost.RunRuntimeInitializeMethods(programAssembly, RuntimeInitializeLoadType.BeforeSceneLoad);
             CreateStartScene();
             EngineHost.RunRuntimeInitializeMethods(programAssembly, RuntimeInitializeLoadType.AfterSceneLoad);
 
             for (var frame = 0; !EngineHost.QuitRequested && !cancelled && (frames == 0 || frame < frames); frame++)
             {
+                while (!Console.IsInputRedirected && InForeground() && Console.KeyAvailable)
+                {
+                    EngineHost.PressKey(KeyCodeOf(Console.ReadKey(true).Key));
+                }
                 EngineHost.Frame();
                 Thread.Sleep(16);
             }
@@ -92,6 +102,34 @@ namespace Example
             SetField(preloader, "minimumLogoDelay", 1f);
             preloaderObject.SetActive(true);
         }
+
+        /// <summary>
+        /// The Unity key code of a key pressed in the terminal: the key of the same name, Return for
+        /// Enter, Space for the space bar, Alpha0-9 for the digits; None for a key with no such code.
+        /// </summary>
+        private static KeyCode KeyCodeOf(ConsoleKey key)
+        {
+            return key switch
+            {
+                ConsoleKey.Enter => KeyCode.Return,
+                ConsoleKey.Spacebar => KeyCode.Space,
+                >= ConsoleKey.D0 and <= ConsoleKey.D9 => KeyCode.Alpha0 + (key - ConsoleKey.D0),
+                _ => Enum.TryParse<KeyCode>(key.ToString(), out var code) ? code : KeyCode.None
+            };
+        }
+
+        /// <summary>
+        /// True where the program may read keys from its terminal: on Windows, or when its process
+        /// group is the terminal's foreground one (a background job that sets the terminal up for
+        /// reading keys is stopped).
+        /// </summary>
+        private static bool InForeground() => OperatingSystem.IsWindows() || tcgetpgrp(0) == getpgrp();
+
+        [DllImport("libc")]
+        private static extern int tcgetpgrp(int fd);
+
+        [DllImport("libc")]
+        private static extern int getpgrp();
 
         private static void SetField(object target, string name, object value)
         {

@@ -8,6 +8,7 @@ using PeldaRia.UI.Dialogs;
 using PeldaRia.UI.Dropdown;
 using PeldaRia.UI.ListView;
 using Sydenor.UI.Activity;
+using Sydenor.UI.AdminDebugView;
 using UnityEngine;
 using Xunit;
 
@@ -16,7 +17,8 @@ namespace Sydenor.Tests
     /// <summary>
     /// The PeldaRia.UI rules screens rest on: where anchors and margins put a view and how big a
     /// label makes itself; how the screen stack pushes, goes back and runs dialog actions; which
-    /// rows a list shows, how it reuses their items, and what a dropdown choice reports.
+    /// rows a list shows, how it reuses their items, and what a dropdown choice reports; and the
+    /// keys the host presses, which the program's own key handling sees.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -108,7 +110,9 @@ namespace Sydenor.Tests
                 Assert.Equal(new[] { true }, secondController.Appearances);
                 Assert.Equal(new Vector2(1920, 1080), second.Size);
 
-                second.OnEscape();
+                // Escape pressed by the host: the screen stack sees it go down in the next frame.
+                EngineHost.PressKey(KeyCode.Escape);
+                EngineHost.Frame();
 
                 Assert.Same(first, screens.Top);
                 Assert.True(first.Active);
@@ -137,6 +141,23 @@ namespace Sydenor.Tests
             {
                 IoC.GetInstance = previous;
             }
+        }
+
+        /// <summary>
+        /// F2 pressed by the host hides the admin view's frame rate when the key comes up, in the
+        /// frame after it went down.
+        /// </summary>
+        [Fact]
+        public void F2HidesTheAdminViewsFrameRateWhenTheKeyComesUp()
+        {
+            var adminView = new GameObject("AdminDebugView", typeof(RectTransform)).AddComponent<AdminDebugViewController>();
+            var frameRate = adminView.GetComponentInChildren<FpsView>(true);
+
+            EngineHost.PressKey(KeyCode.F2);
+            EngineHost.Frame();
+            Assert.True(frameRate.Active);
+            EngineHost.Frame();
+            Assert.False(frameRate.Active);
         }
 
         [Fact]

@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using PeldaRia.UI.Controller;
+using Sydenor.Backend.Http.DeepLink.Receiver;
+using Sydenor.Backend.Platform;
+using Sydenor.Backend.Platform.Windows;
+using Sydenor.Backend.Settings;
 using Sydenor.UI;
 using Sydenor.UI.Common;
 using TMPro;
@@ -14,14 +19,23 @@ namespace Tests
 {
     public class StartTests
     {
+        private const BindingFlags Hidden = BindingFlags.Static | BindingFlags.NonPublic;
+
         /// <summary>
-        /// The start scene as the example builds it: the preloader starts the backend and adds the
-        /// UIController, which with nobody remembered shows the login screen.
+        /// The start as the example plays it: every load stage in the player's order (the first
+        /// takes the single-instance hold, so a second copy is refused) and the start scene, whose
+        /// preloader starts the backend and adds the UIController, which with nobody remembered
+        /// shows the login screen.
         /// </summary>
         [Fact]
-        public void TheStartEndsOnTheLoginScreenWhenNobodyIsRemembered()
+        public void TheStartRunsEveryLoadStageAndEndsOnTheLoginScreenWhenNobodyIsRemembered()
         {
             TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-start-test-" + Guid.NewGuid().ToString("N")));
+            var program = typeof(UIControllerPreloader).Assembly;
+            foreach (var stage in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded, RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
+            {
+                EngineHost.RunRuntimeInitializeMethods(program, stage);
+            }
 
             new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             new GameObject("EventSystem").AddComponent<EventSystem>();
@@ -37,13 +51,68 @@ namespace Tests
             Set(preloader, "text", new GameObject("Text", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
             Set(preloader, "fadeDuration", 0.1f);
             preloaderObject.SetActive(true);
+            EngineHost.RunRuntimeInitializeMethods(program, RuntimeInitializeLoadType.AfterSceneLoad);
 
             ScreensController screens = null;
             TestEngine.RunUntil(() => (screens = canvas.GetComponentInChildren<ScreensController>(true))?.Top != null);
+            var quitAtStart = EngineHost.QuitRequested;
+            var secondCopyStarts = WindowsAppSingleton.StartAsSingletonApp();
             Application.Quit();
+            // Releases the hold should the quit handlers not have run (when the start had quit).
+            WindowsAppSingleton.StopAsSingletonApp();
 
+            Assert.False(quitAtStart);
+            Assert.False(secondCopyStarts);
             Assert.NotNull(screens);
             Assert.Equal("LoginScreenDesktop", screens.Top.GetType().Name);
+        }
+
+        /// <summary>
+        /// The running program holds the pipe that a second copy hands its deep link to (a link
+        /// longer than one 256-byte read); the program's receiver gets it on the main thread.
+        /// </summary>
+        [Fact]
+        public void ADeepLinkHandedOnThroughThePipeReachesTheRunningProgram()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-pipe-test-" + Guid.NewGuid().ToString("N")));
+            var link = "com.sydenor://show-training-plan?training-plan-id=1&uuid=" + new string('7', 250);
+            Assert.True(WindowsAppSingleton.StartAsSingletonApp());
+            var receiver = new WindowsDeepLinkReceiver();
+            var received = new List<string>();
+            receiver.DeepLinkReceived += received.Add;
+            try
+            {
+                // What a second copy started with the link sends.
+                WindowsAppPipeClient.SendMessageToServer((string)typeof(WindowsAppSingleton).GetField("pipeName", Hidden).GetValue(null), link);
+
+                Assert.True(TestEngine.RunUntil(() => received.Count > 0));
+                Assert.Equal(new[] { link }, received);
+            }
+            finally
+            {
+                receiver.Dispose();
+                WindowsAppSingleton.StopAsSingletonApp();
+            }
+        }
+
+        /// <summary>
+        /// A development build reads sydenor_debug.ini instead of sydenor.ini: the same servers of
+        /// this machine, and the debug bar on.
+        /// </summary>
+        [Fact]
+        public void TheDevelopmentBuildsSettingsNameTheSameServersAndShowTheDebugBar()
+        {
+            var streamingAssets = Path.Combine(TestEngine.RepositoryRoot, "src", "StreamingAssets");
+            var release = new ConfigParser();
+            release.ParseFile(Path.Combine(streamingAssets, "sydenor.ini"));
+            var development = new ConfigParser();
+            development.ParseFile(Path.Combine(streamingAssets, "sydenor_debug.ini"));
+
+            foreach (var key in new[] { "ApiUrl", "ApiGatewayUrl", "TranslationDataUrl", "AppControlCompAppHubUrl", "CdnUrl", "GraphQLEndpoint", "SnowplowEndpoint", "GaUrl", "NtpServer" })
+            {
+                Assert.Equal(release.GetValue(key), development.GetValue(key));
+            }
+            Assert.True(development.GetBoolValue("ShowDebugBar"));
         }
 
         private static void Set(object target, string name, object value)

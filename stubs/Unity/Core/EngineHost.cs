@@ -65,6 +65,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Presses a key, as the player reports a key press: down (and held) in the next frame, up in the frame after.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            Input.Press(key);
+        }
+
         /// <summary>Runs one frame on the calling (main) thread, advancing Time by the real time since the last frame.</summary>
         public static void Frame()
         {

@@ -7,7 +7,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     /// <summary>
-    /// The engine's frame loop. One frame (Run) does: Time advance, posted async continuations, Start of new
+    /// The engine's frame loop. One frame (Run) does: the host's key presses, Time advance, posted async continuations, Start of new
     /// behaviours, FixedUpdate steps, Update, Invoke timers, coroutines, LateUpdate, end-of-frame coroutines,
     /// then the destroys queued by Object.Destroy.
     /// </summary>
@@ -27,6 +27,7 @@ namespace UnityEngine
         /// <summary>Runs one frame.</summary>
         internal static void Run()
         {
+            Input.BeginFrame();
             Time.BeginFrame();
             UnitySynchronizationContext.Main?.RunPending();
             RunStarts();

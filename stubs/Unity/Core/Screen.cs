@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: Screen, Display, SystemInfo, Input and Cursor of a player with no window or input device.
+// Stand-in for the Unity engine: Screen, Display, SystemInfo, Input and Cursor of a player with no window or input device (keys come from the host).
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -142,9 +143,16 @@ namespace UnityEngine
         Linux = 3
     }
 
-    /// <summary>Keyboard, mouse and touch input: there is no input device, so nothing is ever pressed.</summary>
+    /// <summary>
+    /// Keyboard, mouse and touch input: there is no input device; only the keys the host presses
+    /// (EngineHost.PressKey) are seen: down and held in the next frame, up in the frame after.
+    /// </summary>
     public static class Input
     {
+        private static readonly List<KeyCode> pressed = new List<KeyCode>();
+        private static readonly List<KeyCode> down = new List<KeyCode>();
+        private static readonly List<KeyCode> up = new List<KeyCode>();
+
         public static bool mousePresent => false;
 
         public static Vector3 mousePosition => Vector3.zero;
@@ -153,11 +161,11 @@ namespace UnityEngine
 
         public static int touchCount => 0;
 
-        public static bool GetKey(KeyCode key) => false;
+        public static bool GetKey(KeyCode key) => down.Contains(key);
 
-        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 
-        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 
         public static bool GetMouseButton(int button) => false;
 
@@ -168,6 +176,22 @@ namespace UnityEngine
         public static bool GetButtonDown(string buttonName) => false;
 
         public static float GetAxis(string axisName) => 0f;
+
+        /// <summary>Presses a key: it goes down at the start of the next frame.</summary>
+        internal static void Press(KeyCode key)
+        {
+            pressed.Add(key);
+        }
+
+        /// <summary>At the start of a frame: the keys down in the last frame go up, the pressed ones go down.</summary>
+        internal static void BeginFrame()
+        {
+            up.Clear();
+            up.AddRange(down);
+            down.Clear();
+            down.AddRange(pressed);
+            pressed.Clear();
+        }
     }
 
     /// <summary>Key codes (the ones the program reads).</summary>

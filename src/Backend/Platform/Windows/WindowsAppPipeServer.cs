@@ -40,13 +40,13 @@ namespace Sydenor.Backend.Platform.Windows
 		{
 			this.deepLinkArgsReceived = deepLinkArgsReceived;
 						
-			// A single server instance in message mode, so at most one client is connected at a
-			// time.
+			// A single server instance, so at most one client is connected at a time; byte mode,
+			// which every platform has (message mode is Windows-only).
 			server = new NamedPipeServerStream(
 				pipeName, 
 				PipeDirection.In, 
 				1, 
-				PipeTransmissionMode.Message);
+				PipeTransmissionMode.Byte);
 
 			listeningThread = new Thread(Listen);
 			listeningThread.Start();
@@ -121,9 +121,9 @@ namespace Sydenor.Backend.Platform.Windows
 							{
 								break;
 							}
-							// A short read, or the pipe reporting the message complete, ends the
+							// A short read, or the client closing the pipe (a read of 0), ends the
 							// message; larger messages arrive in 256-byte chunks.
-							messageComplete = numberOfBytesRead < buffer.Length || server.IsMessageComplete;
+							messageComplete = numberOfBytesRead < buffer.Length;
 							
 							string msg = Encoding.UTF8.GetString(buffer, 0, numberOfBytesRead);
 							if (string.IsNullOrEmpty(msg))
@@ -161,7 +161,7 @@ namespace Sydenor.Backend.Platform.Windows
 						pipeName, 
 						PipeDirection.In, 
 						1, 
-						PipeTransmissionMode.Message);
+						PipeTransmissionMode.Byte);
 				}
 			}
 			

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Sydenor.Backend.Platform.Windows
 {
@@ -16,6 +18,7 @@ namespace Sydenor.Backend.Platform.Windows
         const string PipeName = "ROUVYWIN-Pipe";
 
         static string lockFileName;
+        static string pipeName;
         static FileStream lockFile = null;
 
         static WindowsAppPipeServer pipe = null;
@@ -27,6 +30,9 @@ namespace Sydenor.Backend.Platform.Windows
         public static bool StartAsSingletonApp()
         {
             lockFileName = Path.Combine(UnityEngine.Application.persistentDataPath, LockName);
+            // The pipe is named after the data folder too, so copies with other data folders keep
+            // their own pipes (pipe names are machine-wide).
+            pipeName = PipeName + "-" + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(lockFileName)), 0, 8);
 
             if (LockFile(lockFileName))
             {
@@ -57,14 +63,14 @@ namespace Sydenor.Backend.Platform.Windows
         }
 
         /// <summary>
-        /// FileShare.Delete lets no other process open the file for reading or writing, so a second
-        /// copy's open throws IOException and reports false.
+        /// FileShare.None lets no other process open the file (off Windows, an exclusive lock on it),
+        /// so a second copy's open throws IOException and reports false.
         /// </summary>
         private static bool LockFile(string lockPath)
         {
             try
             {
-                lockFile = new FileStream(lockPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Delete);
+                lockFile = new FileStream(lockPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
                 return true;
             }
             catch (IOException)
@@ -75,7 +81,7 @@ namespace Sydenor.Backend.Platform.Windows
 
         private static void StartServer()
         {
-            pipe = new WindowsAppPipeServer(PipeName);
+            pipe = new WindowsAppPipeServer(pipeName);
             pipe.Start(ReceivedDeepLinkArgs);
         }
 
@@ -93,7 +99,7 @@ namespace Sydenor.Backend.Platform.Windows
                     if (uri.Scheme != "com.sydenor")
                         continue;
 
-                    WindowsAppPipeClient.SendMessageToServer(PipeName, item);
+                    WindowsAppPipeClient.SendMessageToServer(pipeName, item);
                     return;
                 }
             }
