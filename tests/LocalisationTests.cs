@@ -4,6 +4,8 @@ using Caliburn.Micro;
 using Sydenor;
 using Sydenor.UI.Login;
 using Sydenor.UI.Login.SignUp;
+using Sydenor.UI.Menu.Settings;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -66,6 +68,14 @@ namespace Tests
             Assert.Equal(I18n.Other.Get("PasswordsDoNotMatch"), validator.GetErrorMessage("confirmPassword"));
 
             Assert.False(validator.Validate("password", "short"));
+        }
+
+        [Fact]
+        public void SettingsListUiScalesAsWholePercents()
+        {
+            var settings = new GameObject("settings").AddComponent<SettingsViewController>();
+
+            Assert.Equal(new[] { "100%", "110%", "120%", "130%", "140%", "150%" }, settings.UIScaleItems);
         }
     }
 }

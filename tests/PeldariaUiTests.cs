@@ -1,14 +1,21 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Caliburn.Micro;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.Dialogs;
 using PeldaRia.UI.Dropdown;
 using PeldaRia.UI.ListView;
+using Sydenor.Backend.Training.InstantRide;
 using Sydenor.UI.Activity;
+using Sydenor.UI.Dashboard.InstantRides;
+using Sydenor.UI.UserProfile.Settings;
+using Tests;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Sydenor.Tests
@@ -16,7 +23,8 @@ namespace Sydenor.Tests
     /// <summary>
     /// The PeldaRia.UI rules screens rest on: where anchors and margins put a view and how big a
     /// label makes itself; how the screen stack pushes, goes back and runs dialog actions; which
-    /// rows a list shows, how it reuses their items, and what a dropdown choice reports.
+    /// rows a list shows, how it reuses their items, and what a dropdown choice reports, also in
+    /// the profile's gender row; on which thread view controllers take their messages.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -175,6 +183,83 @@ namespace Sydenor.Tests
             Assert.Equal(2, dropdown.SelectedIndex);
             Assert.Equal("Mixed", dropdown.Text);
             Assert.Equal(new[] { 2 }, chosen);
+        }
+
+        [Fact]
+        public void ViewControllerTakesAMessagePublishedOffTheUiThreadOnIt()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            var messenger = new EventAggregator();
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => service == typeof(IEventAggregator) ? messenger : null;
+            try
+            {
+                var rides = new GameObject("rides").AddComponent<InstantRidesTileViewController>();
+                bool? withUiContext = null;
+                rides.DataUpdated = () => withUiContext = SynchronizationContext.Current != null;
+
+                // The ride manager publishes a new ride list on the thread its request ended on.
+                var publisher = new Thread(() => messenger.PublishOnCurrentThread(new InstantRidesRefreshedMessage(new List<InstantRideInfoData>())));
+                publisher.Start();
+                publisher.Join();
+
+                Assert.True(TestEngine.RunUntil(() => withUiContext.HasValue));
+                Assert.True(withUiContext);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        [Fact]
+        public void ProfileGenderRowStaysOpenWhileAnItemIsPickedAndSavesIt()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => null;
+            try
+            {
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                var row = UIRect.Create<SettingsGenderItem>(null, "GenderItem");
+                var saved = new List<double>();
+                row.SetEditable(0, 1, "", saved.Add);
+                row.SetValue("male");
+
+                Click(row.gameObject);
+                Click(row.Dropdown.GetItem(1).gameObject);
+                Click(row.SaveButton.gameObject);
+
+                Assert.Equal(new[] { 1.0 }, saved);
+                Assert.Equal(row.Dropdown.GetItem(1).Text, row.Dropdown.Text);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// A frame more than the row's 0.05 s edit-start window after the last one, with the
+        /// settings' per-frame check of the edited row, then a left click as the standalone input
+        /// module sends it: the selection dropped when it is elsewhere, pointer down (a Selectable
+        /// selects itself), up and click.
+        /// </summary>
+        private static void Click(GameObject target)
+        {
+            Thread.Sleep(60);
+            EngineHost.Frame();
+            SettingsItem.UpdateNavigationForTvOS();
+            var system = EventSystem.current;
+            var data = new PointerEventData(system) { button = PointerEventData.InputButton.Left };
+            var selectHandler = target.GetComponentsInParent<ISelectHandler>().Cast<Component>().First().gameObject;
+            if (selectHandler != system.currentSelectedGameObject)
+            {
+                system.SetSelectedGameObject(null, data);
+            }
+            ExecuteEvents.Execute<IPointerDownHandler>(target, data, (h, e) => h.OnPointerDown((PointerEventData)e));
+            ExecuteEvents.Execute<IPointerUpHandler>(target, data, (h, e) => h.OnPointerUp((PointerEventData)e));
+            ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
         }
 
         /// <summary>

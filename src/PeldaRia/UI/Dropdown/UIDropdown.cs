@@ -88,18 +88,27 @@ namespace PeldaRia.UI.Dropdown
         }
 
         /// <summary>
-        /// Opens the list of items.
+        /// Opens the list of items; the chosen item (the first when none is chosen) takes the
+        /// selection.
         /// </summary>
         public void ShowItems()
         {
             ItemsView.Active = true;
             ItemsView.SetAsLastSibling();
             NeedsLayoutChildren = true;
+            if (items.Count > 0)
+            {
+                items[Mathf.Max(selectedIndex, 0)].ToggleComponent.Select();
+            }
         }
 
+        /// <summary>
+        /// Closes the list of items; the dropdown takes the selection back.
+        /// </summary>
         public void HideItems()
         {
             ItemsView.Active = false;
+            ButtonComponent.Select();
         }
 
         protected override void Initialize()

@@ -92,7 +92,7 @@ namespace Sydenor.UI.Menu.Settings
 		/// </summary>
 		public bool ShowAutoVideoQuality => false;
 
-		public string[] UIScaleItems => UserSettingsDataLocal.UiScaleValues.Select((float f) => (f * 100f) + "%").ToArray();
+		public string[] UIScaleItems => UserSettingsDataLocal.UiScaleValues.Select((float f) => (f * 100f).ToString("G7") + "%").ToArray();
 
 		public int UiScaleIndex
 		{
@@ -559,7 +559,7 @@ namespace Sydenor.UI.Menu.Settings
 		private static string[] GetRealityLevelItems()
 		{
 			// For example, 0.5 shows as "50%".
-			return UserSettingsDataRemote.RealityLevels.Select((float f) => (f * 100f) + "%").ToArray();
+			return UserSettingsDataRemote.RealityLevels.Select((float f) => (f * 100f).ToString("G7") + "%").ToArray();
 		}
 
 		private static string[] GetDraftingItems()
