@@ -94,6 +94,21 @@ namespace Tests
             Assert.All(setup.Parts, p => Sydenor.Backend.Avatar.Model.AvatarColorExtension.ToUnityColor(p.Color));
         }
 
+        [Fact]
+        public void TheAvatarCatalogHasThePresetGroupAndColoursForEveryPart()
+        {
+            using var server = new TestServer();
+            var http = new HttpClient { BaseAddress = new Uri(server.Url) };
+            var token = TestServer.Token("uid-avatar", "avatar@rider.test");
+
+            // The avatar setup screen puts its preset button in the group of the type "avatar" and
+            // reads every part's colours.
+            var types = Send(http, HttpMethod.Get, "/avatars/parts/category-types", token).Content.ReadAsStringAsync().Result;
+            Assert.Contains(fastJSON.JSON.ToObject<Sydenor.Backend.Avatar.Model.AvatarCategoryTypesData>(types).Types, t => t.Id == "avatar");
+            var parts = Send(http, HttpMethod.Get, "/avatars/parts", token).Content.ReadAsStringAsync().Result;
+            Assert.All(fastJSON.JSON.ToObject<Sydenor.Backend.Avatar.Model.AllAvatarPartsData>(parts).Parts, p => Assert.NotEmpty(p.AvailableColors.Colors));
+        }
+
         private static HttpResponseMessage Send(HttpClient http, HttpMethod method, string path, string token, HttpContent body = null)
         {
             var request = new HttpRequestMessage(method, path) { Content = body };

@@ -9,15 +9,8 @@ using MPCommon.Messages;
 using Sydenor.Backend;
 using Sydenor.Backend.AR;
 using Sydenor.Backend.Api;
-using Sydenor.Backend.Api.OAuth2;
-using Sydenor.Backend.Common.Cancellation;
 using Sydenor.Backend.Event;
-using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
-using Sydenor.Backend.Jwt;
-using Sydenor.Backend.Login;
-using Sydenor.Backend.User;
-using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.UI.Dashboard.Event;
 using UnityEngine;
 using Xunit;
@@ -137,30 +130,11 @@ namespace Tests
             }
         }
 
-        /// <summary>
-        /// The API, the request manager and the token service as the backend's container builds
-        /// them, signed in with a token for a new rider; the EventManager of that rider.
-        /// </summary>
+        /// <summary>The EventManager of a new rider, signed in as the backend's container sets it up.</summary>
         private static EventManager SignIn(TestServer server, out int userId)
         {
-            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-events-test"));
-            server.PointSettings();
-            var messenger = new EventAggregator();
-            var tokens = new BasicOAuthTokenService(messenger, new RealDateTimeProvider(), new JwtTokenDataProvider());
-            var container = new SimpleContainer();
-            container.Instance<IEventAggregator>(messenger);
-            container.Instance<IOAuthTokenService>(tokens);
-            container.Instance<IOAuthTokenProvider>(tokens);
-            container.Instance<ICancellationTokenProvider>(new CancellationManager(new CancellationSourceProvider()));
-            container.Singleton<IHttpClientFactory, HttpClientFactory>();
-            container.Singleton<HttpRequestManager>();
-            container.Singleton<ApiManager>();
-            IoC.GetInstance = container.GetInstance;
-
-            tokens.Init(new OAuth2Token { AccessToken = TestServer.Token(Guid.NewGuid().ToString("N"), "rider@example.com") }, null);
-            container.GetInstance<ApiManager>().SetOAuthClient(null);
-            userId = TestEngine.Run(new ApiOperationGetUser().SendAsync()).Id;
-            return new EventManager(userId, container.GetInstance<HttpRequestManager>(), messenger);
+            var container = server.SignIn(out userId);
+            return new EventManager(userId, container.GetInstance<HttpRequestManager>(), container.GetInstance<IEventAggregator>());
         }
 
         /// <summary>A rider waiting for the group ride's start, as the program's event controller sends it.</summary>

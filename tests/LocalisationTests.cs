@@ -38,6 +38,15 @@ namespace Tests
         }
 
         [Fact]
+        public void TheUpdateScreensVersionAndASignupFailureHaveDefaultTexts()
+        {
+            I18n.Instance.SetLang(I18n.Instance.DefaultLang);
+
+            Assert.Contains("1.0.0", string.Format(I18n.General.Get("updateVersion"), "1.0.0"));
+            Assert.Equal("Signup error", I18n.Other.Get("signupError"));
+        }
+
+        [Fact]
         public void LoginNeedsAnEmailAndAPasswordAndReportsTheFirstFailureOnly()
         {
             var validator = new LoginInputValidator();

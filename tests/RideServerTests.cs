@@ -9,11 +9,13 @@ using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.Activity.Upload;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Api.OAuth2;
+using Sydenor.Backend.Challenge.Api;
 using Sydenor.Backend.Common.Cancellation;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Jwt;
 using Sydenor.Backend.Login;
+using Sydenor.Backend.PersonalRecords.Api;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Extensions;
@@ -93,6 +95,74 @@ namespace Tests
         }
 
         /// <summary>
+        /// The records come from the rider's rides, also from a ride whose power series holds the
+        /// NaN that the program writes for a second with no reading.
+        /// </summary>
+        [Fact]
+        public void ARideWithASecondWithoutPowerGivesTheRidersRecords()
+        {
+            using var server = new TestServer();
+            var previous = IoC.GetInstance;
+            try
+            {
+                var requests = server.SignIn(out _).GetInstance<HttpRequestManager>();
+                UploadWholeRideOfRouteOne(requests);
+
+                var records = TestEngine.Run(new PersonalRecordsApiGatewayOperation().SendAsync(requests, QueueId.Main));
+                Assert.Equal(6000, records.Single(r => r.RootId == "longest-ride").Record.Value);
+                Assert.Equal(200, records.Single(r => r.RootId == "1-minute-pp").Record.Value);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// A ride of a challenge's whole route, whose completion the program sends as the fraction
+        /// 1, finishes that route's segment of the challenge.
+        /// </summary>
+        [Fact]
+        public void AWholeRideOfAChallengesRouteFinishesItsSegment()
+        {
+            using var server = new TestServer();
+            var previous = IoC.GetInstance;
+            try
+            {
+                UploadWholeRideOfRouteOne(server.SignIn(out _).GetInstance<HttpRequestManager>());
+
+                var challenges = TestEngine.Run(new ApiOperationChallengeList().SendAsync());
+                Assert.True(challenges.Single(c => c.Id == 2).ChallengeSegments.Single(s => s.RouteId == 1).Finished);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// The tutorial route has a split on the way besides the finish that the program adds
+        /// itself, so the ride is timed before its end.
+        /// </summary>
+        [Fact]
+        public void TheTutorialRouteHasASplitBeforeItsFinish()
+        {
+            using var server = new TestServer();
+            var previous = IoC.GetInstance;
+            try
+            {
+                server.SignIn(out _);
+                var detail = TestEngine.Run(new ApiOperationGetRouteDetail(93394, IoC.Get<ApiManager>()).SendAsync());
+
+                Assert.Contains(detail.Splits, s => s.Distance < detail.RouteInfo.Length);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
         /// A screen stretched over the root canvas, as the screen stack places it, has the
         /// screen's size, so the route grid of the Change route screen has room for its cards.
         /// </summary>
@@ -103,6 +173,25 @@ namespace Tests
             var screen = PeldaRia.UI.UIRect.Create<PeldaRia.UI.UIScreen>(canvas.transform);
             screen.Stretch();
             Assert.Equal(new Vector2(Screen.width, Screen.height), screen.Size);
+        }
+
+        /// <summary>
+        /// Uploads, as the program does at the end of a ride, a whole ride of route 1 (6000 m):
+        /// 101 samples, one a second, the first with no power reading.
+        /// </summary>
+        private static void UploadWholeRideOfRouteOne(HttpRequestManager requests)
+        {
+            var distance = new ActivityValuesBuffer();
+            var power = new ActivityValuesBuffer();
+            for (var i = 0; i <= 100; i++)
+            {
+                distance.Add(60.0 * i);
+                power.Add(i == 0 ? double.NaN : 200);
+            }
+            var activity = new ActivityDataBuilder().SetRouteId(1).SetActivityType(ActivityTrainingType.Route).SetDistance(6000)
+                .SetTimeSeries(new Dictionary<SydenorAttribute, ActivityValuesBuffer> { [SydenorAttribute.Distance] = distance, [SydenorAttribute.Power] = power })
+                .SetRouteCompletionPercentage(1).Build();
+            TestEngine.Run(new ActivityUploadApiGatewayOperation(activity).SendAsync(requests, QueueId.Activities));
         }
     }
 }

@@ -5,9 +5,18 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using Caliburn.Micro;
 using Microsoft.AspNetCore.Builder;
+using Sydenor.Backend.Api;
+using Sydenor.Backend.Api.OAuth2;
+using Sydenor.Backend.Common.Cancellation;
+using Sydenor.Backend.Http;
+using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Jwt;
+using Sydenor.Backend.Login;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.User;
+using Sydenor.Backend.Utils.DateTimeHelper;
 
 namespace Tests
 {
@@ -43,6 +52,32 @@ namespace Tests
             {
                 $"ApiUrl = {Url}\nApiGatewayUrl = {Url}\nCdnUrl = {Url}/cdn\nAppControlCompAppHubUrl = {Url}/ar\nGaUrl = {Url}/mp/collect\nSnowplowEndpoint = {Url}\nNtpServer = 127.0.0.1:{new Uri(Url).Port}\n"
             });
+        }
+
+        /// <summary>
+        /// The API, the request manager and the token service as the backend's container builds
+        /// them (IoC gives them), signed in with a token for a new rider whose user id is given.
+        /// </summary>
+        public SimpleContainer SignIn(out int userId)
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-server-test"));
+            PointSettings();
+            var messenger = new EventAggregator();
+            var tokens = new BasicOAuthTokenService(messenger, new RealDateTimeProvider(), new JwtTokenDataProvider());
+            var container = new SimpleContainer();
+            container.Instance<IEventAggregator>(messenger);
+            container.Instance<IOAuthTokenService>(tokens);
+            container.Instance<IOAuthTokenProvider>(tokens);
+            container.Instance<ICancellationTokenProvider>(new CancellationManager(new CancellationSourceProvider()));
+            container.Singleton<IHttpClientFactory, HttpClientFactory>();
+            container.Singleton<HttpRequestManager>();
+            container.Singleton<ApiManager>();
+            IoC.GetInstance = container.GetInstance;
+
+            tokens.Init(new OAuth2Token { AccessToken = Token(Guid.NewGuid().ToString("N"), "rider@example.com") }, null);
+            container.GetInstance<ApiManager>().SetOAuthClient(null);
+            userId = TestEngine.Run(new ApiOperationGetUser().SendAsync()).Id;
+            return container;
         }
 
         /// <summary>

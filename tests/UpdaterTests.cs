@@ -1,4 +1,12 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using Caliburn.Micro;
+using Sydenor.Backend.Common.Misc.CustomerCare;
+using Sydenor.Backend.Http;
+using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Updater;
+using Sydenor.Backend.Updater.Api;
 using Xunit;
 
 namespace Tests
@@ -12,6 +20,46 @@ namespace Tests
             Assert.True(VersionComparer.Compare("1.2", "1.2.0") < 0);
             Assert.Equal(0, VersionComparer.Compare("1.2", "1.2.0", forceAllParts: false));
             Assert.True(VersionComparer.Compare("10", "9a") < 0);
+        }
+
+        /// <summary>
+        /// The installer that the versions file names for Windows downloads to a file, as the
+        /// update screen's download does.
+        /// </summary>
+        [Fact]
+        public void TheInstallerThatTheVersionsFileNamesIsDownloaded()
+        {
+            using var server = new TestServer();
+            var previous = IoC.GetInstance;
+            try
+            {
+                var requests = server.SignIn(out _).GetInstance<HttpRequestManager>();
+                var versions = TestEngine.Run(new AppVersionInfoApiGatewayOperation().SendAsync(requests, QueueId.ServiceRequests));
+                var path = Path.Combine(Path.GetTempPath(), "installer-" + Guid.NewGuid().ToString("N") + ".exe");
+
+                var result = TestEngine.Run(new DownloaderToFile(versions.Windows.InstallUrl, path).DownloadAsync());
+                Assert.Equal(DownloaderResultStatus.Downloaded, result.Status);
+                Assert.True(new FileInfo(path).Length > 0);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// The About screen reads two phone numbers and the opening hours of customer care.
+        /// </summary>
+        [Fact]
+        public void CustomerCareHasTheTwoPhonesAndTheHoursTheAboutScreenShows()
+        {
+            using var server = new TestServer();
+            var json = new HttpClient().GetStringAsync(server.Url + "/customer-care/contact").Result;
+            var contact = fastJSON.JSON.ToObject<CustomerCareContactData>(json);
+
+            Assert.True(contact.Phone.Count >= 2);
+            Assert.NotNull(contact.GetLocalTimeFrom());
+            Assert.NotNull(contact.GetLocalTimeTo());
         }
     }
 }

@@ -70,5 +70,16 @@ namespace AppServer
                 return activities.ToList();
             }
         }
+
+        /// <summary>
+        /// An activity's time series of an attribute id (NaN where a sample is missing or is not a
+        /// number, as the "NaN" strings the program writes), empty when it has none.
+        /// </summary>
+        public static List<double> Series(JsonObject data, int attribute)
+        {
+            return data["timeseries"]?[attribute.ToString()] is JsonArray values
+                ? values.Select(v => v is JsonValue n && n.TryGetValue<double>(out var x) ? x : double.NaN).ToList()
+                : new List<double>();
+        }
     }
 }

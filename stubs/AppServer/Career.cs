@@ -16,7 +16,7 @@ namespace AppServer
     /// </summary>
     public static class Career
     {
-        private const string PowerSeries = "3";
+        private const int PowerSeries = 3;
 
         public static void Map(WebApplication app, ServerState state)
         {
@@ -275,7 +275,7 @@ namespace AppServer
 
         private static List<double> Power(JsonObject ride)
         {
-            return ride["timeseries"]?[PowerSeries]?.AsArray().Select(v => v?.GetValue<double>() ?? 0).ToList() ?? new List<double>();
+            return ActivityStore.Series(ride, PowerSeries).Select(v => double.IsNaN(v) ? 0 : v).ToList();
         }
 
         /// <summary>The user's activities, oldest first.</summary>

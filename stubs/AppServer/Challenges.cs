@@ -66,7 +66,7 @@ namespace AppServer
                     {
                         var routeId = (int)segment["routeid"];
                         var finished = activities.Any(a => a.Received >= from && a.Received <= to
-                            && (int?)a.Data["routeId"] == routeId && ((double?)a.Data["routeCompletionPercentage"] ?? 0) >= 100);
+                            && (int?)a.Data["routeId"] == routeId && ((double?)a.Data["routeCompletionPercentage"] ?? 0) >= 1);
                         segments[(segments.Count + 1).ToString()] = new JsonObject { ["segmenttypeid"] = (int)segment["segmenttypeid"], ["routeid"] = routeId, ["finished"] = finished };
                     }
                     var isSigned = users.Contains(user.Uid);

@@ -1,5 +1,5 @@
 // Stand-in for the app's servers: the files the program downloads by URL (route videos, AR files,
-// route, category, event and CDN images).
+// route, category, event and CDN images, update installers).
 using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
@@ -15,6 +15,8 @@ namespace AppServer
     public static class Files
     {
         private const string Placeholder = "routes-blank.png";
+
+        private const string Installer = "installer.txt";
 
         public static void Map(WebApplication app, ServerState state)
         {
@@ -43,9 +45,11 @@ namespace AppServer
                 state.Data.Json("routes-categories.json").AsArray().Any(c => ((int)c["id"]).ToString() == id) ? DataFile(state, Placeholder, "image/png") : Results.NotFound());
 
             // The catalog's pictures on the CDN (career badges, achievements, records, avatar icons,
-            // new features).
+            // new features), and the installers that app-versions.json names, each the placeholder.
             app.MapGet("/cdn/{**path}", (string path) =>
-                path.EndsWith(".png") ? DataFile(state, Placeholder, "image/png") : Results.NotFound());
+                path.EndsWith(".png") ? DataFile(state, Placeholder, "image/png")
+                : state.Data.Json("app-versions.json").AsObject().Any(v => (string)v.Value["install_url"] == "/cdn/" + path) ? DataFile(state, Installer, "application/octet-stream")
+                : Results.NotFound());
 
             // The default place of an event's image when the event has none of its own.
             app.MapGet("/events/{type}/{id}.jpg", (string type, int id) =>

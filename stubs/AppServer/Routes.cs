@@ -391,7 +391,7 @@ namespace AppServer
                 }
                 var profile = state.Users.ByUid(activity.Uid)?.Profile;
                 var user = activity.Data["user"];
-                var power = Series(activity, 3).Where(v => !double.IsNaN(v)).ToList();
+                var power = ActivityStore.Series(activity.Data, 3).Where(v => !double.IsNaN(v)).ToList();
                 result.Add(new JsonObject
                 {
                     ["workoutid"] = i + 1,
@@ -427,7 +427,7 @@ namespace AppServer
                 var series = new Dictionary<int, List<double>>();
                 foreach (var attribute in PartnerSeries)
                 {
-                    series[attribute] = Series(activity, attribute).Select(v => attribute == 2 ? v * 3.6 : v).ToList();
+                    series[attribute] = ActivityStore.Series(activity.Data, attribute).Select(v => attribute == 2 ? v * 3.6 : v).ToList();
                 }
                 return new Ride { Id = id, UserId = activity.UserId, Series = series };
             }
@@ -526,21 +526,13 @@ namespace AppServer
         /// </summary>
         private static double? TimeAt(StoredActivity activity, double distance)
         {
-            var d = Series(activity, 5);
+            var d = ActivityStore.Series(activity.Data, 5);
             var i = d.FindIndex(x => x >= distance);
             if (i < 0)
             {
                 return null;
             }
             return i == 0 || double.IsNaN(d[i - 1]) ? i : i - 1 + (distance - d[i - 1]) / (d[i] - d[i - 1]);
-        }
-
-        /// <summary>The activity's time series of an attribute id (NaN where a sample is missing), empty when it has none.</summary>
-        private static List<double> Series(StoredActivity activity, int attribute)
-        {
-            return activity.Data["timeseries"]?[attribute.ToString()] is JsonArray values
-                ? values.Select(v => v is JsonValue n && n.TryGetValue<double>(out var x) ? x : double.NaN).ToList()
-                : new List<double>();
         }
     }
 }

@@ -28,8 +28,17 @@ namespace AppServer
             var state = new ServerState(new Store(dataDir), new DataFiles(Path.Combine(AppContext.BaseDirectory, "Data")), new Uri(url));
             app.Use(async (context, next) =>
             {
-                await next();
-                Console.WriteLine($"{context.Request.Method} {context.Request.Path}{context.Request.QueryString} -> {context.Response.StatusCode}");
+                var failed = true;
+                try
+                {
+                    await next();
+                    failed = false;
+                }
+                finally
+                {
+                    // A call that threw has no status of its own yet: the host answers it with 500.
+                    Console.WriteLine($"{context.Request.Method} {context.Request.Path}{context.Request.QueryString} -> {(failed ? 500 : context.Response.StatusCode)}");
+                }
             });
 
             Service.Map(app, state);

@@ -403,9 +403,9 @@ namespace AppServer
         /// </summary>
         private static (double Tss, double If) Effort(JsonObject activity)
         {
-            var power = activity["timeseries"]?["3"]?.AsArray().Select(Number).ToList();
+            var power = ActivityStore.Series(activity, 3).Where(v => !double.IsNaN(v)).ToList();
             var ftp = Number(activity["user"]?["FTP"]);
-            if (power == null || power.Count == 0 || ftp <= 0)
+            if (power.Count == 0 || ftp <= 0)
             {
                 return (0, 0);
             }
