@@ -19,12 +19,14 @@ namespace Tests
         public static string RepositoryRoot { get; } = FindRepositoryRoot();
 
         /// <summary>
-        /// Configures the engine with its persistent data in persistentDataPath.
+        /// Configures the engine with its persistent data in persistentDataPath, as a player that
+        /// has not been asked to quit (an earlier test may have quit the engine).
         /// </summary>
         public static void Configure(string persistentDataPath)
         {
             var src = Path.Combine(RepositoryRoot, "src");
             EngineHost.Configure(src, persistentDataPath, Path.Combine(src, "Resources"), RuntimePlatform.WindowsPlayer, "Program", "Sydenor", "1.0.0");
+            typeof(EngineHost).GetProperty(nameof(EngineHost.QuitRequested)).SetValue(null, false);
         }
 
         /// <summary>

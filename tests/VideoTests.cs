@@ -84,8 +84,6 @@ namespace Tests
             var frames = second.GetComponentInChildren<FFmpegFrameProvider>();
             Assert.True(TestEngine.RunUntil(() => frames.FirstFrameRecieved));
 
-            // An earlier test may have quit the engine already; this quit is the one under test.
-            typeof(EngineHost).GetProperty(nameof(EngineHost.QuitRequested)).SetValue(null, false);
             Application.Quit();
 
             Assert.True(TestEngine.RunUntil(() => frames.NeedReset));
