@@ -8,6 +8,7 @@ using PeldaRia.AR;
 using PeldaRia.Backend.Utils;
 using PeldaRia.GeoMaths;
 using PeldaRia.Logging;
+using PeldaRia.Map;
 using PeldaRia.Maths;
 using PeldaRia.Maths.Spline;
 using PeldaRia.Utils;
@@ -343,6 +344,24 @@ namespace Sydenor.Tests
             Assert.Equal(5, route.GetClimbBetween(50, 150), 9);
             Assert.Equal(0, route.GetBearingAt(0), 6);
             Assert.Equal(90, route.GetBearingAt(1), 1);
+        }
+
+        [Fact]
+        public void RouteMapTrackRunsThroughTheRoutePoints()
+        {
+            // Set up as RouteMapController does: the track is added beside the map of the route.
+            var route = SquareRoute();
+            var parent = new GameObject("Map");
+            var map = MapControl.Create();
+            map.transform.parent = parent.transform;
+            map.Initialize(new TrajectoryTileProviderOptions { trajectory = route, mode = MapMode.BoundingBox }, -1);
+            var track = new GameObject("TrajectoryMesh");
+            track.transform.parent = parent.transform;
+            var mesh = track.AddComponent<MapTrajectoryMesh>();
+
+            Assert.Equal(3, track.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+            Assert.Equal(map.GetWorldPosition(route.GetPointAt(0).latLon), mesh.MapBounds.min);
+            Assert.Equal(map.GetWorldPosition(route.GetPointAt(2).latLon), mesh.MapBounds.max);
         }
 
         [Fact]

@@ -1,13 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.Dialogs;
 using PeldaRia.UI.Dropdown;
 using PeldaRia.UI.ListView;
+using Sydenor.Backend.Route.Messages;
 using Sydenor.UI.Activity;
+using Sydenor.UI.ChangeRoute.Routes;
+using Tests;
 using UnityEngine;
 using Xunit;
 
@@ -75,6 +81,48 @@ namespace Sydenor.Tests
             label.TrimSize(40);
             Assert.True(label.Width <= 40);
             Assert.Equal(Mathf.Ceil(2 * 10 * UILabel.LineHeight), label.Height);
+        }
+
+        [Fact]
+        public void LayoutWithNoAnchorsPutsAViewAtItsParentsTopLeft()
+        {
+            // The first commit's route card lays its profile image over its top half with Layout().
+            var card = UIRect.Create<RouteViewDesktop>(null, "card");
+            card.Size = new Vector2(284, 188);
+            card.LayoutChildrenIfNeeded();
+
+            var profile = card.transform.Find("profileImageView").GetComponent<UIRect>();
+            Assert.Equal(Vector2.zero, profile.Position);
+            Assert.Equal(new Vector2(284, 94), profile.Size);
+        }
+
+        [Fact]
+        public void ViewControllersHandleMessagesOnTheMainThreadOnceThePublisherHasRun()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            var mainThread = Thread.CurrentThread.ManagedThreadId;
+            var messenger = new EventAggregator();
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => service == typeof(IEventAggregator) ? messenger : previous(service, key);
+            try
+            {
+                var controller = UIRect.Create<UIView>(null, "view").AddComponent<RouteSelectionRecorder>();
+
+                // The route tile publishes its selection while the dashboard is still building it.
+                messenger.PublishOnUIThread(new RouteSelectedMessage(1, null));
+                Assert.Empty(controller.Threads);
+                EngineHost.Frame();
+                Assert.Equal(new[] { mainThread }, controller.Threads);
+
+                // A refresh that ends on a worker thread after an API call.
+                TestEngine.Run(Task.Run(() => messenger.PublishOnCurrentThread(new RouteSelectedMessage(2, null))));
+                Assert.True(TestEngine.RunUntil(() => controller.Threads.Count == 2));
+                Assert.Equal(new[] { mainThread, mainThread }, controller.Threads);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
         }
 
         [Fact]
@@ -198,6 +246,19 @@ namespace Sydenor.Tests
 
             protected override void SingleInheritanceCertainty()
             {
+            }
+        }
+
+        /// <summary>
+        /// Records the thread each route selection is handled on.
+        /// </summary>
+        private class RouteSelectionRecorder : ViewController, IHandle<RouteSelectedMessage>
+        {
+            public List<int> Threads { get; } = new List<int>();
+
+            public void Handle(RouteSelectedMessage message)
+            {
+                Threads.Add(Thread.CurrentThread.ManagedThreadId);
             }
         }
 

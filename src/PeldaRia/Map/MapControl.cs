@@ -126,8 +126,9 @@ namespace PeldaRia.Map
     }
 
     /// <summary>
-    /// The route drawn as a mesh over the map; MapBounds is the box the mesh covers, empty until
-    /// it has vertices.
+    /// The route drawn as a mesh over the map: a line through the points of the trajectory of the
+    /// MapControl beside it (under the same parent), at the map's terrain height where it has one.
+    /// MapBounds is the box the mesh covers, empty until it has vertices.
     /// </summary>
     public class MapTrajectoryMesh : MonoBehaviour
     {
@@ -138,6 +139,35 @@ namespace PeldaRia.Map
                 var filter = GetComponent<MeshFilter>();
                 return filter != null && filter.sharedMesh != null ? filter.sharedMesh.bounds : new Bounds();
             }
+        }
+
+        /// <summary>
+        /// Builds the line when the component is added beside the map.
+        /// </summary>
+        private void Awake()
+        {
+            var map = transform.parent.GetComponentInChildren<MapControl>();
+            var trajectory = map.Options.trajectory;
+            var vertices = new Vector3[trajectory.PointCount];
+            var indices = new int[trajectory.PointCount];
+            for (var i = 0; i < vertices.Length; i++)
+            {
+                var position = map.GetWorldPosition(trajectory.GetPointAt(i).latLon);
+                var height = map.GetMapYForPoint(position);
+                if (height != float.MinValue)
+                {
+                    position.y = height;
+                }
+
+                vertices[i] = position;
+                indices[i] = i;
+            }
+
+            var mesh = new Mesh { vertices = vertices };
+            mesh.SetIndices(indices, MeshTopology.LineStrip, 0);
+            mesh.RecalculateBounds();
+            gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+            gameObject.AddComponent<MeshRenderer>();
         }
     }
 }

@@ -333,6 +333,14 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
+        /// Places the view at its parent's top-left corner, keeping its size.
+        /// </summary>
+        public void Layout()
+        {
+            Layout(0, 0, 0, 0);
+        }
+
+        /// <summary>
         /// Places the view, keeping its size: its own point at (anchorMaxX, anchorMaxY) goes on the
         /// parent's point at (anchorMinX, anchorMinY), both as fractions of the width and height (y
         /// down), moved by the margins (left/top push towards right/bottom, right/bottom push back)

@@ -7,7 +7,7 @@ namespace PeldaRia.UI.Controller
     /// <summary>
     /// Controller component beside a view. It is subscribed to the app's event aggregator from
     /// Awake until it is destroyed, so the IHandle interfaces of a subclass receive messages while
-    /// the view exists.
+    /// the view exists, on the main thread after the code that published them has run.
     /// </summary>
     public class ViewController : MonoBehaviourWithLog
     {
@@ -56,7 +56,7 @@ namespace PeldaRia.UI.Controller
         protected virtual void Awake()
         {
             messenger = IoC.Get<IEventAggregator>();
-            messenger.Subscribe(this);
+            messenger.SubscribeBeginOnUIThread(this);
         }
 
         protected virtual void Start()
