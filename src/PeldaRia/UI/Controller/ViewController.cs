@@ -7,7 +7,8 @@ namespace PeldaRia.UI.Controller
     /// <summary>
     /// Controller component beside a view. It is subscribed to the app's event aggregator from
     /// Awake until it is destroyed, so the IHandle interfaces of a subclass receive messages while
-    /// the view exists; they run on the UI thread, whatever thread a message is published on.
+    /// the view exists, on the main thread after the code that published them has run, whatever
+    /// thread published them.
     /// </summary>
     public class ViewController : MonoBehaviourWithLog
     {
