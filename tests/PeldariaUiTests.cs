@@ -14,6 +14,7 @@ using Sydenor.Backend.Training.InstantRide;
 using Sydenor.UI.Activity;
 using Sydenor.UI.AdminDebugView;
 using Sydenor.UI.ChangeRoute.Routes;
+using Sydenor.UI.Common;
 using Sydenor.UI.Dashboard.InstantRides;
 using Sydenor.UI.UserProfile.Settings;
 using Tests;
@@ -27,8 +28,9 @@ namespace Sydenor.Tests
     /// The PeldaRia.UI rules screens rest on: where anchors and margins put a view and how big a
     /// label makes itself; how the screen stack pushes, goes back and runs dialog actions; which
     /// rows a list shows, how it reuses their items, and what a dropdown choice reports, also in
-    /// the profile's gender row; on which thread view controllers take their messages; and the
-    /// keys the host presses, which the program's own key handling sees.
+    /// the profile's gender row; which colour a press or drag on the avatar colour slider picks; on
+    /// which thread view controllers take their messages; and the keys the host presses, which the
+    /// program's own key handling sees.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -297,6 +299,30 @@ namespace Sydenor.Tests
             {
                 IoC.GetInstance = previous;
             }
+        }
+
+        [Fact]
+        public void APressAndDragOnTheAvatarColourSliderPickTheColourUnderThePointer()
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            // The part screens' slider: top to bottom, red at the top and blue at the bottom.
+            var slider = UIRect.Create<UIColorSliderAppleTv>(null, "colorSlider");
+            slider.Direction = UnityEngine.UI.Slider.Direction.TopToBottom;
+            slider.SetColors(new[] { Color.red, Color.green, Color.blue });
+            slider.Size = new Vector2(40, 300);
+            slider.LayoutChildrenIfNeeded();
+            slider.UpdateBackgroundTextureIfNeeded();
+            var picked = new List<Color>();
+            slider.ColorChanged = picked.Add;
+
+            // A root view's top-left corner is at the screen's centre.
+            var top = new Vector2(Screen.width, Screen.height) / 2;
+            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = top - new Vector2(0, 290) };
+            ExecuteEvents.Execute<IPointerDownHandler>(slider.gameObject, data, (h, e) => h.OnPointerDown((PointerEventData)e));
+            data.position = top - new Vector2(0, 10);
+            ExecuteEvents.Execute<IDragHandler>(slider.gameObject, data, (h, e) => h.OnDrag((PointerEventData)e));
+
+            Assert.Equal(new[] { Color.blue, Color.red }, picked);
         }
 
         /// <summary>

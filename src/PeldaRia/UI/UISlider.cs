@@ -7,12 +7,14 @@ namespace PeldaRia.UI
     /// <summary>
     /// A value from 0 to 1 shown as a background bar BackgroundThickness thick, a fill from the
     /// start to the value and a Handle HandleSize across that moves within HandleSlideArea.
-    /// Direction sets the axis and where 0 is.
+    /// Direction sets the axis and where 0 is. A Slider component on the view's GameObject takes
+    /// the pointer: a press or drag sets Value from the pointer's place.
     /// </summary>
     public class UISlider : UIView
     {
         private float value;
         private Slider.Direction direction = Slider.Direction.LeftToRight;
+        private Slider sliderComponent;
 
         public UIView Background { get; private set; }
 
@@ -36,6 +38,7 @@ namespace PeldaRia.UI
                 }
 
                 this.value = clamped;
+                sliderComponent.value = clamped;
                 NeedsLayoutChildren = true;
                 OnValueChanged.Invoke(clamped);
             }
@@ -47,6 +50,7 @@ namespace PeldaRia.UI
             set
             {
                 direction = value;
+                sliderComponent.direction = value;
                 NeedsLayoutChildren = true;
             }
         }
@@ -79,6 +83,8 @@ namespace PeldaRia.UI
         protected override void Initialize()
         {
             base.Initialize();
+            sliderComponent = GetComponent<Slider>() ?? gameObject.AddComponent<Slider>();
+            sliderComponent.onValueChanged.AddListener(sliderValue => Value = sliderValue);
             Background = Create<UIView>(transform, "Background");
             Fill = Create<UIView>(Background.transform, "Fill");
             HandleSlideArea = Create<UIRect>(transform, "HandleSlideArea");
