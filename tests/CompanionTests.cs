@@ -4,10 +4,12 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Microsoft.AspNetCore.SignalR.Client;
 using PeldaRia.Configurations;
+using PeldaRia.UI;
 using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Jwt;
 using Sydenor.Backend.Login;
 using Sydenor.Backend.Network.SignalR.AppState;
+using Sydenor.Backend.Network.SignalR.AppState.Models;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Messages;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Models.IncomingAction;
@@ -70,6 +72,44 @@ namespace Tests
             await companion.InvokeAsync("CompAppAction", "pause", "");
             await paused.Task.WaitAsync(TimeSpan.FromSeconds(10));
             await hub.DisconnectAsync();
+        }
+
+        /// <summary>
+        /// The companion's toggleGui hides the ride's GUI (its screen's canvas) and shows it again,
+        /// telling the companion each time; a companion that leaves with the GUI hidden brings it back.
+        /// </summary>
+        [Fact]
+        public void TheCompanionHidesAndShowsTheRidesGui()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-companion-test-" + Guid.NewGuid().ToString("N")));
+            var previous = IoC.GetInstance;
+            var messenger = new EventAggregator();
+            var appState = new SignalRAppStateProvider(new RealDateTimeProvider());
+            IoC.GetInstance = (service, key) => service == typeof(IEventAggregator) ? messenger : service == typeof(ISignalRAppStateProvider) ? appState : null;
+            try
+            {
+                var ride = UIScreen.CreateScreen<TrainingScreenBase, TrainingScreenDesktop, TrainingScreenMobile, TrainingScreenAppleTv>();
+                appState.StartTrainingSessionState(new TrainingPrepareSettingsData { RouteId = 7 });
+                var gui = ride.GetComponent<Canvas>();
+
+                messenger.PublishOnCurrentThread(new CompAppActionMessage(CompAppIncomingActionType.ToggleGui));
+                Assert.True(TestEngine.RunUntil(() => !gui.enabled));
+                Assert.False(((AppTrainingSessionData)appState.AppState).GuiVisible);
+                messenger.PublishOnCurrentThread(new CompAppActionMessage(CompAppIncomingActionType.ToggleGui));
+                Assert.True(TestEngine.RunUntil(() => gui.enabled));
+                Assert.True(((AppTrainingSessionData)appState.AppState).GuiVisible);
+
+                messenger.PublishOnCurrentThread(new CompAppActionMessage(CompAppIncomingActionType.ToggleGui));
+                Assert.True(TestEngine.RunUntil(() => !gui.enabled));
+                messenger.PublishOnCurrentThread(new CompAppConnectionMessage(CompAppState.Disconnected, null));
+                Assert.True(TestEngine.RunUntil(() => gui.enabled));
+
+                UnityEngine.Object.Destroy(ride.gameObject);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
         }
 
         /// <summary>

@@ -185,6 +185,17 @@ namespace PeldaRia.UI
             }
         }
 
+        /// <summary>
+        /// Gives the screen its own canvas, nested in the root canvas, with the raycaster that takes
+        /// the screen's clicks (a GraphicRaycaster brings its Canvas): enabling that canvas shows
+        /// and hides the screen's GUI.
+        /// </summary>
+        protected override void Initialize()
+        {
+            base.Initialize();
+            AddComponent<GraphicRaycaster>();
+        }
+
         protected virtual UIDialogsView CreateDialogsView()
         {
             var view = Create<UIDialogsView>(transform, "dialogsView");

@@ -72,7 +72,7 @@ namespace UnityEngine.EventSystems
 
         /// <summary>
         /// Fills the list with the raycast-target graphics whose rectangle holds the pointer
-        /// position, topmost first.
+        /// position, topmost first. A graphic under a disabled canvas is not drawn, so not hit.
         /// </summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
@@ -81,6 +81,7 @@ namespace UnityEngine.EventSystems
             foreach (var graphic in Graphic.ActiveGraphics)
             {
                 if (graphic.raycastTarget && graphic.IsActive()
+                    && System.Array.TrueForAll(graphic.GetComponentsInParent<Canvas>(), c => c.enabled)
                     && RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, eventData.position, null))
                 {
                     hits.Add(graphic);
