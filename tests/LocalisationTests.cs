@@ -1,10 +1,14 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Caliburn.Micro;
+using PeldaRia.UI;
 using Sydenor;
+using Sydenor.Backend.Career;
 using Sydenor.UI.Login;
 using Sydenor.UI.Login.SignUp;
 using Sydenor.UI.Menu.Settings;
+using Sydenor.UI.UserProfile.Career;
 using UnityEngine;
 using Xunit;
 
@@ -46,6 +50,25 @@ namespace Tests
 
             Assert.Contains("1.0.0", string.Format(I18n.General.Get("updateVersion"), "1.0.0"));
             Assert.Equal("Signup error", I18n.Other.Get("signupError"));
+        }
+
+        /// <summary>
+        /// The profile's career views put the date a level was reached and the points to the next
+        /// level into their default texts.
+        /// </summary>
+        [Fact]
+        public void TheCareerViewsShowTheLevelsDateAndThePointsToTheNextLevel()
+        {
+            I18n.Instance.SetLang(I18n.Instance.DefaultLang);
+            var level = UIRect.Create<CurrentCareerLevelView>(null, "level");
+            var career = UIRect.Create<CareerView>(null, "career");
+            var reached = new DateTime(2024, 5, 3, 12, 0, 0, DateTimeKind.Utc);
+
+            level.Set(null, "Rookie", 2, Color.white, reached);
+            career.SetPointsToNextLevel(250);
+
+            Assert.Contains(CareerHelper.FormatDate(reached), level.transform.Find("careerInfoLabel").GetComponent<UILabel>().Text);
+            Assert.Contains("250", career.transform.Find("careerPointsToNextLevelLabel").GetComponent<UILabel>().Text);
         }
 
         [Fact]
