@@ -11,6 +11,7 @@ using Sydenor.Backend.AR;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Route.Detail;
 using Sydenor.UI.Dashboard.Event;
 using UnityEngine;
 using Xunit;
@@ -73,6 +74,31 @@ namespace Tests
                 Assert.True(ride.FreeAccess);
                 Assert.Equal(distances.Count, ride.VirtualLeaderSetting.TimeSeries[SydenorAttribute.Power].Count);
                 Assert.True(distances.Last() > distances.First());
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// Each event's distance is what its ride covers: its route's length, one lap's for a
+        /// multi-lap event (the list shows its laps times it, the ride lays the route out that
+        /// often), and any other event is ridden once.
+        /// </summary>
+        [Fact]
+        public void EveryEventsDistanceIsItsRoutesLength()
+        {
+            using var server = new TestServer();
+            var previous = IoC.GetInstance;
+            try
+            {
+                var events = SignIn(server, out _);
+                foreach (var e in TestEngine.Run(events.GetEventsFromApi(new ApiEventFilter(ApiOnlineRaceStatusHelper.DefaultLimit), CancellationToken.None)))
+                {
+                    var route = TestEngine.Run(new ApiOperationGetRouteDetail(e.RouteId, IoC.Get<ApiManager>()).SendAsync());
+                    Assert.True(route.RouteInfo.Length == e.Distance && (e.IsMultiLap || e.Laps == 1), e.Name);
+                }
             }
             finally
             {
