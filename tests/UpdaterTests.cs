@@ -1,9 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using Caliburn.Micro;
 using Sydenor.Backend.Common.Misc.CustomerCare;
 using Sydenor.Backend.Http;
+using Sydenor.Backend.Http.DeepLink.Messages;
+using Sydenor.Backend.Http.DeepLink.Resolver;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Updater;
 using Sydenor.Backend.Updater.Api;
@@ -40,6 +43,30 @@ namespace Tests
                 var result = TestEngine.Run(new DownloaderToFile(versions.Windows.InstallUrl, path).DownloadAsync());
                 Assert.Equal(DownloaderResultStatus.Downloaded, result.Status);
                 Assert.True(new FileInfo(path).Length > 0);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// The new features' links resolve, through the program's resolver, to the screens that the
+        /// new-features screen opens: the workouts or the garage.
+        /// </summary>
+        [Fact]
+        public void TheNewFeaturesLinksOpenScreensTheFeaturesScreenHandles()
+        {
+            using var server = new TestServer();
+            var previous = IoC.GetInstance;
+            try
+            {
+                var requests = server.SignIn(out _).GetInstance<HttpRequestManager>();
+                var features = TestEngine.Run(new FeatureListApiGatewayOperation("1.1").SendAsync(requests, QueueId.ServiceRequests)).Features;
+                var links = features.Where(f => f.DeeplinkUrl != null).Select(f => new SydenorDeepLinkResolver().ResolveDeepLink(new Uri(f.DeeplinkUrl)));
+
+                Assert.NotEmpty(links);
+                Assert.All(links, m => Assert.True(m is ShowWorkoutsDeepLinkMessage || m is ShowGarageDeepLinkMessage));
             }
             finally
             {
