@@ -332,10 +332,15 @@ namespace PeldaRia.Video.SydenorVideoPlayer
 
             log.Info(string.Format("initializing ffmpeg decoder target HW accleration:{0}...", targetHwAcceleration));
 
+            // AbortThreadsAndClean clears the URL before it raises the stop flag, so the URL can be
+            // gone after the caller's stop check; it is read once here and a cleared one opens nothing.
+            string url = videoUrlToDecode;
+            if (string.IsNullOrEmpty(url)) return;
+
             // Try to load with HW acceleration
             try
             {
-                VideoStreamDecoder withHwAccel = new VideoStreamDecoder(videoUrlToDecode, targetHwAcceleration, this, localThread);
+                VideoStreamDecoder withHwAccel = new VideoStreamDecoder(url, targetHwAcceleration, this, localThread);
                 log.Info(string.Format("loaded ffmpeg decoder with hw acceleration:{0} video size w:{1} h:{2}", withHwAccel.GPUProcessing, withHwAccel.FrameSize.x, withHwAccel.FrameSize.y));
                 // When an abort started during the open, the new decoder is not stored and the
                 // method returns.
