@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -9,6 +10,9 @@ using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.Activity.Upload;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Api.OAuth2;
+using Sydenor.Backend.Career;
+using Sydenor.Backend.Career.Levels;
+using Sydenor.Backend.Career.Session;
 using Sydenor.Backend.Challenge.Api;
 using Sydenor.Backend.Common.Cancellation;
 using Sydenor.Backend.Http;
@@ -21,6 +25,7 @@ using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Extensions;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Utils.DateTimeHelper;
+using Sydenor.UI.Training;
 using UnityEngine;
 using Xunit;
 
@@ -173,6 +178,37 @@ namespace Tests
             var screen = PeldaRia.UI.UIRect.Create<PeldaRia.UI.UIScreen>(canvas.transform);
             screen.Stretch();
             Assert.Equal(new Vector2(Screen.width, Screen.height), screen.Size);
+        }
+
+        /// <summary>
+        /// The activity detail after a ride that reached a new level has the level-up drawn over the
+        /// ride's screenshot by the camera of the level-up canvas, and shows the image it gets back.
+        /// </summary>
+        [Fact]
+        public void ALevelUpIsDrawnOverTheScreenshotOfTheRide()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => null;
+            try
+            {
+                var composer = new GameObject("activityDetail").AddComponent<LevelUpScreenshotComposer>();
+                var rookie = new CareerMainLevelData { Title = "Rookie", Color = "#7FB800", BadgeData = new CareerBadgeData() };
+                var change = new CareerLevelChange(null, 0, new CareerLevelData { Title = "Rookie II" }, 1, rookie);
+                var screenshot = new Texture2D(1200, 800);
+                Texture2D image = null;
+                composer.StartCoroutine(composer.Compose(screenshot, change, result => image = result));
+
+                // The screenshot comes back blended with the overlay (made opaque) and scaled for posting.
+                Assert.True(TestEngine.RunUntil(() => image != null));
+                Assert.Same(screenshot, image);
+                Assert.Equal(1f, image.GetPixel(0, 0).a);
+                Assert.Equal(1000, image.width);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
         }
 
         /// <summary>

@@ -93,11 +93,21 @@ namespace UnityEngine
                     prefab.AddComponent<MeshRenderer>();
                 }
                 // A rider's skeleton prefab also carries its animator and the program's skeleton script (found by
-                // name, as Unity finds a prefab's scripts), with no bones.
+                // name, as Unity finds a prefab's scripts), with its two wheel bones set in the script's fields.
                 if (path.StartsWith("Models/Biker/", StringComparison.Ordinal) && assetName.Contains("Skeleton"))
                 {
                     prefab.AddComponent<Animator>();
-                    prefab.AddComponent(Type.GetType("PeldaRia.AR.CharacterMainSkeleton, Program", true));
+                    var skeleton = prefab.AddComponent(Type.GetType("PeldaRia.AR.CharacterMainSkeleton, Program", true));
+                    foreach (var bone in new[] { "FrontWheelBone", "RearWheelBone" })
+                    {
+                        skeleton.GetType().GetField(bone).SetValue(skeleton, AddChild(prefab, bone).transform);
+                    }
+                }
+                // An animated object's canvas prefab carries its canvas, with a child camera that renders it.
+                if (path.StartsWith("AnimatedObjects/", StringComparison.Ordinal) && assetName.EndsWith("Canvas", StringComparison.Ordinal))
+                {
+                    prefab.AddComponent<Canvas>();
+                    AddChild(prefab, "Camera").AddComponent<Camera>();
                 }
                 // The support desk's prefab carries the Zendesk SDK's components.
                 if (path == "Zendesk/Zendesk")
@@ -118,6 +128,14 @@ namespace UnityEngine
             var placeholder = (Object)Activator.CreateInstance(type, true);
             placeholder.name = assetName;
             return placeholder;
+        }
+
+        /// <summary>A child of <paramref name="prefab"/> named <paramref name="name"/>, part of the same asset.</summary>
+        private static GameObject AddChild(GameObject prefab, string name)
+        {
+            var child = GameObject.CreateAsset(name);
+            child.transform.SetParent(prefab.transform, false);
+            return child;
         }
 
         private static Sprite MakeSprite(Texture2D texture)
