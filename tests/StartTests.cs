@@ -1,14 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using PeldaRia.UI;
 using PeldaRia.UI.Controller;
+using Sydenor.Backend;
+using Sydenor.Backend.Http.DeepLink.Messages;
 using Sydenor.Backend.Http.DeepLink.Receiver;
+using Sydenor.Backend.Login;
 using Sydenor.Backend.Platform;
 using Sydenor.Backend.Platform.Windows;
 using Sydenor.Backend.Settings;
 using Sydenor.UI;
 using Sydenor.UI.Common;
+using Sydenor.UI.Dashboard;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -92,6 +101,44 @@ namespace Tests
             {
                 receiver.Dispose();
                 WindowsAppSingleton.StopAsSingletonApp();
+            }
+        }
+
+        /// <summary>
+        /// The set-event link on a signed-in rider's dashboard, on its routes tab, switches the tab
+        /// bar to the events tab and shows the events view, which then selects the event.
+        /// </summary>
+        [Fact]
+        public void TheSetEventLinkSwitchesTheDashboardToTheEventsTab()
+        {
+            var server = new TestServer();
+            var startState = new[] { typeof(Application).GetField("quitting", Hidden), typeof(AppBootstrapper).GetField("initialized", Hidden), typeof(AppBootstrapper).GetField("initializing", Hidden) }
+                .Select(field => (field, field.GetValue(null))).ToList();
+            try
+            {
+                TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-dashboard-test-" + Guid.NewGuid().ToString("N")));
+                AppBootstrapper.Init();
+                server.PointSettings();
+                new AppBootstrapper().Initialize();
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("new.rider@example.com", "secret1", false));
+                TestEngine.Run(IoC.Get<UserContainer>().MandatoryDataInit(CancellationToken.None));
+                var dashboard = UIRect.Create<DashboardScreenDesktop>(null, "DashboardScreenDesktop");
+
+                ((IHandle<BaseSydenorDeepLinkMessage>)dashboard.GetComponent<DashboardScreenController>()).Handle(new SetEventDeepLinkMessage(new Uri("com.sydenor://set-event?event-id=3")));
+
+                Assert.Equal(1, dashboard.TrainingTypeToggleBar.SelectedIndex);
+                Assert.NotNull(dashboard.GetOnlineRacesDashboardView());
+                UnityEngine.Object.Destroy(dashboard.gameObject);
+                EngineHost.Frame();
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+                // Left as found for the test that starts the program, as in the sign-in test.
+                foreach (var (field, value) in startState)
+                {
+                    field.SetValue(null, value);
+                }
             }
         }
 

@@ -8,9 +8,9 @@ namespace PeldaRia.UI.ToggleBar
 {
     /// <summary>
     /// A row of segments of which one is selected. Segments share the width left after Inset on
-    /// both sides and Space between them, inset by InnerOffset inside the bar. Clicking a segment
-    /// selects it and raises OnValueChanged with its index; setting SelectedIndex in code raises
-    /// nothing.
+    /// both sides and Space between them, inset by InnerOffset inside the bar. Clicking a segment,
+    /// or setting SelectedIndex in code, selects it and raises OnValueChanged with its index when
+    /// that differs from the selected one.
     /// </summary>
     public class UIToggleBar : UIView, ISelectHandler
     {
@@ -56,11 +56,19 @@ namespace PeldaRia.UI.ToggleBar
             get => selectedIndex;
             set
             {
-                selectedIndex = value >= 0 && value < items.Count ? value : -1;
+                var index = value >= 0 && value < items.Count ? value : -1;
+                if (index == selectedIndex)
+                {
+                    return;
+                }
+
+                selectedIndex = index;
                 for (var i = 0; i < items.Count; i++)
                 {
                     items[i].IsSelected = i == selectedIndex;
                 }
+
+                OnValueChanged.Invoke(selectedIndex);
             }
         }
 
@@ -147,22 +155,11 @@ namespace PeldaRia.UI.ToggleBar
         private void AddItem(UIToggleBarItem item)
         {
             var index = items.Count;
-            item.Chosen = () => Choose(index);
+            item.Chosen = () => SelectedIndex = index;
             items.Add(item);
             OnItemAdded.Invoke(item);
             item.IsSelected = index == selectedIndex;
             NeedsLayoutChildren = true;
-        }
-
-        private void Choose(int index)
-        {
-            if (index == selectedIndex)
-            {
-                return;
-            }
-
-            SelectedIndex = index;
-            OnValueChanged.Invoke(index);
         }
     }
 }
