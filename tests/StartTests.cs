@@ -18,6 +18,7 @@ using Sydenor.Backend.Settings;
 using Sydenor.UI;
 using Sydenor.UI.Common;
 using Sydenor.UI.Dashboard;
+using Sydenor.UI.Dashboard.Event;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -106,7 +107,8 @@ namespace Tests
 
         /// <summary>
         /// The set-event link on a signed-in rider's dashboard, on its routes tab, switches the tab
-        /// bar to the events tab and shows the events view, which then selects the event.
+        /// bar to the events tab and shows the events view, which then selects the event, also when
+        /// the dashboard is covered as it shows the event's page.
         /// </summary>
         [Fact]
         public void TheSetEventLinkSwitchesTheDashboardToTheEventsTab()
@@ -127,7 +129,16 @@ namespace Tests
                 ((IHandle<BaseSydenorDeepLinkMessage>)dashboard.GetComponent<DashboardScreenController>()).Handle(new SetEventDeepLinkMessage(new Uri("com.sydenor://set-event?event-id=3")));
 
                 Assert.Equal(1, dashboard.TrainingTypeToggleBar.SelectedIndex);
-                Assert.NotNull(dashboard.GetOnlineRacesDashboardView());
+                var events = dashboard.GetOnlineRacesDashboardView();
+                Assert.NotNull(events);
+
+                // A registered rider's link puts the ride's screen over the dashboard before it shows
+                // the rider's events: the title of that page is marked once the dashboard is back.
+                dashboard.gameObject.SetActive(false);
+                events.ShowPage(EventsListFilter.My);
+                dashboard.gameObject.SetActive(true);
+                EngineHost.Frame();
+                Assert.Equal(Colors.Yellow, events.TitlesPageView.Content.transform.GetChild(1).GetComponentInChildren<TextMeshProUGUI>().color);
                 UnityEngine.Object.Destroy(dashboard.gameObject);
                 EngineHost.Frame();
             }

@@ -29,6 +29,10 @@ namespace PeldaRia.UI
 
         public UIScrollbar HorizontalScrollBar { get; private set; }
 
+        /// <summary>
+        /// Raised by the scroll rect in its LateUpdate when the content has moved, so not while the
+        /// view is inactive.
+        /// </summary>
         public ScrollRect.ScrollRectEvent OnValueChanged => ScrollRectComponent.onValueChanged;
 
         public bool Vertical
@@ -64,7 +68,6 @@ namespace PeldaRia.UI
                 if (changed)
                 {
                     OnContentOffsetChanged();
-                    OnValueChanged.Invoke(ScrollRectComponent.normalizedPosition);
                 }
             }
         }

@@ -7,7 +7,8 @@ namespace UnityEngine.UI
 {
     /// <summary>
     /// Moves the content rect within the viewport when scroll or drag events reach it, keeping the
-    /// content over the view, and calls onValueChanged with the normalized position after each move. The position is read from where the content lies in
+    /// content over the view. In its LateUpdate (so not while inactive) it calls onValueChanged with the
+    /// normalized position when the content has moved since its last LateUpdate. The position is read from where the content lies in
     /// the viewport (content a child of the viewport).
     /// </summary>
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
@@ -28,6 +29,8 @@ namespace UnityEngine.UI
         public bool vertical { get; set; } = true;
 
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
+
+        private Vector2 prevPosition;
 
         protected RectTransform viewRect => viewport != null ? viewport : transform as RectTransform;
 
@@ -96,6 +99,17 @@ namespace UnityEngine.UI
         {
         }
 
+        protected virtual void LateUpdate()
+        {
+            if (content == null || content.anchoredPosition == prevPosition)
+            {
+                return;
+            }
+
+            prevPosition = content.anchoredPosition;
+            onValueChanged.Invoke(normalizedPosition);
+        }
+
         private void MoveContent(Vector2 delta)
         {
             if (!horizontal)
@@ -108,14 +122,8 @@ namespace UnityEngine.UI
                 delta.y = 0;
             }
 
-            var before = content.anchoredPosition;
-            content.anchoredPosition = before + delta;
+            content.anchoredPosition += delta;
             content.anchoredPosition += ClampOffset();
-
-            if (content.anchoredPosition != before)
-            {
-                onValueChanged.Invoke(normalizedPosition);
-            }
         }
 
         /// <summary>The move that brings the content back to cover the view, per axis.</summary>
@@ -202,7 +210,6 @@ namespace UnityEngine.UI
             var position = content.anchoredPosition;
             position[axis] += delta;
             content.anchoredPosition = position;
-            onValueChanged.Invoke(normalizedPosition);
         }
     }
 }
