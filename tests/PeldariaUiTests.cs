@@ -310,8 +310,8 @@ namespace Sydenor.Tests
             slider.Direction = UnityEngine.UI.Slider.Direction.TopToBottom;
             slider.SetColors(new[] { Color.red, Color.green, Color.blue });
             slider.Size = new Vector2(40, 300);
-            slider.LayoutChildrenIfNeeded();
-            slider.UpdateBackgroundTextureIfNeeded();
+            // Its first frame builds the colours in Update, after the pending layout.
+            EngineHost.Frame();
             var picked = new List<Color>();
             slider.ColorChanged = picked.Add;
 

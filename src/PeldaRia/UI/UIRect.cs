@@ -504,8 +504,13 @@ namespace PeldaRia.UI
             EnsureInitialized();
         }
 
+        /// <summary>
+        /// Lays out the pending children, so that a subclass's Update after base.Update() reads the
+        /// current layout.
+        /// </summary>
         protected virtual void Update()
         {
+            LayoutChildrenIfNeeded();
         }
 
         /// <summary>
