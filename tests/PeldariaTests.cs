@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using NLog;
 using PeldaRia.AR;
@@ -20,6 +22,7 @@ using PeldaRia.Trajectories;
 using PeldaRia.Video.SydenorVideoPlayer;
 using Sydenor.Backend.Career;
 using Sydenor.Utils;
+using Tests;
 using UnityEngine;
 using Xunit;
 
@@ -27,8 +30,8 @@ namespace Sydenor.Tests
 {
     /// <summary>
     /// The PeldaRia framework's rules that the app's jobs rest on: how values are written for the
-    /// rider, how splines and interpolation read, how events reach listeners, and what the
-    /// cryptor gives back.
+    /// rider, how splines and interpolation read, how events reach listeners, what the cryptor
+    /// gives back, and where a rider's wheels go.
     /// </summary>
     public class PeldariaTests
     {
@@ -398,6 +401,40 @@ namespace Sydenor.Tests
             Assert.Equal((0, 1), (start, end));
             route.GetSlamSegmentRange(1, out start, out end);
             Assert.Equal((2, 2), (start, end));
+        }
+
+        /// <summary>
+        /// A wheels part loaded from its bundle (a file named after the part, as the avatar CDN
+        /// serves it) goes on the rider's skeleton: a copy on the front wheel bone, the part itself
+        /// on the rear one.
+        /// </summary>
+        [Fact]
+        public void WheelsFromTheirBundleGoOnBothWheelBonesOfTheRider()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => null;
+            try
+            {
+                var file = Path.Combine(Path.GetTempPath(), "program-tests", "wheels_m");
+                File.WriteAllBytes(file, new byte[0]);
+                var bundle = TestEngine.Run(AssetBundleUtils.LoadAssetBundleAsync(file));
+                var part = UnityEngine.Object.Instantiate((GameObject)TestEngine.Run(AssetBundleUtils.LoadAllAssetsAsync(bundle))[0]);
+                var setup = UnityEngine.Object.Instantiate(ARModelLoader.GetBikerMalePrefab()).AddComponent<ARAvatarSetup>();
+                setup.Init();
+                Transform front = null, rear = null;
+                setup.GetWheels(ref front, ref rear);
+                setup.SchedulePartModelSetup(Task.FromResult(part), "wheels", Color.white);
+
+                Assert.True(TestEngine.RunUntil(() => rear.childCount == 1));
+                Assert.Same(part.transform, rear.GetChild(0));
+                Assert.Equal(1, front.childCount);
+                bundle.Unload(true);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
         }
 
         [Fact]

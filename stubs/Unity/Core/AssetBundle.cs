@@ -78,7 +78,33 @@ namespace UnityEngine
         public Object[] LoadAllAssets()
         {
             var texture = new Texture2D(1, 1);
-            return new[] { texture.LoadImage(File.ReadAllBytes(path)) ? texture : (Object)GameObject.CreateAsset(name) };
+            return new[] { texture.LoadImage(File.ReadAllBytes(path)) ? texture : (Object)CreatePrefab() };
+        }
+
+        /// <summary>
+        /// A blank prefab. A wheels part's prefab (its bundle is named after the part, wheels...) also carries the
+        /// program's part data (found by name, as Unity finds a prefab's scripts): of type Wheels, with one level of
+        /// detail whose renderer lists are empty, as its art is blank.
+        /// </summary>
+        private GameObject CreatePrefab()
+        {
+            var prefab = GameObject.CreateAsset(name);
+            if (name.StartsWith("wheels", StringComparison.Ordinal))
+            {
+                var data = prefab.AddComponent(Type.GetType("PeldaRia.AR.CharacterPartData, Program", true));
+                var type = data.GetType().GetField("Type");
+                type.SetValue(data, Enum.Parse(type.FieldType, "Wheels"));
+                var levels = data.GetType().GetField("LodLevels");
+                var level = Activator.CreateInstance(levels.FieldType.GetElementType());
+                foreach (var list in level.GetType().GetFields())
+                {
+                    list.SetValue(level, list.FieldType.IsArray ? Array.CreateInstance(list.FieldType.GetElementType(), 0) : Activator.CreateInstance(list.FieldType));
+                }
+                var oneLevel = Array.CreateInstance(level.GetType(), 1);
+                oneLevel.SetValue(level, 0);
+                levels.SetValue(data, oneLevel);
+            }
+            return prefab;
         }
 
         public AssetBundleRequest LoadAllAssetsAsync()
