@@ -19,6 +19,7 @@ using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Jwt;
 using Sydenor.Backend.Login;
+using Sydenor.Backend.PersonalRecords.Analyzers;
 using Sydenor.Backend.PersonalRecords.Api;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
@@ -116,6 +117,30 @@ namespace Tests
                 var records = TestEngine.Run(new PersonalRecordsApiGatewayOperation().SendAsync(requests, QueueId.Main));
                 Assert.Equal(6000, records.Single(r => r.RootId == "longest-ride").Record.Value);
                 Assert.Equal(200, records.Single(r => r.RootId == "1-minute-pp").Record.Value);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// A ride uploaded at its end is not yet in the records the summary after it reads, so the
+        /// program's comparison finds the record the ride set.
+        /// </summary>
+        [Fact]
+        public void ARideJustEndedSetsARecordAtItsSummary()
+        {
+            using var server = new TestServer();
+            var previous = IoC.GetInstance;
+            try
+            {
+                var requests = server.SignIn(out _).GetInstance<HttpRequestManager>();
+                var ride = new ActivityData { ActivityType = ActivityTrainingType.GroupRide, StartTimeUtc = DateTime.UtcNow.AddMinutes(-5), ElapsedTimeInSeconds = 300, TraveledDistanceInMetres = 2400 };
+                TestEngine.Run(new ActivityUploadApiGatewayOperation(ride).SendAsync(requests, QueueId.Activities));
+
+                var records = TestEngine.Run(new PersonalRecordsApiGatewayOperation().SendAsync(requests, QueueId.Main));
+                Assert.Equal(2400, new PersonalRecordLongestRideAnalyzer().AnalyzeAndCompare(ride, null, records.Single(r => r.RootId == "longest-ride")).Value);
             }
             finally
             {

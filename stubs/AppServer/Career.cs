@@ -82,10 +82,12 @@ namespace AppServer
                     return Api.NoUser();
                 }
                 var records = Service.Urls(state, state.Data.Json("personal-records.json")).AsArray();
+                var endedBy = DateTime.UtcNow.AddMinutes(-state.Data.Json("rules.json")["recordsAfterMinutes"].GetValue<double>());
                 foreach (var record in records)
                 {
                     var days = record["timeRangeDays"].GetValue<int>();
                     var best = Rides(state, user)
+                        .Where(r => Date(r).AddSeconds(Number(r, "elapsedTimeSec")) <= endedBy)
                         .Where(r => Counts(r, record["trainingType"].GetValue<string>()) && (days < 0 || Date(r) >= DateTime.UtcNow.AddDays(-days)))
                         .Select(r => (value: RecordValue(r, record["rootId"].GetValue<string>()), date: Date(r)))
                         .Where(v => v.value >= record["minThreshold"].GetValue<double>() && v.value > 0)
