@@ -109,6 +109,11 @@ namespace UnityEngine
                     prefab.AddComponent<Canvas>();
                     AddChild(prefab, "Camera").AddComponent<Camera>();
                 }
+                // The level-up model's prefab carries the program's animated-model script, with no animations.
+                if (path == "AnimatedObjects/LevelUp/LevelUp")
+                {
+                    prefab.AddComponent(Type.GetType("Sydenor.UI.Career.AnimatedModelComponent, Program", true));
+                }
                 // The support desk's prefab carries the Zendesk SDK's components.
                 if (path == "Zendesk/Zendesk")
                 {
