@@ -33,26 +33,18 @@ namespace Tests
         public void ARaceIsJoinedWithItsPasswordAfterAWrongOne()
         {
             using var server = new TestServer();
-            var previous = IoC.GetInstance;
-            try
-            {
-                var events = SignIn(server, out var userId);
-                var upcoming = TestEngine.Run(events.GetEventsFromApi(ApiOnlineRaceStatusHelper.CreateFilterFor(EventsListFilter.Upcoming, true), CancellationToken.None));
-                var race = TestEngine.Run(events.GetOnlineRaceDetailFromApi(Assert.Single(upcoming).Id, CancellationToken.None));
-                Assert.True(race.PasswordRequired);
+            var events = SignIn(server, out var userId);
+            var upcoming = TestEngine.Run(events.GetEventsFromApi(ApiOnlineRaceStatusHelper.CreateFilterFor(EventsListFilter.Upcoming, true), CancellationToken.None));
+            var race = TestEngine.Run(events.GetOnlineRaceDetailFromApi(Assert.Single(upcoming).Id, CancellationToken.None));
+            Assert.True(race.PasswordRequired);
 
-                var refused = Assert.ThrowsAny<ApiErrorException>(() => TestEngine.Run(events.Register(race, "wrong", CancellationToken.None)));
-                Assert.StartsWith("4090", refused.Message);
-                TestEngine.Run(events.Register(race, "harbour", CancellationToken.None));
+            var refused = Assert.ThrowsAny<ApiErrorException>(() => TestEngine.Run(events.Register(race, "wrong", CancellationToken.None)));
+            Assert.StartsWith("4090", refused.Message);
+            TestEngine.Run(events.Register(race, "harbour", CancellationToken.None));
 
-                var joined = TestEngine.Run(events.GetOnlineRaceDetailFromApi(race.Id, CancellationToken.None));
-                Assert.Equal(new[] { userId }, joined.RacerIds);
-                Assert.Equal(EventRiderStatus.Registered, joined.Racers.Single(r => r.UserId == userId).Status);
-            }
-            finally
-            {
-                IoC.GetInstance = previous;
-            }
+            var joined = TestEngine.Run(events.GetOnlineRaceDetailFromApi(race.Id, CancellationToken.None));
+            Assert.Equal(new[] { userId }, joined.RacerIds);
+            Assert.Equal(EventRiderStatus.Registered, joined.Racers.Single(r => r.UserId == userId).Status);
         }
 
         /// <summary>
@@ -63,22 +55,14 @@ namespace Tests
         public void TheRunningGroupRideComesWithItsLeadersRide()
         {
             using var server = new TestServer();
-            var previous = IoC.GetInstance;
-            try
-            {
-                var events = SignIn(server, out _);
-                var current = TestEngine.Run(events.GetEventsFromApi(ApiOnlineRaceStatusHelper.CreateFilterFor(EventsListFilter.Current), CancellationToken.None));
-                var ride = TestEngine.Run(events.GetGroupRideDetailFromApi(current.Single(e => e.Type == EventType.GroupRide && e.Status == EventStatus.Running).Id, CancellationToken.None));
+            var events = SignIn(server, out _);
+            var current = TestEngine.Run(events.GetEventsFromApi(ApiOnlineRaceStatusHelper.CreateFilterFor(EventsListFilter.Current), CancellationToken.None));
+            var ride = TestEngine.Run(events.GetGroupRideDetailFromApi(current.Single(e => e.Type == EventType.GroupRide && e.Status == EventStatus.Running).Id, CancellationToken.None));
 
-                var distances = ride.VirtualLeaderSetting.TimeSeries[SydenorAttribute.Distance];
-                Assert.True(ride.FreeAccess);
-                Assert.Equal(distances.Count, ride.VirtualLeaderSetting.TimeSeries[SydenorAttribute.Power].Count);
-                Assert.True(distances.Last() > distances.First());
-            }
-            finally
-            {
-                IoC.GetInstance = previous;
-            }
+            var distances = ride.VirtualLeaderSetting.TimeSeries[SydenorAttribute.Distance];
+            Assert.True(ride.FreeAccess);
+            Assert.Equal(distances.Count, ride.VirtualLeaderSetting.TimeSeries[SydenorAttribute.Power].Count);
+            Assert.True(distances.Last() > distances.First());
         }
 
         /// <summary>
@@ -90,19 +74,11 @@ namespace Tests
         public void EveryEventsDistanceIsItsRoutesLength()
         {
             using var server = new TestServer();
-            var previous = IoC.GetInstance;
-            try
+            var events = SignIn(server, out _);
+            foreach (var e in TestEngine.Run(events.GetEventsFromApi(new ApiEventFilter(ApiOnlineRaceStatusHelper.DefaultLimit), CancellationToken.None)))
             {
-                var events = SignIn(server, out _);
-                foreach (var e in TestEngine.Run(events.GetEventsFromApi(new ApiEventFilter(ApiOnlineRaceStatusHelper.DefaultLimit), CancellationToken.None)))
-                {
-                    var route = TestEngine.Run(new ApiOperationGetRouteDetail(e.RouteId, IoC.Get<ApiManager>()).SendAsync());
-                    Assert.True(route.RouteInfo.Length == e.Distance && (e.IsMultiLap || e.Laps == 1), e.Name);
-                }
-            }
-            finally
-            {
-                IoC.GetInstance = previous;
+                var route = TestEngine.Run(new ApiOperationGetRouteDetail(e.RouteId, IoC.Get<ApiManager>()).SendAsync());
+                Assert.True(route.RouteInfo.Length == e.Distance && (e.IsMultiLap || e.Laps == 1), e.Name);
             }
         }
 
@@ -133,27 +109,19 @@ namespace Tests
         public void ALoneEventRiderGetsItsOwnRuntimeDataBack()
         {
             using var server = new TestServer();
-            var previous = IoC.GetInstance;
-            try
+            SignIn(server, out _);
+            var info = TestEngine.Run(MultiplayerServerInfoDownloader.GetOnlineRace(3, CancellationToken.None));
+            var rider = new Rider();
+            var client = new Client("test", rider, null);
+            client.Start(info.ConnectionString);
+            for (var i = 0; i < 300 && rider.Received == null; i++)
             {
-                SignIn(server, out _);
-                var info = TestEngine.Run(MultiplayerServerInfoDownloader.GetOnlineRace(3, CancellationToken.None));
-                var rider = new Rider();
-                var client = new Client("test", rider, null);
-                client.Start(info.ConnectionString);
-                for (var i = 0; i < 300 && rider.Received == null; i++)
-                {
-                    client.Poll();
-                    Thread.Sleep(10);
-                }
-                client.Stop();
+                client.Poll();
+                Thread.Sleep(10);
+            }
+            client.Stop();
 
-                Assert.Equal(RiderStatus.Prepared, rider.Received);
-            }
-            finally
-            {
-                IoC.GetInstance = previous;
-            }
+            Assert.Equal(RiderStatus.Prepared, rider.Received);
         }
 
         /// <summary>The EventManager of a new rider, signed in as the backend's container sets it up.</summary>

@@ -108,20 +108,12 @@ namespace Tests
         public void ARideWithASecondWithoutPowerGivesTheRidersRecords()
         {
             using var server = new TestServer();
-            var previous = IoC.GetInstance;
-            try
-            {
-                var requests = server.SignIn(out _).GetInstance<HttpRequestManager>();
-                UploadWholeRideOfRouteOne(requests);
+            var requests = server.SignIn(out _).GetInstance<HttpRequestManager>();
+            UploadWholeRideOfRouteOne(requests);
 
-                var records = TestEngine.Run(new PersonalRecordsApiGatewayOperation().SendAsync(requests, QueueId.Main));
-                Assert.Equal(6000, records.Single(r => r.RootId == "longest-ride").Record.Value);
-                Assert.Equal(200, records.Single(r => r.RootId == "1-minute-pp").Record.Value);
-            }
-            finally
-            {
-                IoC.GetInstance = previous;
-            }
+            var records = TestEngine.Run(new PersonalRecordsApiGatewayOperation().SendAsync(requests, QueueId.Main));
+            Assert.Equal(6000, records.Single(r => r.RootId == "longest-ride").Record.Value);
+            Assert.Equal(200, records.Single(r => r.RootId == "1-minute-pp").Record.Value);
         }
 
         /// <summary>
@@ -132,20 +124,12 @@ namespace Tests
         public void ARideJustEndedSetsARecordAtItsSummary()
         {
             using var server = new TestServer();
-            var previous = IoC.GetInstance;
-            try
-            {
-                var requests = server.SignIn(out _).GetInstance<HttpRequestManager>();
-                var ride = new ActivityData { ActivityType = ActivityTrainingType.GroupRide, StartTimeUtc = DateTime.UtcNow.AddMinutes(-5), ElapsedTimeInSeconds = 300, TraveledDistanceInMetres = 2400 };
-                TestEngine.Run(new ActivityUploadApiGatewayOperation(ride).SendAsync(requests, QueueId.Activities));
+            var requests = server.SignIn(out _).GetInstance<HttpRequestManager>();
+            var ride = new ActivityData { ActivityType = ActivityTrainingType.GroupRide, StartTimeUtc = DateTime.UtcNow.AddMinutes(-5), ElapsedTimeInSeconds = 300, TraveledDistanceInMetres = 2400 };
+            TestEngine.Run(new ActivityUploadApiGatewayOperation(ride).SendAsync(requests, QueueId.Activities));
 
-                var records = TestEngine.Run(new PersonalRecordsApiGatewayOperation().SendAsync(requests, QueueId.Main));
-                Assert.Equal(2400, new PersonalRecordLongestRideAnalyzer().AnalyzeAndCompare(ride, null, records.Single(r => r.RootId == "longest-ride")).Value);
-            }
-            finally
-            {
-                IoC.GetInstance = previous;
-            }
+            var records = TestEngine.Run(new PersonalRecordsApiGatewayOperation().SendAsync(requests, QueueId.Main));
+            Assert.Equal(2400, new PersonalRecordLongestRideAnalyzer().AnalyzeAndCompare(ride, null, records.Single(r => r.RootId == "longest-ride")).Value);
         }
 
         /// <summary>
@@ -156,18 +140,10 @@ namespace Tests
         public void AWholeRideOfAChallengesRouteFinishesItsSegment()
         {
             using var server = new TestServer();
-            var previous = IoC.GetInstance;
-            try
-            {
-                UploadWholeRideOfRouteOne(server.SignIn(out _).GetInstance<HttpRequestManager>());
+            UploadWholeRideOfRouteOne(server.SignIn(out _).GetInstance<HttpRequestManager>());
 
-                var challenges = TestEngine.Run(new ApiOperationChallengeList().SendAsync());
-                Assert.True(challenges.Single(c => c.Id == 2).ChallengeSegments.Single(s => s.RouteId == 1).Finished);
-            }
-            finally
-            {
-                IoC.GetInstance = previous;
-            }
+            var challenges = TestEngine.Run(new ApiOperationChallengeList().SendAsync());
+            Assert.True(challenges.Single(c => c.Id == 2).ChallengeSegments.Single(s => s.RouteId == 1).Finished);
         }
 
         /// <summary>
@@ -178,18 +154,10 @@ namespace Tests
         public void TheTutorialRouteHasASplitBeforeItsFinish()
         {
             using var server = new TestServer();
-            var previous = IoC.GetInstance;
-            try
-            {
-                server.SignIn(out _);
-                var detail = TestEngine.Run(new ApiOperationGetRouteDetail(93394, IoC.Get<ApiManager>()).SendAsync());
+            server.SignIn(out _);
+            var detail = TestEngine.Run(new ApiOperationGetRouteDetail(93394, IoC.Get<ApiManager>()).SendAsync());
 
-                Assert.Contains(detail.Splits, s => s.Distance < detail.RouteInfo.Length);
-            }
-            finally
-            {
-                IoC.GetInstance = previous;
-            }
+            Assert.Contains(detail.Splits, s => s.Distance < detail.RouteInfo.Length);
         }
 
         /// <summary>

@@ -1,22 +1,15 @@
-using System;
-using System.IO;
-using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.Backend;
 using Sydenor.Backend.Login;
 using Sydenor.Backend.Settings;
-using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
     public class SignInTests
     {
-        private const BindingFlags Hidden = BindingFlags.Static | BindingFlags.NonPublic;
-
         /// <summary>
         /// The program's LoginManager against the server stand-in: a new user signs up, signs out,
         /// signs in again with the same email and password, and a wrong password or a used email
@@ -26,16 +19,9 @@ namespace Tests
         public void AUserSignsUpSignsInAgainAndIsRefusedAWrongPassword()
         {
             var server = new TestServer();
-            var bootstrapper = new AppBootstrapper();
-            var startState = new[] { typeof(Application).GetField("quitting", Hidden), typeof(AppBootstrapper).GetField("initialized", Hidden), typeof(AppBootstrapper).GetField("initializing", Hidden) }
-                .Select(field => (field, field.GetValue(null))).ToList();
             try
             {
-                TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-signin-test-" + Guid.NewGuid().ToString("N")));
-                AppBootstrapper.Init();
-                // Init reads the local settings (127.0.0.1:5080): a container of this test's own talks to this server.
-                server.PointSettings();
-                bootstrapper.Initialize();
+                server.StartProgram("program-signin-test");
                 var login = IoC.Get<ILoginManager>();
                 var tokens = IoC.Get<IOAuthTokenProvider>();
 
@@ -60,12 +46,6 @@ namespace Tests
             {
                 // The server stops once the program's open requests end, which needs frames.
                 TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
-                // The program starts once a process: the start and the quit handlers are left as found, for the test that
-                // starts the program (its quit would dispose this test's devices too, which share the one ANT interface).
-                foreach (var (field, value) in startState)
-                {
-                    field.SetValue(null, value);
-                }
             }
         }
     }

@@ -114,14 +114,9 @@ namespace Tests
         public void TheSetEventLinkSwitchesTheDashboardToTheEventsTab()
         {
             var server = new TestServer();
-            var startState = new[] { typeof(Application).GetField("quitting", Hidden), typeof(AppBootstrapper).GetField("initialized", Hidden), typeof(AppBootstrapper).GetField("initializing", Hidden) }
-                .Select(field => (field, field.GetValue(null))).ToList();
             try
             {
-                TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-dashboard-test-" + Guid.NewGuid().ToString("N")));
-                AppBootstrapper.Init();
-                server.PointSettings();
-                new AppBootstrapper().Initialize();
+                server.StartProgram("program-dashboard-test");
                 TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("new.rider@example.com", "secret1", false));
                 TestEngine.Run(IoC.Get<UserContainer>().MandatoryDataInit(CancellationToken.None));
                 var dashboard = UIRect.Create<DashboardScreenDesktop>(null, "DashboardScreenDesktop");
@@ -145,11 +140,6 @@ namespace Tests
             finally
             {
                 TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
-                // Left as found for the test that starts the program, as in the sign-in test.
-                foreach (var (field, value) in startState)
-                {
-                    field.SetValue(null, value);
-                }
             }
         }
 

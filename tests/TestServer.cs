@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -7,6 +9,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Microsoft.AspNetCore.Builder;
+using Sydenor.Backend;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Common.Cancellation;
@@ -17,6 +20,7 @@ using Sydenor.Backend.Login;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils.DateTimeHelper;
+using UnityEngine;
 
 namespace Tests
 {
@@ -26,6 +30,8 @@ namespace Tests
     internal sealed class TestServer : IDisposable
     {
         private readonly WebApplication app;
+        private Func<Type, string, object> previousGetInstance;
+        private List<(FieldInfo Field, object Value)> startState;
 
         public TestServer()
         {
@@ -55,8 +61,28 @@ namespace Tests
         }
 
         /// <summary>
+        /// Starts the program's backend as its start does (AppBootstrapper), in a new data folder
+        /// named after the test, with the app's servers pointed at this server. The program starts
+        /// once a process: Dispose leaves its start and quit state as found, for the test that starts
+        /// the program (its quit would dispose this test's devices too, which share the one ANT
+        /// interface).
+        /// </summary>
+        public void StartProgram(string dataFolderName)
+        {
+            const BindingFlags hidden = BindingFlags.Static | BindingFlags.NonPublic;
+            startState = new[] { typeof(Application).GetField("quitting", hidden), typeof(AppBootstrapper).GetField("initialized", hidden), typeof(AppBootstrapper).GetField("initializing", hidden) }
+                .Select(field => (field, field.GetValue(null))).ToList();
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), dataFolderName + "-" + Guid.NewGuid().ToString("N")));
+            AppBootstrapper.Init();
+            // Init reads the local settings (127.0.0.1:5080): the program's container talks to this server.
+            PointSettings();
+            new AppBootstrapper().Initialize();
+        }
+
+        /// <summary>
         /// The API, the request manager and the token service as the backend's container builds
-        /// them (IoC gives them), signed in with a token for a new rider whose user id is given.
+        /// them (IoC gives them until the server is disposed), signed in with a token for a new rider
+        /// whose user id is given.
         /// </summary>
         public SimpleContainer SignIn(out int userId)
         {
@@ -72,6 +98,7 @@ namespace Tests
             container.Singleton<IHttpClientFactory, HttpClientFactory>();
             container.Singleton<HttpRequestManager>();
             container.Singleton<ApiManager>();
+            previousGetInstance ??= IoC.GetInstance;
             IoC.GetInstance = container.GetInstance;
 
             tokens.Init(new OAuth2Token { AccessToken = Token(Guid.NewGuid().ToString("N"), "rider@example.com") }, null);
@@ -92,6 +119,16 @@ namespace Tests
 
         public void Dispose()
         {
+            if (previousGetInstance != null)
+            {
+                IoC.GetInstance = previousGetInstance;
+            }
+
+            foreach (var (field, value) in startState ?? new List<(FieldInfo, object)>())
+            {
+                field.SetValue(null, value);
+            }
+
             // Stopped off the calling thread, which may be the engine's main thread waiting here.
             Task.Run(() => app.StopAsync()).Wait();
         }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using Caliburn.Micro;
 using Sydenor.Backend.Common.Misc.CustomerCare;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.DeepLink.Messages;
@@ -33,21 +32,13 @@ namespace Tests
         public void TheInstallerThatTheVersionsFileNamesIsDownloaded()
         {
             using var server = new TestServer();
-            var previous = IoC.GetInstance;
-            try
-            {
-                var requests = server.SignIn(out _).GetInstance<HttpRequestManager>();
-                var versions = TestEngine.Run(new AppVersionInfoApiGatewayOperation().SendAsync(requests, QueueId.ServiceRequests));
-                var path = Path.Combine(Path.GetTempPath(), "installer-" + Guid.NewGuid().ToString("N") + ".exe");
+            var requests = server.SignIn(out _).GetInstance<HttpRequestManager>();
+            var versions = TestEngine.Run(new AppVersionInfoApiGatewayOperation().SendAsync(requests, QueueId.ServiceRequests));
+            var path = Path.Combine(Path.GetTempPath(), "installer-" + Guid.NewGuid().ToString("N") + ".exe");
 
-                var result = TestEngine.Run(new DownloaderToFile(versions.Windows.InstallUrl, path).DownloadAsync());
-                Assert.Equal(DownloaderResultStatus.Downloaded, result.Status);
-                Assert.True(new FileInfo(path).Length > 0);
-            }
-            finally
-            {
-                IoC.GetInstance = previous;
-            }
+            var result = TestEngine.Run(new DownloaderToFile(versions.Windows.InstallUrl, path).DownloadAsync());
+            Assert.Equal(DownloaderResultStatus.Downloaded, result.Status);
+            Assert.True(new FileInfo(path).Length > 0);
         }
 
         /// <summary>
@@ -58,20 +49,12 @@ namespace Tests
         public void TheNewFeaturesLinksOpenScreensTheFeaturesScreenHandles()
         {
             using var server = new TestServer();
-            var previous = IoC.GetInstance;
-            try
-            {
-                var requests = server.SignIn(out _).GetInstance<HttpRequestManager>();
-                var features = TestEngine.Run(new FeatureListApiGatewayOperation("1.1").SendAsync(requests, QueueId.ServiceRequests)).Features;
-                var links = features.Where(f => f.DeeplinkUrl != null).Select(f => new SydenorDeepLinkResolver().ResolveDeepLink(new Uri(f.DeeplinkUrl)));
+            var requests = server.SignIn(out _).GetInstance<HttpRequestManager>();
+            var features = TestEngine.Run(new FeatureListApiGatewayOperation("1.1").SendAsync(requests, QueueId.ServiceRequests)).Features;
+            var links = features.Where(f => f.DeeplinkUrl != null).Select(f => new SydenorDeepLinkResolver().ResolveDeepLink(new Uri(f.DeeplinkUrl)));
 
-                Assert.NotEmpty(links);
-                Assert.All(links, m => Assert.True(m is ShowWorkoutsDeepLinkMessage || m is ShowGarageDeepLinkMessage));
-            }
-            finally
-            {
-                IoC.GetInstance = previous;
-            }
+            Assert.NotEmpty(links);
+            Assert.All(links, m => Assert.True(m is ShowWorkoutsDeepLinkMessage || m is ShowGarageDeepLinkMessage));
         }
 
         /// <summary>
