@@ -83,7 +83,7 @@ namespace PeldaRia.UI
         protected override void Initialize()
         {
             base.Initialize();
-            sliderComponent = GetComponent<Slider>() ?? gameObject.AddComponent<Slider>();
+            sliderComponent = AddComponent<Slider>();
             sliderComponent.onValueChanged.AddListener(sliderValue => Value = sliderValue);
             Background = Create<UIView>(transform, "Background");
             Fill = Create<UIView>(Background.transform, "Fill");
