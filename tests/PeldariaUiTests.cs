@@ -9,6 +9,7 @@ using PeldaRia.UI.Controller;
 using PeldaRia.UI.Dialogs;
 using PeldaRia.UI.Dropdown;
 using PeldaRia.UI.ListView;
+using PeldaRia.UI.PageView;
 using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Training.InstantRide;
 using Sydenor.UI.Activity;
@@ -16,6 +17,7 @@ using Sydenor.UI.AdminDebugView;
 using Sydenor.UI.ChangeRoute.Routes;
 using Sydenor.UI.Common;
 using Sydenor.UI.Dashboard.InstantRides;
+using Sydenor.UI.Factories;
 using Sydenor.UI.UserProfile.Settings;
 using Tests;
 using UnityEngine;
@@ -29,8 +31,9 @@ namespace Sydenor.Tests
     /// label makes itself; how the screen stack pushes, goes back and runs dialog actions; which
     /// rows a list shows, how it reuses their items, and what a dropdown choice reports, also in
     /// the profile's gender row; which colour a press or drag on the avatar colour slider picks; on
-    /// which thread view controllers take their messages; and the keys the host presses, which the
-    /// program's own key handling sees.
+    /// which thread view controllers take their messages; the keys the host presses, which the
+    /// program's own key handling sees; and that a pointer at a button's centre reaches that
+    /// button, past an icon button's empty label beside it and page dots that take no input.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -323,6 +326,53 @@ namespace Sydenor.Tests
             ExecuteEvents.Execute<IDragHandler>(slider.gameObject, data, (h, e) => h.OnDrag((PointerEventData)e));
 
             Assert.Equal(new[] { Color.blue, Color.red }, picked);
+        }
+
+        [Fact]
+        public void APointerAtAnIconButtonsCentreReachesItNotTheButtonLeftOfIt()
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            // The ride screen's pause button and, 10 px left of it and made after it, its lap button.
+            var screen = UIRect.Create<UIRect>(null, "rideScreen");
+            var pause = ButtonFactory.CreateBlack(screen.transform, null, null, ButtonSize.Plain, ButtonStyle.Round);
+            var lap = ButtonFactory.CreateBlack(screen.transform, null, null, ButtonSize.Plain, ButtonStyle.Round);
+            pause.Left = 300;
+            lap.Right = pause.Left - 10;
+            EngineHost.Frame();
+
+            Assert.Equal(pause.gameObject, TopHitAtCentre(pause));
+        }
+
+        [Fact]
+        public void APointerAtAButtonUnderPageDotsThatTakeNoInputReachesTheButton()
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            // The dashboard tour's Skip button under its seven page dots, which take no input there.
+            var tour = UIRect.Create<UIView>(null, "TutorialInfoView");
+            var skip = UIRect.Create<UIButton>(tour.transform, "SkipButton");
+            skip.Size = new Vector2(80, 40);
+            var dots = UIRect.Create<UIPageControl>(tour.transform, "pageControl");
+            dots.PageCount = 7;
+            dots.TrimSize();
+            dots.Center = skip.Center;
+            dots.Interactable = false;
+            EngineHost.Frame();
+
+            Assert.Equal(skip.gameObject, TopHitAtCentre(skip));
+        }
+
+        /// <summary>
+        /// The topmost object of the view's own screen (its root) that a pointer at the view's
+        /// centre reaches, past what other tests left; a root view's top-left corner is at the
+        /// screen's centre.
+        /// </summary>
+        private static GameObject TopHitAtCentre(UIRect view)
+        {
+            var rect = view.RectTransform;
+            var centre = (Vector2)(rect.TransformPoint(rect.rect.center) - rect.root.position) + new Vector2(Screen.width, Screen.height) / 2;
+            var hits = new List<RaycastResult>();
+            EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = centre }, hits);
+            return hits.First(hit => hit.gameObject.transform.root == rect.root).gameObject;
         }
 
         /// <summary>

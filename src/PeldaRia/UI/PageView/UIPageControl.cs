@@ -75,6 +75,7 @@ namespace PeldaRia.UI.PageView
                 indicator.SetCornerRadius(IndicatorSize / 2);
                 indicator.BackgroundColor = i == currentPage ? ActiveColor : InactiveColor;
                 indicator.Position = new Vector2(left + i * IndicatorSize * 2, (Height - IndicatorSize) / 2);
+                indicator.RaycastTarget = Interactable;
             }
         }
     }
