@@ -7,8 +7,8 @@ using System.Reflection;
 namespace UnityEngine
 {
     /// <summary>
-    /// The engine's frame loop. One frame (Run) does: the host's key presses, Time advance, posted async continuations, Start of new
-    /// behaviours, FixedUpdate steps, Update, Invoke timers, coroutines, LateUpdate, end-of-frame coroutines,
+    /// The engine's frame loop. One frame (Run) does: the host's key presses, Time advance, Start of new behaviours,
+    /// FixedUpdate steps, Update, Invoke timers, coroutines, posted async continuations, LateUpdate, end-of-frame coroutines,
     /// then the destroys queued by Object.Destroy.
     /// </summary>
     internal static class PlayerLoop
@@ -29,7 +29,6 @@ namespace UnityEngine
         {
             Input.BeginFrame();
             Time.BeginFrame();
-            UnitySynchronizationContext.Main?.RunPending();
             RunStarts();
             fixedTimeAccumulator += Time.deltaTime;
             var steps = 0;
@@ -46,6 +45,7 @@ namespace UnityEngine
             Broadcast("Update");
             RunInvokes();
             RunCoroutines(false);
+            UnitySynchronizationContext.Main?.RunPending();
             Broadcast("LateUpdate");
             RunCoroutines(true);
             ProcessDestroys();
