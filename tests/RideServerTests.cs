@@ -161,6 +161,28 @@ namespace Tests
         }
 
         /// <summary>
+        /// The AR route's file, asked for several times at once as the route's detail asks for it,
+        /// is downloaded once into the AR cache, which keeps it in a readable index.
+        /// </summary>
+        [Fact]
+        public void AnARFileAskedForSeveralTimesAtOnceIsStoredOnce()
+        {
+            using var server = new TestServer();
+            server.SignIn(out _);
+            var url = TestEngine.Run(new ApiOperationGetRouteDetail(3, IoC.Get<ApiManager>()).SendAsync()).RouteInfo.ARFileUrl;
+            var dir = Path.Combine(Path.GetTempPath(), "ar-" + Guid.NewGuid().ToString("N"));
+            var cache = new FileUrlCache(dir, TimeSpan.FromDays(1), TimeSpan.FromDays(180), new DownloaderRetryPolicy(4, DownloaderRetryPolicy.LinearDelayGenerator));
+
+            var calls = Enumerable.Range(0, 3).Select(_ => cache.GetRefreshedAsync("3", url, QueueId.Main, CancellationToken.None)).ToList();
+            var paths = TestEngine.Run(Task.WhenAll(calls));
+
+            var served = new System.Net.Http.HttpClient().GetByteArrayAsync(url).Result;
+            Assert.All(paths, p => Assert.Equal(served, File.ReadAllBytes(p)));
+            Assert.Equal(new[] { "3", "_index.json" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+            Assert.Contains("3", Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(dir, "_index.json"))).Properties().Select(p => p.Name));
+        }
+
+        /// <summary>
         /// A screen stretched over the root canvas, as the screen stack places it, has the
         /// screen's size, so the route grid of the Change route screen has room for its cards.
         /// </summary>

@@ -30,6 +30,7 @@ namespace Sydenor.Backend.Http
         private readonly DownloaderRetryPolicy retryPolicy;
         private readonly object sync = new object();
         private Dictionary<string, Entry> entries = new Dictionary<string, Entry>();
+        private readonly Dictionary<string, Task<string>> running = new Dictionary<string, Task<string>>();
 
         public FileUrlCache(string dir, TimeSpan validity, TimeSpan lifetime, DownloaderRetryPolicy retryPolicy = null)
         {
@@ -71,9 +72,23 @@ namespace Sydenor.Backend.Http
         /// <summary>
         /// The local path of the file for id, downloaded or refreshed first when needed. When the
         /// download fails the previous file, if any, is kept; the returned path may then point to
-        /// no file, which callers check.
+        /// no file, which callers check. A call for an id whose refresh still runs waits for that
+        /// refresh instead of starting another.
         /// </summary>
-        public async Task<string> GetRefreshedAsync(string id, string url, QueueId queueId, CancellationToken token)
+        public Task<string> GetRefreshedAsync(string id, string url, QueueId queueId, CancellationToken token)
+        {
+            lock (sync)
+            {
+                if (!running.TryGetValue(id, out var task))
+                {
+                    running[id] = task = RefreshAsync(id, url, queueId, token);
+                    task.ContinueWith(_ => { lock (sync) { running.Remove(id); } }, TaskContinuationOptions.ExecuteSynchronously);
+                }
+                return task;
+            }
+        }
+
+        private async Task<string> RefreshAsync(string id, string url, QueueId queueId, CancellationToken token)
         {
             var path = FilePath(id);
             Entry entry;
@@ -202,19 +217,17 @@ namespace Sydenor.Backend.Http
 
         private void SaveIndex()
         {
-            string json;
             lock (sync)
             {
-                json = JsonConvert.SerializeObject(entries);
-            }
-            try
-            {
-                Directory.CreateDirectory(dir);
-                File.WriteAllText(Path.Combine(dir, IndexFileName), json);
-            }
-            catch (Exception e)
-            {
-                Log.Warn(e, "Cache index cannot be saved in " + dir);
+                try
+                {
+                    Directory.CreateDirectory(dir);
+                    File.WriteAllText(Path.Combine(dir, IndexFileName), JsonConvert.SerializeObject(entries));
+                }
+                catch (Exception e)
+                {
+                    Log.Warn(e, "Cache index cannot be saved in " + dir);
+                }
             }
         }
 
