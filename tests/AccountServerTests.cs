@@ -109,6 +109,22 @@ namespace Tests
             Assert.All(fastJSON.JSON.ToObject<Sydenor.Backend.Avatar.Model.AllAvatarPartsData>(parts).Parts, p => Assert.NotEmpty(p.AvailableColors.Colors));
         }
 
+        [Fact]
+        public void ACategoryListsTheOwnedPartsOfTheAvatarsGender()
+        {
+            using var server = new TestServer();
+            var http = new HttpClient { BaseAddress = new Uri(server.Url) };
+            var token = TestServer.Token("uid-gender", "gender@rider.test");
+            List<string> Owned(string category) => fastJSON.JSON.ToObject<Sydenor.Backend.Avatar.Model.AvatarUserCategoryPartsData>(
+                Send(http, HttpMethod.Get, "/avatars/parts/categories/" + category, token).Content.ReadAsStringAsync().Result).Parts;
+
+            Assert.Equal(new[] { "jersey-m" }, Owned("jersey"));
+            // The body screen lists each gender's body and switches to the other's default preset.
+            Assert.Equal(new[] { "body-m", "body-f" }, Owned("body"));
+            Send(http, HttpMethod.Put, "/avatars/presets/2", token, new StringContent("{}", Encoding.UTF8, "application/json"));
+            Assert.Equal(new[] { "jersey-f" }, Owned("jersey"));
+        }
+
         private static HttpResponseMessage Send(HttpClient http, HttpMethod method, string path, string token, HttpContent body = null)
         {
             var request = new HttpRequestMessage(method, path) { Content = body };

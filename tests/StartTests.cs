@@ -8,7 +8,9 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
+using PeldaRia.UI.ListView;
 using Sydenor.Backend;
+using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Http.DeepLink.Messages;
 using Sydenor.Backend.Http.DeepLink.Receiver;
 using Sydenor.Backend.Login;
@@ -17,8 +19,10 @@ using Sydenor.Backend.Platform.Windows;
 using Sydenor.Backend.Settings;
 using Sydenor.UI;
 using Sydenor.UI.Common;
+using Sydenor.UI.Common.Models;
 using Sydenor.UI.Dashboard;
 using Sydenor.UI.Dashboard.Event;
+using Sydenor.UI.UserProfile.AvatarSetup.Part;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -135,6 +139,43 @@ namespace Tests
                 EngineHost.Frame();
                 Assert.Equal(Colors.Yellow, events.TitlesPageView.Content.transform.GetChild(1).GetComponentInChildren<TextMeshProUGUI>().color);
                 UnityEngine.Object.Destroy(dashboard.gameObject);
+                EngineHost.Frame();
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
+        }
+
+        /// <summary>
+        /// A signed-in rider's jersey screen: the jersey for sale opens its full-screen preview, and
+        /// the club jersey, picked again while the rider's setup is on its way (the avatar caches
+        /// cleared, as a purchase clears them), is picked with no colour to reapply yet.
+        /// </summary>
+        [Fact]
+        public void APartIsPickedWhileTheRidersAvatarSetupIsOnItsWay()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-avatar-test");
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("new.rider@example.com", "secret1", false));
+                TestEngine.Run(IoC.Get<UserContainer>().MandatoryDataInit(CancellationToken.None));
+                var events = new GameObject("EventSystem").AddComponent<EventSystem>();
+                // The profile shows the rider's avatar before its setup screens.
+                TestEngine.Run(RenderedRiderModelView.SharedInstance.Setup(TestEngine.Run(IoC.Get<IAvatarInfoManager>().GetCurrentUserAvatarSetupAsync())));
+                var screen = UIRect.Create<SelectPartScreenDesktop>(null, "SelectPartScreenDesktop");
+                screen.Set("jersey", "Jersey");
+                Assert.True(TestEngine.RunUntil(() => screen.GetRowCount(screen.ListView, 0) == 2));
+
+                screen.OnItemSelected(0, 1);
+                Assert.True(screen.ListView.Hidden);
+                screen.Close();
+                TestEngine.Run(IoC.Get<IAvatarInfoManager>().ClearAsync());
+                screen.OnItemSelected(0, 0);
+                Assert.True(screen.ListView.IsItemSelected(new ListViewPath(0, 0)));
+                UnityEngine.Object.Destroy(screen.gameObject);
+                UnityEngine.Object.Destroy(events.gameObject);
                 EngineHost.Frame();
             }
             finally

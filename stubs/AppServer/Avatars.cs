@@ -11,7 +11,8 @@ namespace AppServer
     /// <summary>
     /// The avatar calls. A user owns the free parts and presets and those bought with coins; a
     /// setup holds owned catalog parts, one a category. A user who set none has the default preset
-    /// of the profile's gender.
+    /// of the profile's gender. A category lists the owned parts of the avatar's gender, the body
+    /// category those of each gender.
     /// </summary>
     public static class Avatars
     {
@@ -32,9 +33,11 @@ namespace AppServer
             app.MapGet("/avatars/parts/categories/{categoryId}", (HttpContext context, string categoryId) =>
             {
                 var user = state.Users.Caller(context);
+                // The body is where the rider picks the avatar's gender: its list holds each gender's bodies.
                 return user == null ? Api.NoUser() : Results.Json(new JsonObject
                 {
-                    ["parts"] = Ids(Catalog(state, "parts").Where(p => p["category"].GetValue<string>() == categoryId && Owns(user, "part", p))),
+                    ["parts"] = Ids(Catalog(state, "parts").Where(p => p["category"].GetValue<string>() == categoryId
+                        && (categoryId == "body" || p["gender"].ToString() == Gender(state, user)) && Owns(user, "part", p))),
                 });
             });
 
@@ -181,6 +184,12 @@ namespace AppServer
                 part["color"] ??= "FFFFFF";
             }
             return setup;
+        }
+
+        /// <summary>The gender of the user's avatar: that of its setup's first part, as the program reads it.</summary>
+        private static string Gender(ServerState state, User user)
+        {
+            return Find(state, "part", Setup(state, user)["parts"][0]["id"].ToString())["gender"].ToString();
         }
 
         private static JsonObject Part(JsonNode item, string color)

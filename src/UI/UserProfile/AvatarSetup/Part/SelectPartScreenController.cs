@@ -67,8 +67,11 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Part
         {
             base.SetPartToModel(part);
             // Reapplies the selected color, since swapping the part on the model would otherwise
-            // lose it.
-            SetColorToModel(currentSelectedItemColor.ToUnityColor());
+            // lose it. A part picked anew has no color until SetColors has read it.
+            if (!string.IsNullOrEmpty(currentSelectedItemColor))
+            {
+                SetColorToModel(currentSelectedItemColor.ToUnityColor());
+            }
         }
     }
 }
