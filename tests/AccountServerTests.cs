@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading.Tasks;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Subscription.Model;
 using Sydenor.Backend.User.Subscription.ReturningUserBonus;
 using Sydenor.Backend.User.Subscription.TrialExtension;
+using Sydenor.UI.Common;
+using Sydenor.UI.Dialog.Marketing;
 using Xunit;
 
 namespace Tests
@@ -107,6 +110,29 @@ namespace Tests
             Assert.Contains(fastJSON.JSON.ToObject<Sydenor.Backend.Avatar.Model.AvatarCategoryTypesData>(types).Types, t => t.Id == "avatar");
             var parts = Send(http, HttpMethod.Get, "/avatars/parts", token).Content.ReadAsStringAsync().Result;
             Assert.All(fastJSON.JSON.ToObject<Sydenor.Backend.Avatar.Model.AllAvatarPartsData>(parts).Parts, p => Assert.NotEmpty(p.AvailableColors.Colors));
+        }
+
+        /// <summary>
+        /// The limited-access dialog that an unpaid rider gets instead of a ride loads its picture
+        /// from the CDN.
+        /// </summary>
+        [Fact]
+        public void TheLimitedAccessDialogLoadsItsPicture()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-dialog-test");
+                var dialog = PeldaRia.UI.UIRect.Create<MarketingDialogDesktop>(null, "MarketingDialogDesktop");
+                dialog.SetData(BasicMarketingDialogViewModel.CreateLimitedAccessDialog());
+
+                Assert.True(TestEngine.RunUntil(() => dialog.GetComponentInChildren<UICachedRawImageView>().IsLoaded));
+                UnityEngine.Object.Destroy(dialog.gameObject);
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
         }
 
         private static HttpResponseMessage Send(HttpClient http, HttpMethod method, string path, string token, HttpContent body = null)

@@ -9,6 +9,7 @@ using Caliburn.Micro;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using Sydenor.Backend;
+using Sydenor.Backend.Feature;
 using Sydenor.Backend.Http.DeepLink.Messages;
 using Sydenor.Backend.Http.DeepLink.Receiver;
 using Sydenor.Backend.Login;
@@ -19,6 +20,10 @@ using Sydenor.UI;
 using Sydenor.UI.Common;
 using Sydenor.UI.Dashboard;
 using Sydenor.UI.Dashboard.Event;
+using Sydenor.UI.Workout.Common;
+using Sydenor.UI.Workout.Common.Cards;
+using Sydenor.UI.Workout.SelectWorkout;
+using Sydenor.UI.Workout.TrainingPlan;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -135,6 +140,40 @@ namespace Tests
                 EngineHost.Frame();
                 Assert.Equal(Colors.Yellow, events.TitlesPageView.Content.transform.GetChild(1).GetComponentInChildren<TextMeshProUGUI>().color);
                 UnityEngine.Object.Destroy(dashboard.gameObject);
+                EngineHost.Frame();
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
+        }
+
+        /// <summary>
+        /// A new rider's workouts screen, once its categories and the first one's workouts are in,
+        /// shows the training plans in its promoted row, and a plan's card opens the plan's detail.
+        /// </summary>
+        [Fact]
+        public void TheWorkoutsScreenShowsTheTrainingPlansAndAPlansCardOpensItsDetail()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-workouts-test");
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("plans.rider@example.com", "secret1", false));
+                TestEngine.Run(IoC.Get<UserContainer>().MandatoryDataInit(CancellationToken.None));
+                Assert.True(TestEngine.RunUntil(() => IoC.Get<FeatureManager>().HasFlag(FeatureFlag.WorkoutTrainingPlans)));
+                var screens = new GameObject("Screens", typeof(RectTransform)).AddComponent<ScreensController>();
+                var workouts = UIRect.Create<SelectWorkoutScreenDesktop>(null, "SelectWorkoutScreenDesktop");
+                screens.Push(workouts);
+
+                // Waits for the selected category's workouts (or its empty view) and a row with no placeholders.
+                CardBig[] row = null;
+                Assert.True(TestEngine.RunUntil(() => (workouts.GetComponentsInChildren<NoDataView>().Any() || workouts.GetComponentsInChildren<WorkoutCardSmall>().Any(c => !c.IsPlaceholder))
+                    && (row = workouts.GetComponentsInChildren<CardBig>()).All(c => !c.IsPlaceholder)));
+                Assert.All(row, card => Assert.IsType<TrainingPlanCard>(card));
+                row[0].GetComponent<SelectableCard>().OnClick.Invoke();
+                Assert.IsType<TrainingPlanDetailScreenDesktop>(screens.Top);
+                UnityEngine.Object.Destroy(screens.gameObject);
                 EngineHost.Frame();
             }
             finally

@@ -45,9 +45,10 @@ namespace AppServer
                 state.Data.Json("routes-categories.json").AsArray().Any(c => ((int)c["id"]).ToString() == id) ? DataFile(state, Placeholder, "image/png") : Results.NotFound());
 
             // The catalog's pictures on the CDN (career badges, achievements, records, avatar icons,
-            // new features), and the installers that app-versions.json names, each the placeholder.
+            // new features, dialog pictures) are the placeholder whatever their image type; the
+            // installers that app-versions.json names are the installer placeholder.
             app.MapGet("/cdn/{**path}", (string path) =>
-                path.EndsWith(".png") ? DataFile(state, Placeholder, "image/png")
+                Path.GetExtension(path) is ".png" or ".jpg" or ".jpeg" ? DataFile(state, Placeholder, "image/png")
                 : state.Data.Json("app-versions.json").AsObject().Any(v => (string)v.Value["install_url"] == "/cdn/" + path) ? DataFile(state, Installer, "application/octet-stream")
                 : Results.NotFound());
 
