@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading.Tasks;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Subscription.Model;
 using Sydenor.Backend.User.Subscription.ReturningUserBonus;
 using Sydenor.Backend.User.Subscription.TrialExtension;
+using Sydenor.UI.Common;
+using Sydenor.UI.Dialog.Marketing;
 using Xunit;
 
 namespace Tests
@@ -109,6 +112,9 @@ namespace Tests
             Assert.All(fastJSON.JSON.ToObject<Sydenor.Backend.Avatar.Model.AllAvatarPartsData>(parts).Parts, p => Assert.NotEmpty(p.AvailableColors.Colors));
         }
 
+        /// <summary>
+        /// A category lists the owned parts of the avatar's gender; the body category those of each gender.
+        /// </summary>
         [Fact]
         public void ACategoryListsTheOwnedPartsOfTheAvatarsGender()
         {
@@ -123,6 +129,29 @@ namespace Tests
             Assert.Equal(new[] { "body-m", "body-f" }, Owned("body"));
             Send(http, HttpMethod.Put, "/avatars/presets/2", token, new StringContent("{}", Encoding.UTF8, "application/json"));
             Assert.Equal(new[] { "jersey-f" }, Owned("jersey"));
+        }
+
+        /// <summary>
+        /// The limited-access dialog that an unpaid rider gets instead of a ride loads its picture
+        /// from the CDN.
+        /// </summary>
+        [Fact]
+        public void TheLimitedAccessDialogLoadsItsPicture()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-dialog-test");
+                var dialog = PeldaRia.UI.UIRect.Create<MarketingDialogDesktop>(null, "MarketingDialogDesktop");
+                dialog.SetData(BasicMarketingDialogViewModel.CreateLimitedAccessDialog());
+
+                Assert.True(TestEngine.RunUntil(() => dialog.GetComponentInChildren<UICachedRawImageView>().IsLoaded));
+                UnityEngine.Object.Destroy(dialog.gameObject);
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
         }
 
         private static HttpResponseMessage Send(HttpClient http, HttpMethod method, string path, string token, HttpContent body = null)
