@@ -1,11 +1,17 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.Backend;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Ant;
+using Sydenor.Backend.Device.Autoscan;
+using Sydenor.Backend.Device.Autoscan.Model;
 using Sydenor.Backend.Device.Commands;
 using Sydenor.Backend.Device.Messages;
+using Sydenor.Backend.Login;
 using Sydenor.UI.Device;
 using Xunit;
 
@@ -46,6 +52,31 @@ namespace Tests
             {
                 adapter.Dispose();
                 IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// The autoscan that the tour's ride starts with no paired trainer runs, and its analytics
+        /// event, sent when it is cancelled, says it was started from the tour.
+        /// </summary>
+        [Fact]
+        public void TheAutoscanOfTheToursRideTellsWhereItStartedFrom()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-autoscan-test");
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("new.rider@example.com", "secret1", false));
+                new AutoscanController(() => { }, AutoscanStartFromType.TourStartTraining).Cancel();
+
+                var analytics = Path.Combine(server.DataDir, "analytics.json");
+                JsonNode Scan() => File.Exists(analytics) ? JsonNode.Parse(File.ReadAllText(analytics)).AsArray().FirstOrDefault(e => e["name"]?.ToString() == "device_autoscan_event") : null;
+                Assert.True(TestEngine.RunUntil(() => Scan() != null));
+                Assert.Equal("TOUR-START-TRAINING", Scan()["event"]["params"]["started_from"]?.ToString());
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
             }
         }
     }

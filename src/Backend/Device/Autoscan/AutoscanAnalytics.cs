@@ -222,6 +222,8 @@ namespace Sydenor.Backend.Device.Autoscan
                     return "CONNECT-SENSOR";
                 case AutoscanStartFromType.StartTraining:
                     return "START-TRAINING";
+                case AutoscanStartFromType.TourStartTraining:
+                    return "TOUR-START-TRAINING";
                 case AutoscanStartFromType.Tutorial:
                     return "TUTORIAL";
                 default:
