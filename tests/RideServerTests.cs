@@ -15,6 +15,7 @@ using Sydenor.Backend.Career.Levels;
 using Sydenor.Backend.Career.Session;
 using Sydenor.Backend.Challenge.Api;
 using Sydenor.Backend.Common.Cancellation;
+using Sydenor.Backend.Feature;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Jwt;
@@ -27,6 +28,7 @@ using Sydenor.Backend.Route.Extensions;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.UI.Training;
+using Sydenor.UI.UserProfile.PersonalRecords;
 using UnityEngine;
 using Xunit;
 
@@ -130,6 +132,39 @@ namespace Tests
 
             var records = TestEngine.Run(new PersonalRecordsApiGatewayOperation().SendAsync(requests, QueueId.Main));
             Assert.Equal(2400, new PersonalRecordLongestRideAnalyzer().AnalyzeAndCompare(ride, null, records.Single(r => r.RootId == "longest-ride")).Value);
+        }
+
+        /// <summary>
+        /// The profile's records list, after a ride of 60 kJ that counts for the records (it ended
+        /// 25 minutes ago), lays out a row for each record the ride set, most energy with its
+        /// all-time and its last month's value.
+        /// </summary>
+        [Fact]
+        public void TheProfilesRecordsListShowsEachRecordOfARideOf60Kilojoules()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-records-test");
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("new.rider@example.com", "secret1", false));
+                var power = new ActivityValuesBuffer();
+                Enumerable.Repeat(200.0, 300).ToList().ForEach(power.Add);
+                var ride = new ActivityDataBuilder(new ActivityData { ActivityType = ActivityTrainingType.GroupRide, StartTimeUtc = DateTime.UtcNow.AddMinutes(-30), ElapsedTimeInSeconds = 300 })
+                    .SetTimeSeries(new Dictionary<SydenorAttribute, ActivityValuesBuffer> { [SydenorAttribute.Power] = power }).Build();
+                TestEngine.Run(new ActivityUploadApiGatewayOperation(ride).SendAsync(IoC.Get<HttpRequestManager>(), QueueId.Activities));
+                Assert.True(TestEngine.RunUntil(() => IoC.Get<FeatureManager>().HasFlag(FeatureFlag.PersonalRecords)));
+
+                var view = PeldaRia.UI.UIRect.Create<PersonalRecordsView>(null, "personalRecordsView");
+                Assert.True(TestEngine.RunUntil(() => view.Height > 0));
+                Assert.Equal(new[] { "Most energy", "60 kJ", "60 kJ", "1 minute power", "200 W", "5 minutes power", "200 W" },
+                    view.GetComponentsInChildren<PeldaRia.UI.UILabel>().Where(l => l.name.StartsWith("typeName_")).Select(l => l.Text));
+                UnityEngine.Object.Destroy(view.gameObject);
+                EngineHost.Frame();
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
         }
 
         /// <summary>
