@@ -33,7 +33,8 @@ namespace Sydenor.Tests
     /// the profile's gender row; which colour a press or drag on the avatar colour slider picks; on
     /// which thread view controllers take their messages; the keys the host presses, which the
     /// program's own key handling sees; and that a pointer at a button's centre reaches that
-    /// button, past an icon button's empty label beside it and page dots that take no input.
+    /// button, past an icon button's empty label beside it, page dots that take no input and the
+    /// page a page view beside it has paged away.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -359,6 +360,26 @@ namespace Sydenor.Tests
             EngineHost.Frame();
 
             Assert.Equal(skip.gameObject, TopHitAtCentre(skip));
+        }
+
+        [Fact]
+        public void APointerAtAButtonBesideAPageViewReachesItNotThePagePagedAwayOverIt()
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            // The dashboard's route tab button, and right of it a tile's page view paged on, whose
+            // first page now lies over the button, outside the page view.
+            var dashboard = UIRect.Create<UIView>(null, "dashboard");
+            var tab = UIRect.Create<UIButton>(dashboard.transform, "TabButton0");
+            tab.Size = new Vector2(80, 40);
+            var pageView = UIRect.Create<UIPageView>(dashboard.transform, "PageView");
+            pageView.Position = new Vector2(100, 0);
+            pageView.Size = new Vector2(200, 40);
+            pageView.AddPage(UIRect.Create<UIButton>(null, "page0"));
+            pageView.AddPage(UIRect.Create<UIButton>(null, "page1"));
+            pageView.ShowNextPage();
+            EngineHost.Frame();
+
+            Assert.Equal(tab.gameObject, TopHitAtCentre(tab));
         }
 
         /// <summary>

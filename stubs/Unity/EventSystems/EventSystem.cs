@@ -72,7 +72,8 @@ namespace UnityEngine.EventSystems
 
         /// <summary>
         /// Fills the list with the raycast-target graphics whose rectangle holds the pointer
-        /// position, topmost first. A graphic under a disabled canvas is not drawn, so not hit.
+        /// position, topmost first. A graphic under a disabled canvas is not drawn, so not hit, nor
+        /// is one where an active RectMask2D above it clips the position away.
         /// </summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
@@ -82,6 +83,8 @@ namespace UnityEngine.EventSystems
             {
                 if (graphic.raycastTarget && graphic.IsActive()
                     && System.Array.TrueForAll(graphic.GetComponentsInParent<Canvas>(), c => c.enabled)
+                    && System.Array.TrueForAll(graphic.GetComponentsInParent<RectMask2D>(), m => !m.isActiveAndEnabled
+                        || RectTransformUtility.RectangleContainsScreenPoint((RectTransform)m.transform, eventData.position, null))
                     && RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, eventData.position, null))
                 {
                     hits.Add(graphic);
