@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using PeldaRia.Configurations;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.ListView;
@@ -241,6 +242,28 @@ namespace Tests
                 Assert.Equal(release.GetValue(key), development.GetValue(key));
             }
             Assert.True(development.GetBoolValue("ShowDebugBar"));
+        }
+
+        /// <summary>
+        /// A development build (the build's debug flag set) whose settings list no feature flags
+        /// takes the server's flags, as a release build does.
+        /// </summary>
+        [Fact]
+        public void ADevelopmentBuildWithNoFlagsInItsSettingsTakesTheServersFlags()
+        {
+            var server = new TestServer();
+            var wasDebug = BuildConfig.GetInstance().IsDebug;
+            try
+            {
+                server.StartProgram("program-flags-test");
+                Set(BuildConfig.GetInstance(), "isDebug", true);
+                Assert.True(TestEngine.RunUntil(() => IoC.Get<FeatureManager>().HasFlag(FeatureFlag.SydenorVideoPlayerV2)));
+            }
+            finally
+            {
+                Set(BuildConfig.GetInstance(), "isDebug", wasDebug);
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
         }
 
         private static void Set(object target, string name, object value)

@@ -127,7 +127,7 @@ namespace Sydenor.Backend.Settings
 
         /// <summary>
         /// A comma-separated list of enum names; a name the enum lacks becomes unknownValue. An
-        /// unset key gives an empty set.
+        /// unset key or empty value gives null.
         /// </summary>
         public SortedSet<T> GetSortedSet<T>(string key, T unknownValue) where T : struct, Enum
         {
@@ -135,7 +135,7 @@ namespace Sydenor.Backend.Settings
             var value = GetValue(key);
             if (string.IsNullOrEmpty(value))
             {
-                return result;
+                return null;
             }
             foreach (var name in value.Split(','))
             {
