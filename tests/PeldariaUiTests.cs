@@ -16,8 +16,10 @@ using Sydenor.UI.Activity;
 using Sydenor.UI.AdminDebugView;
 using Sydenor.UI.ChangeRoute.Routes;
 using Sydenor.UI.Common;
+using Sydenor.UI.Dashboard.Challenge;
 using Sydenor.UI.Dashboard.InstantRides;
 using Sydenor.UI.Factories;
+using Sydenor.UI.Update.New;
 using Sydenor.UI.UserProfile.Settings;
 using Tests;
 using UnityEngine;
@@ -33,7 +35,9 @@ namespace Sydenor.Tests
     /// the profile's gender row; which colour a press or drag on the avatar colour slider picks; on
     /// which thread view controllers take their messages; the keys the host presses, which the
     /// program's own key handling sees; and that a pointer at a button's centre reaches that
-    /// button, past an icon button's empty label beside it and page dots that take no input.
+    /// button, past an icon button's empty label beside it, page dots that take no input and a
+    /// challenge card's days-left label over it, and at a new-features row with no background
+    /// colour reaches the row.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -361,6 +365,34 @@ namespace Sydenor.Tests
             Assert.Equal(skip.gameObject, TopHitAtCentre(skip));
         }
 
+        [Fact]
+        public void APointerAtAChallengeCardsDetailButtonReachesItPastTheDaysLeftLabel()
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            // A dashboard challenge card, its days-left label centred on the buttons' row.
+            var card = UIRect.Create<ChallengeView>(null, "ChallengeView");
+            card.Size = new Vector2(447, 225);
+            card.transform.Find("TimeInfoLabel").GetComponent<UILabel>().Text = I18n.Dashboard.Get("challengesDaysLeft", 26);
+            EngineHost.Frame();
+
+            Assert.Equal(card.DetailButton.gameObject, TopHitAtCentre(card.DetailButton));
+        }
+
+        [Fact]
+        public void APointerAtANewFeatureRowNeverSelectedReachesTheRow()
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            // The new-features screen's sidebar and a feature row that was never selected, so has no background colour.
+            var sideBar = UIRect.Create<UIImage>(null, "sideBarBackground");
+            sideBar.Size = new Vector2(520, 888);
+            var row = NewFeatureRows.Create(sideBar.transform, "New avatar parts");
+            row.Size = new Vector2(520, 88);
+            row.Top = 200;
+            EngineHost.Frame();
+
+            Assert.Equal(row.gameObject, TopHitAtCentre(row));
+        }
+
         /// <summary>
         /// The topmost object of the view's own screen (its root) that a pointer at the view's
         /// centre reaches, past what other tests left; a root view's top-left corner is at the
@@ -373,6 +405,20 @@ namespace Sydenor.Tests
             var hits = new List<RaycastResult>();
             EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = centre }, hits);
             return hits.First(hit => hit.gameObject.transform.root == rect.root).gameObject;
+        }
+
+        /// <summary>
+        /// Makes the new-features screen's feature rows, whose type only the screen's subclasses
+        /// can name.
+        /// </summary>
+        private abstract class NewFeatureRows : AppUpdatedScreenBase
+        {
+            public static UIView Create(Transform parent, string featureName)
+            {
+                var row = UIRect.Create<FeatureButton>(parent);
+                row.Label.Text = featureName;
+                return row;
+            }
         }
 
         /// <summary>

@@ -8,7 +8,8 @@ namespace PeldaRia.UI
     /// A rect showing text through a TextMeshProUGUI component. Text is measured with a fixed
     /// metric (every character advances 0.55 of the font size, a line is 1.2 font sizes tall), so
     /// a label's preferred and trimmed sizes follow from its text, font size and wrapping.
-    /// Wrapping happens when HorizontalOverflow is Wrap or EnableWordWrapping is set.
+    /// Wrapping happens when HorizontalOverflow is Wrap or EnableWordWrapping is set. The text takes
+    /// no pointer until its raycast target is turned on.
     /// </summary>
     public class UILabel : UIRect
     {
@@ -33,6 +34,7 @@ namespace PeldaRia.UI
                 if (textComponent == null)
                 {
                     textComponent = GetComponent<TextMeshProUGUI>() ?? gameObject.AddComponent<TextMeshProUGUI>();
+                    textComponent.raycastTarget = false;
                 }
 
                 return textComponent;

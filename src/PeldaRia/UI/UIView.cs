@@ -65,6 +65,16 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
+        /// Creates the background with the view, so that the view takes the pointer over its rect
+        /// until RaycastTarget is turned off.
+        /// </summary>
+        protected override void Initialize()
+        {
+            base.Initialize();
+            _ = ImageComponent;
+        }
+
+        /// <summary>
         /// Sets the same radius on all four corners; a radius above half the shorter side gives
         /// round ends.
         /// </summary>

@@ -52,6 +52,16 @@ namespace PeldaRia.UI.PageView
             Size = new Vector2(Mathf.Max(0, pageCount * IndicatorSize * 2 - IndicatorSize), IndicatorSize);
         }
 
+        /// <summary>
+        /// Only the dots take input, while Interactable; the control's own background lets the
+        /// pointer through.
+        /// </summary>
+        protected override void Initialize()
+        {
+            base.Initialize();
+            RaycastTarget = false;
+        }
+
         protected override void LayoutChildren()
         {
             base.LayoutChildren();
