@@ -24,7 +24,8 @@ namespace Sydenor.Tests
     /// <summary>
     /// The backend's rules that the app's jobs rest on: when scheduled work runs again, when a
     /// trial or subscription has ended, how the API's answers and errors are read, how stored
-    /// files are checked, and how configuration layers override each other.
+    /// files are checked, how configuration layers override each other, and what a ride's power
+    /// samples count for.
     /// </summary>
     public class BackendTests
     {
@@ -342,6 +343,21 @@ namespace Sydenor.Tests
             Assert.True(double.IsNaN(power.GetMovingAverage(ValuesBufferStatsTimeSpan.TimeSpan5Seconds)));
             Assert.Equal(200, power.GetMovingAverage(ValuesBufferStatsTimeSpan.TimeSpan30Seconds));
             Assert.Equal(85, cadence.Average);
+        }
+
+        /// <summary>
+        /// A ride's energy (the summary's kJ, its kcal) is that of the power samples the buffer
+        /// holds: the seconds before the trainer's power came and those without a reading add none
+        /// and take none off, so 150, 150, none and 200 W after two such seconds make 500 J.
+        /// </summary>
+        [Fact]
+        public void ARidesEnergyIsThatOfItsPowerSamples()
+        {
+            var power = new ActivityPowerBuffer(2);
+            Array.ForEach(new[] { 150, 150, double.NaN, 200 }, power.Add);
+
+            Assert.Equal(500, power.GetWork(), 9);
+            Assert.Equal(500 / 1000.0 / 4.184 / 0.24, power.GetBurnedKCal(), 9);
         }
     }
 }

@@ -110,7 +110,7 @@ namespace Sydenor.Backend.Training.Sample.Power
         public double GetWork()
         {
             // Joules, because Average is in watts over one second per sample.
-            return double.IsNaN(Average) ? 0.0 : Average * ValidCount;
+            return double.IsNaN(Average) ? 0.0 : Average * Count;
         }
 
         public double GetBurnedKCal(int gme = 24)
