@@ -131,12 +131,12 @@ namespace Sydenor.Backend.Settings
         /// </summary>
         public SortedSet<T> GetSortedSet<T>(string key, T unknownValue) where T : struct, Enum
         {
-            var result = new SortedSet<T>();
             var value = GetValue(key);
             if (string.IsNullOrEmpty(value))
             {
                 return null;
             }
+            var result = new SortedSet<T>();
             foreach (var name in value.Split(','))
             {
                 var trimmed = name.Trim();

@@ -181,7 +181,6 @@ namespace PeldaRia.UI
 
             Label = Create<UILabel>(transform, "Label");
             Label.Alignment = TextAnchor.MiddleCenter;
-            Label.TextComponent.raycastTarget = false;
         }
 
         protected override void LayoutChildren()
