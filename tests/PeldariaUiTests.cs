@@ -20,6 +20,7 @@ using Sydenor.UI.Dashboard.Challenge;
 using Sydenor.UI.Dashboard.InstantRides;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Update.New;
+using Sydenor.UI.Workout.SelectWorkout;
 using Sydenor.UI.UserProfile.Settings;
 using Tests;
 using UnityEngine;
@@ -32,7 +33,9 @@ namespace Sydenor.Tests
     /// The PeldaRia.UI rules screens rest on: where anchors and margins put a view and how big a
     /// label makes itself; how the screen stack pushes, goes back and runs dialog actions; which
     /// rows a list shows, how it reuses their items, and what a dropdown choice reports, also in
-    /// the profile's gender row; which colour a press or drag on the avatar colour slider picks; on
+    /// the profile's gender row; that a wheel scrolls a list, making the rows that come into sight,
+    /// and a date picker's capped day list, and that the workout search header takes the list's
+    /// width; which colour a press or drag on the avatar colour slider picks; on
     /// which thread view controllers take their messages; the keys the host presses, which the
     /// program's own key handling sees; and that a pointer at a button's centre reaches that
     /// button, past an icon button's empty label beside it, page dots that take no input, the
@@ -411,6 +414,80 @@ namespace Sydenor.Tests
             EngineHost.Frame();
 
             Assert.Equal(row.gameObject, TopHitAtCentre(row));
+        }
+
+        [Fact]
+        public void AWheelOverAListScrollsItAndMakesTheRowsComingIntoSight()
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var list = UIRect.Create<UIListView>(null, "list");
+            list.Size = new Vector2(300, 200);
+            list.DataSource = new NumberSource(100, 40);
+            list.ReloadData();
+            EngineHost.Frame();
+
+            Wheel(list, -400);
+            EngineHost.Frame();
+
+            Assert.Equal(400, list.ContentOffsetY);
+            Assert.Equal(new[] { 10, 11, 12, 13, 14 }, list.VisibleItems.Select(i => list.GetPath(i).row));
+        }
+
+        [Fact]
+        public void AWheelOverTheBirthDatePickersDayListBringsDay28IntoTheList()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => null;
+            try
+            {
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                // The sign-up profile's picker, its day list open and capped at 200 px (days 0-6 in sight).
+                var picker = DatePickerFactory.Create(null, "Date of birth");
+                picker.DayDropdown.ShowItems();
+                EngineHost.Frame();
+                var day28 = picker.DayDropdown.GetItem(28);
+
+                Wheel(picker.DayDropdown.ItemsView, -760);
+                EngineHost.Frame();
+
+                Assert.Equal(day28.gameObject, TopHitAtCentre(day28));
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        [Fact]
+        public void TheWorkoutSearchHeaderTakesTheWidthTheListGetsAfterItsFirstLoad()
+        {
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => null;
+            try
+            {
+                // Its Start loads the list while the list is still 100 px wide.
+                var list = UIRect.Create<WorkoutListView>(null, "workoutListView");
+                EngineHost.Frame();
+                list.Size = new Vector2(1600, 900);
+                EngineHost.Frame();
+
+                Assert.Equal(1600, list.HeaderView.Width);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// Turns the mouse wheel by dy px (negative scrolls down) over a scroll view, as the input
+        /// module sends it.
+        /// </summary>
+        private static void Wheel(UIRect view, float dy)
+        {
+            var data = new PointerEventData(EventSystem.current) { scrollDelta = new Vector2(0, dy) };
+            ExecuteEvents.Execute<IScrollHandler>(view.gameObject, data, (h, e) => h.OnScroll((PointerEventData)e));
         }
 
         /// <summary>

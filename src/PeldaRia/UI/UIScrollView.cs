@@ -167,8 +167,9 @@ namespace PeldaRia.UI
             base.LayoutChildren();
             Viewport.Stretch();
 
-            // A content size change since the last layout may have shrunk the largest offset.
-            ContentOffset = contentOffset;
+            // The scroll rect may have moved the content since the last layout, and a content size
+            // change may have shrunk the largest offset.
+            ContentOffset = -Content.Position;
 
             var max = MaxContentOffset;
             VerticalScrollBar.Active = Vertical && max.y > 0;

@@ -6,8 +6,9 @@ namespace PeldaRia.UI.Dropdown
 {
     /// <summary>
     /// A button showing the chosen item's text; a click opens ItemsView, a list of the items
-    /// ItemHeight tall under the button (at most MaxHeight tall when MaxHeight is set). Choosing
-    /// an item closes the list, makes it the selected one and raises OnValueChanged with its index.
+    /// ItemHeight tall under the button (at most MaxHeight tall when MaxHeight is set, the items
+    /// scrolling within it). Choosing an item closes the list, makes it the selected one and raises
+    /// OnValueChanged with its index.
     /// Setting SelectedIndex in code raises nothing.
     /// </summary>
     public class UIDropdown : UIButton
@@ -15,7 +16,7 @@ namespace PeldaRia.UI.Dropdown
         private readonly List<UIDropdownItem> items = new List<UIDropdownItem>();
         private int selectedIndex = -1;
 
-        public UIView ItemsView { get; private set; }
+        public UIScrollView ItemsView { get; private set; }
 
         public float ItemHeight { get; set; } = 30;
 
@@ -76,7 +77,7 @@ namespace PeldaRia.UI.Dropdown
 
         public UIDropdownItem AddItem(string text)
         {
-            var item = Create<UIDropdownItem>(ItemsView.transform, text);
+            var item = Create<UIDropdownItem>(ItemsView.Content.transform, text);
             item.Label.Text = text;
             var index = items.Count;
             item.Chosen = () => Choose(index);
@@ -114,7 +115,7 @@ namespace PeldaRia.UI.Dropdown
         protected override void Initialize()
         {
             base.Initialize();
-            ItemsView = Create<UIView>(transform, "ItemsView");
+            ItemsView = Create<UIScrollView>(transform, "ItemsView");
             ItemsView.Active = false;
             OnClick.AddListener(() =>
             {
@@ -140,6 +141,7 @@ namespace PeldaRia.UI.Dropdown
 
             ItemsView.Size = new Vector2(Width, height);
             ItemsView.Position = new Vector2(0, Height);
+            ItemsView.Content.Size = new Vector2(Width, items.Count * ItemHeight);
             for (var i = 0; i < items.Count; i++)
             {
                 items[i].Size = new Vector2(Width, ItemHeight);

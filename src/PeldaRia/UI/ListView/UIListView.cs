@@ -18,6 +18,7 @@ namespace PeldaRia.UI.ListView
         private readonly Dictionary<ListViewPath, UIListViewItem> visibleItems = new Dictionary<ListViewPath, UIListViewItem>();
         private readonly ListViewItemPool itemPool = new ListViewItemPool();
         private readonly List<UIRect> autoDestroyHeaders = new List<UIRect>();
+        private readonly List<UIRect> headers = new List<UIRect>();
         private readonly List<ListViewPath> selectedPaths = new List<ListViewPath>();
 
         public IListViewDataSource DataSource { get; set; }
@@ -68,6 +69,7 @@ namespace PeldaRia.UI.ListView
             }
 
             autoDestroyHeaders.Clear();
+            headers.Clear();
             rows.Clear();
 
             var top = 0f;
@@ -85,6 +87,7 @@ namespace PeldaRia.UI.ListView
                         header.Active = true;
                         header.Size = new Vector2(width, headerHeight);
                         header.Position = new Vector2(0, top);
+                        headers.Add(header);
                         if (autoDestroy)
                         {
                             autoDestroyHeaders.Add(header);
@@ -254,6 +257,11 @@ namespace PeldaRia.UI.ListView
             foreach (var item in visibleItems.Values)
             {
                 item.Width = width;
+            }
+
+            foreach (var header in headers)
+            {
+                header.Width = width;
             }
 
             UpdateItemsInSight(false);
