@@ -8,6 +8,7 @@ using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.Dialogs;
 using PeldaRia.UI.Dropdown;
+using PeldaRia.UI.FlashMessage;
 using PeldaRia.UI.ListView;
 using PeldaRia.UI.PageView;
 using Sydenor.Backend.Route.Messages;
@@ -37,7 +38,9 @@ namespace Sydenor.Tests
     /// program's own key handling sees; and that a pointer at a button's centre reaches that
     /// button, past an icon button's empty label beside it, page dots that take no input, the
     /// page a page view beside it has paged away and a challenge card's days-left label over it,
-    /// and at a new-features row with no background colour reaches the row.
+    /// at a new-features row with no background colour reaches the row, and at an open dropdown
+    /// list's item reaches it past a button made after the dropdown; and that a flash message
+    /// shown again keeps its place.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -411,6 +414,39 @@ namespace Sydenor.Tests
             EngineHost.Frame();
 
             Assert.Equal(row.gameObject, TopHitAtCentre(row));
+        }
+
+        [Fact]
+        public void APointerAtAnOpenDropdownsItemReachesItPastAButtonLaidAfterTheDropdown()
+        {
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            // The sign-up profile's day list, open over the country field's button, made after it.
+            var profile = UIRect.Create<UIView>(null, "EditUserProfileScreen");
+            var day = DropdownFactory.Create(profile.transform, "DayDropdown");
+            day.SetItems(new[] { "Day", "1", "2" });
+            var country = UIRect.Create<UIButton>(profile.transform, "countryButton");
+            country.Size = new Vector2(200, 40);
+            country.Top = day.Height + day.ItemHeight;
+            day.ShowItems();
+            EngineHost.Frame();
+
+            Assert.Equal(day.GetItem(1).gameObject, TopHitAtCentre(day.GetItem(1)));
+        }
+
+        [Fact]
+        public void AFlashMessageShownAgainKeepsItsPlace()
+        {
+            // The flash messages over the screens, and the devices screen's adapter message, shown at each check.
+            var flashMessages = UIRect.Create<UIView>(null, "FlashMessages");
+            flashMessages.Size = new Vector2(1920, 1080);
+            var controller = flashMessages.AddComponent<FlashMessagesController>();
+            var adapterOff = FlashMessageFactory.CreateError("Adapter ble turned off error");
+            controller.ShowMessage(adapterOff);
+            var bottom = adapterOff.Bottom;
+
+            controller.ShowMessage(adapterOff);
+
+            Assert.Equal(bottom, adapterOff.Bottom);
         }
 
         /// <summary>

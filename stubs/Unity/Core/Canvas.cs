@@ -10,6 +10,12 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
 
+        /// <summary>Whether a nested canvas is drawn by its own sortingOrder instead of in its parent's draw order.</summary>
+        public bool overrideSorting { get; set; }
+
+        /// <summary>The canvas's order among canvases: one with a higher order is drawn over one with a lower.</summary>
+        public int sortingOrder { get; set; }
+
         private float scale = 1f;
 
         /// <summary>The scale from canvas units to screen pixels (set by a canvas scaler).</summary>

@@ -72,8 +72,9 @@ namespace UnityEngine.EventSystems
 
         /// <summary>
         /// Fills the list with the raycast-target graphics whose rectangle holds the pointer
-        /// position, topmost first. A graphic under a disabled canvas is not drawn, so not hit, nor
-        /// is one where an active RectMask2D above it clips the position away.
+        /// position, topmost first: by the sorting order of the canvas each is drawn in, then by draw
+        /// order. A graphic under a disabled canvas is not drawn, so not hit, nor is one where an
+        /// active RectMask2D above it clips the position away.
         /// </summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
@@ -91,12 +92,23 @@ namespace UnityEngine.EventSystems
                 }
             }
 
-            // Later in the hierarchy is drawn later, so on top.
-            hits.Sort((a, b) => Graphic.CompareDrawOrder(b, a));
+            // Within one sorting order, later in the hierarchy is drawn later, so on top.
+            hits.Sort((a, b) => SortingOrder(a) != SortingOrder(b) ? SortingOrder(b).CompareTo(SortingOrder(a)) : Graphic.CompareDrawOrder(b, a));
             foreach (var hit in hits)
             {
                 raycastResults.Add(new RaycastResult { gameObject = hit.gameObject });
             }
+        }
+
+        /// <summary>
+        /// The sorting order a graphic is drawn by: that of its nearest canvas that overrides sorting,
+        /// else that of its root canvas.
+        /// </summary>
+        private static int SortingOrder(Graphic graphic)
+        {
+            var canvases = graphic.GetComponentsInParent<Canvas>();
+            var sorting = System.Array.Find(canvases, c => c.overrideSorting) ?? (canvases.Length > 0 ? canvases[canvases.Length - 1] : null);
+            return sorting != null ? sorting.sortingOrder : 0;
         }
     }
 }

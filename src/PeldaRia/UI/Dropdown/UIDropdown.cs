@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace PeldaRia.UI.Dropdown
 {
@@ -12,6 +13,11 @@ namespace PeldaRia.UI.Dropdown
     /// </summary>
     public class UIDropdown : UIButton
     {
+        /// <summary>
+        /// Sorting order of the open list's canvas, over the other canvases of the screen.
+        /// </summary>
+        private const int ItemsSortingOrder = 30000;
+
         private readonly List<UIDropdownItem> items = new List<UIDropdownItem>();
         private int selectedIndex = -1;
 
@@ -88,13 +94,16 @@ namespace PeldaRia.UI.Dropdown
         }
 
         /// <summary>
-        /// Opens the list of items; the chosen item (the first when none is chosen) takes the
-        /// selection.
+        /// Opens the list of items over the rest of the screen, in its own canvas; the chosen item
+        /// (the first when none is chosen) takes the selection.
         /// </summary>
         public void ShowItems()
         {
             ItemsView.Active = true;
             ItemsView.SetAsLastSibling();
+            var canvas = ItemsView.GetComponent<Canvas>();
+            canvas.overrideSorting = true;
+            canvas.sortingOrder = ItemsSortingOrder;
             NeedsLayoutChildren = true;
             if (items.Count > 0)
             {
@@ -115,6 +124,7 @@ namespace PeldaRia.UI.Dropdown
         {
             base.Initialize();
             ItemsView = Create<UIView>(transform, "ItemsView");
+            ItemsView.AddComponent<GraphicRaycaster>();
             ItemsView.Active = false;
             OnClick.AddListener(() =>
             {

@@ -11,6 +11,9 @@ namespace PeldaRia.UI.FlashMessage
     {
         private readonly List<UIFlashMessage> messages = new List<UIFlashMessage>();
 
+        /// <summary>
+        /// Adds the message over the screens; a message already shown keeps its place.
+        /// </summary>
         public void ShowMessage(UIFlashMessage message)
         {
             message.Parent = transform;
@@ -18,7 +21,11 @@ namespace PeldaRia.UI.FlashMessage
             message.Stretch();
             message.Height = height;
             message.LayoutChildrenIfNeeded();
-            messages.Add(message);
+            if (!messages.Contains(message))
+            {
+                messages.Add(message);
+            }
+
             LayoutMessages();
         }
 
