@@ -16,7 +16,9 @@ using Sydenor.UI.Activity;
 using Sydenor.UI.AdminDebugView;
 using Sydenor.UI.ChangeRoute.Routes;
 using Sydenor.UI.Common;
+using Sydenor.Backend.Event;
 using Sydenor.UI.Dashboard.Challenge;
+using Sydenor.UI.Dashboard.Event;
 using Sydenor.UI.Dashboard.InstantRides;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Update.New;
@@ -37,7 +39,8 @@ namespace Sydenor.Tests
     /// program's own key handling sees; and that a pointer at a button's centre reaches that
     /// button, past an icon button's empty label beside it, page dots that take no input, the
     /// page a page view beside it has paged away and a challenge card's days-left label over it,
-    /// and at a new-features row with no background colour reaches the row.
+    /// and at a new-features row with no background colour reaches the row; and where an event
+    /// card's first layout puts its Watch button.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -396,6 +399,20 @@ namespace Sydenor.Tests
             EngineHost.Frame();
 
             Assert.Equal(card.DetailButton.gameObject, TopHitAtCentre(card.DetailButton));
+        }
+
+        [Fact]
+        public void AnEventCardsWatchButtonSitsLeftOfItsStartListButtonFromTheFirstLayout()
+        {
+            // The events dashboard's card, laid out once as when the first event is picked.
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            IoC.GetInstance = (service, key) => null;
+            var card = UIRect.Create<EventDetailViewDesktop>(null, "EventDetailView");
+            card.Size = new Vector2(447, 224);
+            card.Set("Riverside Sprint", EventType.Race, "Harbour Riders Club", DateTime.UtcNow, 0, false, false, true);
+            card.LayoutChildrenIfNeeded();
+
+            Assert.Equal(card.StartListButton.Left - 20, card.WatchButton.Right);
         }
 
         [Fact]

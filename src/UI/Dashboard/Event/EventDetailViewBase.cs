@@ -197,8 +197,8 @@ namespace Sydenor.UI.Dashboard.Event
             raceRidersLabel.TrimSize();
 
             WatchButton.Layout(1, 1, 1, 1, 0, 0, 0, 20);
-            // Depends on the start-list button's position, which the lines above do not set in
-            // this method.
+            // Depends on the start-list button's position, which the subclasses set before they
+            // call this method.
             WatchButton.Right = StartListButton.Left - 20;
 
             // Offset from the right edge; each shown icon pushes the next one further left.

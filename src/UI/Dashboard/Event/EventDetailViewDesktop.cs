@@ -43,13 +43,13 @@ namespace Sydenor.UI.Dashboard.Event
         /// </summary>
         protected override void LayoutChildren()
         {
+            // The start list button sits 23 from the right edge and 20 from the bottom.
+            StartListButton.Layout(1, 1, 1, 1, 0, 0, 23, 20);
+
             base.LayoutChildren();
 
             raceAuthorLabel.Left = 23;
             raceAuthorLabel.Top = startTimeLabel.Bottom + 4;
-
-            // The start list button sits 23 from the right edge and 20 from the bottom.
-            StartListButton.Layout(1, 1, 1, 1, 0, 0, 23, 20);
 
             raceRidersLabel.Layout(0, 1, 0, 1, 23, 0, 0, 18);
         }

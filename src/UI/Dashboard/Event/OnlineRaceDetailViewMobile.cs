@@ -11,6 +11,8 @@ namespace Sydenor.UI.Dashboard.Event
     {
         protected override void LayoutChildren()
         {
+            StartListButton.Layout(1, 1, 1, 1, 0, 0, 23, 20);
+
             base.LayoutChildren();
 
             // The name sits 16 from the top, and the start time follows directly below it with no
@@ -19,8 +21,6 @@ namespace Sydenor.UI.Dashboard.Event
 
             startTimeLabel.Top = raceNameLabel.Bottom;
             
-            StartListButton.Layout(1, 1, 1, 1, 0, 0, 23, 20);
-
             raceRidersLabel.Layout(0, 1, 0, 1, 23, 0, 0, 18);
 
             // The group ride icon is moved only while it is shown.
