@@ -21,6 +21,12 @@ using PeldaRia.Utils.Units;
 using PeldaRia.Trajectories;
 using PeldaRia.Video.SydenorVideoPlayer;
 using Sydenor.Backend.Career;
+using Sydenor.Backend.Route.Detail;
+using Sydenor.Backend.Settings;
+using Sydenor.Backend.Training.Physics;
+using Sydenor.Backend.Training.Riders;
+using Sydenor.Backend.Training.Riders.Settings;
+using Sydenor.UI.Map;
 using Sydenor.Utils;
 using Tests;
 using UnityEngine;
@@ -31,7 +37,7 @@ namespace Sydenor.Tests
     /// <summary>
     /// The PeldaRia framework's rules that the app's jobs rest on: how values are written for the
     /// rider, how splines and interpolation read, how events reach listeners, what the cryptor
-    /// gives back, and where a rider's wheels go.
+    /// gives back, where a rider's wheels go, and where the route map's camera follows a rider.
     /// </summary>
     public class PeldariaTests
     {
@@ -365,6 +371,44 @@ namespace Sydenor.Tests
             Assert.Equal(3, track.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
             Assert.Equal(map.GetWorldPosition(route.GetPointAt(0).latLon), mesh.MapBounds.min);
             Assert.Equal(map.GetWorldPosition(route.GetPointAt(2).latLon), mesh.MapBounds.max);
+        }
+
+        [Fact]
+        public void RouteMapCameraMovesOnWithTheRiderBetweenTwoRoutePoints()
+        {
+            // A route 200 m straight north, its points 100 m apart, with a rider followed on the map.
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            AppConfig.Load();
+            var mapView = new GameObject("Map").AddComponent<RouteMapController>();
+            mapView.SetData(new RouteDetailData
+            {
+                Id = 1,
+                Geometry = new List<RouteGeometryPointData>
+                {
+                    new RouteGeometryPointData { Latitude = 50.0, Longitude = 14.0, Distance = 0 },
+                    new RouteGeometryPointData { Latitude = 50.0009, Longitude = 14.0, Distance = 100 },
+                    new RouteGeometryPointData { Latitude = 50.0018, Longitude = 14.0, Distance = 200 },
+                },
+            });
+            var rider = new VirtualRider(new VirtualRiderSettings { Route = SquareRoute(), TimeSeries = new(), BikePhysicalModelProperties = BikePhysicalModelProperties.DefaultRoad });
+            mapView.FollowedRider = rider;
+            var loaded = false;
+            mapView.MapLoadedAction = () => loaded = true;
+            Assert.True(TestEngine.RunUntil(() => loaded));
+            Vector3 CameraAt(double distance)
+            {
+                rider.RouteDistance = distance;
+                EngineHost.Frame();
+                return mapView.UnityCamera.transform.position;
+            }
+
+            // The camera looks at the route 50 m behind the rider: at the first point, halfway to
+            // the second, at the second.
+            var first = CameraAt(50);
+            var halfway = CameraAt(100);
+            var second = CameraAt(150);
+
+            Assert.True(Vector3.Distance((first + second) / 2, halfway) < 0.01f);
         }
 
         [Fact]

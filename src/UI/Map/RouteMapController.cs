@@ -499,7 +499,7 @@ namespace Sydenor.UI.Map
         private Vector3 GetMapPoint(float dist)
         {
             int index = trajectory.GetIndex(dist);
-            return GetMapPoint(dist, index);
+            return GetMapPoint(dist, index + 1);
         }
 
         //--------------------------------------------------------------------------------------------------------------
@@ -508,12 +508,13 @@ namespace Sydenor.UI.Map
             // Searches forward from the cached index, avoiding a full search for riders that keep
             // moving ahead.
             index = trajectory.GetIndex(dist, start);
-            return GetMapPoint(dist, index);
+            return GetMapPoint(dist, index + 1);
         }
 
         //--------------------------------------------------------------------------------------------------------------
         private Vector3 GetMapPoint(float dist, int index)
         {
+            // The index is the first point past the distance, one after the point GetIndex gives.
             // Below the first point, or past the last (index equals PointCount), the position is
             // clamped to the endpoint.
             if (index == 0)
