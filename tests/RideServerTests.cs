@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.Backend;
+using Sydenor.Backend.Activity;
 using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.Activity.Upload;
 using Sydenor.Backend.Api;
@@ -25,6 +26,7 @@ using Sydenor.Backend.PersonalRecords.Api;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Extensions;
+using Sydenor.Backend.Storage;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.UI.Training;
@@ -34,8 +36,12 @@ using Xunit;
 
 namespace Tests
 {
-    public class RideServerTests
+    public class RideServerTests : IHandle<ActivityUploadStatusMessage>
     {
+        private ActivityUploadState uploadState;
+
+        void IHandle<ActivityUploadStatusMessage>.Handle(ActivityUploadStatusMessage message) => uploadState = message.State;
+
         /// <summary>
         /// A finished ride on route 1, sent by the program's upload operation with a signed-in
         /// token, is kept: the check call finds it and the route's leaderboard times its splits.
@@ -100,6 +106,27 @@ namespace Tests
             {
                 IoC.GetInstance = previous;
             }
+        }
+
+        /// <summary>
+        /// A ride whose upload the stopped server refuses is reported in the state for which the
+        /// activity detail and the last-activities list offer to upload it again.
+        /// </summary>
+        [Fact]
+        public void ARideWhoseUploadIsRefusedIsOfferedForUploadAgain()
+        {
+            ActivityManager activities;
+            using (var server = new TestServer())
+            {
+                var container = server.SignIn(out var userId);
+                container.Singleton<IStorageManager, StorageManager>();
+                container.GetInstance<IEventAggregator>().Subscribe(this);
+                activities = new ActivityManager(new ActivityDao(userId), container.GetInstance<HttpRequestManager>(), container.GetInstance<IOAuthTokenProvider>(), null, null);
+            }
+
+            TestEngine.Run(activities.UploadActivityAsync(new ActivityDataBuilder().SetRouteId(1).SetActivityType(ActivityTrainingType.Route).Build(), CancellationToken.None));
+
+            Assert.Equal(ActivityUploadState.Error, uploadState);
         }
 
         /// <summary>

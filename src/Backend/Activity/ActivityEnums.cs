@@ -29,8 +29,6 @@ namespace Sydenor.Backend.Activity
         Success,
         Error,
         Pending,
-        Failed,
-        DuplicateNotUploaded,
-        UploadError
+        DuplicateNotUploaded
     }
 }

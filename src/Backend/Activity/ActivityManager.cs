@@ -197,7 +197,7 @@ namespace Sydenor.Backend.Activity
 			}
 			catch (Exception ex)
 			{
-				// Reports Failed before the record is saved again, so it is retried on the next
+				// Reports Error before the record is saved again, so it is retried on the next
 				// startup.
 				UnsetActivityAsSending(activity, false);
 
@@ -268,7 +268,7 @@ namespace Sydenor.Backend.Activity
 			catch (Exception ex)
 			{
 				Log.Warn(ex, "The check of activity upload was not successful: " + ex.Message);
-				// Pending, not Failed: the record is already deleted locally, so it will not be
+				// Pending, not Error: the record is already deleted locally, so it will not be
 				// resent.
 				messenger.PublishOnCurrentThread(new ActivityUploadStatusMessage(activity.LocalId, activityId, activity.ActivityType, ActivityUploadState.Pending));
 				return false;
@@ -288,7 +288,7 @@ namespace Sydenor.Backend.Activity
 				new ActivityUploadStatusMessage(
 					activityData.LocalId, 
 					activityData.ActivityType, 
-					success ? ActivityUploadState.Success : ActivityUploadState.Failed));
+					success ? ActivityUploadState.Success : ActivityUploadState.Error));
 		}
 		
 		private async Task PublishImageToCloud(ActivityShareImage image)

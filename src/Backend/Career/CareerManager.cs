@@ -1222,7 +1222,7 @@ namespace Sydenor.Backend.Career
                     break;
                 case ActivityUploadState.Uploaded:
                 case ActivityUploadState.DuplicateNotUploaded:
-                case ActivityUploadState.UploadError:
+                case ActivityUploadState.Error:
                     // An Uploaded activity keeps its block until the deadline passes, which gives
                     // the server time to count it. Duplicate and failed uploads release the block
                     // at once.
