@@ -4,13 +4,16 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using PeldaRia.UI;
 using Sydenor.Backend;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Ant;
 using Sydenor.Backend.Device.Autoscan;
 using Sydenor.Backend.Device.Autoscan.Model;
 using Sydenor.Backend.Device.Commands;
+using Sydenor.Backend.Device.Extensions;
 using Sydenor.Backend.Device.Messages;
+using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Login;
 using Sydenor.UI.Device;
 using Xunit;
@@ -52,6 +55,33 @@ namespace Tests
             {
                 adapter.Dispose();
                 IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// The trainer picked once in the power source's scan list connects and becomes the power
+        /// source.
+        /// </summary>
+        [Fact]
+        public void TheTrainerPickedInTheScanListBecomesThePowerSource()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-scan-list-test");
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("scan.rider@example.com", "secret1", false));
+                var list = UIRect.Create<ScanListView>(null, "list");
+                list.Controller.SetSourceType(DeviceSourceType.CyclingPower);
+                Assert.True(TestEngine.RunUntil(() => list.Controller.Data?.Count > 0));
+
+                list.Controller.ItemSelected(0, 0);
+                var trainer = IoC.Get<DeviceSetManager>().DeviceAdapter.GetDevices().Single();
+                Assert.True(TestEngine.RunUntil(() => trainer.IsConnected));
+                Assert.Equal(trainer, IoC.Get<DeviceSetManager>().GetDevice(DeviceSourceType.CyclingPower));
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
             }
         }
 

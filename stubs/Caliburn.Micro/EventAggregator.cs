@@ -18,14 +18,17 @@ namespace Caliburn.Micro
         void Subscribe(object subscriber);
 
         /// <summary>
-        /// Subscribes the object's IHandle&lt;T&gt; handlers; each delivery to it is queued to the UI thread.
+        /// Subscribes the object's IHandle&lt;T&gt; handlers; they run on the UI thread: at once for a
+        /// message published with PublishOnCurrentThread on the UI thread, and queued to it for any
+        /// other delivery.
         /// </summary>
         void SubscribeBeginOnUIThread(object subscriber);
 
         void Unsubscribe(object subscriber);
 
         /// <summary>
-        /// Handlers run at once on the calling thread.
+        /// Handlers run at once on the calling thread, but those of a SubscribeBeginOnUIThread
+        /// subscriber are queued to the UI thread when the calling thread is another.
         /// </summary>
         void PublishOnCurrentThread(object message);
 
@@ -78,7 +81,7 @@ namespace Caliburn.Micro
 
         public void PublishOnCurrentThread(object message)
         {
-            Publish(message, action => action());
+            Publish(message, action => action(), Execute.InUIThread);
         }
 
         public void PublishOnUIThread(object message)
@@ -98,9 +101,10 @@ namespace Caliburn.Micro
 
         /// <summary>
         /// Delivers the message to every live subscriber that handles its type, through
-        /// <paramref name="marshal"/>.
+        /// <paramref name="marshal"/>; <paramref name="atOnceOnUIThread"/> when it is delivered at
+        /// once on the UI thread.
         /// </summary>
-        private void Publish(object message, Action<Action> marshal)
+        private void Publish(object message, Action<Action> marshal, bool atOnceOnUIThread = false)
         {
             if (message == null)
             {
@@ -116,7 +120,7 @@ namespace Caliburn.Micro
             marshal(() =>
             {
                 var messageType = message.GetType();
-                var dead = toNotify.Where(h => !h.Handle(messageType, message)).ToList();
+                var dead = toNotify.Where(h => !h.Handle(messageType, message, atOnceOnUIThread)).ToList();
                 if (dead.Count > 0)
                 {
                     lock (handlers)
@@ -178,7 +182,7 @@ namespace Caliburn.Micro
             /// Passes the message to each Handle method whose type it is assignable to; false when
             /// the subscriber is gone.
             /// </summary>
-            public bool Handle(Type messageType, object message)
+            public bool Handle(Type messageType, object message, bool atOnceOnUIThread)
             {
                 var target = reference.Target;
                 if (target == null)
@@ -194,7 +198,7 @@ namespace Caliburn.Micro
                     }
 
                     var method = pair.Value;
-                    if (beginOnUIThread)
+                    if (beginOnUIThread && !atOnceOnUIThread)
                     {
                         Execute.BeginOnUIThread(() => Invoke(method, target, message));
                     }

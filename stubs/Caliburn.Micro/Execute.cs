@@ -19,7 +19,7 @@ namespace Caliburn.Micro
         /// <summary>
         /// True on the UI thread, and wherever no UI context is installed.
         /// </summary>
-        private static bool InUIThread
+        internal static bool InUIThread
         {
             get
             {

@@ -7,7 +7,8 @@ namespace PeldaRia.UI.Controller
     /// <summary>
     /// Controller component beside a view. It is subscribed to the app's event aggregator from
     /// Awake until it is destroyed, so the IHandle interfaces of a subclass receive messages while
-    /// the view exists, on the main thread after the code that published them has run, whatever
+    /// the view exists, on the main thread: at once when the main thread publishes them with
+    /// PublishOnCurrentThread, otherwise after the code that published them has run, whatever
     /// thread published them.
     /// </summary>
     public class ViewController : MonoBehaviourWithLog
