@@ -44,8 +44,9 @@ namespace Sydenor.Tests
     /// button, past an icon button's empty label beside it, page dots that take no input, the
     /// page a page view beside it has paged away and a challenge card's days-left label over it,
     /// at a new-features row with no background colour reaches the row, and at an open dropdown
-    /// list's item reaches it past a button made after the dropdown; that a flash message shown
-    /// again keeps its place; and where an event card's first layout puts its Watch button.
+    /// list's item reaches it past a button made after the dropdown and a mask above it; that a
+    /// flash message shown again keeps its place; and where an event card's first layout puts its
+    /// Watch button.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -436,20 +437,24 @@ namespace Sydenor.Tests
         }
 
         [Fact]
-        public void APointerAtAnOpenDropdownsItemReachesItPastAButtonLaidAfterTheDropdown()
+        public void APointerAtAnOpenDropdownsItemReachesItPastAButtonLaidAfterTheDropdownAndAMaskAboveIt()
         {
             new GameObject("EventSystem").AddComponent<EventSystem>();
-            // The sign-up profile's day list, open over the country field's button, made after it.
+            // The sign-up profile's day list, open over the country field's button, made after it,
+            // and past the bottom of a mask above it (as a scroll view's), which ends above item 2.
             var profile = UIRect.Create<UIView>(null, "EditUserProfileScreen");
             var day = DropdownFactory.Create(profile.transform, "DayDropdown");
             day.SetItems(new[] { "Day", "1", "2" });
             var country = UIRect.Create<UIButton>(profile.transform, "countryButton");
             country.Size = new Vector2(200, 40);
             country.Top = day.Height + day.ItemHeight;
+            profile.Size = new Vector2(200, day.Height + 2 * day.ItemHeight);
+            profile.MaskChildren = true;
             day.ShowItems();
             EngineHost.Frame();
 
             Assert.Equal(day.GetItem(1).gameObject, TopHitAtCentre(day.GetItem(1)));
+            Assert.Equal(day.GetItem(2).gameObject, TopHitAtCentre(day.GetItem(2)));
         }
 
         [Fact]

@@ -74,7 +74,7 @@ namespace UnityEngine.EventSystems
         /// Fills the list with the raycast-target graphics whose rectangle holds the pointer
         /// position, topmost first: by the sorting order of the canvas each is drawn in, then by draw
         /// order. A graphic under a disabled canvas is not drawn, so not hit, nor is one where an
-        /// active RectMask2D above it clips the position away.
+        /// active RectMask2D clips the position away.
         /// </summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
@@ -84,8 +84,7 @@ namespace UnityEngine.EventSystems
             {
                 if (graphic.raycastTarget && graphic.IsActive()
                     && System.Array.TrueForAll(graphic.GetComponentsInParent<Canvas>(), c => c.enabled)
-                    && System.Array.TrueForAll(graphic.GetComponentsInParent<RectMask2D>(), m => !m.isActiveAndEnabled
-                        || RectTransformUtility.RectangleContainsScreenPoint((RectTransform)m.transform, eventData.position, null))
+                    && !Clipped(graphic, eventData.position)
                     && RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, eventData.position, null))
                 {
                     hits.Add(graphic);
@@ -98,6 +97,30 @@ namespace UnityEngine.EventSystems
             {
                 raycastResults.Add(new RaycastResult { gameObject = hit.gameObject });
             }
+        }
+
+        /// <summary>
+        /// True when an active RectMask2D on the graphic or above it leaves the position out; the
+        /// masks above a canvas that overrides sorting do not reach into it.
+        /// </summary>
+        private static bool Clipped(Graphic graphic, Vector2 position)
+        {
+            for (var t = graphic.transform; t != null; t = t.parent)
+            {
+                var mask = t.GetComponent<RectMask2D>();
+                if (mask != null && mask.isActiveAndEnabled && !RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, position, null))
+                {
+                    return true;
+                }
+
+                var canvas = t.GetComponent<Canvas>();
+                if (canvas != null && canvas.overrideSorting)
+                {
+                    return false;
+                }
+            }
+
+            return false;
         }
 
         /// <summary>

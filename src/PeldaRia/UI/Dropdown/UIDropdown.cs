@@ -7,9 +7,9 @@ namespace PeldaRia.UI.Dropdown
 {
     /// <summary>
     /// A button showing the chosen item's text; a click opens ItemsView, a list of the items
-    /// ItemHeight tall under the button (at most MaxHeight tall when MaxHeight is set, the items
-    /// scrolling within it). Choosing an item closes the list, makes it the selected one and raises
-    /// OnValueChanged with its index.
+    /// ItemHeight tall under the button, or over it where the screen ends below (at most MaxHeight
+    /// tall when MaxHeight is set, the items scrolling within it). Choosing an item closes the list,
+    /// makes it the selected one and raises OnValueChanged with its index.
     /// Setting SelectedIndex in code raises nothing.
     /// </summary>
     public class UIDropdown : UIButton
@@ -150,7 +150,11 @@ namespace PeldaRia.UI.Dropdown
             }
 
             ItemsView.Size = new Vector2(Width, height);
-            ItemsView.Position = new Vector2(0, Height);
+
+            // As in Unity's dropdown, a list that would pass the bottom of the screen opens over the
+            // button.
+            var fitsBelow = !TryGetPositionOnScreen(out var onScreen, out var screen) || onScreen.y + Height + height <= screen.Height;
+            ItemsView.Position = new Vector2(0, fitsBelow ? Height : -height);
             ItemsView.Content.Size = new Vector2(Width, items.Count * ItemHeight);
             for (var i = 0; i < items.Count; i++)
             {
