@@ -40,7 +40,8 @@ namespace Sydenor.Tests
     /// and a date picker's capped day list, and that the workout search header takes the list's
     /// width; which colour a press or drag on the avatar colour slider picks; on
     /// which thread view controllers take their messages; the keys the host presses, which the
-    /// program's own key handling sees; and that a pointer at a button's centre reaches that
+    /// program's own key handling sees and which move through and choose from an open year list;
+    /// and that a pointer at a button's centre reaches that
     /// button, past an icon button's empty label beside it, page dots that take no input, the
     /// page a page view beside it has paged away and a challenge card's days-left label over it,
     /// at a new-features row with no background colour reaches the row, and at an open dropdown
@@ -509,6 +510,37 @@ namespace Sydenor.Tests
                 EngineHost.Frame();
 
                 Assert.Equal(day28.gameObject, TopHitAtCentre(day28));
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// The arrow keys and Return pressed by the host move through the birth date picker's open
+        /// year list and choose, as the TV remote does.
+        /// </summary>
+        [Fact]
+        public void ArrowKeysAndReturnPressedByTheHostChooseFromTheOpenYearList()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => null;
+            try
+            {
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                var picker = DatePickerFactory.Create(null, "Date of birth");
+                picker.YearDropdown.ShowItems();
+                foreach (var key in new[] { KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.UpArrow, KeyCode.Return })
+                {
+                    EngineHost.PressKey(key);
+                    EngineHost.Frame();
+                    EngineHost.Frame();
+                }
+
+                Assert.Equal(2, picker.YearDropdown.SelectedIndex);
+                Assert.False(picker.YearDropdown.ItemsView.Active);
             }
             finally
             {

@@ -173,9 +173,15 @@ namespace UnityEngine
 
         public static bool GetMouseButtonUp(int button) => false;
 
-        public static bool GetButtonDown(string buttonName) => false;
+        /// <summary>As in Unity's default input settings: Return and Space are Submit, Escape is Cancel.</summary>
+        public static bool GetButtonDown(string buttonName) =>
+            buttonName == "Submit" ? GetKeyDown(KeyCode.Return) || GetKeyDown(KeyCode.Space) : buttonName == "Cancel" && GetKeyDown(KeyCode.Escape);
 
-        public static float GetAxis(string axisName) => 0f;
+        /// <summary>As in Unity's default input settings: the arrow keys give Horizontal and Vertical (-1, 0 or 1).</summary>
+        public static float GetAxis(string axisName) =>
+            axisName == "Horizontal" ? Axis(KeyCode.LeftArrow, KeyCode.RightArrow) : axisName == "Vertical" ? Axis(KeyCode.DownArrow, KeyCode.UpArrow) : 0f;
+
+        private static float Axis(KeyCode negative, KeyCode positive) => (GetKey(positive) ? 1f : 0f) - (GetKey(negative) ? 1f : 0f);
 
         /// <summary>Presses a key: it goes down at the start of the next frame.</summary>
         internal static void Press(KeyCode key)

@@ -44,6 +44,37 @@ namespace UnityEngine.EventSystems
             base.OnDisable();
         }
 
+        /// <summary>
+        /// Does the standalone input module's work each frame: the arrow keys' axes send Move to the
+        /// selected object (a key is down for one frame, so one press is one Move), then Submit and
+        /// Cancel go to it.
+        /// </summary>
+        protected virtual void Update()
+        {
+            if (current != this)
+            {
+                return;
+            }
+
+            var x = Input.GetAxis("Horizontal");
+            var y = Input.GetAxis("Vertical");
+            if (x != 0f || y != 0f)
+            {
+                var direction = Mathf.Abs(x) > Mathf.Abs(y) ? (x > 0f ? MoveDirection.Right : MoveDirection.Left) : (y > 0f ? MoveDirection.Up : MoveDirection.Down);
+                ExecuteEvents.Execute(currentSelectedGameObject, new AxisEventData(this) { moveDir = direction }, ExecuteEvents.moveHandler);
+            }
+
+            if (Input.GetButtonDown("Submit"))
+            {
+                ExecuteEvents.Execute(currentSelectedGameObject, new BaseEventData(this), ExecuteEvents.submitHandler);
+            }
+
+            if (Input.GetButtonDown("Cancel"))
+            {
+                ExecuteEvents.Execute(currentSelectedGameObject, new BaseEventData(this), ExecuteEvents.cancelHandler);
+            }
+        }
+
         public void SetSelectedGameObject(GameObject selected)
         {
             SetSelectedGameObject(selected, new BaseEventData(this));

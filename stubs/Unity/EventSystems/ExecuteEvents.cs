@@ -18,6 +18,15 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IDeselectHandler> deselectHandler { get; } =
             (h, e) => h.OnDeselect(e);
 
+        public static EventFunction<IMoveHandler> moveHandler { get; } =
+            (h, e) => h.OnMove((AxisEventData)e);
+
+        public static EventFunction<ISubmitHandler> submitHandler { get; } =
+            (h, e) => h.OnSubmit(e);
+
+        public static EventFunction<ICancelHandler> cancelHandler { get; } =
+            (h, e) => h.OnCancel(e);
+
         /// <summary>
         /// Calls the function on every enabled component of the object that implements T; true if
         /// there was at least one.

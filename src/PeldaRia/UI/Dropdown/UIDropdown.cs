@@ -96,7 +96,8 @@ namespace PeldaRia.UI.Dropdown
 
         /// <summary>
         /// Opens the list of items over the rest of the screen, in its own canvas; the chosen item
-        /// (the first when none is chosen) takes the selection.
+        /// (the first when none is chosen) takes the selection. As in Unity's dropdown, each item's
+        /// navigation leads down and right to the next item, up and left to the one before.
         /// </summary>
         public void ShowItems()
         {
@@ -106,6 +107,13 @@ namespace PeldaRia.UI.Dropdown
             canvas.overrideSorting = true;
             canvas.sortingOrder = ItemsSortingOrder;
             NeedsLayoutChildren = true;
+            for (var i = 0; i < items.Count; i++)
+            {
+                var previous = i > 0 ? items[i - 1].ToggleComponent : null;
+                var next = i < items.Count - 1 ? items[i + 1].ToggleComponent : null;
+                items[i].ToggleComponent.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = previous, selectOnLeft = previous, selectOnDown = next, selectOnRight = next };
+            }
+
             if (items.Count > 0)
             {
                 items[Mathf.Max(selectedIndex, 0)].ToggleComponent.Select();
