@@ -1,16 +1,29 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using PeldaRia.Configurations;
 using PeldaRia.Utils.Clocks;
+using Sydenor.Backend.AnalyticsNew.Common;
+using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Login;
+using Sydenor.Backend.Platform;
 using Sydenor.Backend.User;
+using Sydenor.Backend.User.Subscription;
 using Sydenor.Backend.User.Subscription.Model;
 using Sydenor.Backend.User.Subscription.ReturningUserBonus;
+using Sydenor.Backend.User.Subscription.Store;
+using Sydenor.Backend.User.Subscription.Store.Exceptions;
 using Sydenor.Backend.User.Subscription.TrialExtension;
+using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.UI.Common;
 using Sydenor.UI.Dialog.Marketing;
+using UnityEngine;
+using UnityEngine.Purchasing;
 using Xunit;
 
 namespace Tests
@@ -67,6 +80,34 @@ namespace Tests
             Assert.False(subscription.IsValid);
             Assert.True(subscription.DeviceAllowed);
             Assert.False(subscription.IsTrialMode);
+        }
+
+        /// <summary>
+        /// On a phone the program's subscription manager sets up the store with the product the
+        /// catalog sells on Google Play; buying it there fails as cancelled.
+        /// </summary>
+        [Fact]
+        public void APhoneOffersTheCatalogsStoreProductAndItsPurchaseFails()
+        {
+            using var server = new TestServer();
+            var container = server.SignIn(out _);
+            var src = Path.Combine(TestEngine.RepositoryRoot, "src");
+            EngineHost.Configure(src, Application.persistentDataPath, Path.Combine(src, "Resources"), RuntimePlatform.Android, "Program", "Sydenor", "1.0.0");
+            try
+            {
+                var manager = new UserSubscriptionManager(container.GetInstance<HttpRequestManager>(), container.GetInstance<IOAuthTokenProvider>(),
+                    new InAppStoreFactory(BuildConfig.GetInstance()), new AndroidPlatformMethods(BuildConfig.GetInstance()), new RealDateTimeProvider(),
+                    null, Clock.ClockInstance, new AnalyticEventManager(null, null, null));
+
+                Assert.True(TestEngine.RunUntil(() => manager.CanPurchaseSubscriptionInApp));
+                Assert.Equal(new[] { "premium_monthly" }, manager.InAppSubscriptionPlans.Select(p => p.Id));
+                var failure = Assert.Throws<InAppNativePurchaseException>(() => TestEngine.Run(manager.PurchasePlan(manager.InAppSubscriptionPlans.First())));
+                Assert.Equal(PurchaseFailureReason.UserCancelled, failure.FailureReason);
+            }
+            finally
+            {
+                TestEngine.Configure(Application.persistentDataPath);
+            }
         }
 
         [Fact]

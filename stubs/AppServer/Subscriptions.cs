@@ -1,6 +1,7 @@
 // Stand-in for the app's servers: the billing service (subscription, trial, purchases), which answers
 // as for an unpaid user.
 using System;
+using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -8,8 +9,9 @@ using Microsoft.AspNetCore.Http;
 namespace AppServer
 {
     /// <summary>
-    /// The subscription calls. No store receipt, voucher or bonus is taken, so a user has no plan,
-    /// no trial and no time left unless a test's own call gave one (Grant).
+    /// The subscription calls and the store products of Data/subscription-plans.json. No store
+    /// receipt, voucher or bonus is taken, so a user has no plan, no trial and no time left unless a
+    /// test's own call gave one (Grant).
     /// </summary>
     public static class Subscriptions
     {
@@ -34,6 +36,11 @@ namespace AppServer
                     ["returningUserBonusActivated"] = false,
                 });
             });
+
+            app.MapGet("/subscription/products/{store}", (string store) =>
+                Results.Json(new JsonArray(state.Data.Json("subscription-plans.json").AsArray()
+                    .Where(p => p["products"]?[store] != null)
+                    .Select(p => (JsonNode)new JsonObject { ["productId"] = p["products"][store].ToString() }).ToArray())));
 
             app.MapPost("/subscription/receipts", (HttpContext context) =>
                 state.Users.Caller(context) == null ? Api.NoUser() : Api.Refused("receipt_not_verified", "No store verifies receipts here."));

@@ -39,17 +39,15 @@ namespace UnityEngine.Purchasing
 
             public ProductCollection products { get; }
 
-            /// <summary>Answers with OnPurchaseFailed: UserCancelled, or ProductUnavailable for an unknown id.</summary>
+            /// <summary>
+            /// Answers on the main thread after the call returns, as the store does once its purchase
+            /// sheet closes: OnPurchaseFailed with UserCancelled, or ProductUnavailable for an unknown id.
+            /// </summary>
             public void InitiatePurchase(string productId)
             {
                 var product = products.all.FirstOrDefault(p => p.definition.id == productId || p.definition.storeSpecificId == productId);
-                if (product == null)
-                {
-                    listener.OnPurchaseFailed(new Product(new ProductDefinition(productId, productId, ProductType.Subscription), null), PurchaseFailureReason.ProductUnavailable);
-                    return;
-                }
-
-                listener.OnPurchaseFailed(product, PurchaseFailureReason.UserCancelled);
+                UnitySynchronizationContext.Main.Post(_ => listener.OnPurchaseFailed(product ?? new Product(new ProductDefinition(productId, productId, ProductType.Subscription), null),
+                    product == null ? PurchaseFailureReason.ProductUnavailable : PurchaseFailureReason.UserCancelled), null);
             }
 
             public void ConfirmPendingPurchase(Product product)
