@@ -2,8 +2,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.Backend;
+using Sydenor.Backend.Firebase;
 using Sydenor.Backend.Login;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.User;
+using Sydenor.Backend.User.Settings;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
@@ -45,6 +49,42 @@ namespace Tests
             finally
             {
                 // The server stops once the program's open requests end, which needs frames.
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
+        }
+
+        /// <summary>
+        /// On a phone the program's UserManager keeps the rider's settings in Firestore: those it
+        /// saved are the settings of the UserManager of the next start, whose Firestore is a new one.
+        /// </summary>
+        [Fact]
+        public void APhonesSettingsAreKeptOverARestart()
+        {
+            var server = new TestServer();
+            server.StartProgram("program-firestore-test");
+            var previousGetInstance = IoC.GetInstance;
+            try
+            {
+                var user = TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("new.rider@example.com", "secret1", false)).Data;
+                TestEngine.Configure(Application.persistentDataPath, RuntimePlatform.Android);
+                new UserManager(user, true).Save(s =>
+                {
+                    s.PowerUnit = PowerUnit.Ftp;
+                    s.RouteAutoPause = false;
+                    s.RiderCameraDistance = RiderCameraDistance.Far;
+                    s.GhostRiderCount = 7;
+                });
+
+                IoC.GetInstance = (type, key) => type == typeof(IFirebaseFirestoreDatabaseFactory) ? new FirebaseFirestoreDatabaseFactory(new FirebaseAppProvider()) : previousGetInstance(type, key);
+                var restarted = new UserManager(user, true);
+                Assert.True(TestEngine.RunUntil(() => restarted.GetRemoteSettings().GhostRiderCount == 7));
+                var settings = restarted.GetRemoteSettings();
+                Assert.Equal((PowerUnit.Ftp, false, RiderCameraDistance.Far), (settings.PowerUnit, settings.RouteAutoPause, settings.RiderCameraDistance));
+            }
+            finally
+            {
+                IoC.GetInstance = previousGetInstance;
+                TestEngine.Configure(Application.persistentDataPath);
                 TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
             }
         }

@@ -19,13 +19,13 @@ namespace Tests
         public static string RepositoryRoot { get; } = FindRepositoryRoot();
 
         /// <summary>
-        /// Configures the engine with its persistent data in persistentDataPath, as a player that
-        /// has not been asked to quit (an earlier test may have quit the engine).
+        /// Configures the engine with its persistent data in persistentDataPath, as a player (Windows
+        /// unless given) that has not been asked to quit (an earlier test may have quit the engine).
         /// </summary>
-        public static void Configure(string persistentDataPath)
+        public static void Configure(string persistentDataPath, RuntimePlatform platform = RuntimePlatform.WindowsPlayer)
         {
             var src = Path.Combine(RepositoryRoot, "src");
-            EngineHost.Configure(src, persistentDataPath, Path.Combine(src, "Resources"), RuntimePlatform.WindowsPlayer, "Program", "Sydenor", "1.0.0");
+            EngineHost.Configure(src, persistentDataPath, Path.Combine(src, "Resources"), platform, "Program", "Sydenor", "1.0.0");
             typeof(EngineHost).GetProperty(nameof(EngineHost.QuitRequested)).SetValue(null, false);
         }
 

@@ -1,12 +1,17 @@
-// Stand-in for Firebase.Firestore: a document database kept in memory for the app's run.
-// Writes merge into the stored document and every listener of that document is called with
-// the new snapshot, as the real service does.
+// Stand-in for Firebase.Firestore: a document database kept on this machine in "FirebaseFirestore.json"
+// under Application.persistentDataPath, so documents last from one start to the next. Writes merge into
+// the stored document and every listener of that document is called with the new snapshot, as the real
+// service does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Dynamic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
+using UnityEngine;
 
 namespace Firebase.Firestore
 {
@@ -44,9 +49,21 @@ namespace Firebase.Firestore
         private readonly Dictionary<string, Dictionary<string, object>> documents = new Dictionary<string, Dictionary<string, object>>();
         private readonly Dictionary<string, List<ListenerRegistration>> listeners = new Dictionary<string, List<ListenerRegistration>>();
 
+        /// <summary>
+        /// Reads the documents kept by earlier runs.
+        /// </summary>
         private FirebaseFirestore()
         {
+            if (File.Exists(FilePath))
+            {
+                foreach (KeyValuePair<string, ExpandoObject> document in JsonConvert.DeserializeObject<Dictionary<string, ExpandoObject>>(File.ReadAllText(FilePath)))
+                {
+                    documents.Add(document.Key, (Dictionary<string, object>)Copy(document.Value));
+                }
+            }
         }
+
+        private static string FilePath => Path.Combine(Application.persistentDataPath, "FirebaseFirestore.json");
 
         /// <summary>
         /// The same database for every call with the same app.
@@ -84,6 +101,8 @@ namespace Firebase.Firestore
                 }
 
                 Merge(stored, fields);
+                Directory.CreateDirectory(Application.persistentDataPath);
+                File.WriteAllText(FilePath, JsonConvert.SerializeObject(documents, Formatting.Indented));
                 snapshot = SnapshotOf(path);
                 toCall = listeners.TryGetValue(path, out List<ListenerRegistration> list) ? list.ToList() : new List<ListenerRegistration>();
             }
