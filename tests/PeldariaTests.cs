@@ -19,10 +19,12 @@ using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Security;
 using PeldaRia.Utils.Units;
 using PeldaRia.Trajectories;
+using PeldaRia.UI;
 using PeldaRia.Video.SydenorVideoPlayer;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Physics;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Riders.Settings;
@@ -409,6 +411,44 @@ namespace Sydenor.Tests
             var second = CameraAt(150);
 
             Assert.True(Vector3.Distance((first + second) / 2, halfway) < 0.01f);
+        }
+
+        [Fact]
+        public void RouteMapStandsTheFollowedRidersStemOnItsPoint()
+        {
+            // The followed rider and another at the same place, 100 m along a straight route.
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            AppConfig.Load();
+            var mapView = new GameObject("Map").AddComponent<RouteMapController>();
+            mapView.SetData(new RouteDetailData
+            {
+                Id = 1,
+                Geometry = new List<RouteGeometryPointData>
+                {
+                    new RouteGeometryPointData { Latitude = 50.0, Longitude = 14.0, Distance = 0 },
+                    new RouteGeometryPointData { Latitude = 50.0018, Longitude = 14.0, Distance = 200 },
+                },
+            });
+            var riders = new RidersUpdateResolver(200);
+            foreach (var id in new[] { 1, 2 })
+            {
+                riders.AddRider(new VirtualRider(new VirtualRiderSettings { Route = SquareRoute(), TimeSeries = new(), BikePhysicalModelProperties = BikePhysicalModelProperties.DefaultRoad }) { Id = id, RouteDistance = 100 });
+            }
+            mapView.FollowedRider = riders.GetRider(1);
+            var screen = UIRect.Create<UIScreen>(null, "TrainingScreen");
+            mapView.Initialize(riders, screen);
+            var loaded = false;
+            mapView.MapLoadedAction = () => loaded = true;
+            Assert.True(TestEngine.RunUntil(() => loaded));
+            EngineHost.Frame();
+
+            // The other rider's pin has its bottom centre on the point; the followed rider's stem
+            // stands there.
+            var otherPin = screen.transform.Find("MapPins/RiderPin 2").GetComponent<UIRect>();
+            var mainPin = screen.transform.Find("MapPins/MainRiderPin 1").GetComponent<UIRect>();
+            var stem = mainPin.transform.GetChild(0).GetComponent<UIRect>();
+            var point = otherPin.Position + new Vector2(otherPin.Width / 2, otherPin.Height);
+            Assert.True(Vector2.Distance(point, mainPin.Position + stem.Position + new Vector2(0, stem.Height)) < 0.01f);
         }
 
         [Fact]

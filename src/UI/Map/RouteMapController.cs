@@ -232,6 +232,8 @@ namespace Sydenor.UI.Map
         private UIRect CreateMainRiderPin(IRouteRider rider)
         {
             var pin = UIRect.Create<UIRect>(mapPinsView.transform, "MainRiderPin " + rider.Id);
+            // With no size, UpdateRiderPin puts the pin's origin on the rider's point.
+            pin.Size = Vector2.zero;
 
             var line = UIRect.Create<UIView>(pin.transform, null);
             line.Size = new Vector2(3, 50);
