@@ -45,8 +45,8 @@ namespace Sydenor.Tests
     /// page a page view beside it has paged away and a challenge card's days-left label over it,
     /// at a new-features row with no background colour reaches the row, and at an open dropdown
     /// list's item reaches it past a button made after the dropdown and a mask above it; that a
-    /// flash message shown again keeps its place; and where an event card's first layout puts its
-    /// Watch button.
+    /// flash message shown again keeps its place; where an event card's first layout puts its
+    /// Watch button; and that a view over the screen lays out again when the screen's size changes.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -118,6 +118,32 @@ namespace Sydenor.Tests
             var profile = card.transform.Find("profileImageView").GetComponent<UIRect>();
             Assert.Equal(Vector2.zero, profile.Position);
             Assert.Equal(new Vector2(284, 94), profile.Size);
+        }
+
+        [Fact]
+        public void AViewOverTheScreenLaysOutAgainWhenTheScreensSizeChanges()
+        {
+            // The first commit's route card stretched over a canvas that covers the screen, as an
+            // open screen is.
+            var canvas = new GameObject("Canvas", typeof(RectTransform));
+            canvas.AddComponent<Canvas>();
+            var card = UIRect.Create<RouteViewDesktop>(canvas.transform, "card");
+            card.Stretch();
+            EngineHost.Frame();
+            var profile = card.transform.Find("profileImageView").GetComponent<UIRect>();
+            try
+            {
+                // The low graphics quality's resolution.
+                Screen.SetResolution(1024, 576, false);
+                EngineHost.Frame();
+
+                Assert.Equal(new Vector2(1024, 288), profile.Size);
+            }
+            finally
+            {
+                Screen.SetResolution(1920, 1080, false);
+                UnityEngine.Object.Destroy(canvas);
+            }
         }
 
         [Fact]

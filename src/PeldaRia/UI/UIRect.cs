@@ -529,6 +529,16 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
+        /// A rect whose size changes from outside (its anchors, its parent, the canvas) lays out its
+        /// children again, as one whose Size is set does.
+        /// </summary>
+        protected override void OnRectTransformDimensionsChange()
+        {
+            base.OnRectTransformDimensionsChange();
+            NeedsLayoutChildren = true;
+        }
+
+        /// <summary>
         /// Runs Initialize once, whichever of Create and the first OnEnable comes first.
         /// </summary>
         protected void EnsureInitialized()
