@@ -21,6 +21,7 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Dashboard.Challenge;
 using Sydenor.UI.Dashboard.Event;
 using Sydenor.UI.Dashboard.InstantRides;
+using Sydenor.UI.Dialog.Marketing;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Update.New;
 using Sydenor.UI.UserProfile.Settings;
@@ -34,7 +35,8 @@ namespace Sydenor.Tests
 {
     /// <summary>
     /// The PeldaRia.UI rules screens rest on: where anchors and margins put a view and how big a
-    /// label makes itself; how the screen stack pushes, goes back and runs dialog actions; which
+    /// label makes itself; how the screen stack pushes, goes back and runs dialog actions, and that
+    /// Escape closes an open dialog before its screen; which
     /// rows a list shows, how it reuses their items, and what a dropdown choice reports, also in
     /// the profile's gender row; that a wheel scrolls a list, making the rows that come into sight,
     /// and a date picker's capped day list, and that the workout search header takes the list's
@@ -201,6 +203,41 @@ namespace Sydenor.Tests
                 var leave = dialog.GetComponentsInChildren<UIButton>().Single(b => b.Text == "Leave");
                 leave.OnClick.Invoke();
                 Assert.Equal(new[] { "leave" }, ran);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// Escape on a screen with the workout detail's limited-access dialog open closes the
+        /// dialog through its close button and keeps the screen; the next Escape closes the screen.
+        /// </summary>
+        [Fact]
+        public void EscapeClosesTheOpenMarketingDialogBeforeItsScreen()
+        {
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => service == typeof(IEventAggregator) ? new EventAggregator() : previous(service, key);
+            try
+            {
+                var screens = new GameObject("Screens", typeof(RectTransform)).AddComponent<ScreensController>();
+                screens.Push(UIRect.Create<UIScreen>(null, "first"));
+                var detail = UIRect.Create<UIScreen>(null, "detail");
+                detail.CloseOnEscape = true;
+                screens.Push(detail);
+                var dialog = UIRect.Create<MarketingDialogMobile>();
+                detail.ShowDialog(dialog);
+                dialog.CloseButton = d => detail.HideDialog(d);
+
+                EngineHost.PressKey(KeyCode.Escape);
+                EngineHost.Frame();
+                Assert.Same(detail, screens.Top);
+                Assert.Equal(0, detail.DialogCount);
+
+                EngineHost.PressKey(KeyCode.Escape);
+                EngineHost.Frame();
+                Assert.Equal("first", screens.Top.name);
             }
             finally
             {

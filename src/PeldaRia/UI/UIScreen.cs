@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.Dialogs;
+using PeldaRia.UI.Events;
 using PeldaRia.UI.Util;
+using Sydenor.UI.Dialog;
 using UnityEngine.UI;
 
 namespace PeldaRia.UI
@@ -136,11 +139,20 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
-        /// Escape on the top screen closes it, through its controller when it has one, if
-        /// CloseOnEscape is set.
+        /// Escape on the top screen goes to the last escape handler on it that is an open dialog
+        /// (which closes itself unless it blocks escape) or blocks escape; with none, it closes the
+        /// screen, through its controller when it has one, if CloseOnEscape is set. Screens that
+        /// handle their dialogs themselves override this.
         /// </summary>
         public virtual void OnEscape()
         {
+            var handler = IsOnTop ? GetComponentsInChildren<IEscapeHandler>().LastOrDefault(h => h.BlockEscape || h is BaseDialog) : null;
+            if (handler != null)
+            {
+                handler.OnEscape();
+                return;
+            }
+
             if (!CloseOnEscape || !IsOnTop)
             {
                 return;
