@@ -325,6 +325,23 @@ namespace Sydenor.Tests
             }
         }
 
+        /// <summary>
+        /// A route map of a route 200 m straight north from (50, 14), its points the given metres apart.
+        /// </summary>
+        private static RouteMapController StraightRouteMap(int metresApart)
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            AppConfig.Load();
+            var mapView = new GameObject("Map").AddComponent<RouteMapController>();
+            var geometry = new List<RouteGeometryPointData>();
+            for (var distance = 0; distance <= 200; distance += metresApart)
+            {
+                geometry.Add(new RouteGeometryPointData { Latitude = 50.0 + 0.000009 * distance, Longitude = 14.0, Distance = distance });
+            }
+            mapView.SetData(new RouteDetailData { Id = 1, Geometry = geometry });
+            return mapView;
+        }
+
         private static Trajectory SquareRoute()
         {
             // North 100 m climbing 10 m, then east 100 m descending 5 m (lengths rounded).
@@ -379,19 +396,7 @@ namespace Sydenor.Tests
         public void RouteMapCameraMovesOnWithTheRiderBetweenTwoRoutePoints()
         {
             // A route 200 m straight north, its points 100 m apart, with a rider followed on the map.
-            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
-            AppConfig.Load();
-            var mapView = new GameObject("Map").AddComponent<RouteMapController>();
-            mapView.SetData(new RouteDetailData
-            {
-                Id = 1,
-                Geometry = new List<RouteGeometryPointData>
-                {
-                    new RouteGeometryPointData { Latitude = 50.0, Longitude = 14.0, Distance = 0 },
-                    new RouteGeometryPointData { Latitude = 50.0009, Longitude = 14.0, Distance = 100 },
-                    new RouteGeometryPointData { Latitude = 50.0018, Longitude = 14.0, Distance = 200 },
-                },
-            });
+            var mapView = StraightRouteMap(100);
             var rider = new VirtualRider(new VirtualRiderSettings { Route = SquareRoute(), TimeSeries = new(), BikePhysicalModelProperties = BikePhysicalModelProperties.DefaultRoad });
             mapView.FollowedRider = rider;
             var loaded = false;
@@ -417,18 +422,7 @@ namespace Sydenor.Tests
         public void RouteMapStandsTheFollowedRidersStemOnItsPoint()
         {
             // The followed rider and another at the same place, 100 m along a straight route.
-            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
-            AppConfig.Load();
-            var mapView = new GameObject("Map").AddComponent<RouteMapController>();
-            mapView.SetData(new RouteDetailData
-            {
-                Id = 1,
-                Geometry = new List<RouteGeometryPointData>
-                {
-                    new RouteGeometryPointData { Latitude = 50.0, Longitude = 14.0, Distance = 0 },
-                    new RouteGeometryPointData { Latitude = 50.0018, Longitude = 14.0, Distance = 200 },
-                },
-            });
+            var mapView = StraightRouteMap(200);
             var riders = new RidersUpdateResolver(200);
             foreach (var id in new[] { 1, 2 })
             {
