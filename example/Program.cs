@@ -68,8 +68,8 @@ namespace Example
         }
 
         /// <summary>
-        /// The start scene: a camera, an event system, a canvas (with its scaler) holding the
-        /// splash's background, logo and text, and the preloader
+        /// The start scene: a camera, an event system, a canvas (with its scaler, which scales with
+        /// the screen size) holding the splash's background, logo and text, and the preloader
         /// whose serialized fields point at them. The object stays inactive while its fields are
         /// set, so Awake sees them, as in a loaded scene.
         /// </summary>
@@ -81,7 +81,7 @@ namespace Example
 
             var canvas = new GameObject("Canvas", typeof(RectTransform));
             canvas.AddComponent<Canvas>();
-            canvas.AddComponent<MyCanvasScaler>();
+            canvas.AddComponent<MyCanvasScaler>().uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
             canvas.AddComponent<GraphicRaycaster>();
             var background = new GameObject("Background", typeof(RectTransform)).AddComponent<Image>();
             background.transform.SetParent(canvas.transform, false);
