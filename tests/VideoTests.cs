@@ -59,6 +59,31 @@ namespace Tests
         }
 
         /// <summary>
+        /// A route video in Windows' compatibility player, the settings' legacy choice: once
+        /// prepared it runs at the clip's 30 frames a second, so a seek reaches Unity's player.
+        /// </summary>
+        [Fact]
+        public void TheCompatibilityPlayerTakesTheRouteVideosFrameRateAndSeeks()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-video-test-" + Guid.NewGuid().ToString("N")));
+
+            var gameObject = new GameObject("Video");
+            var player = new VideoPlayerFactory(BuildConfig.GetInstance(), new Flags()).CreatePlayer(VideoPlayerPreference.Compatibility, gameObject, 1080);
+            EngineHost.Frame();
+            player.OpenVideo(Path.Combine(TestEngine.RepositoryRoot, "tests", "Data", "route.mp4"), 30);
+            var prepared = TestEngine.RunUntil(() => player.Initialized);
+            var frameRate = player.FrameRate;
+            var seeked = player.Seek(15);
+            UnityEngine.Object.Destroy(gameObject);
+            EngineHost.Frame();
+
+            Assert.True(prepared);
+            Assert.IsType<UnityVideoPlayer>(player);
+            Assert.Equal(30f, frameRate);
+            Assert.True(seeked);
+        }
+
+        /// <summary>
         /// Quitting while the route video of a second ride plays: the first player, long gone,
         /// still answers the quit, and it stops the decoding threads of every player, so the
         /// second player's threads end and the program can exit.

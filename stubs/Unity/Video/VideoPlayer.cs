@@ -1,6 +1,12 @@
 // Stand-in for UnityEngine.Video.VideoPlayer (Unity engine): holds the settings and reports the playback clock;
-// nothing is decoded, so no frames arrive and the video's size and frame rate stay 0.
+// Prepare reads the clip's frame rate from its MP4 header (a file, or over HTTP for an http URL); nothing is
+// decoded, so no frames arrive and the video's size stays 0.
+using System;
+using System.Buffers.Binary;
 using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+using System.Text;
 
 namespace UnityEngine.Video
 {
@@ -24,11 +30,13 @@ namespace UnityEngine.Video
     }
 
     /// <summary>
-    /// Plays a video from a URL: Prepare marks it ready, Play runs the clock at the playback speed,
-    /// Pause holds it, Stop resets it, and setting frame reports the seek completed.
+    /// Plays a video from a URL: Prepare marks it ready and reads its frame rate, Play runs the clock
+    /// at the playback speed, Pause holds it, Stop resets it, and setting frame reports the seek completed.
     /// </summary>
     public class VideoPlayer : Behaviour
     {
+        private static readonly HttpClient Http = new HttpClient();
+
         /// <summary>Called for the player alone.</summary>
         public delegate void EventHandler(VideoPlayer source);
 
@@ -82,7 +90,8 @@ namespace UnityEngine.Video
 
         public uint height => 0;
 
-        public float frameRate => 0;
+        /// <summary>Frames per second of the prepared clip's video track; 0 when its header can't be read.</summary>
+        public float frameRate { get; private set; }
 
         /// <summary>Seconds of playback: time played so far times the playback speed.</summary>
         public double clockTime => clockAtPlay + playClock.Elapsed.TotalSeconds * speed;
@@ -116,6 +125,10 @@ namespace UnityEngine.Video
         public void Prepare()
         {
             isPrepared = !string.IsNullOrEmpty(videoUrl);
+            if (isPrepared)
+            {
+                frameRate = ReadFrameRate(videoUrl);
+            }
         }
 
         public void Play()
@@ -141,6 +154,111 @@ namespace UnityEngine.Video
             isPaused = true;
             playClock.Reset();
             clockAtPlay = 0;
+        }
+
+        /// <summary>
+        /// The frame rate in an MP4 clip's header: the video track's samples (stts) over their
+        /// duration in the track's time scale (mdhd); 0 when the clip can't be read or has no video track.
+        /// </summary>
+        private static float ReadFrameRate(string url)
+        {
+            try
+            {
+                using (var clip = url.StartsWith("http://", StringComparison.Ordinal) || url.StartsWith("https://", StringComparison.Ordinal)
+                           ? Http.Send(new HttpRequestMessage(HttpMethod.Get, url), HttpCompletionOption.ResponseHeadersRead)
+                               .EnsureSuccessStatusCode().Content.ReadAsStream()
+                           : File.OpenRead(url))
+                {
+                    var moov = ReadMovieBox(clip);
+                    for (var boxes = new ReadOnlySpan<byte>(moov); boxes.Length >= 8; boxes = boxes.Slice(BoxSize(boxes)))
+                    {
+                        if (BoxType(boxes) != "trak")
+                        {
+                            continue;
+                        }
+
+                        var mdia = Child(Contents(boxes), "mdia");
+                        if (Encoding.ASCII.GetString(Child(mdia, "hdlr").Slice(8, 4)) != "vide")
+                        {
+                            continue;
+                        }
+
+                        var mdhd = Child(mdia, "mdhd");
+                        var timeScale = BinaryPrimitives.ReadUInt32BigEndian(mdhd.Slice(mdhd[0] == 1 ? 20 : 12));
+                        var stts = Child(Child(Child(mdia, "minf"), "stbl"), "stts");
+                        double samples = 0, duration = 0;
+                        for (var entry = stts.Slice(8); entry.Length >= 8; entry = entry.Slice(8))
+                        {
+                            var count = BinaryPrimitives.ReadUInt32BigEndian(entry);
+                            samples += count;
+                            duration += (double)count * BinaryPrimitives.ReadUInt32BigEndian(entry.Slice(4));
+                        }
+
+                        return (float)(samples * timeScale / duration);
+                    }
+                }
+            }
+            catch (Exception e) when (e is IOException || e is HttpRequestException)
+            {
+                return 0;
+            }
+
+            return 0;
+        }
+
+        /// <summary>
+        /// The contents of the clip's moov box, reading past the boxes before it (the media data may
+        /// come first); null when a box before it runs to the clip's end (size 0).
+        /// </summary>
+        private static byte[] ReadMovieBox(Stream clip)
+        {
+            var header = new byte[8];
+            while (true)
+            {
+                clip.ReadExactly(header);
+                var type = Encoding.ASCII.GetString(header, 4, 4);
+                long size = BinaryPrimitives.ReadUInt32BigEndian(header) - 8;
+                if (size == 1 - 8)
+                {
+                    clip.ReadExactly(header);
+                    size = BinaryPrimitives.ReadInt64BigEndian(header) - 16;
+                }
+                else if (size < 0)
+                {
+                    return null;
+                }
+
+                var contents = new byte[type == "moov" ? size : Math.Min(size, 1 << 16)];
+                for (var left = size; left > 0; left -= contents.Length)
+                {
+                    clip.ReadExactly(contents, 0, (int)Math.Min(left, contents.Length));
+                }
+
+                if (type == "moov")
+                {
+                    return contents;
+                }
+            }
+        }
+
+        private static int BoxSize(ReadOnlySpan<byte> boxes) => (int)BinaryPrimitives.ReadUInt32BigEndian(boxes);
+
+        private static string BoxType(ReadOnlySpan<byte> boxes) => Encoding.ASCII.GetString(boxes.Slice(4, 4));
+
+        private static ReadOnlySpan<byte> Contents(ReadOnlySpan<byte> boxes) => boxes.Slice(8, BoxSize(boxes) - 8);
+
+        /// <summary>The contents of the first box of that type among the boxes; empty when there is none.</summary>
+        private static ReadOnlySpan<byte> Child(ReadOnlySpan<byte> boxes, string type)
+        {
+            for (; boxes.Length >= 8; boxes = boxes.Slice(BoxSize(boxes)))
+            {
+                if (BoxType(boxes) == type)
+                {
+                    return Contents(boxes);
+                }
+            }
+
+            return ReadOnlySpan<byte>.Empty;
         }
     }
 }
