@@ -61,7 +61,7 @@ namespace Tests
             new GameObject("EventSystem").AddComponent<EventSystem>();
             var canvas = new GameObject("Canvas", typeof(RectTransform));
             canvas.AddComponent<Canvas>();
-            canvas.AddComponent<MyCanvasScaler>();
+            canvas.AddComponent<MyCanvasScaler>().uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
             var preloaderObject = new GameObject("UIControllerPreloader");
             preloaderObject.SetActive(false);
             var preloader = preloaderObject.AddComponent<UIControllerPreloader>();
@@ -85,6 +85,8 @@ namespace Tests
             Assert.False(secondCopyStarts);
             Assert.NotNull(screens);
             Assert.Equal("LoginScreenDesktop", screens.Top.GetType().Name);
+            // Laid out for 768 units high, as the program sets the scaler.
+            Assert.Equal(Screen.height / 768f, canvas.GetComponent<Canvas>().scaleFactor, 4);
         }
 
         /// <summary>
