@@ -150,6 +150,32 @@ namespace Sydenor.Tests
         }
 
         [Fact]
+        public void AViewHiddenWhenTheCanvasScaleChangesLaysOutForTheNewSizeWhenShownAgain()
+        {
+            // The first commit's route card stretched over a canvas that covers the screen, hidden
+            // as a screen under another one is while the UI scale changes.
+            var canvas = new GameObject("Canvas", typeof(RectTransform));
+            canvas.AddComponent<Canvas>();
+            var card = UIRect.Create<RouteViewDesktop>(canvas.transform, "card");
+            card.Stretch();
+            EngineHost.Frame();
+            var profile = card.transform.Find("profileImageView").GetComponent<UIRect>();
+            try
+            {
+                card.Active = false;
+                canvas.GetComponent<Canvas>().scaleFactor = 1.5f;
+                card.Active = true;
+                EngineHost.Frame();
+
+                Assert.Equal(new Vector2(1280, 360), profile.Size);
+            }
+            finally
+            {
+                UnityEngine.Object.Destroy(canvas);
+            }
+        }
+
+        [Fact]
         public void ViewControllersHandleMessagesOnceThePublisherHasRun()
         {
             TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
