@@ -49,7 +49,8 @@ namespace Sydenor.Tests
     /// at a new-features row with no background colour reaches the row, and at an open dropdown
     /// list's item reaches it past a button made after the dropdown and a mask above it; that a
     /// flash message shown again keeps its place; where an event card's first layout puts its
-    /// Watch button; and that a view over the screen lays out again when the screen's size changes.
+    /// Watch button; and that a view over the screen lays out again when the screen's size changes,
+    /// also one hidden while the UI scale changes.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -145,6 +146,40 @@ namespace Sydenor.Tests
             finally
             {
                 Screen.SetResolution(1920, 1080, false);
+                UnityEngine.Object.Destroy(canvas);
+            }
+        }
+
+        [Fact]
+        public void AViewHiddenWhileTheUIScaleChangesLaysOutForTheNewScaleWhenShown()
+        {
+            // The route card over a canvas scaled as UIController scales it: 1024x576 units on the
+            // 1920x1080 screen, then the UI scale of 150% while the card is hidden, as a screen
+            // covered by the settings is.
+            var canvas = new GameObject("Canvas", typeof(RectTransform));
+            canvas.AddComponent<Canvas>();
+            var scaler = canvas.AddComponent<MyCanvasScaler>();
+            scaler.uiScaleMode = UnityEngine.UI.CanvasScaler.ScaleMode.ScaleWithScreenSize;
+            scaler.referenceResolution = new Vector2(1024, 576);
+            scaler.matchWidthOrHeight = 1f;
+            scaler.ForceUpdate();
+            var card = UIRect.Create<RouteViewDesktop>(canvas.transform, "card");
+            card.Stretch();
+            EngineHost.Frame();
+            var profile = card.transform.Find("profileImageView").GetComponent<UIRect>();
+            try
+            {
+                card.Active = false;
+                scaler.referenceResolution = new Vector2(1024, 576 / 1.5f);
+                scaler.ForceUpdate();
+                card.Active = true;
+                EngineHost.Frame();
+
+                Assert.Equal(1920 / 2.8125f, profile.Width, 2);
+                Assert.Equal(192f, profile.Height, 2);
+            }
+            finally
+            {
                 UnityEngine.Object.Destroy(canvas);
             }
         }

@@ -181,10 +181,13 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Calls the parameterless method <paramref name="message"/> of the awake behaviours of an active object.</summary>
+        /// <summary>
+        /// Calls the parameterless method <paramref name="message"/> of the awake behaviours of an object, active or not, as
+        /// Unity sends OnRectTransformDimensionsChange also to an inactive object.
+        /// </summary>
         internal static void SendMessage(GameObject go, string message)
         {
-            if (go == null || !go.activeInHierarchy)
+            if (go == null)
             {
                 return;
             }
