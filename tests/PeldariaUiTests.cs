@@ -49,7 +49,8 @@ namespace Sydenor.Tests
     /// at a new-features row with no background colour reaches the row, and at an open dropdown
     /// list's item reaches it past a button made after the dropdown and a mask above it; that a
     /// flash message shown again keeps its place; where an event card's first layout puts its
-    /// Watch button; and that a view over the screen lays out again when the screen's size changes.
+    /// Watch button; and that a view over the screen lays out again when the screen's size changes,
+    /// also one hidden while the UI scale changes.
     /// </summary>
     public class PeldariaUiTests
     {
