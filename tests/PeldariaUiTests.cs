@@ -35,8 +35,9 @@ namespace Sydenor.Tests
 {
     /// <summary>
     /// The PeldaRia.UI rules screens rest on: where anchors and margins put a view and how big a
-    /// label makes itself; how the screen stack pushes, goes back and runs dialog actions, and that
-    /// Escape closes an open dialog before its screen; which
+    /// label makes itself; how the screen stack pushes, goes back and runs dialog actions, that
+    /// Escape closes an open dialog before its screen and that a dialog filled after it is shown
+    /// stands in the middle of its screen; which
     /// rows a list shows, how it reuses their items, and what a dropdown choice reports, also in
     /// the profile's gender row; that a wheel scrolls a list, making the rows that come into sight,
     /// and a date picker's capped day list, and that the workout search header takes the list's
@@ -270,6 +271,37 @@ namespace Sydenor.Tests
             {
                 IoC.GetInstance = previous;
             }
+        }
+
+        /// <summary>
+        /// The workout detail's limited-access dialog, which the screen fills after showing it,
+        /// stands in the middle of a screen of OSX's 1600 x 900 workout units once it has its
+        /// size, also when the screen's dialogs have been laid out before (its training-plan
+        /// question was shown and answered first).
+        /// </summary>
+        [Fact]
+        public void ADialogFilledAfterItIsShownStaysInTheMiddleOfItsScreen()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            var screens = UIRect.Create<UIView>(null, "Screens");
+            screens.Size = new Vector2(1600, 900);
+            var detail = UIRect.Create<UIScreen>(screens.transform, "WorkoutDetailScreen");
+            detail.Stretch();
+            var question = UIRect.Create<UIView>(null, "trainingPlanNotJoinedDialog");
+            detail.ShowDialog(question);
+            EngineHost.Frame();
+            detail.HideDialog(question);
+            var dialog = UIRect.Create<MarketingDialogDesktop>();
+            detail.ShowDialog(dialog);
+            dialog.SetData(new BasicMarketingDialogViewModel.Builder()
+                .WithTitle("Subscription expired")
+                .WithMessage("Upgrade to ride every workout.")
+                .WithPrimaryButton(new MarketingButtonViewModel("Upgrade", DialogActionStyle.Default))
+                .Build());
+            EngineHost.Frame();
+
+            Assert.Equal(499, dialog.Width);
+            Assert.Equal(new Vector2(800, 450), dialog.Center);
         }
 
         /// <summary>

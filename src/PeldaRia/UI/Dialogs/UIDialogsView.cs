@@ -26,7 +26,8 @@ namespace PeldaRia.UI.Dialogs
         {
             dialog.Parent = transform;
             dialog.SetAsLastSibling();
-            dialog.Center = Size / 2;
+            // Anchored by its centre, so a dialog sized after it is shown stays centred.
+            dialog.Layout(0.5f, 0.5f, 0.5f, 0.5f);
             dialogs.Add(dialog);
             if (modal)
             {
