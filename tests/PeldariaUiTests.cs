@@ -143,36 +143,18 @@ namespace Sydenor.Tests
                 EngineHost.Frame();
 
                 Assert.Equal(new Vector2(1024, 288), profile.Size);
+
+                // Hidden, as a screen under another one is, while the UI scale changes.
+                card.Active = false;
+                canvas.GetComponent<Canvas>().scaleFactor = 2f;
+                card.Active = true;
+                EngineHost.Frame();
+
+                Assert.Equal(new Vector2(512, 144), profile.Size);
             }
             finally
             {
                 Screen.SetResolution(1920, 1080, false);
-                UnityEngine.Object.Destroy(canvas);
-            }
-        }
-
-        [Fact]
-        public void AViewHiddenWhenTheCanvasScaleChangesLaysOutForTheNewSizeWhenShownAgain()
-        {
-            // The first commit's route card stretched over a canvas that covers the screen, hidden
-            // as a screen under another one is while the UI scale changes.
-            var canvas = new GameObject("Canvas", typeof(RectTransform));
-            canvas.AddComponent<Canvas>();
-            var card = UIRect.Create<RouteViewDesktop>(canvas.transform, "card");
-            card.Stretch();
-            EngineHost.Frame();
-            var profile = card.transform.Find("profileImageView").GetComponent<UIRect>();
-            try
-            {
-                card.Active = false;
-                canvas.GetComponent<Canvas>().scaleFactor = 1.5f;
-                card.Active = true;
-                EngineHost.Frame();
-
-                Assert.Equal(new Vector2(1280, 360), profile.Size);
-            }
-            finally
-            {
                 UnityEngine.Object.Destroy(canvas);
             }
         }

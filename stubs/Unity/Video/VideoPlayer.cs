@@ -162,83 +162,41 @@ namespace UnityEngine.Video
         /// </summary>
         private static float ReadFrameRate(string url)
         {
+            byte[] clip;
             try
             {
-                using (var clip = url.StartsWith("http://", StringComparison.Ordinal) || url.StartsWith("https://", StringComparison.Ordinal)
-                           ? Http.Send(new HttpRequestMessage(HttpMethod.Get, url), HttpCompletionOption.ResponseHeadersRead)
-                               .EnsureSuccessStatusCode().Content.ReadAsStream()
-                           : File.OpenRead(url))
-                {
-                    var moov = ReadMovieBox(clip);
-                    for (var boxes = new ReadOnlySpan<byte>(moov); boxes.Length >= 8; boxes = boxes.Slice(BoxSize(boxes)))
-                    {
-                        if (BoxType(boxes) != "trak")
-                        {
-                            continue;
-                        }
-
-                        var mdia = Child(Contents(boxes), "mdia");
-                        if (Encoding.ASCII.GetString(Child(mdia, "hdlr").Slice(8, 4)) != "vide")
-                        {
-                            continue;
-                        }
-
-                        var mdhd = Child(mdia, "mdhd");
-                        var timeScale = BinaryPrimitives.ReadUInt32BigEndian(mdhd.Slice(mdhd[0] == 1 ? 20 : 12));
-                        var stts = Child(Child(Child(mdia, "minf"), "stbl"), "stts");
-                        double samples = 0, duration = 0;
-                        for (var entry = stts.Slice(8); entry.Length >= 8; entry = entry.Slice(8))
-                        {
-                            var count = BinaryPrimitives.ReadUInt32BigEndian(entry);
-                            samples += count;
-                            duration += (double)count * BinaryPrimitives.ReadUInt32BigEndian(entry.Slice(4));
-                        }
-
-                        return (float)(samples * timeScale / duration);
-                    }
-                }
+                clip = url.StartsWith("http://", StringComparison.Ordinal) || url.StartsWith("https://", StringComparison.Ordinal)
+                    ? Http.GetByteArrayAsync(url).GetAwaiter().GetResult()
+                    : File.ReadAllBytes(url);
             }
             catch (Exception e) when (e is IOException || e is HttpRequestException)
             {
                 return 0;
             }
 
-            return 0;
-        }
-
-        /// <summary>
-        /// The contents of the clip's moov box, reading past the boxes before it (the media data may
-        /// come first); null when a box before it runs to the clip's end (size 0).
-        /// </summary>
-        private static byte[] ReadMovieBox(Stream clip)
-        {
-            var header = new byte[8];
-            while (true)
+            for (var boxes = Child(clip, "moov"); boxes.Length >= 8; boxes = boxes.Slice(BoxSize(boxes)))
             {
-                clip.ReadExactly(header);
-                var type = Encoding.ASCII.GetString(header, 4, 4);
-                long size = BinaryPrimitives.ReadUInt32BigEndian(header) - 8;
-                if (size == 1 - 8)
+                var mdia = BoxType(boxes) == "trak" ? Child(Contents(boxes), "mdia") : ReadOnlySpan<byte>.Empty;
+                if (mdia.IsEmpty || Encoding.ASCII.GetString(Child(mdia, "hdlr").Slice(8, 4)) != "vide")
                 {
-                    clip.ReadExactly(header);
-                    size = BinaryPrimitives.ReadInt64BigEndian(header) - 16;
-                }
-                else if (size < 0)
-                {
-                    return null;
+                    continue;
                 }
 
-                var contents = new byte[type == "moov" ? size : Math.Min(size, 1 << 16)];
-                for (var left = size; left > 0; left -= contents.Length)
+                var mdhd = Child(mdia, "mdhd");
+                var timeScale = BinaryPrimitives.ReadUInt32BigEndian(mdhd.Slice(mdhd[0] == 1 ? 20 : 12));
+                var stts = Child(Child(Child(mdia, "minf"), "stbl"), "stts");
+                double samples = 0, duration = 0;
+                for (var entry = stts.Slice(8); entry.Length >= 8; entry = entry.Slice(8))
                 {
-                    clip.ReadExactly(contents, 0, (int)Math.Min(left, contents.Length));
+                    var count = BinaryPrimitives.ReadUInt32BigEndian(entry);
+                    samples += count;
+                    duration += (double)count * BinaryPrimitives.ReadUInt32BigEndian(entry.Slice(4));
                 }
 
-                if (type == "moov")
-                {
-                    return contents;
-                }
+                return (float)(samples * timeScale / duration);
             }
+
+            return 0;
         }
 
         private static int BoxSize(ReadOnlySpan<byte> boxes) => (int)BinaryPrimitives.ReadUInt32BigEndian(boxes);
