@@ -41,6 +41,7 @@ namespace Sydenor.UI.Login.Segmentation
         {
             base.Start();
             UpdateState();
+            screen.SetState(IsAnyAdapterOn);
         }
         
         protected void Update()
