@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using PeldaRia.UI;
+using PeldaRia.UI.Controller;
 using Sydenor.Backend;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Ant;
@@ -16,6 +17,9 @@ using Sydenor.Backend.Device.Messages;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Login;
 using Sydenor.UI.Device;
+using Sydenor.UI.Login.Segmentation;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests
@@ -106,6 +110,39 @@ namespace Tests
             }
             finally
             {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
+        }
+
+        /// <summary>
+        /// On an Apple TV, where no ANT stick starts and no BLE adapter is found, the autoscan check
+        /// screen that the onboarding pushes starts with its connect buttons off and Close selected.
+        /// </summary>
+        [Fact]
+        public void TheAutoscanCheckScreenStartedWithNoAdapterOnOffersOnlyClose()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-autoscan-check-test");
+                TestEngine.Configure(Application.persistentDataPath, RuntimePlatform.tvOS);
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("tv.rider@example.com", "secret1", false));
+                var events = new GameObject("EventSystem").AddComponent<EventSystem>();
+                var screens = new GameObject("Screens", typeof(RectTransform)).AddComponent<ScreensController>();
+                screens.Push(UIScreen.CreateScreen<AutoscanCheckScreenBase, AutoscanCheckScreenDesktop, AutoscanCheckScreenMobile, AutoscanCheckScreenDesktop>());
+                EngineHost.Frame();
+
+                UIButton Button(string name) => screens.Top.GetComponentsInChildren<UIButton>().Single(b => b.name == name);
+                Assert.False(Button("StartScanButton").Interactable);
+                Assert.False(Button("ConnectManuallyButton").Interactable);
+                Assert.Equal(Button("CloseButton").ButtonComponent.gameObject, EventSystem.current.currentSelectedGameObject);
+                UnityEngine.Object.Destroy(screens.gameObject);
+                UnityEngine.Object.Destroy(events.gameObject);
+                EngineHost.Frame();
+            }
+            finally
+            {
+                TestEngine.Configure(Application.persistentDataPath);
                 TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
             }
         }
