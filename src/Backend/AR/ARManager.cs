@@ -113,7 +113,10 @@ namespace Sydenor.Backend.AR {
 
             // Reads a dictionary that LoadModels rewrites. A miss or a failed download returns
             // null.
-            loadedCustomModels.TryGetValue(modelUrl, out var str);
+            string str;
+            lock (loadedCustomModels) {
+                loadedCustomModels.TryGetValue(modelUrl, out str);
+            }
             return str;
         }
 
@@ -321,14 +324,24 @@ namespace Sydenor.Backend.AR {
                 // An async lambda in new Task makes Task.Start return at the first await. The
                 // tasks cannot be awaited for completion, hence the polling below.
                 var task = new Task(async () => {
-                                        var file = await GetModelFileAsync(arModel.CustomUrl, token);
-                                        downloadResults[arModel.CustomUrl] = file;
+                                        string file = null;
+                                        try {
+                                            file = await GetModelFileAsync(arModel.CustomUrl, token);
+                                        }
+                                        catch (Exception e) {
+                                            Log.Warn($"download model {arModel.CustomUrl} was not completed: {e.Message}");
+                                        }
+                                        float fraction;
+                                        lock (downloadResults) {
+                                            downloadResults[arModel.CustomUrl] = file;
+                                            loadedSum += 1;
+                                            fraction = loadedSum / ((float) downloadResults.Count);
+                                        }
                                         if (string.IsNullOrEmpty(file)) {
                                             Log.Warn($"download model {arModel.CustomUrl} has failed");
                                         }
 
-                                        loadedSum += 1;
-                                        PlatformProvider.Current.BeginOnUIThread(() => progress?.Invoke(LoadARDataProgress.LoadingModels, loadedSum / ((float) downloadResults.Count)));
+                                        PlatformProvider.Current.BeginOnUIThread(() => progress?.Invoke(LoadARDataProgress.LoadingModels, fraction));
                                     });
                 // The slot is reserved at once, so Count equals the number of downloads expected.
                 downloadResults[arModel.CustomUrl] = null;
@@ -362,13 +375,17 @@ namespace Sydenor.Backend.AR {
 
             // Failed or unfinished models are removed from the lookup, so stale paths are never
             // kept.
-            foreach (var key in downloadResults.Keys) {
-                var file = downloadResults[key];
-                if (string.IsNullOrEmpty(file)) {
-                    loadedCustomModels.Remove(key);
-                }
-                else {
-                    loadedCustomModels[key] = file;
+            lock (downloadResults) {
+                lock (loadedCustomModels) {
+                    foreach (var key in downloadResults.Keys) {
+                        var file = downloadResults[key];
+                        if (string.IsNullOrEmpty(file)) {
+                            loadedCustomModels.Remove(key);
+                        }
+                        else {
+                            loadedCustomModels[key] = file;
+                        }
+                    }
                 }
             }
         }
