@@ -449,6 +449,7 @@ namespace Sydenor.Backend.AR.Avatar
 			
 			loadedPrefabs.Clear();
 			loadedDependencies.Clear();
+			prefabDependenciesUsage.Clear();
 			
 			bundles.ForEach(x => x.Unload(true));
 
