@@ -24,10 +24,11 @@ namespace Sydenor.Backend.Activity.Upload
 			System.Threading.CancellationToken cancellationToken = default,
 			IRetryHttpRequestAsyncPolicy retryPolicy = null) : base(HttpMethod.Post, FeatureUriPath, HttpCompletionOption.ResponseContentRead, retryPolicy, cancellationToken)
 		{
+			var localOnlyEntries = activity?.Timeseries?.Where(kv => int.TryParse(kv.Key, out var localAttrTypeId) && ((SydenorAttribute)localAttrTypeId).IsLocalOnly()).ToList();
 			if (activity?.Timeseries != null)
 			{
-				// Local-only attributes are removed from the caller's own Timeseries, so they are
-				// gone from the record that is saved afterwards; ToList copies the keys so
+				// Local-only attributes are removed from the caller's own Timeseries only while the
+				// body is serialized, and are put back afterwards; ToList copies the keys so
 				// removing during the loop is allowed.
 				activity.Timeseries.Keys.ToList().ForEach(k =>
 				{
@@ -42,10 +43,17 @@ namespace Sydenor.Backend.Activity.Upload
 				p.UseValuesOfEnums = false;
 			});
 	
-			// The JSON body is gzipped and base64-encoded into the multipart "file" field.
-			SetMultipartFormDataBody("file", 
+			try
+			{
+				// The JSON body is gzipped and base64-encoded into the multipart "file" field.
+				SetMultipartFormDataBody("file", 
 							JSON.ToJSON(activity, parameters), 
 							content => EncoderUtils.ToBase64GzipString(content));
+			}
+			finally
+			{
+				localOnlyEntries?.ForEach(kv => activity.Timeseries[kv.Key] = kv.Value);
+			}
 		}
 
 		protected override async Task<string> ParseResponseAsync(HttpResponseMessage response)
