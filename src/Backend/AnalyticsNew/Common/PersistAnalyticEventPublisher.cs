@@ -31,6 +31,7 @@ namespace Sydenor.Backend.AnalyticsNew.Common
         private readonly ICurrentDateTimeProvider currentDateTimeProvider;
 
         private AnalyticEventsContainer unsentEventsContainer;
+        private readonly object unsentEventsContainerLock = new object();
 
         internal readonly TimeSpan UnsentEventAggregationInterval = TimeSpan.FromSeconds(5);
         internal readonly TimeSpan DaoSenderInterval = TimeSpan.FromMilliseconds(1000);
@@ -171,44 +172,50 @@ namespace Sydenor.Backend.AnalyticsNew.Common
 
         private void AddUnsentAnalyticEventToContainer(IEnumerable<AnalyticEvent> events)
         {
-            TryToSaveDaoWithUnsentEvents();
-
-            if (unsentEventsContainer == null)
+            lock (unsentEventsContainerLock)
             {
-                unsentEventsContainer = analyticEventsContainerFactory.Create();
-            }
+                TryToSaveDaoWithUnsentEvents();
 
-            foreach (var ae in events)
-            {
-                // The value is in microseconds (milliseconds times 1000), matching the parameter
-                // name and the container TimeStamp units compared in TryToSaveDaoWithUnsentEvents.
-                ae.Parameters["created_timestamp_micros"] = currentDateTimeProvider.UnixTimeMilliseconds() * 1000;
-                unsentEventsContainer.Events.Add(ae);
+                if (unsentEventsContainer == null)
+                {
+                    unsentEventsContainer = analyticEventsContainerFactory.Create();
+                }
+
+                foreach (var ae in events)
+                {
+                    // The value is in microseconds (milliseconds times 1000), matching the parameter
+                    // name and the container TimeStamp units compared in TryToSaveDaoWithUnsentEvents.
+                    ae.Parameters["created_timestamp_micros"] = currentDateTimeProvider.UnixTimeMilliseconds() * 1000;
+                    unsentEventsContainer.Events.Add(ae);
+                }
             }
         }
 
         private void TryToSaveDaoWithUnsentEvents()
         {
-            if (unsentEventsContainer == null)
+            lock (unsentEventsContainerLock)
             {
-                return;
+                if (unsentEventsContainer == null)
+                {
+                    return;
+                }
+
+                // The container is kept open while it is younger than 5 s (5,000,000 µs) and holds
+                // fewer than 25 events; either limit sends it to the queue and disk.
+                if (currentDateTimeProvider.UnixTimeMilliseconds() * 1000 - unsentEventsContainer.TimeStamp <
+                    UnsentEventAggregationInterval.TotalMilliseconds * 1000 &&
+                    unsentEventsContainer.Events.Count < 25)
+                {
+                    return;
+                }
+
+                // The container is queued and saved together, so the copy on disk is deleted only
+                // after a send succeeds.
+                unsentQueue.Enqueue(unsentEventsContainer);
+                dao.Save(unsentEventsContainer);
+
+                unsentEventsContainer = null;
             }
-
-            // The container is kept open while it is younger than 5 s (5,000,000 µs) and holds
-            // fewer than 25 events; either limit sends it to the queue and disk.
-            if (currentDateTimeProvider.UnixTimeMilliseconds() * 1000 - unsentEventsContainer.TimeStamp <
-                UnsentEventAggregationInterval.TotalMilliseconds * 1000 &&
-                unsentEventsContainer.Events.Count < 25)
-            {
-                return;
-            }
-
-            // The container is queued and saved together, so the copy on disk is deleted only
-            // after a send succeeds.
-            unsentQueue.Enqueue(unsentEventsContainer);
-            dao.Save(unsentEventsContainer);
-
-            unsentEventsContainer = null;
         }
 
         private static void LogDebug(string message)
