@@ -51,9 +51,14 @@ namespace Sydenor.Backend.Avatar.CacheItemProvider
             // otherwise the file stays unchanged.
             if (BaseCacheItemProvider<T>.IsNewer(metadata, item))
             {
-                ItemDao.SaveOrUpdate(item.Id, value ?? new T());
+                value = value ?? new T();
+                ItemDao.SaveOrUpdate(item.Id, value);
             }
-            // The returned value may be null even when nothing was saved. ETag and Size fall back
+            else if (value == null)
+            {
+                value = ItemDao.Get(item.Id);
+            }
+            // Without a body the returned value is the stored one. ETag and Size fall back
             // to the old item when metadata is missing.
             return new BasicCacheItem<T>(item, value)
             {
