@@ -52,9 +52,14 @@ namespace Sydenor.Backend.Avatar.CacheItemProvider
             // response leaves the file untouched.
             if (BaseCacheItemProvider<AllAvatarGendersData>.IsNewer(metadata, item))
             {
-                ItemDao.SaveOrUpdate(item.Id, value ?? new AllAvatarGendersData());
+                value = value ?? new AllAvatarGendersData();
+                ItemDao.SaveOrUpdate(item.Id, value);
             }
-            // The returned item carries value even if it is null and was not saved; ETag and Size
+            else if (value == null)
+            {
+                value = ItemDao.Get(item.Id);
+            }
+            // The returned item carries the stored value when the response had none; ETag and Size
             // fall back to the old item.
             return new AvatarGenderCacheItem(item, value)
             {
