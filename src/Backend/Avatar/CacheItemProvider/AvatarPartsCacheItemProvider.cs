@@ -57,14 +57,16 @@ namespace Sydenor.Backend.Avatar.CacheItemProvider
             var metadata = apiOperation.ResponseMetadata;
             // Disk is written only when the response metadata is newer than the cached item;
             // otherwise the stored file stays as it was.
-            if (IsNewer(metadata, item))
+            var isNewer = IsNewer(metadata, item);
+            var data = result ?? (isNewer ? new AllAvatarPartsData() : ItemDao.Get(item.Id));
+            if (isNewer)
             {
-                ItemDao.SaveOrUpdate(item.Id, result ?? new AllAvatarPartsData());
+                ItemDao.SaveOrUpdate(item.Id, data);
             }
 
             // The returned item carries the fresh result even when disk was not rewritten, and
             // falls back to the old ETag and size when the response has no metadata.
-            return new PartDetailCacheItem(item, result)
+            return new PartDetailCacheItem(item, data)
             {
                 LastUpdated = now,
                 ETag = metadata?.ETag ?? item.ETag,
