@@ -55,10 +55,13 @@ namespace Sydenor.Backend.Avatar.CacheItemProvider
             var now = (DateTimeOffset)currentDateTimeProvider.GetNow();
             var metadata = apiOperation.ResponseMetadata;
             // The stored file is replaced only when the server's metadata shows newer content, but
-            // the returned item always carries this response's result.
-            if (IsNewer(metadata, item))
+            // the returned item always carries this response's result, or, when the response has
+            // none, what is stored.
+            var isNewer = IsNewer(metadata, item);
+            result = result ?? (isNewer ? new AllAvatarPresetsData() : ItemDao.Get(item.Id));
+            if (isNewer)
             {
-                ItemDao.SaveOrUpdate(item.Id, result ?? new AllAvatarPresetsData());
+                ItemDao.SaveOrUpdate(item.Id, result);
             }
 
             return new AllAvatarPresetsCacheItem(item, result)
