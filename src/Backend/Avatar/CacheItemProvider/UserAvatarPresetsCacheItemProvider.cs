@@ -50,10 +50,12 @@ namespace Sydenor.Backend.Avatar.CacheItemProvider
             var now = (DateTimeOffset)currentDateTimeProvider.GetNow();
             var metadata = apiOperation.ResponseMetadata;
             // The file is rewritten only when the response metadata is newer; the returned item
-            // still carries this response's result.
-            if (IsNewer(metadata, item))
+            // still carries this response's result, or, when the response has none, what is stored.
+            var isNewer = IsNewer(metadata, item);
+            result = result ?? (isNewer ? new UserAvatarPresetsData() : ItemDao.Get(item.Id));
+            if (isNewer)
             {
-                ItemDao.SaveOrUpdate(item.Id,result ?? new UserAvatarPresetsData());
+                ItemDao.SaveOrUpdate(item.Id,result);
             }
 
             return new UserAvatarPresetsCacheItem(item, result)
