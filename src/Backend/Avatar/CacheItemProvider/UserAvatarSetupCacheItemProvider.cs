@@ -45,10 +45,12 @@ namespace Sydenor.Backend.Avatar.CacheItemProvider
             var now = (DateTimeOffset)currentDateTimeProvider.GetNow();
             var metadata = apiOperation.ResponseMetadata;
             // The stored copy is replaced only when the response metadata is newer; the returned
-            // item always carries the new result.
-            if (IsNewer(metadata, item))
+            // item carries the new result, or, when the response has none, what is stored.
+            var isNewer = IsNewer(metadata, item);
+            result = result ?? (isNewer ? new UserAvatarSetup() : ItemDao.Get(item.Id));
+            if (isNewer)
             {
-                ItemDao.SaveOrUpdate(item.Id, result ?? new UserAvatarSetup());
+                ItemDao.SaveOrUpdate(item.Id, result);
             }
 
             return new UserAvatarSetupCacheItem(item, result)
