@@ -433,9 +433,9 @@ namespace Sydenor.Backend.Cache
 
 			foreach (var itemTask in cachedItems.Values.ToList())
 			{
-				// IsCompleted is also true for faulted tasks, so reading Result here throws for
-				// them. The exception reaches ResolveManipulation, which fails this job.
-				if (itemTask.IsCompleted)
+				// Only successfully finished tasks have an item to delete. Faulted or cancelled
+				// tasks have no item and are left for GetItemAsync to restore or recreate.
+				if (itemTask.IsCompletedSuccessfully)
 				{
 					var item = itemTask.Result;
 					cachedItems.Remove(item.Id);
@@ -848,7 +848,9 @@ namespace Sydenor.Backend.Cache
 		{
 			while (!resolve.CommonCompletionTask.IsCompleted)
 			{
-				await Task.WhenAny(resolve.CommonCompletionTask, resolverTask.GetOrInvokeAsync(GetMainSyncCancellationToken()))
+				var mainToken = GetMainSyncCancellationToken();
+				mainToken.ThrowIfCancellationRequested();
+				await Task.WhenAny(resolve.CommonCompletionTask, resolverTask.GetOrInvokeAsync(mainToken))
 					.ConfigureAwait(false);
 			}
 		}
