@@ -309,9 +309,9 @@ namespace Sydenor.Backend.Career.Session
 				&& Enum.GetValues(typeof(CareerInAppUpdateableAchievementsGoals)).Cast<CareerInAppUpdateableAchievementsGoals>().ToList()
 					.Any(g => a.GoalsDefinitions.Any(d => d.Id.Equals(g.ConvertToString()))));
 			
-			// Without achievements GoalsIncrements stays unset, which UpdateAchievements then
-			// reads.
-			if (sessionAchievements == null) return;
+			// Without achievements the session list and GoalsIncrements are left empty, since
+			// UpdateAchievements reads both.
+			if (sessionAchievements == null) sessionAchievements = new List<CareerAchievementData>();
 			
 			goalToAchievementsMapping = new Dictionary<CareerInAppUpdateableAchievementsGoals, List<CareerAchievementData>>();
 			GoalsIncrements = new Dictionary<CareerInAppUpdateableAchievementsGoals, CareerAchievementGoalData>();
