@@ -48,10 +48,16 @@ namespace Sydenor.Backend.Common.Cancellation
         /// </summary>
         public void RemoveToken(CancellationToken token)
         {
+            CancellationTokenRegistration registration;
             lock (lockObject)
             {
-                RemoveTokenInternal(token);
+                if (!registrations.TryGetValue(token, out registration))
+                {
+                    return;
+                }
+                registrations.Remove(token);
             }
+            registration.Dispose();
         }
 
         private void TokenCancelled(CancellationToken token)
@@ -61,6 +67,10 @@ namespace Sydenor.Backend.Common.Cancellation
                 // Cancelled tokens are removed as they fire, so only tokens still registered are
                 // checked. For example, with A and B added: A cancels, B is live, nothing happens,
                 // and A is dropped. Then B cancels, only B remains, and Token is cancelled.
+                if (!registrations.ContainsKey(token))
+                {
+                    return;
+                }
                 var allCancelled = registrations.All(r => r.Key.IsCancellationRequested);
 
                 if (allCancelled)
@@ -83,15 +93,17 @@ namespace Sydenor.Backend.Common.Cancellation
         /// </summary>
         public void Dispose()
         {
+            List<CancellationTokenRegistration> toDispose;
             lock (lockObject)
             {
-                foreach (var registration in registrations)
-                {
-                    registration.Value.Dispose();
-                }
+                toDispose = registrations.Values.ToList();
                 registrations.Clear();
-                metaTokenSource.Dispose();
             }
+            foreach (var registration in toDispose)
+            {
+                registration.Dispose();
+            }
+            metaTokenSource.Dispose();
         }
 
         private void RemoveTokenInternal(CancellationToken token)
