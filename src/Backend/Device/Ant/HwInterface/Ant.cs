@@ -393,9 +393,9 @@ namespace Sydenor.Backend.Device.Ant.HwInterface
         {
             if (Debug)
             {
-                // Assumes the message has at least 10 bytes, which holds only for flagged extended
-                // messages.
-                Log.Debug($"Scan Channel response {response.ResponseId:X}-{response.MessageContents[9]:X}: " + response.MessageContents.ToHexString());
+                // Byte 9 is shown only when the message has at least 10 bytes, as flagged extended
+                // messages do.
+                Log.Debug($"Scan Channel response {response.ResponseId:X}-{(response.MessageContents.Length > 9 ? response.MessageContents[9].ToString("X") : "")}: " + response.MessageContents.ToHexString());
             }
             switch (response.ResponseId)
             {
