@@ -28,7 +28,8 @@ namespace Sydenor.Backend.Device.Ant.HwInterface.Win {
         }
 
         protected override void DoDispose() {
-            // The channel is unassigned before base teardown releases shared resources.
+            // The channel is closed and unassigned before base teardown releases shared resources.
+            channel?.closeChannel();
             channel?.unassignChannel();
             base.DoDispose();
         }

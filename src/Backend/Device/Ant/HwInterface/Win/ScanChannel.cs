@@ -28,7 +28,8 @@ namespace Sydenor.Backend.Device.Ant.HwInterface.Win
 
     protected override void DoDispose()
     {
-      // Unassigned before the base close, so the number is free for a new scan on the next start.
+      // Closed and unassigned here, so the number is free for a new scan on the next start.
+      channel?.closeChannel();
       channel?.unassignChannel();
       base.DoDispose();
     }
