@@ -200,6 +200,10 @@ namespace Sydenor.Backend.Device.Autoscan
             {
                 foreach (var deviceConnecting in connectingAddressDevices)
                 {
+                    if (deviceConnecting.Key == DeviceSourceType.CyclingPower)
+                    {
+                        DisposePowerTimer();
+                    }
                     connectingDevices.Remove(deviceConnecting.Key);
                 }
                 if (Progress == AutoscanProgress.ConnectPower)
