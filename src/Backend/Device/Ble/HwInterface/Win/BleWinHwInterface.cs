@@ -118,6 +118,7 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
 
                 var response = new BleResponse {IsSuccess = true};
                 callbacks.GetCallbacks<PeripheralDisconnectedCallback>(peripheral).ForEach(c => c(this, peripheral, response));
+                callback?.Invoke(this, peripheral, response);
                 SafeInvoke(peripheralDisconnectedEvent, this, peripheral, response);
             }
             else
@@ -125,6 +126,7 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
                 Log.Error($"Try do disconnect unknown device {peripheral}");
                 var response = new BleResponse {IsSuccess = false};
                 callbacks.GetCallbacks<PeripheralDisconnectedCallback>(peripheral).ForEach(c => c(this, peripheral, response));
+                callback?.Invoke(this, peripheral, response);
                 SafeInvoke(peripheralDisconnectedEvent, this, peripheral, response);
             }
 
