@@ -267,12 +267,15 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
             {
                 return 0x00030001;
             }
-            if (!charMapping.ContainsKey(characteristic))
+            GattCharacteristic winCh;
+            lock (charMapping)
             {
-                return 0x00030001;
+                if (!charMapping.TryGetValue(characteristic, out winCh))
+                {
+                    return 0x00030001;
+                }
             }
 
-            GattCharacteristic winCh = charMapping[characteristic];
             if (Debug)
             {
                 Log.Debug(string.Format("Read char enqueued {0:X} / {1}", address, winCh.Uuid));
@@ -295,12 +298,15 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
             {
                 return 0x00030001;
             }
-            if (!charMapping.ContainsKey(characteristic))
+            GattCharacteristic winCh;
+            lock (charMapping)
             {
-                return 0x00030001;
+                if (!charMapping.TryGetValue(characteristic, out winCh))
+                {
+                    return 0x00030001;
+                }
             }
 
-            GattCharacteristic winCh = charMapping[characteristic];
             if (Debug)
             {
                 Log.Debug(string.Format("Subscribe char enqueued {0:X} / {1}", address, winCh.Uuid));
@@ -327,11 +333,14 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
             {
                 return 0x00030001;
             }
-            if (!charMapping.ContainsKey(characteristic))
+            GattCharacteristic winCh;
+            lock (charMapping)
             {
-                return 0x00030001;
+                if (!charMapping.TryGetValue(characteristic, out winCh))
+                {
+                    return 0x00030001;
+                }
             }
-            GattCharacteristic winCh = charMapping[characteristic];
             if (Debug)
             {
                 // data is captured by reference, so a caller changing the array before the action
@@ -597,7 +606,10 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
             {
                 GattCharacteristic winCh = characteristics.Chars[i];
                 WinBleCharacteristicInfo assrosiacedChar = new WinBleCharacteristicInfo(service, winCh.Uuid.WclGuidToNormalizedGuid());
-                charMapping[assrosiacedChar] = winCh;
+                lock (charMapping)
+                {
+                    charMapping[assrosiacedChar] = winCh;
+                }
                 chars.Add(assrosiacedChar);
             }
             return chars;
