@@ -86,7 +86,7 @@ namespace Sydenor.Backend.Device.ClassicTrainers
                     Log.Once("SpeedDeviceContainsPower")?.Warn($"SpeedDeviceContainsPower: {DeviceInfo}");
                     return Device.CurrentValues;
                 }
-                return Device.CurrentValues.Append(_powerSample);
+                return _powerSample == null ? Device.CurrentValues : Device.CurrentValues.Append(_powerSample);
             }
         }
 
