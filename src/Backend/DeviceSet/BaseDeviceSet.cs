@@ -146,7 +146,7 @@ namespace Sydenor.Backend.DeviceSet
                 // subscription are cleared before the new one is added.
                 if (sampleSourceMapping.ContainsKey(type))
                 {
-                    RemoveSourceInternal(source, type);
+                    RemoveSourceInternal(GetSource(type), type);
                 }
 
 
