@@ -288,7 +288,7 @@ namespace Sydenor.Backend.DeviceSet
 		#endregion
 
 		/// <summary>
-		/// Each read loads fresh data from storage. When nothing is stored, the shared default
+		/// Each read loads fresh data from storage. When nothing is stored, a copy of the default
 		/// instance is returned, so changes to it are saved as the new data.
 		/// </summary>
 		public DeviceSetData DeviceSetsData
@@ -300,7 +300,7 @@ namespace Sydenor.Backend.DeviceSet
 				{
 					if (Debug)
 						Log.Debug("Using default bike");
-					data = defaultDeviceSetData;
+					data = JSON.ToObject<DeviceSetData>(JSON.ToJSON(defaultDeviceSetData));
 				}
 
 				return data;
