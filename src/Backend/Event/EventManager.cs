@@ -179,6 +179,7 @@ namespace Sydenor.Backend.Event
             cancellationToken.ThrowIfCancellationRequested();
 
             eventData.RacerIds.Remove(userId);
+            eventData.Racers?.RemoveAll(racer => racer.UserId == userId);
         }
 
         public void StartServerTimeSynchronization()
