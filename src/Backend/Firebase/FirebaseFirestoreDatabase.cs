@@ -37,8 +37,7 @@ namespace Sydenor.Backend.Firebase
             this.initTask.GetOrInvokeAsync().AsyncCall();
 
             // The listener is attached in the background once Firestore is ready. If
-            // initialisation fails, the exception escapes the async void method and no listener is
-            // registered.
+            // initialisation fails, no listener is registered.
             Subscribe();
         }
 
@@ -47,7 +46,14 @@ namespace Sydenor.Backend.Firebase
         /// </summary>
         private async void Subscribe()
         {
-            await CheckInitAsync();
+            try
+            {
+                await CheckInitAsync();
+            }
+            catch (Exception)
+            {
+                return;
+            }
 
             var documentReference = GetDocumentReference();
             listenerRegistration = documentReference.Listen(OnSettingsChanged);
@@ -65,7 +71,15 @@ namespace Sydenor.Backend.Firebase
         /// </summary>
         public async void AddOrUpdateDocument(ExpandoObject settings)
         {
-            await CheckInitAsync();
+            try
+            {
+                await CheckInitAsync();
+            }
+            catch (Exception)
+            {
+                return;
+            }
+
             GetDocumentReference().SetAsync(settings, SetOptions.MergeAll).AsyncCall();
         }
 
