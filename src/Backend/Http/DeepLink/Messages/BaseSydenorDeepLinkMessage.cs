@@ -190,12 +190,9 @@ namespace Sydenor.Backend.Http.DeepLink.Messages
                 // the value, so "a=b=c" gives a -> "b=c".
                 for (int i = q; i < parametersCount; i++)
                 {
-                    if (qValue == -1)
+                    if (qValue == -1 && parametersString[i] == '=')
                     {
-                        if (parametersString[i] == '=')
-                        {
-                            qValue = i + 1;
-                        }
+                        qValue = i + 1;
                     }
                     else if (parametersString[i] == '&')
                     {
@@ -208,13 +205,14 @@ namespace Sydenor.Backend.Http.DeepLink.Messages
                 string key;
                 string value = null;
                 // A segment with no '=' becomes a key with a null value. That segment runs to the
-                // end of the string, so "x&a=1" yields the single key "x&a=1".
+                // next '&', so "x&a=1" yields the keys "x" and "a".
                 if (qValue == -1)
                 {
                     // Value not found --> use whole as key
-                    key = UnityWebRequest.UnEscapeURL(parametersString.Substring(q, parametersCount - q), encoding);
-                    // Moving past the end ends the while loop.
-                    q = parametersCount + 1;
+                    int qEnd = (qNext == -1) ? parametersCount : qNext;
+                    key = UnityWebRequest.UnEscapeURL(parametersString.Substring(q, qEnd - q), encoding);
+                    // Moving past the '&' starts the next segment; past the end it ends the loop.
+                    q = qEnd + 1;
                 }
                 else
                 {
