@@ -502,6 +502,10 @@ namespace Sydenor.Backend.Http
                 // and the temp file alone.
                 case DownloaderResultStatus.Downloaded:
                     MoveTmpFile();
+                    if (File.Exists(TmpFilePath) || !File.Exists(FilePath))
+                    {
+                        result = DownloaderResult.CreateError(DownloaderResultStatus.IOError, $"Cannot move file: {TmpFilePath}");
+                    }
                     break;
                 case DownloaderResultStatus.NotModified:
                     break;
@@ -648,6 +652,10 @@ namespace Sydenor.Backend.Http
                 tryCount++;
                 // Each chunk asks for exactly PartSize bytes starting at the running total. Chunk
                 // 2 with the default size starts at 300000000.
+                if (!ct.IsCancellationRequested && File.Exists(downloader.TmpFilePath))
+                {
+                    File.Delete(downloader.TmpFilePath);
+                }
                 result                      = await downloader.DownloadAsync(queueId, downloaded, PartSize, ct).ConfigureAwait(false);
                 if (result.Status == DownloaderResultStatus.Downloaded)
                 {
@@ -720,8 +728,8 @@ namespace Sydenor.Backend.Http
                 }
                 
                 var parts = GetPartsFiles();
-                // CreateNew makes joining fail with IOError if the target already exists.
-                using var targetFileStream = new FileStream(FilePath, FileMode.CreateNew, FileAccess.Write, FileShare.Write);
+                // Create replaces an older copy of the target if one already exists.
+                using var targetFileStream = new FileStream(FilePath, FileMode.Create, FileAccess.Write, FileShare.Write);
                 // Joining relies on the zero-padded four-digit suffix so that ordinal sorting
                 // matches chunk order. Beyond 9999 parts the order would break.
                 foreach (var partFilePath in parts)
