@@ -137,9 +137,9 @@ namespace Sydenor.Backend.Http.RequestManager
 
         public void SetJsonPayloadBody(string payload)
         {
-            // The payload is concatenated without escaping, so a quote or backslash inside it
-            // yields invalid JSON.
-            SetJsonBody("{\"payload\": \"" + payload + "\"}");
+            // The payload is serialized as a JSON string, so quotes and backslashes inside it
+            // are escaped.
+            SetJsonBody("{\"payload\": " + JSON.ToJSON(payload ?? "") + "}");
         }
 
         public void SetJsonBody(string jsonString)
