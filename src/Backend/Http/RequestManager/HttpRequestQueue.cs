@@ -110,15 +110,14 @@ namespace Sydenor.Backend.Http.RequestManager {
                     return;
                 }
 
-                if (!queue.TryDequeue(out var next)) {
-                    return;
-                }
-
-                // A cancelled entry is dropped here without taking a slot, and nothing else is
-                // started on this call; its own awaiting code throws once the token wakes it.
-                if (next.Operation.IsCancelled) {
-                    return;
-                }
+                // Cancelled entries are dropped here without taking a slot, and the next live entry
+                // is started instead; their own awaiting code throws once the token wakes it.
+                RequestOperationHandle next;
+                do {
+                    if (!queue.TryDequeue(out next)) {
+                        return;
+                    }
+                } while (next.Operation.IsCancelled);
 
                 runningRequests.Add(next);
                 next.DequeueEvent.Set();
