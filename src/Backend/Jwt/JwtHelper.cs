@@ -76,7 +76,7 @@ namespace Sydenor.Backend.Jwt
                     var attrs = prop.GetCustomAttributes(typeof(DataMemberAttribute), false)
                         .OfType<DataMemberAttribute>().ToList();
                     if (attrs.Any())
-                        result.Add(attrs.First().Name, prop.GetValue(source));
+                        result.Add(attrs.First().Name ?? prop.Name, prop.GetValue(source));
                     else
                         result.Add(prop.Name, prop.GetValue(source));
                 }
@@ -91,7 +91,7 @@ namespace Sydenor.Backend.Jwt
                     var attrs = field.GetCustomAttributes(typeof(DataMemberAttribute), false)
                         .OfType<DataMemberAttribute>().ToList();
                     if (attrs.Any())
-                        result.Add(attrs.First().Name, field.GetValue(source));
+                        result.Add(attrs.First().Name ?? field.Name, field.GetValue(source));
                     else
                         result.Add(field.Name, field.GetValue(source));
                 }
