@@ -19,7 +19,7 @@ namespace Sydenor.Backend.Login.AuthProvider.Apple
         private static readonly ILogger Log = SydenorLogger.GetLogger();
         
         private readonly IAppleAuthManager appleAuthManager;
-        private readonly TaskCompletionSource<AppleAuthResult> result;
+        private TaskCompletionSource<AppleAuthResult> result;
         
         private static bool IsDebugLoggingEnabled
         {
@@ -30,8 +30,8 @@ namespace Sydenor.Backend.Login.AuthProvider.Apple
         }
 
         /// <summary>
-        /// One completion source per instance, so a second SignInWithAppleAsync on the same object
-        /// would try to set it twice and throw inside the callback.
+        /// A new completion source is created for each SignInWithAppleAsync call, so the same
+        /// object can be used for repeated attempts.
         /// </summary>
         public NativeAppleAuthProvider()
         {
@@ -53,6 +53,7 @@ namespace Sydenor.Backend.Login.AuthProvider.Apple
             // The hashed nonce goes to Apple while the raw nonce is kept in the result, so the
             // receiver can match it against the nonce inside the identity token.
             var appleSessionNonce = CreateAppleSessionNonce();
+            result = new TaskCompletionSource<AppleAuthResult>();
 
             var loginArgs = new AppleAuthLoginArgs(LoginOptions.IncludeEmail | LoginOptions.IncludeFullName,
                                                    appleSessionNonce.Nonce);
