@@ -61,7 +61,7 @@ namespace Sydenor.Backend.Network
                 if (FinishedConfirmed)
                     return false;
                 
-                if (FinishPacketTimeStamp != TimeSpan.MaxValue)
+                if (FinishPacketTimeStamp != TimeSpan.MinValue)
                     return !(TimeSinceFinishPacketSend(Clock.Now) > confirmFinishedPacketTimeout);
             }
 
