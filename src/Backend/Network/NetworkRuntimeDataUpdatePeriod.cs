@@ -42,10 +42,10 @@ namespace Sydenor.Backend.Network
             var dataCountPerPacket = (mtuSize - RuntimeDataPacketHeaderSize) / RuntimeDataSize;
             // Riders left after the high-rate packets, divided by records per packet and rounded
             // up, with at least 1. With 66 per packet, 5 high-rate packets and 400 riders:
-            // (400-330+4)/66 = 1.
+            // (400-330+65)/66 = 2.
             LowRatePeriod =
                 Math.Max(
-                    ((ridersCount - highRatePacketCount * dataCountPerPacket) + highRatePacketCount - 1) /
+                    ((ridersCount - highRatePacketCount * dataCountPerPacket) + dataCountPerPacket - 1) /
                     dataCountPerPacket, 1);
             DataCountPerPacket = dataCountPerPacket;
         }
