@@ -446,11 +446,11 @@ namespace Sydenor.Backend.Network.SignalR.AppState
 
         /// <summary>
         /// Event and group ride trainings report the event id, and route trainings report the route
-        /// id. Any other training type throws.
+        /// id. Any other training type yields no last-training info.
         /// </summary>
         private LastTrainingData CreateLastTrainingData(ITraining training = null, ActivityData activity = null)
         {
-            if (training == null)
+            if (training == null || !(training is GroupRideTraining || training is EventTraining || training is RouteTraining || training is WorkoutTraining))
             {
                 return null;
             }
