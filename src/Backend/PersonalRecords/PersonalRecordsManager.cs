@@ -152,9 +152,20 @@ namespace Sydenor.Backend.PersonalRecords
             // new and unchanged bests.
             foreach (var pendingRecord in records)
             {
-                // Parse throws ArgumentException for an unknown root id, and that is not caught
-                // here, so the whole analysis fails.
-                if (!recordAnalyzers.TryGetValue(PersonalRecordTypeExtension.Parse(pendingRecord.RootId), out var analyzer))
+                // Parse throws ArgumentException for an unknown root id; such a record is logged
+                // and skipped.
+                PersonalRecordType recordType;
+                try
+                {
+                    recordType = PersonalRecordTypeExtension.Parse(pendingRecord.RootId);
+                }
+                catch (ArgumentException e)
+                {
+                    Log.Warn($"Personal record '{pendingRecord.RootId}' (id:{pendingRecord.Id}) couldn't be parsed: " + e.Message);
+                    continue;
+                }
+
+                if (!recordAnalyzers.TryGetValue(recordType, out var analyzer))
                 {
                     Log.Warn($"Analyzer for personal record '{pendingRecord.RootId}' (id:{pendingRecord.Id}) is not implemented.");
                     continue;
