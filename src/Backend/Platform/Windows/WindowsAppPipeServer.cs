@@ -153,7 +153,7 @@ namespace Sydenor.Backend.Platform.Windows
 
 				// A fresh server instance is needed after each client because this one has already
 				// been connected to.
-				if (!threadShouldStop.Value)
+				if (server != null)
 				{
 					server.Close();
 					server = null;
