@@ -67,7 +67,7 @@ namespace Sydenor.Backend.Recombee
 					RecombeeDelayInSeconds);
 			
 				var recommendNextRequest = new RecommendNextItems(
-					recombeeItemId,
+					recommId,
 					1);
 				
 				// With no recommId a fresh similar-items request is sent; with one, the follow-up
