@@ -98,7 +98,10 @@ namespace Sydenor.Backend.Route
             base.ClearCachedData();
 
             routeDao.RemoveAll();
-            routeDetails.Clear();
+            lock (routeDetails)
+            {
+                routeDetails.Clear();
+            }
             recommendedRoutes.Clear();
 
             // Besides emptying the stores, caches are marked expired so the next Get triggers a
@@ -355,7 +358,11 @@ namespace Sydenor.Backend.Route
         
         private RouteDetailData GetCachedRouteDetail(int routeId)
         {
-            var route = routeDetails.GetValueOrDefault(routeId);
+            RouteDetailData route;
+            lock (routeDetails)
+            {
+                route = routeDetails.GetValueOrDefault(routeId);
+            }
             
             if (route == null)
             {
@@ -363,7 +370,10 @@ namespace Sydenor.Backend.Route
 
                 if (route != null)
                 {
-                    routeDetails[routeId] = route;
+                    lock (routeDetails)
+                    {
+                        routeDetails[routeId] = route;
+                    }
                 }
             }
 
@@ -382,7 +392,10 @@ namespace Sydenor.Backend.Route
             if (route != null)
             {
                 routeDao.AddOrUpdateDetail(routeId, route);
-                routeDetails[routeId] = route;
+                lock (routeDetails)
+                {
+                    routeDetails[routeId] = route;
+                }
 
                 // Saving a detail can make whole categories stale; the override below also expires
                 // detail cache entries keyed by the cleared category ids.
@@ -434,7 +447,12 @@ namespace Sydenor.Backend.Route
                 return RouteCompletion.NotRidden;
             }
 
-            var lastPositions = userManager.GetRemoteSettings().RouteLastPositions;
+            var lastPositions = userManager.GetRemoteSettings()?.RouteLastPositions;
+
+            if (lastPositions == null)
+            {
+                return RouteCompletion.NotRidden;
+            }
 
             if (lastPositions.ContainsKey(routeInfo.Id))
             {
@@ -483,7 +501,10 @@ namespace Sydenor.Backend.Route
         {
             // Clears route details only; categories and recommendations remain.
             routeDao.Delete();
-            routeDetails.Clear();
+            lock (routeDetails)
+            {
+                routeDetails.Clear();
+            }
             detailCacheSync.SetExpiredAll();
         }
 
