@@ -25,9 +25,10 @@ namespace Sydenor.Backend.Route
 
         /// <summary>
         /// Shared search key reused by IndexOfPointForDistance to avoid an allocation per lookup;
-        /// the reuse means concurrent calls can overwrite each other's key.
+        /// the key is kept per thread, so concurrent calls do not overwrite each other's key.
         /// </summary>
-        private static readonly RouteGeometryPointData routeGeometryPoint = new RouteGeometryPointData();
+        [ThreadStatic]
+        private static RouteGeometryPointData routeGeometryPoint;
         
         /// <summary>
         /// Linear interpolation between the two points around the distance, clamped to the first or
@@ -122,8 +123,9 @@ namespace Sydenor.Backend.Route
         {
             // Only Distance matters to DistanceComparator, so the other fields of the shared key
             // are ignored.
-            routeGeometryPoint.Distance = distance;
-            var index = geometry.BinarySearch(routeGeometryPoint, DistanceComparator);
+            var key = routeGeometryPoint ?? (routeGeometryPoint = new RouteGeometryPointData());
+            key.Distance = distance;
+            var index = geometry.BinarySearch(key, DistanceComparator);
             // A negative result is the bitwise complement of the insertion point, which is the
             // first point with a greater distance.
             if (index < 0)
