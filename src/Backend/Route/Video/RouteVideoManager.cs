@@ -333,11 +333,14 @@ namespace Sydenor.Backend.Route.Video
 
             // A second pause or cancel after the first request is ignored, so the first one
             // decides between keeping and dropping the temp file.
-            if (!data.CancellationTokenSource.IsCancellationRequested)
+            if (data.CancellationTokenSource == null || !data.CancellationTokenSource.IsCancellationRequested)
             {
                 data.Paused = pause;
-                data.Downloader.KeepTempFile = pause;
-                data.CancellationTokenSource.Cancel();
+                if (data.Downloader != null)
+                {
+                    data.Downloader.KeepTempFile = pause;
+                }
+                data.CancellationTokenSource?.Cancel();
             }
         }
 
