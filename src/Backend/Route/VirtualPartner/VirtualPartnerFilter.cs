@@ -114,8 +114,12 @@ namespace Sydenor.Backend.Route.VirtualPartner
                     return null;
                 
                 var regex = new Regex(TimeSpanRegex);
-                if (regex.IsMatch(filterValue))
-                    return TimeSpan.Parse(regex.Match(filterValue).Value);
+                var match = regex.Match(filterValue);
+                // One colon without days is minutes:seconds, so zero hours are put in front.
+                if (match.Success && !match.Groups["dd"].Success && filterValue.Split(':').Length == 2)
+                    match = regex.Match("0:" + filterValue);
+                if (match.Success)
+                    return TimeSpan.Parse(match.Value);
 
                 return null;
             }
