@@ -52,7 +52,10 @@ namespace Sydenor.Backend.Storage
 					string baseKey = string.Join("/", keyArray, 0, keyArray.Length - 1);
 					List<string> list = new List<string>(GetSubKeys(baseKey, false));
 					list.Remove(keyArray[keyArray.Length - 1]);
-					keyStorage.SetString(baseKey + "_items", String.Join(" ", list));
+					if (list.Count > 0)
+						keyStorage.SetString(baseKey + "_items", String.Join(" ", list));
+					else
+						keyStorage.DeleteKey(baseKey + "_items");
 				}
 
 				keyStorage.DeleteKey(key);
