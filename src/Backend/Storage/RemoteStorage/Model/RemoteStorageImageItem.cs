@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Sydenor.Backend.Storage.RemoteStorage.Model
 {
 	/// <summary>
-	/// Keeps an image as TGA bytes together with its size, so the texture can be rebuilt later.
+	/// Keeps an image as PNG bytes together with its size, so the texture can be rebuilt later.
 	/// </summary>
 	public class RemoteStorageImageItem
 	{
@@ -16,7 +16,7 @@ namespace Sydenor.Backend.Storage.RemoteStorage.Model
 
 		public RemoteStorageImageItem(Texture2D image)
 		{
-			Binary = image.EncodeToTGA();
+			Binary = image.EncodeToPNG();
 			Width = image.width;
 			Height = image.height;
 		}
