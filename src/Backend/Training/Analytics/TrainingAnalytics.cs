@@ -17,7 +17,7 @@ namespace Sydenor.Backend.Training.Analytics
         private const string ActivityRecordEventName = "activity_record_event";
         private const string ActivityCreatedParamName = "activity_created";
 
-        private static readonly ILogger Log = SydenorLogger.GetLogger();
+        private static readonly NLog.ILogger Log = SydenorLogger.GetLogger();
         private readonly IAnalyticEventDataCollector eventDataCollector;
         private readonly int startFrameCount;
 
