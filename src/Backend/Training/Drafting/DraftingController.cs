@@ -197,9 +197,9 @@ namespace Sydenor.Backend.Training.Drafting
             //Reduction corresponds to the reduction in the drag rider + draft factor
             var cwOrig = PhysicalModel.GetCw(slope, 0);
             var cwDraft = PhysicalModel.GetCw(slope, draftingFactor);
-            // The force is worked out with the drafting factor passed in, and is used as the base
+            // The force is worked out without drafting, and is used as the base
             // for the saving.
-            var originalForce = PhysicalModel.GetOpposingForce(speed, slope, draftingFactor, 1);
+            var originalForce = PhysicalModel.GetOpposingForce(speed, slope, 0, 1);
 
             return ComputePowerSaving(speed, cwOrig, cwDraft, originalForce);
         }
