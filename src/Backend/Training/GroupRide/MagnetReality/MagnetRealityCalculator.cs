@@ -291,8 +291,8 @@ namespace Sydenor.Backend.Training.GroupRide.MagnetReality
 
             // Rider is nearly standing: replace the last sample and shift older samples in time
             data[data.Count - 1] = new GapPair(rider);
-            // Stops two entries before the end, so the second-to-last sample keeps its time.
-            for (var i = 0; i < data.Count - 2; i++)
+            // Shifts every entry except the last one, which was just replaced.
+            for (var i = 0; i < data.Count - 1; i++)
             {
                 data[i].Time += deltaTime;
             }
