@@ -191,6 +191,12 @@ namespace Sydenor.Backend.Training.InstantRide
                 var op = new InstantRidesGatewayOperation(instantRideDifficulty, CancellationToken.None);
                 var groupRides = await op.SendAsync(this.requestManager, QueueId.ServiceRequests).ConfigureAwait(continueOnCapturedContext: false);
 
+                // A load for one difficulty is returned without updating the cache or notifying subscribers.
+                if (instantRideDifficulty.HasValue)
+                {
+                    return groupRides.ToList();
+                }
+
                 // The raw array backs the cache loader, and a copy is returned to callers.
                 this.instantGroupRides = groupRides;
 
