@@ -35,7 +35,7 @@ namespace Sydenor.Backend.Training.Riders.Settings
         public void UpdateWithUserData(UserData userData, bool firstNameToUserName = false)
         {
             Ftp = userData.Ftp;
-            UserName = firstNameToUserName && !string.IsNullOrEmpty(userData.FirstName.Trim())
+            UserName = firstNameToUserName && !string.IsNullOrWhiteSpace(userData.FirstName)
                 ? userData.FirstName
                 : userData.Username;
             Gender = userData.Gender;
