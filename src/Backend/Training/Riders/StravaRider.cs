@@ -48,10 +48,10 @@ namespace Sydenor.Backend.Training.Riders {
 
         public bool IsAtSegmentFinish { // is at segment finish
             get {
-                // Counts as finished within 0.1 m of the segment length, past the route length, or
+                // Counts as finished within 0.1 m of the segment length, past the segment length, or
                 // at the route end.
                 return Math.Abs(CurrentSegmentDistance - segmentLength) < 0.1
-                    || CurrentSegmentDistance > Route.Length
+                    || CurrentSegmentDistance > segmentLength
                     || IsAtFinish;
             }
         }
