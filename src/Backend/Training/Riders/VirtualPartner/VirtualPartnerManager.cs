@@ -47,6 +47,14 @@ namespace Sydenor.Backend.Training.Riders.VirtualPartner
             var result = new VirtualPartnerResult();
             foreach (var virtualPartnerActivity in virtualPartnersActivities)
             {
+                // A missing activity makes the result invalid; it is recorded against the partner
+                // of the first missing download.
+                if (virtualPartnerActivity == null)
+                {
+                    result.Add(chosenVirtualPartners[virtualPartnersActivities.IndexOf(virtualPartnerActivity)], null);
+                    continue;
+                }
+
                 // Activities are matched back to partners by activity id; an activity with no
                 // matching partner is dropped.
                 var partnerData =
