@@ -269,15 +269,17 @@ namespace Sydenor.Backend.Training.Timer
                 times.Add(Math.Min(nextResume, totalTime2));
             }
 
+            var pauseIndex = IndexOf(totalTime1, pauseTotalTimes);
             var pauseTime = NextPauseAfter(totalTime1);
             while (pauseTime < totalTime2)
             {
                 times.Add(pauseTime);
 
-                var resumeTime = NextResumeAfter(pauseTime);
+                var resumeTime = pauseIndex < resumeTotalTimes.Count ? resumeTotalTimes[pauseIndex] : double.PositiveInfinity;
                 times.Add(Math.Min(resumeTime, totalTime2));
 
-                pauseTime = NextPauseAfter(resumeTime);
+                pauseIndex++;
+                pauseTime = pauseIndex < pauseTotalTimes.Count ? pauseTotalTimes[pauseIndex] : double.PositiveInfinity;
             }
 
             return times;
@@ -308,13 +310,15 @@ namespace Sydenor.Backend.Training.Timer
                 times.Add(Math.Min(nextPause, totalTime2));
             }
 
+            var resumeIndex = IndexOf(totalTime1, resumeTotalTimes);
             var resumeTime = NextResumeAfter(totalTime1);
             while (resumeTime < totalTime2)
             {
                 times.Add(resumeTime);
-                var pauseTime = NextPauseAfter(resumeTime);
+                var pauseTime = resumeIndex + 1 < pauseTotalTimes.Count ? pauseTotalTimes[resumeIndex + 1] : double.PositiveInfinity;
                 times.Add(Math.Min(pauseTime, totalTime2));
-                resumeTime = NextResumeAfter(pauseTime);
+                resumeIndex++;
+                resumeTime = resumeIndex < resumeTotalTimes.Count ? resumeTotalTimes[resumeIndex] : double.PositiveInfinity;
             }
 
             return times;
