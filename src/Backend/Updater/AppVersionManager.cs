@@ -91,7 +91,7 @@ namespace Sydenor.Backend.Updater
                 installerFileLocalPath = Path.Combine(AppConfig.DataDir, AppConfig.UpdaterInstallerFileName);
             }
 
-            UpdateInfo = versionUpdateInfoDao?.Load();
+            UpdateInfo = this.versionUpdateInfoDao?.Load();
 
             if (UpdateInfo != null)
             {
