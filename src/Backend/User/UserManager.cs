@@ -391,11 +391,16 @@ namespace Sydenor.Backend.User
 
         private async Task<UserData> GetUserFromApi()
         {
-            // Cleared only on a normal return; if DoGetUserFromApi throws, the flag stays set.
+            // Cleared when the download finishes, whether it returns or throws.
             requestInProgress = true;
-            UserData result = await DoGetUserFromApi().ConfigureAwait(false);
-            requestInProgress = false;
-            return result;
+            try
+            {
+                return await DoGetUserFromApi().ConfigureAwait(false);
+            }
+            finally
+            {
+                requestInProgress = false;
+            }
         }
 
         private async Task<UserData> DoGetUserFromApi()
@@ -420,7 +425,7 @@ namespace Sydenor.Backend.User
             {
                 //If the user is somehow logged in on another device and made changes in the meantime, we need to update the server with the values that differ from the local device
                 // we discard only user own settings (through profile data)
-                if (user.LastUpdate > downloadedUser.LastUpdate)
+                if (user != null && user.LastUpdate > downloadedUser.LastUpdate)
                 {
                     UpdateFreshUserWithLocalData(downloadedUser);
                     updateServerWithLocalValues = true;
