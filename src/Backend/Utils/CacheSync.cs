@@ -103,7 +103,7 @@ namespace Sydenor.Backend.Utils
 				// The stored timestamp is moved back by the interval so that GetExpiration returns
 				// exactly the given time, e.g. for an interval of 5 min and a time of 12:00, 11:55
 				// is stored.
-				timeStamps[key] = time - interval;
+				timeStamps[key] = time == Invalid ? Invalid : time - interval;
 			}
 		}
 
@@ -168,7 +168,7 @@ namespace Sydenor.Backend.Utils
 				}
 			}
 
-			var task = fromApiAsync(key, token);
+			var task = fromApiAsync(key, CancellationToken.None);
 
 			lock (sync)
 			{
