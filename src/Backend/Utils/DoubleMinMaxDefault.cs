@@ -21,15 +21,17 @@ namespace Sydenor.Backend.Utils
 
 		public override double GetMin(UnitSystem unitSystem = UnitSystem.Metric)
 		{
-			// The bound is nudged inward by half a unit before rounding, so the rounded min stays
+			// The bound is rounded inward to the given decimal places, so the rounded min stays
 			// within the range, e.g. a min of 1.23 with 1 decimal place gives 1.3 rather than 1.2.
-			return Math.Round(base.GetMin(unitSystem) + 0.5 / Math.Pow(10, decimalPlaces), decimalPlaces);
+			double scale = Math.Pow(10, decimalPlaces);
+			return Math.Ceiling(base.GetMin(unitSystem) * scale) / scale;
 		}
 
 		public override double GetMax(UnitSystem unitSystem = UnitSystem.Metric)
 		{
 			// Likewise, a max of 9.87 with 1 decimal place gives 9.8 rather than 9.9.
-			return Math.Round(base.GetMax(unitSystem) - 0.5 / Math.Pow(10, decimalPlaces), decimalPlaces);
+			double scale = Math.Pow(10, decimalPlaces);
+			return Math.Floor(base.GetMax(unitSystem) * scale) / scale;
 		}
 
 		public override double GetDefault(UnitSystem unitSystem = UnitSystem.Metric)
