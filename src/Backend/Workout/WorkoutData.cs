@@ -21,7 +21,7 @@ namespace Sydenor.Backend.Workout
         /// <summary>
         /// AllowNull makes the key required in the JSON, though its value may be null.
         /// </summary>
-        [JsonProperty("certification", Required = Required.AllowNull)]
+        [JsonProperty("certification", Required = Required.AllowNull, NullValueHandling = NullValueHandling.Ignore)]
         public WorkoutCertification Certification;
 
         [JsonProperty("author_user_id")]
