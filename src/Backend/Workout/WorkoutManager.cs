@@ -116,6 +116,9 @@ namespace Sydenor.Backend.Workout
             // has been requested.
             ct.ThrowIfCancellationRequested();
 
+            if (result is null)
+                return resultList.AsReadOnly();
+
             foreach (var workoutData in result)
             {
                 resultList.Add(workoutData);
