@@ -65,8 +65,9 @@ namespace MPCommon.Buffer{
 					return Task.CompletedTask;
 				}
 				
-				// Only one waiter is kept; a second call replaces the earlier completion source.
-				bufferCompletion = new TaskCompletionSource<bool>();
+				// Waiters share one completion source; it is replaced only after it has completed.
+				if (bufferCompletion == null || bufferCompletion.Task.IsCompleted)
+					bufferCompletion = new TaskCompletionSource<bool>();
 			}
 
 			return bufferCompletion.Task;
@@ -86,7 +87,8 @@ namespace MPCommon.Buffer{
 				// The timer is stopped first, so each deferred message fires once rather than
 				// repeatedly at the period.
 				sendTimer.Change(Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
-				OnRiderInfoMessageSend();
+				if (lastRiderInfo != null)
+					OnRiderInfoMessageSend();
 			}
 		}
 
