@@ -32,6 +32,15 @@ namespace PeldaRia.AR
             Vector3[] vertices = new Vector3[(endFrame - startFrame + 1) * 2];
             
             CreateVertices(startFrame, route, lOffset, rOffset, out Vector3 left, out Vector3 right, margin);
+            while (!(IsValidVertex(left) && IsValidVertex(right)) && startFrame < endFrame)
+            {
+                startFrame++;
+                CreateVertices(startFrame, route, lOffset, rOffset, out left, out right, margin);
+            }
+            if (!(IsValidVertex(left) && IsValidVertex(right)))
+            {
+                left = right = Vector3.zero;
+            }
             vertices[0] = left;
             vertices[1] = right;
             int vertexIndex = 2;
