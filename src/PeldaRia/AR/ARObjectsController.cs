@@ -194,8 +194,8 @@ namespace PeldaRia.AR
 
             if (videoPlayer != null)
             {
-                // The video image is hidden while the panorama stands in for it; HidePanorama does
-                // not turn it back on.
+                // The video image is hidden while the panorama stands in for it; HidePanorama turns
+                // it back on.
                 videoPlayer.VideoRenderer.enabled = false;
             }
             
@@ -213,6 +213,11 @@ namespace PeldaRia.AR
             RenderSettings.skybox = skyboxMaterialBackup;
             SelectedPanorama = null;
             sessionSnapshotManager.IsPanorama = false;
+
+            if (videoPlayer != null)
+            {
+                videoPlayer.VideoRenderer.enabled = true;
+            }
         }
 
         protected virtual void Awake()
