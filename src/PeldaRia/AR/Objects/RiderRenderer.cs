@@ -475,6 +475,7 @@ namespace PeldaRia.AR.Objects {
             // the current frame.
             if (Route.SphericalHarmonics != null && index < Route.SphericalHarmonics.Length) {
                 foreach (Renderer rend in AvatarSetup.AllRenderers) {
+                    if (rend == null) continue;
                     MaterialPropertyBlock prop = new MaterialPropertyBlock();
                     rend.GetPropertyBlock(prop);
                     PeldaRia.Utils.SHUtils.SetSHCoefficientsToPropertyBlock(Route.SphericalHarmonics[index], prop, RenderSettings.ambientIntensity);
