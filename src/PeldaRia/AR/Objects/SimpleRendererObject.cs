@@ -23,8 +23,7 @@ namespace PeldaRia.AR.Objects {
             }
             renderers = tmp.ToArray();
 
-            // Boxes, spheres and chunk segments are excluded from visibility changes, though
-            // Update below does not read this flag.
+            // Boxes, spheres and chunk segments are excluded from visibility changes.
             visibilityChangeEnabled = ObjectType != ARObjectType.Box &&
                 ObjectType != ARObjectType.Sphere &&
                 !name.Contains("chunk_segment");
@@ -32,6 +31,9 @@ namespace PeldaRia.AR.Objects {
 
         protected override void Update() {
             base.Update();
+            if (!visibilityChangeEnabled) {
+                return;
+            }
 
             foreach (Renderer ren in renderers) {
                 // Renderers are only switched on or off; there is no fade, and any nonzero
