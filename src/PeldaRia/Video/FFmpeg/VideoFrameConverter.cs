@@ -38,10 +38,11 @@ namespace PeldaRia.Video.FFmpeg
         public object RenderThLock { get; private set; } = new object();
 
         /// <summary>
-        /// Holds the source size, not the destination size, and is used to compute the upload
-        /// length in ConvertTexture.
+        /// Holds the source size, not the destination size.
         /// </summary>
         Vector2Int sz;
+
+        readonly int bufferByteSize;
 
         BufferFrame[] vbuffer = new BufferFrame[BufferSize];
 
@@ -66,6 +67,7 @@ namespace PeldaRia.Video.FFmpeg
             // Alignment 1 packs rows with no padding, so each plane's line size equals its width
             // in bytes.
             int convertedFrameBufferSize = ffmpeg.av_image_get_buffer_size(destinationPixelFormat, destinationSize.x, destinationSize.y, 1);
+            bufferByteSize = convertedFrameBufferSize;
             sz = new Vector2Int(sourceSize.x, sourceSize.y);
 
             for (int i = 0; i < BufferSize; i++)
@@ -105,9 +107,8 @@ namespace PeldaRia.Video.FFmpeg
 
         public unsafe void ConvertTexture(Texture2D texture, VideoFrameConverter.BufferFrame f)
         {
-            // Assumes three bytes per pixel and a destination size equal to the source size; for
-            // 1920x1080 this is 6,220,800 bytes.
-            texture.LoadRawTextureData((IntPtr)(void*)f._dstData[0], sz.x * sz.y * 3);
+            // Uploads the whole destination buffer, sized from the destination size and format.
+            texture.LoadRawTextureData((IntPtr)(void*)f._dstData[0], bufferByteSize);
             texture.Apply();
             // The buffer goes back to the pool only after the texture data has been copied in.
             freeBuffers.Add(f);
@@ -173,6 +174,8 @@ namespace PeldaRia.Video.FFmpeg
 
         public Vector2Int sz;
 
+        private readonly int bufferByteSize;
+
         public unsafe VideoFrameConverterHLS(Vector2Int sourceSize, AVPixelFormat sourcePixelFormat,
             Vector2Int destinationSize, AVPixelFormat destinationPixelFormat)
         {
@@ -186,6 +189,7 @@ namespace PeldaRia.Video.FFmpeg
 
             int convertedFrameBufferSize = ffmpeg.av_image_get_buffer_size(destinationPixelFormat, destinationSize.x, destinationSize.y, 1);
             sz = new Vector2Int(sourceSize.x, sourceSize.y);
+            bufferByteSize = convertedFrameBufferSize;
 
             lastBufferFrame = new VideoFrameConverter.BufferFrame();
 
@@ -202,7 +206,7 @@ namespace PeldaRia.Video.FFmpeg
         /// </summary>
         public unsafe void ConvertTexture(Texture2D texture, VideoFrameConverter.BufferFrame f)
         {
-            texture.LoadRawTextureData((IntPtr)(void*)f._dstData[0], sz.x * sz.y * 3);
+            texture.LoadRawTextureData((IntPtr)(void*)f._dstData[0], bufferByteSize);
             texture.Apply();
         }
 
