@@ -284,6 +284,7 @@ namespace PeldaRia.Video.FFmpeg
         /// </summary>
         public unsafe bool TryLoadNextPacket(PacketCache.AVPacketWrapper packetWrapper)
         {
+            bool otherStream;
             do
             {
                 // The timestamp and the flag bracket the blocking read so that ShouldInterrupt can
@@ -301,7 +302,9 @@ namespace PeldaRia.Video.FFmpeg
                 }
 
                 FFmpegHelper.ThrowExceptionIfError(error);
-            } while (packetWrapper.p->stream_index != _streamIndex);
+                otherStream = packetWrapper.p->stream_index != _streamIndex;
+                if (otherStream) ffmpeg.av_packet_unref(packetWrapper.p);
+            } while (otherStream);
 
             Seeking = false;
             return true;
