@@ -70,6 +70,9 @@ namespace PeldaRia.Video.FFmpeg
 
         private int frameOffset;
 
+        // Dts of the current stream key frame, kept across calls until the target key frame arrives.
+        private long key_frame_dts;
+
         private FFmpegFrameProviderHLS ffmpegFrameProvider;
 
         private Thread localThread;
@@ -124,8 +127,14 @@ namespace PeldaRia.Video.FFmpeg
         {
             AVStream* video_current = (AVStream*)videoQualityStreams[QualityIndexCurrent];
             AVStream* video_target = (AVStream*)videoQualityStreams[QualityIndexTarget];
+            bool packetSkipped = false;
             do
             {
+                if (packetSkipped)
+                {
+                    ffmpeg.av_packet_unref(packetWrapper.p);
+                }
+                packetSkipped = true;
                 lastLoadRequest = DateTime.UtcNow;
                 packetLoadingInProgress = true;
                 int error = ffmpeg.av_read_frame(_pFormatContext, packetWrapper.p);
@@ -172,8 +181,6 @@ namespace PeldaRia.Video.FFmpeg
             bool dropPacket = false;
             bool discardCurrent = false;
             bool discardTarget = false;
-            // Reset to 0 on every call, so the dts recorded below is not kept for later calls.
-            long key_frame_dts = 0; 
 
             if (QualityIndexCurrent != QualityIndexTarget)
             {
