@@ -342,9 +342,9 @@ namespace PeldaRia.Video.SydenorVideoPlayer
             {
                 VideoStreamDecoder withHwAccel = new VideoStreamDecoder(url, targetHwAcceleration, this, localThread);
                 log.Info(string.Format("loaded ffmpeg decoder with hw acceleration:{0} video size w:{1} h:{2}", withHwAccel.GPUProcessing, withHwAccel.FrameSize.x, withHwAccel.FrameSize.y));
-                // When an abort started during the open, the new decoder is not stored and the
-                // method returns.
-                if (abortThreadsNicely) return;
+                // When an abort started during the open, or OpenVideo replaced this thread, the new
+                // decoder is not stored and the method returns.
+                if (ShouldAbortInitialisation(localThread)) return;
                 // A decoder without the asked graphics-card mode steps down before it is shared,
                 // so the loading thread never reads from one that is being disposed.
                 if (withHwAccel.GPUProcessing != withHwAccel.TargetGPUProcessing)

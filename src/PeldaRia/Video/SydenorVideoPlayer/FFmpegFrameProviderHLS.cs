@@ -256,9 +256,9 @@ namespace PeldaRia.Video.SydenorVideoPlayer
             ffmpegThreadsMonitor.PingFromLoadingThread();
             if (string.IsNullOrEmpty(videoUrlToDecode))
                 return;
-            DecoderInitializationCheck(loadingThread);
+            DecoderInitializationCheck(Thread.CurrentThread);
             try {
-                while (!abortThreadsNicely)
+                while (!abortThreadsNicely && loadingThread == Thread.CurrentThread)
                 {
                     if (vsd == null)
                         Thread.Sleep(20);                    
@@ -275,7 +275,8 @@ namespace PeldaRia.Video.SydenorVideoPlayer
             }            
             // Set whether the loop ended by request or by exception, so AbortThreadNicely is not
             // left waiting the full second after a crash.
-            loadingThreadAbortedNicely = true;            
+            if (loadingThread == Thread.CurrentThread)
+                loadingThreadAbortedNicely = true;            
         }
 
         /// <summary>
@@ -330,7 +331,7 @@ namespace PeldaRia.Video.SydenorVideoPlayer
                 }
                 // The decoder is dropped rather than published if a stop was requested while it
                 // was being built.
-                if (abortThreadsNicely)
+                if (ShouldAbortInitialisation(localThread))
                     return;
                 threadVsd = decoder;
             }
@@ -600,6 +601,7 @@ namespace PeldaRia.Video.SydenorVideoPlayer
                                 ChromaTex.Clear();
                                 LumaTex.Clear();                                
                                 matDecode.Clear();
+                                FrameTex = null;
                             }
                             FirstFrameRecieved = true;
                         }
