@@ -64,7 +64,8 @@ namespace PeldaRia.Video
 
         /// <summary>
         /// Holds a forced seek that came in while another seek was running. -1 means none is
-        /// pending, and it runs once seekCompleted fires or the seek times out.
+        /// pending, and it runs once seekCompleted fires or the seek times out, and is retried
+        /// while the one-second throttle refuses it.
         /// </summary>
         private long forceSeekFrame = -1;
 
@@ -327,8 +328,8 @@ namespace PeldaRia.Video
 
         public bool Seek(long frame, bool force = false)
         {
-            // The offset goes onto the requested frame before throttling, so a queued forced seek
-            // already includes it.
+            // The offset goes onto the requested frame before throttling. A queued forced seek is
+            // stored without it, because replaying it through Seek adds it again.
             if (IntendedRear)
             {
                 frame += StreamFrameCount;
@@ -338,7 +339,7 @@ namespace PeldaRia.Video
             {
                 if (force)
                 {
-                    forceSeekFrame = frame;
+                    forceSeekFrame = IntendedRear ? frame - StreamFrameCount : frame;
                 }
                 return false;
             }
@@ -439,6 +440,10 @@ namespace PeldaRia.Video
                     }
                     log.Info("Seeking timeout...");
                 }
+            }
+            else if (forceSeekFrame >= 0 && Seek(forceSeekFrame))
+            {
+                forceSeekFrame = -1;
             }
 
             float time = Shift;
@@ -595,8 +600,10 @@ namespace PeldaRia.Video
             log.Info("Seek finished");
             if (forceSeekFrame >= 0)
             {
-                Seek(forceSeekFrame);
-                forceSeekFrame = -1;
+                if (Seek(forceSeekFrame))
+                {
+                    forceSeekFrame = -1;
+                }
             }
             else
             {
