@@ -304,7 +304,7 @@ namespace PeldaRia.Video
 
             float newPlaybackSpeed = newVideoSpeed != 0 ? RiderSpeed.Speed / newVideoSpeed : 0;
             // '2' is magic constant used as frame count to compensate drift
-            float driftCorrection = (targetFrame - (VideoPlayer.CurrentFrame - VideoFrameOffset)) / 2;
+            float driftCorrection = (targetFrame - VideoPlayer.CurrentFrame) / 2;
             newPlaybackSpeed += driftCorrection / VideoPlayer.FrameRate;
             // Clamped to 0..3x. A return of false from SetPlaybackSpeed, during a seek, leaves the
             // timestamp unchanged so the next call tries again.
