@@ -379,6 +379,11 @@ namespace Sydenor.UI.AR
                 downloadedPanoramaAsset.Unload(true);
             }
 
+            if (loadedAutoPanoramaAssetBundle != null)
+            {
+                loadedAutoPanoramaAssetBundle.Unload(true);
+            }
+
             if (updateResolver != null)
             {
                 updateResolver.RiderAdded -= UpdateResolver_RiderAdded;
@@ -956,6 +961,14 @@ namespace Sydenor.UI.AR
 
                 if (loadingAutoPanorama != null)
                 {
+                    if (autoPanoCreateRequest != null && autoPanoCreateRequest.assetBundle != null)
+                    {
+                        autoPanoCreateRequest.assetBundle.Unload(true);
+                    }
+                    if (loadingAutoPanoAssetBundle != null)
+                    {
+                        loadingAutoPanoAssetBundle.Unload(true);
+                    }
                     loadingAutoPanoramaTask = null;
                     autoPanoCreateRequest = null;
                     autoPanoLoadRequest = null;
@@ -1010,6 +1023,7 @@ namespace Sydenor.UI.AR
                     {
                         log.Error("panorama texture asset file load failed");
                         panoramas.Remove(panorama);
+                        return;
                     }
                 }
 
@@ -1660,7 +1674,7 @@ namespace Sydenor.UI.AR
 
             if (SelectedPanorama != null && panoramaRiders != null)
             {
-                allRiders = panoramaRiders;
+                allRiders = panoramaRiders.Where(x => riders.ContainsKey(x.Id));
             }
 
             foreach (var rider in allRiders)
