@@ -71,6 +71,7 @@ namespace Sydenor.UI.Activity
                 case ActivityUploadState.Uploading:
                     importStateInfoTextLabel.Text = I18n.Other.Get("activityDetailUploadingInfoLabel");
                     importStateLabel.Text = I18n.Other.Get("activityDetailUploadingStateLabel");
+                    ActionButton.Hidden = true;
                     waitingIndicator.Show();
 
                     break;
