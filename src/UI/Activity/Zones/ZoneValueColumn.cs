@@ -81,13 +81,13 @@ namespace Sydenor.UI.Activity.Zones
 
         /// <summary>
         /// Maps value linearly from [min, max] onto [30, 70]; for min 0, max 50 and value 25 this
-        /// gives 50. Equal min and max divides by zero, and values outside the range fall outside
+        /// gives 50. Equal min and max gives the minimum height, and values outside the range fall outside
         /// the bar limits.
         /// </summary>
         private double GetBarHeight(double value, double min, double max)
         {
             double range = max - min;
-            double normalizedValue = (value - min) / range;
+            double normalizedValue = range == 0 ? 0 : (value - min) / range;
             return (maxBarHeight - minBarHeight) * normalizedValue + minBarHeight;
         }
 
