@@ -17,9 +17,11 @@ namespace Sydenor.UI.Career {
         /// </summary>
         public void Play(int index) {
             if(animationNames == null || index < 0 || animationNames.Length <= index || animationNames[index] == null || String.IsNullOrWhiteSpace(animationNames[index])) return;
+            int shiftedIndex = index + indexOffset;
+            if(shiftedIndex < 0 || animationNames.Length <= shiftedIndex || animator.runtimeAnimatorController.animationClips.Length <= shiftedIndex) return;
 
-            // indexOffset shifts the clip and name lookup, but the range check above only covers
-            // the unshifted index.
+            // indexOffset shifts the clip and name lookup; the shifted index is range checked
+            // against both arrays above.
             animator.Play(animationNames[index + indexOffset]);
             // The clip is taken from the controller's clip list by the same shifted index, so that
             // list must follow the same order as animationNames.
