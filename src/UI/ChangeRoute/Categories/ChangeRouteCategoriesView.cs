@@ -375,12 +375,14 @@ namespace Sydenor.UI.ChangeRoute.Categories {
 
 		private void LoadCategories(IReadOnlyList<CategoryData> categories)
 		{
+			int previousCategoryId = SelectedCategoryId;
 			this.categories = categories;
 			
 			view.UpdateView(categories);
 
 			// The current selection is kept by category Id rather than index, since the list order
 			// may change after a refresh.
+			view.SelectedIndex = GetCategoryIndex(previousCategoryId);
 			if (TryApplyLastSelectedFilter()) return;
 			
 			int value = SelectedCategoryId;
