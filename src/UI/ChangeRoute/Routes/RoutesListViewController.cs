@@ -199,12 +199,19 @@ public class RoutesListViewController : ViewController, IHandle<RoutesInfoRefres
 				SupportsAr = user.IsNewUserTrial(userSubscriptionManager.UserSubscription)
 			};
 			searchTask = routeManager.SearchRoutes(searchFilter, CancellationToken.None);
-			routes = await searchTask;
+			var foundRoutes = await searchTask;
 
 			// The view may be destroyed while the search is awaited.
 			if (view.IsDestroyed()) {
 				return;
 			}
+
+			// A category may have been selected while the search was awaited.
+			if (IsInSearchMode == false) {
+				return;
+			}
+
+			routes = foundRoutes;
 
 			UpdateView();
 
