@@ -80,7 +80,7 @@ namespace Sydenor.UI.Common.Models
             light.type = LightType.Directional;
             light.shadows = LightShadows.None;
             // Restricted to the rider's layer mask so other objects are not lit by it.
-            light.renderingLayerMask = 1 << Layer;
+            light.cullingMask = 1 << Layer;
 
             var lt = light.transform;
             lt.parent = renderRiderToTextureContainer;
