@@ -55,9 +55,9 @@ namespace Sydenor.UI.Common.Navigation
                 return;
             }
 
-            // The loop bound counts non-null entries but indexes the original list, so null
-            // entries shift which items are visited.
-            for (int i = 0; i < nodes.NotNull().ToList().Count; ++i)
+            // Null entries are skipped, so neighbouring items link across them.
+            nodes = nodes.NotNull().ToList();
+            for (int i = 0; i < nodes.Count; ++i)
             {
                 nodes[i]
                     .Left(i > 0 ? nodes[i - 1] : left)  // if i == 0 then left navigation is going to be external
