@@ -30,7 +30,7 @@ namespace Sydenor.UI.Common
             var period = type switch
             {
                 PersonalRecordPeriod.AllTime => "ALL-TIME",
-                PersonalRecordPeriod.Days30 => "LAST 3 MONTHS",
+                PersonalRecordPeriod.Days30 => "LAST 30 DAYS",
                 _ => throw new ArgumentOutOfRangeException()
             };
 
