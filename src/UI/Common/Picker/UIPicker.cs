@@ -193,10 +193,14 @@ namespace Sydenor.UI.Common.Picker
                 return;
             }
 
-            // Any left-button press outside the palette closes it, including presses on the picker
-            // button itself.
+            // Any left-button press outside the palette closes it; presses on the picker button
+            // are left to the button's own click, which toggles it.
             if (Input.GetMouseButton(0) && !RectTransformUtility.RectangleContainsScreenPoint(
                     paletteGrid.RectTransform,
+                    Input.mousePosition,
+                    Camera.main)
+                && !RectTransformUtility.RectangleContainsScreenPoint(
+                    Item.GetComponent<RectTransform>(),
                     Input.mousePosition,
                     Camera.main))
             {
