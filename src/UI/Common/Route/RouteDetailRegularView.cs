@@ -45,7 +45,7 @@ namespace Sydenor.UI.Common.Route
         private UILabel noVideoLabel;
         private VerticalLayoutGroup layout;
         private HorizontalLayoutGroup routeLengthClimbLayout;
-        private RouteVideoDownloadStatus lastDownloadVideoStatus = RouteVideoDownloadStatus.Done;
+        private RouteVideoDownloadStatus lastDownloadVideoStatus = RouteVideoDownloadStatus.Running;
 
         protected override void Awake()
         {
