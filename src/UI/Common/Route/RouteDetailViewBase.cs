@@ -56,7 +56,7 @@ namespace Sydenor.UI.Common.Route
 
             button.Image.Height = iconHeight;
             // Width is worked out from the sprite's native aspect ratio and the icon height.
-            button.Image.Width = button.Image.NativeSize.y / iconHeight * button.Image.NativeSize.x;
+            button.Image.Width = iconHeight * button.Image.NativeSize.x / button.Image.NativeSize.y;
             button.name = name;
             button.MinWidth = 0;
             button.SetPreferredWidth();

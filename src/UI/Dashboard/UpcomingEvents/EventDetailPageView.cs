@@ -210,9 +210,9 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
             {
                 SmallTitleLabel.Sprite = Resources.Load<Sprite>(ClockIconPath);
                 SmallTitleLabel.Image.Height = 15f;
-                // Width is NativeSize.y / 15 times NativeSize.x, so a 30x30 sprite gives
-                // (30/15)*30 = 60.
-                SmallTitleLabel.Image.Width = (SmallTitleLabel.Image.NativeSize.y / 15) * SmallTitleLabel.Image.NativeSize.x;
+                // Width keeps the sprite's aspect ratio at height 15, so a 30x30 sprite gives
+                // 15 * 30 / 30 = 15.
+                SmallTitleLabel.Image.Width = 15f * SmallTitleLabel.Image.NativeSize.x / SmallTitleLabel.Image.NativeSize.y;
             }
             else
             {
