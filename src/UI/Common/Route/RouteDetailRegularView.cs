@@ -197,7 +197,7 @@ namespace Sydenor.UI.Common.Route
         public override void UpdateView(RouteDetailData route, UnitSystem unitSystem)
         {
             // Null clears the time and record labels while new detail data is loading. The
-            // controller passes null when the same route is set again.
+            // controller passes null when another route is set.
             if (route == null)
             {
                 estimatedRouteTimeLabel.Active = false;

@@ -37,9 +37,9 @@ namespace Sydenor.UI.Common.Route
 
             UnitSystem unitSystem = userManager.GetUser().UnitSystem;
 
-            // Clearing the detail first means a reselected route never shows an old record next to
-            // fresh info.
-            if (newRouteInfo.Id == routeInfo?.Id)
+            // Clearing the detail first means a newly selected route never shows the previous
+            // route's record next to fresh info.
+            if (newRouteInfo.Id != routeInfo?.Id)
             {
                 view.UpdateView((RouteDetailData)null, unitSystem);
             }
