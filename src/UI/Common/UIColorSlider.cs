@@ -36,7 +36,7 @@ namespace Sydenor.UI.Common
 		{
 			// Maps Value 0..1 onto the sampled colours; with 3 palette colours, Value 0.5 gives
 			// index round(2 * 0.5) = 1.
-			get => sliderColors[(int)Mathf.Round((sliderColors.Length - 1) * Value)];
+			get => sliderColors[(int)Mathf.Round((sliderColors.Length - 1) * (Reverse ? 1 - Value : Value))];
 			set
 			{
 				// A colour that finds no match (index -1) leaves Value unchanged.
