@@ -46,9 +46,12 @@ namespace Sydenor.UI.Common
 			BorderWidth = error ? 2 : 0;
 			ErrorLabel.Text = text;
 			ErrorLabel.Hidden = !error;
-			// StaticRect and DynamicRect layouts then restore their own size only for DynamicRect,
-			// so StaticRect labels stay at zero size after this.
-			ErrorLabel.Size = Vector2.zero;
+			// DynamicRect layouts then restore their own size; StaticRect labels keep their size
+			// and are not cleared here.
+			if (ErrorMessageLabelLayout != ErrorMessageLayout.StaticRect)
+			{
+				ErrorLabel.Size = Vector2.zero;
+			}
 			LayoutChildren();
 		}
 
