@@ -68,12 +68,12 @@ namespace Sydenor.UI.Common
 
         protected override void Start()
         {
-            // A Show call made before Start skips reordering the siblings, so it is repeated here
-            // once the view has started.
+            // A Show call made before Start skips reordering the siblings, so the reordering is done
+            // here once the view has started.
             isStarted = true;
             if (!Hidden)
             {
-                Show(cancelAction);
+                transform.SetAsLastSibling();
             }
         }
 
@@ -164,9 +164,9 @@ namespace Sydenor.UI.Common
 
             if (target is UIButton)
             {
-                // For a button the overlay is not placed inside it; the button's parent is moved
-                // instead.
-                transform.parent.SetParent(target.transform);
+                // For a button the overlay is not placed inside it; it is placed under the button's
+                // parent instead.
+                transform.SetParent(target.transform.parent);
             }
             else
             {
