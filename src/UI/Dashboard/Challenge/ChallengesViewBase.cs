@@ -45,7 +45,19 @@ namespace Sydenor.UI.Dashboard.Challenge
         {
             SetWaitingIndicator(true, challengeId);
 
-            var (challenge, routes) = await Controller.GetChallengeWithRoutes(challengeId);
+            var fetchTask = Controller.GetChallengeWithRoutes(challengeId);
+            try
+            {
+                await fetchTask;
+            }
+            catch
+            {
+                if (!IsDestroyed())
+                    SetWaitingIndicator(false, challengeId);
+                throw;
+            }
+
+            var (challenge, routes) = await fetchTask;
 
             // The view may have been destroyed during the await. In that case nothing more is
             // touched.
