@@ -161,8 +161,9 @@ namespace Sydenor.UI.Dashboard.Challenge
 
 				if (trialChallenge == null || Controller.TrialChallengesCompletedOnStart)
 				{
-					// Destroy takes effect at the end of the frame, so childCount still includes
-					// this card during the update that follows.
+					// Destroy takes effect at the end of the frame, so the card is detached first
+					// to keep it out of the update that follows.
+					view.transform.SetParent(null, false);
 					Destroy(view.gameObject);
 					return false;
 				}
@@ -172,6 +173,7 @@ namespace Sydenor.UI.Dashboard.Challenge
 					// The sibling index is restored so the completed card takes the old card's
 					// place instead of being added at the end.
 					var index = view.transform.GetSiblingIndex();
+					view.transform.SetParent(null, false);
 					Destroy(view.gameObject);
 					view = CreateTrialChallengeCompletedView();
 					view.transform.SetSiblingIndex(index);
