@@ -113,12 +113,13 @@ namespace Sydenor.UI.Dashboard.DashboardTile
             var tabCount = tabButtons.Sum(button => button.Active ? 1 : 0);
             var tabsWidth = tabButtons.Sum(button => button.Active ? button.Width : 0);
             var tabsLeft = (Width - tabsWidth - (tabCount - 1) * TabSpacing) * 0.5f;
+            var activeTabs = tabButtons.Where(button => button.Active).ToList();
             for (var index = 0; index < tabCount; index++)
             {
-                tabButtons[index].Left = index == 0
+                activeTabs[index].Left = index == 0
                     ? tabsLeft
-                    : tabButtons[index - 1].Right + TabSpacing;
-                tabButtons[index].Top = Inset;
+                    : activeTabs[index - 1].Right + TabSpacing;
+                activeTabs[index].Top = Inset;
             }
         }
 
