@@ -136,7 +136,7 @@ namespace Sydenor.UI.Dashboard.DashboardTile
             stat.Image.Height = iconHeight;
             // The width is set from the icon height and the sprite's native size before TrimSize,
             // so the icon keeps its aspect ratio at the requested height.
-            stat.Image.Width = stat.Image.NativeSize.y / iconHeight * stat.Image.NativeSize.x;
+            stat.Image.Width = iconHeight / stat.Image.NativeSize.y * stat.Image.NativeSize.x;
             stat.Image.TrimSize();
             stat.Image.Color = color;
             stat.Label.Color = color;
