@@ -39,8 +39,8 @@ namespace Sydenor.UI.Dashboard.RideModeSelection
         public void DecreaseGhostRidersCount()
         {
             var index = Array.IndexOf(UserSettingsDataRemote.GhostRiderCountValues, userManager.GetRemoteSettings().GhostRiderCount);
-            // Already at the first allowed value.
-            if (index == 0)
+            // Already at the first allowed value, or the count is not in the list.
+            if (index <= 0)
             {
                 return;
             }
