@@ -39,8 +39,8 @@ namespace Sydenor.UI.Dashboard.RideModeSelection
         public void DecreaseRealityLevel()
         {
             var index = Array.IndexOf(Backend.User.Settings.UserSettingsDataRemote.RealityLevels, userManager.GetRemoteSettings().RealityLevel);
-            // Already at the lowest level.
-            if (index == 0)
+            // Already at the lowest level, or the level is not in the list.
+            if (index <= 0)
             {
                 return;
             }
