@@ -19,6 +19,7 @@ namespace Sydenor.UI.Dashboard.RideModeSelection {
     RideModeSelectionScreenController rideModeSelectionScreenController;
 
     protected override void Awake() {
+      base.Awake();
       // Adds its own controller component, separate from the screen's controller, so this view
       // tracks its own RouteId.
       rideModeSelectionScreenController = AddComponent<RideModeSelectionScreenController>();
@@ -80,12 +81,13 @@ namespace Sydenor.UI.Dashboard.RideModeSelection {
     }
 
     /// <summary>
-    /// Each call adds another click listener, so repeated calls open the partners screen more than
-    /// once per click.
+    /// Each call replaces the click listener, so repeated calls still open the partners screen once
+    /// per click.
     /// </summary>
     public void Set(int selectedRouteId) {
       rideModeSelectionScreenController.RouteId = selectedRouteId;
       rideModeSelectionScreenController.UpdateVirtualPartnerCount();
+      EditButton.OnClick.RemoveListener(rideModeSelectionScreenController.ShowVirtualPartners);
       EditButton.OnClick.AddListener(rideModeSelectionScreenController.ShowVirtualPartners);
     }
   }
