@@ -128,11 +128,11 @@ namespace Sydenor.UI.Dashboard {
           HandleSelectedRouteAsync(message.RouteId, cancellationManager.GetCustomChildUserOperationToken(RouteHandlerCancellationSourceId), message.Persistent);
       } else {
         cancellationManager.CancelCustomChildUserToken(RouteHandlerCancellationSourceId, true);
-        // ContinueWith wraps the async handler, so routeSelectionHandler finishes when the new
-        // handler has started rather than when it completes.
+        // ContinueWith wraps the async handler, so it is unwrapped and routeSelectionHandler
+        // finishes when the new handler completes.
         routeSelectionHandler = routeSelectionHandler.ContinueWith(task => 
           HandleSelectedRouteAsync(message.RouteId, cancellationManager.GetCustomChildUserOperationToken(RouteHandlerCancellationSourceId), message.Persistent), 
-            TaskContinuationOptions.ExecuteSynchronously);
+            TaskContinuationOptions.ExecuteSynchronously).Unwrap();
       }
     }
 
