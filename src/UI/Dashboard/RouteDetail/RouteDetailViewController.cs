@@ -73,8 +73,9 @@ namespace Sydenor.UI.Dashboard.RouteDetail
 			}
 			else if (lastDownloadVideoStatus != videoDownloadStatus)
 			{
-				// Reuses the last sampled progress so a paused or finished download keeps showing
-				// where it stopped.
+				// Samples the progress now so a paused or finished download shows where it
+				// stopped.
+				lastDownloadProgress = GetVideoDownloadProgress();
 				view.OnDownloadUpdate(videoDownloadStatus, lastDownloadProgress, true);
 				// Clearing the timestamp makes the next running frame push progress at once.
 				lastDownloadProgressUpdate = null;
