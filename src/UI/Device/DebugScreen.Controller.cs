@@ -89,7 +89,7 @@ namespace Sydenor.UI.Device
 
             // Resends the current target more than one second after the last attempt, whatever
             // that attempt returned.
-            if (UnityEngine.Time.time - resistanceSetAttemptTimestamp > 1)
+            if (resistanceController != null && UnityEngine.Time.time - resistanceSetAttemptTimestamp > 1)
             {
                 // Only the most recently adjusted mode is sent; the other target is kept but
                 // ignored.

@@ -89,7 +89,7 @@ namespace Sydenor.UI.Device.Lorvavo
 
             // The timestamp moves after every attempt, whether the send worked or not, so a
             // failing device is retried at most once per second.
-            if (now - resistanceSetAttemptTimestamp > ResistanceRefreshRate)
+            if (resistanceController != null && now - resistanceSetAttemptTimestamp > ResistanceRefreshRate)
             {
                 if (powerMode)
                     resistanceController.SetTargetPower(targetPower);
