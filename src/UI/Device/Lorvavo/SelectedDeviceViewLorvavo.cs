@@ -81,8 +81,14 @@ namespace Sydenor.UI.Device.Lorvavo
             valuesView.Hidden = true;
 
 
-            // These loops need the array slots to be filled before Initialize runs, because the
-            // field initializers only make empty arrays.
+            // The field initializers only make empty arrays, so the slots are filled here before
+            // the loops below style them.
+            for (int i = 0; i < 4; i++)
+            {
+                valueLabels[i] = UIRect.Create<UILabel>(this.transform, "valueLabel" + i);
+                unitLabels[i] = UIRect.Create<UILabel>(this.transform, "unitLabel" + i);
+            }
+
             foreach (UILabel valueLabel in valueLabels)
             {
                 valueLabel.Color = Colors.White;
