@@ -188,7 +188,7 @@ namespace Sydenor.UI.Device
 
         /// <summary>
         /// Expects a device to be set; the text is parsed with the current culture, so a decimal
-        /// separator mismatch lands in the catch and is only logged.
+        /// separator mismatch lands in the catch, which clears the running flag and logs it.
         /// </summary>
         public void SetCrankLength(string text)
         {
@@ -223,6 +223,7 @@ namespace Sydenor.UI.Device
             }
             catch (Exception e)
             {
+                view.SetSetCrankRunning(false);
                 log.Warn(e, $"Unable to parse {text} to crank length");
             }
         }
