@@ -59,13 +59,13 @@ namespace Sydenor.UI.Device
             base.LayoutChildren();
 
             valueLabel.CenterX = Width / 2f;
-            valueLabel.Top = Top + Inset;
+            valueLabel.Top = Inset;
 
             // The unit label is resized on each layout since its text changes; the value label
             // keeps its initial width.
             unitLabel.TrimSize();
             unitLabel.CenterX = Width / 2f;
-            unitLabel.Bottom = Bottom - Inset;
+            unitLabel.Bottom = Height - Inset;
         }
     }
 }
