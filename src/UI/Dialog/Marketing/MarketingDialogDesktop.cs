@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Sydenor.UI.Common.Navigation;
 using PeldaRia.UI;
@@ -55,8 +56,8 @@ namespace Sydenor.UI.Dialog.Marketing
 
             var imageWidth = Width - Insets.leftRight;
             // The image is fitted to the inner width at a 4:3 aspect. With 499 − 64 = 435 wide,
-            // the height limit is about 326.
-            imageView.TrimSize(imageWidth, imageWidth * 3 / 4, true);
+            // the height limit is about 326, or less when less space remains within the 615 cap.
+            imageView.TrimSize(imageWidth, Math.Min(imageWidth * 3 / 4, DefaultMaxHeight - Height - Spacing), true);
             Height += imageView.Height + Spacing;
         }
 
