@@ -25,7 +25,7 @@ namespace Sydenor.UI.Dialog.Marketing
 
             Title = messageData.Title;
             Message = messageData.Message;
-            if (Uri.TryCreate(messageData.ImageUrl, UriKind.RelativeOrAbsolute, out var uri))
+            if (Uri.TryCreate(messageData.ImageUrl, UriKind.Absolute, out var uri))
             {
                 ImageUrl = uri;
             }
