@@ -139,12 +139,16 @@ namespace Sydenor.UI.Factories
         
         /// <summary>
         /// Same steps as Create, on a UIButtonWithBorder, with the border applied last. SetStyle
-        /// runs after width is set here, unlike Create where it runs first.
+        /// runs first, as in Create, so the label is measured in its final font.
         /// </summary>
         public static UIButtonWithBorder CreateWithBorder(Transform parent, string text, Color backgroundColor, Color labelColor, Color borderColor, int borderSize = 1, Sprite icon = null, ButtonSize size = ButtonSize.Plain, ButtonStyle style = ButtonStyle.Plain)
         {
             var button = UIRect.Create<UIButtonWithBorder>(parent);
             button.MinWidth = MinWidth;
+            
+            // Corner radius float.MaxValue is used to ask for fully rounded ends on whatever
+            // height the button has.
+            SetStyle(button, size);
             
             // A null text leaves the label empty and untrimmed, which CreateSocials relies on for
             // its icon-only button.
@@ -173,10 +177,6 @@ namespace Sydenor.UI.Factories
             {
                 button.Width = button.Height;
             }
-            
-            // Corner radius float.MaxValue is used to ask for fully rounded ends on whatever
-            // height the button has.
-            SetStyle(button, size);
             
             button.BackgroundColor = backgroundColor;
             button.Label.Color = labelColor;
@@ -461,6 +461,8 @@ namespace Sydenor.UI.Factories
 
                 button.Label.Text = text;
                 button.MinWidth = MinWidth;
+                button.Label.TrimSize();
+                button.SetPreferredWidth();
 
                 // The check avoids a second MouseOverPointer if the button already has one.
                 if (button.GetComponent<MouseOverPointer>() == null)
