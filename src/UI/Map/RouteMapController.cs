@@ -684,7 +684,7 @@ namespace Sydenor.UI.Map
             var viewportPos = UnityCamera.WorldToViewportPoint(mapPoint);
 
             // Bounds are exclusive, so points exactly on the edge get no pin.
-            bool IsInViewport(Vector3 vp) => vp.x > 0 && vp.x < 1 && vp.y > 0 && vp.y < 1;
+            bool IsInViewport(Vector3 vp) => vp.z > 0 && vp.x > 0 && vp.x < 1 && vp.y > 0 && vp.y < 1;
 
             var isVisible = IsInViewport(viewportPos);
             pin.Active = isVisible;
