@@ -42,7 +42,7 @@ namespace Sydenor.UI.Menu.Activity
         {
             // Also guards the ShowNoActivitiesView call that can happen before navigation is
             // assigned. Apart from that, a disabled navigation is left untouched.
-            if (!navigation.enabled)
+            if (navigation == null || !navigation.enabled)
             {
                 return;
             }
