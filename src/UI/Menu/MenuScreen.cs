@@ -186,8 +186,8 @@ namespace Sydenor.UI.Menu
         }
 
         /// <summary>
-        /// Assumes logout is present; in a Lorvavo build it is never created and this line would
-        /// throw.
+        /// Logout and the optional buttons may be absent; a Lorvavo build never creates them, so
+        /// their nodes stay null.
         /// </summary>
         protected override void CreateNavigationMap()
         {
@@ -202,7 +202,7 @@ namespace Sydenor.UI.Menu
             var myProfileButton = myProfile != null ? Navigation.Add(myProfile.Button.ButtonComponent) : null;
             var connectedAppsButton = connectedApps != null ? Navigation.Add(connectedApps.Button.ButtonComponent) : null;
             var subscriptionButton = subscription != null ? Navigation.Add(subscription.Button.ButtonComponent) : null;
-            var logoutButton = Navigation.Add(logout.Button.ButtonComponent);
+            var logoutButton = logout != null ? Navigation.Add(logout.Button.ButtonComponent) : null;
             var exitButton = Navigation.Add(exit.Button.ButtonComponent);
             var closeButton = Navigation.Add(title.CloseButton.ButtonComponent);
 
@@ -218,12 +218,12 @@ namespace Sydenor.UI.Menu
             myProfileButton?.Right(connectedAppsButton);
             connectedAppsButton?.Left(myProfileButton).Right(subscriptionButton);
             subscriptionButton?.Left(connectedAppsButton).Right(logoutButton);
-            logoutButton.Left(subscriptionButton).Right(exitButton);
+            logoutButton?.Left(subscriptionButton).Right(exitButton);
             exitButton.Left(logoutButton);
 
             // Down links place each top-row button over the bottom-row button below it; the
             // optional buttons are used only inside this branch, where they were created.
-            if (AppConfig.CanUseExternalBrowser)
+            if (myProfileButton != null)
             {
                 sensorsButton.Down(myProfileButton).Up(closeButton);
                 inRideSettingsButton.Down(myProfileButton).Up(closeButton);
@@ -249,7 +249,7 @@ namespace Sydenor.UI.Menu
                 aboutButton.Down(exitButton).Up(closeButton);
                 tutorialButton.Down(exitButton).Up(closeButton);
 
-                logoutButton.Up(videoButton);
+                logoutButton?.Up(videoButton);
                 exitButton.Up(lastActivitiesButton);
             }
 
