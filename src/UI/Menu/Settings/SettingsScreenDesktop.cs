@@ -161,10 +161,10 @@ namespace Sydenor.UI.Menu.Settings
 				autoCameraModeSwitchButtonNode.Right(closeButtonNode).Down(languageButtonNode ?? uiScaleButtonNode).Up(liveSegmentsButtonNode ?? allowPanoramaButtonNode);
 				languageButtonNode?.Right(closeButtonNode).Down(uiScaleButtonNode).Up(autoCameraModeSwitchButtonNode);
 				// Below UI scale the next row is the first present of reality level, global bike,
-				// ghost riders or simulator; when all are absent, Down is null.
-				uiScaleButtonNode.Right(closeButtonNode).Down(realityLevelButtonNode ?? useGlobalBikeButtonNode ?? ghostRiderCountButtonNode ?? simulatorEnabledButtonNode).Up(languageButtonNode ?? autoCameraModeSwitchButtonNode);
-				realityLevelButtonNode?.Right(closeButtonNode).Down(useGlobalBikeButtonNode ?? ghostRiderCountButtonNode ?? simulatorEnabledButtonNode).Up(uiScaleButtonNode);
-				useGlobalBikeButtonNode?.Right(closeButtonNode).Down(ghostRiderCountButtonNode ?? simulatorEnabledButtonNode).Up(realityLevelButtonNode ?? uiScaleButtonNode);
+				// ghost riders, simulator or the rows after them, ending at close.
+				uiScaleButtonNode.Right(closeButtonNode).Down(realityLevelButtonNode ?? useGlobalBikeButtonNode ?? ghostRiderCountButtonNode ?? simulatorEnabledButtonNode ?? simulatorPowerButtonNode ?? showRouteHashButtonNode ?? enableRideNextButtonNode ?? closeButtonNode).Up(languageButtonNode ?? autoCameraModeSwitchButtonNode);
+				realityLevelButtonNode?.Right(closeButtonNode).Down(useGlobalBikeButtonNode ?? ghostRiderCountButtonNode ?? simulatorEnabledButtonNode ?? simulatorPowerButtonNode ?? showRouteHashButtonNode ?? enableRideNextButtonNode ?? closeButtonNode).Up(uiScaleButtonNode);
+				useGlobalBikeButtonNode?.Right(closeButtonNode).Down(ghostRiderCountButtonNode ?? simulatorEnabledButtonNode ?? simulatorPowerButtonNode ?? showRouteHashButtonNode ?? enableRideNextButtonNode ?? closeButtonNode).Up(realityLevelButtonNode ?? uiScaleButtonNode);
 				// Down links from here use a fallback chain that ends at close, so the list wraps
 				// even when every later optional row is hidden.
 				ghostRiderCountButtonNode?.Right(closeButtonNode).Down(simulatorEnabledButtonNode ?? simulatorPowerButtonNode ?? showRouteHashButtonNode ?? enableRideNextButtonNode ?? closeButtonNode).Up(useGlobalBikeButtonNode ?? realityLevelButtonNode ?? uiScaleButtonNode);
