@@ -436,13 +436,13 @@ namespace Sydenor.UI.Spectator
                     Close();
                     break;
                 case CompAppIncomingActionType.SetCameraModeAutoPanorama:
-                    arController.SetVideoControlMode(VideoControlMode.AutoPanorama);
+                    arController?.SetVideoControlMode(VideoControlMode.AutoPanorama);
                     break;
                 case CompAppIncomingActionType.SetCameraModeFrontView:
-                    arController.SetVideoControlMode(VideoControlMode.Front);
+                    arController?.SetVideoControlMode(VideoControlMode.Front);
                     break;
                 case CompAppIncomingActionType.SetCameraModeRearView:
-                    arController.SetVideoControlMode(VideoControlMode.Rear);
+                    arController?.SetVideoControlMode(VideoControlMode.Rear);
                     break;
                 case CompAppIncomingActionType.ToggleGui:
                     ToggleGui();
