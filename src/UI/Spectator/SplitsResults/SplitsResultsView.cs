@@ -300,9 +300,8 @@ namespace Sydenor.UI.Spectator.SplitsResults
 		public void SetSplitData(Dictionary<RouteDetailSplitData, RouteSplitResultData> splitsResults, int currentSplitIndex, List<IRouteRider> riders, int followedRiderUserId)
 		{
 			this.splitsResults = splitsResults;
-			// Setting the property here may rebuild the previous current split against the new
-			// dictionary before the new split is chosen.
-			FollowedRiderUserId = followedRiderUserId;
+			// The field is set directly; the split selection below rebuilds the list with it.
+			this.followedRiderUserId = followedRiderUserId;
 			this.riders = riders;
 			SplitSelectionDropdown.SetItems(splitsResults.OrderBy(sr => sr.Key.Distance).Select(sr => sr.Key).Select(r => r.Name).ToArray());
 
