@@ -375,7 +375,7 @@ namespace Sydenor.UI.Training.AltitudeChart
         
         /// <summary>
         /// Maps altitude relative to the rider to alpha. Equal altitude gives 0.25, +5 m gives
-        /// 0.625, and 10 m or more above gives 0. Below the rider the value goes negative; -3.33 m
+        /// 0.625, and 10 m or more above gives 1. Below the rider the value goes negative; -3.33 m
         /// reaches 0.
         /// </summary>
         private double NormalizedAltitude(double altitude, double refAlt)
@@ -389,7 +389,7 @@ namespace Sydenor.UI.Training.AltitudeChart
             }
             else
             {
-                return 0;
+                return 1;
             }
         }
 
