@@ -183,12 +183,11 @@ namespace Sydenor.UI.Training.Drafting
             maxDraftingDistance = maxDist;
             bestDraftingDistance = bestDist;
 
-            // These use fixed distances on a 15 to 0 scale, 3 → 0.8 and 1 → ~0.93, not the stored
-            // distances. The arguments then fill CreateGradientTexture's max and best parameters
-            // in swapped order.
-            var max = VTMath.Lerp(15, 0, 0, 1, 3f);
-            var best = VTMath.Lerp(15, 0, 0, 1, 1f);
-            gradientImage.Texture = CreateGradientTexture(0f, best, max);
+            // These map the stored distances onto the same [maxDraftingDistance, 0] scale the back
+            // rider uses, so the far edge sits at 0 and the minimum distance at the near edge.
+            var max = VTMath.Lerp(maxDraftingDistance, 0, 0, 1, minDraftingDistance);
+            var best = VTMath.Lerp(maxDraftingDistance, 0, 0, 1, bestDraftingDistance);
+            gradientImage.Texture = CreateGradientTexture(0f, max, best);
         }
 
         protected override void LayoutChildren()
