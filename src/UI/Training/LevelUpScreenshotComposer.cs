@@ -78,7 +78,7 @@ namespace Sydenor.UI.Training
             var snapshot = ScreenshotMaker.Capture(uiCamera, screenshot.width, screenshot.height);
             uiCamera.enabled = false;
             
-            Destroy(notification);
+            Destroy(notification.gameObject);
             BlendOn(screenshot, snapshot);
             Destroy(snapshot);
 
