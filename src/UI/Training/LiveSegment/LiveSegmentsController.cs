@@ -53,6 +53,8 @@ namespace Sydenor.UI.Training.LiveSegment {
 
         private readonly Dictionary<long, List<StravaRider>> readySegmentsRiders = new Dictionary<long, List<StravaRider>>();
 
+        private readonly HashSet<long> scaledSegments = new HashSet<long>();
+
         private long introductionNotificiationSegment;
 		private readonly bool scalableSegments;
 
@@ -249,7 +251,7 @@ namespace Sydenor.UI.Training.LiveSegment {
 
             // Scaling changes the segment's points and efforts in place. It must come before
             // CreateRiders so the ghosts use the scaled times.
-            if (scalableSegments)
+            if (scalableSegments && scaledSegments.Add(segmentId))
             {
                 ScaleCustomSegments(segment, realRider.Gender);
             }
