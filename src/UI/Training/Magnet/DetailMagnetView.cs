@@ -133,6 +133,11 @@ namespace Sydenor.UI.Training.Magnet
             var headWindowMeters = (leaderRouteDistance - mainRiderDistance) / mainRiderGapSeconds *
                       MaxGapSeconds;
 
+            if (double.IsNaN(headWindowMeters) || double.IsInfinity(headWindowMeters))
+            {
+                return;
+            }
+
             var minDistance = leaderRouteDistance - headWindowMeters;
             var maxDistance = leaderRouteDistance + headWindowMeters;
 
