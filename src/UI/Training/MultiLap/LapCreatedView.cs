@@ -91,6 +91,7 @@ namespace Sydenor.UI.Training.MultiLap
 			else
 			{
 				bestLapLabel.Active = true;
+				bestLapValueLabel.Active = true;
 				bestLapValueLabel.Text = TimeFormatter.Format(bestLap.MovingTime, TimeFormat.Style3);
 				bestLapValueLabel.TrimSize();
 			}
