@@ -86,7 +86,7 @@ namespace Sydenor.UI.Training
             uiCamera.enabled = false;
 
 
-            Destroy(personalRecordsView);
+            Destroy(personalRecordsView.gameObject);
             resultAction.Invoke(result);
         }
 
