@@ -80,8 +80,8 @@ namespace Sydenor.UI.Training
             
             yield return new WaitForEndOfFrame();
             uiCamera.enabled = true;
-            // Capture clears the camera's targetTexture afterwards, so a second Compose call
-            // renders through a temporary texture instead of renderTexture.
+            // Capture keeps the camera's targetTexture, so every Compose call renders through
+            // renderTexture.
             var result = ScreenshotMaker.Capture(uiCamera, Mathf.RoundToInt(imageSize.x), Mathf.RoundToInt(imageSize.y));
             uiCamera.enabled = false;
 

@@ -81,9 +81,9 @@ namespace Sydenor.UI.Training
             screenshot.ReadPixels(rect, 0, 0);
 
             RenderTexture.active = null;
-            // The camera's target is always cleared afterwards, even if it had one before the
-            // call.
-            targetCamera.targetTexture = null;
+            // The camera's target is restored afterwards: cleared if it had none before the
+            // call, kept otherwise.
+            targetCamera.targetTexture = isTargetCameraRenderTextureAvailable ? renderTexture : null;
 
             screenshot.Apply();
 
