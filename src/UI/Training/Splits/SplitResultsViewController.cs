@@ -182,7 +182,7 @@ namespace Sydenor.UI.Training.Splits
             };
             // Starts far enough back that the leader, the rows before the rider and the rider fit
             // within capacity. For example capacity 6 and rider index 10 gives rows 6 to 10.
-            for (var i = Math.Max(1, mainRiderIndex - (MaxResultsToDisplayCount - 2)); i <= mainRiderIndex; i ++)
+            for (var i = Math.Max(1, mainRiderIndex - (MaxResultsToDisplayCount - 2)); i <= Math.Max(mainRiderIndex, 1) && i < allResults.Count; i ++)
             {
                 results.Add(new SplitResult(allResults[i])
                 {
@@ -190,7 +190,7 @@ namespace Sydenor.UI.Training.Splits
                 });
             }
 
-            mainRiderIndex = results.Count - 1;
+            mainRiderIndex = mainRiderIndex == 0 ? 0 : results.Count - 1;
             leaderIndex = mainRiderIndex == 0 ? results.Count > 1 ? 1 : -1 : 0;
             return results;
         }
