@@ -54,7 +54,7 @@ namespace Sydenor.UI.Training.Splits
 
         /// <summary>
         /// Returns the index just before the first split without user results. It is -1 when split
-        /// 0 has none, and also -1 when every split has results.
+        /// 0 has none, and the last split index when every split has results.
         /// </summary>
         public int GetLastPassedSplitIndex ()
         {
@@ -65,7 +65,7 @@ namespace Sydenor.UI.Training.Splits
                     return i - 1;
                 }
             }
-            return -1;
+            return splits.Count - 1;
         }
 
         public RouteDetailSplitData GetSplit (int index)
