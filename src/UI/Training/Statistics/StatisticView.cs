@@ -82,19 +82,19 @@ namespace Sydenor.UI.Training.Statistics
             mainValueLabel.Text = mainValue;
             badgeLabel.Text = units;
 
-            // The badge is switched off when there are no units. It is never switched back on
-            // here, so a cell that was once given empty units stays badgeless after later calls.
+            // The badge is switched off when there are no units and back on when there are.
             if (string.IsNullOrEmpty(units))
             {
                 badge.Active = false;
             }
             else
             {
+                badge.Active = true;
                 badge.Size = badgeSize == BadgeSize.Normal ? normalBadgeSize : wideBadgeSize;
             }
 
-            // The same applies here: the secondary labels are only deactivated and never
-            // reactivated, so providing a secondary value later does not show them again.
+            // The same applies here: the secondary labels are deactivated without a secondary
+            // value and reactivated when one is provided.
             if (string.IsNullOrEmpty(secondaryValue))
             {
                 mainValueTitleLabel.Active = false;
@@ -103,6 +103,9 @@ namespace Sydenor.UI.Training.Statistics
             }
             else
             {
+                mainValueTitleLabel.Active = true;
+                secondaryValueLabel.Active = true;
+                secondaryValueTitleLabel.Active = true;
                 mainValueTitleLabel.Text = mainValueTitle;
                 secondaryValueLabel.Text = secondaryValue;
                 secondaryValueTitleLabel.Text = secondaryValueTitle;
