@@ -1456,7 +1456,7 @@ namespace Sydenor.UI.Training
 
             trainingAnalytics.SetWarmupDuration(warmUp.Time);
             trainingAnalyticsManager.SendActivityCompletedAsync(warmUp,
-                VideoAvailable, networkController.ConnectionLimitation, GetPowerAvailableRatio()).AsyncCall();
+                VideoAvailable, ConnectionLimitation, GetPowerAvailableRatio()).AsyncCall();
 
             warmUp = null;
             if (arController)
@@ -1499,7 +1499,7 @@ namespace Sydenor.UI.Training
 
             trainingAnalytics.SetCooldownDuration(coolDown.Time);
             trainingAnalyticsManager.SendActivityCompletedAsync(coolDown,
-                VideoAvailable, networkController.ConnectionLimitation, GetPowerAvailableRatio()).AsyncCall();
+                VideoAvailable, ConnectionLimitation, GetPowerAvailableRatio()).AsyncCall();
 
             coolDown = null;
 
