@@ -119,6 +119,15 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
         /// </summary>
         private void SetCategoryTypes(IEnumerable<AvatarCategoryTypeData> categoryTypes)
         {
+            foreach (var oldGroup in sortedButtonGroups)
+            {
+                Destroy(oldGroup.gameObject);
+            }
+
+            sortedButtonGroups.Clear();
+            buttonGroups.Clear();
+            buttons.Clear();
+
             foreach (var categoryType in categoryTypes)
             {
                 var buttonGroup = UIRect.Create<AvatarSetupMainScreenButtonGroupView>(contentScrollView.Content.transform, $"{nameof(AvatarCategoryTypeData)}_{categoryType.Title}");
