@@ -157,11 +157,11 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
             {
                 if (getTypesTask.IsFaulted || getCategoriesTask.IsFaulted || getTypesTask.IsCanceled || getCategoriesTask.IsCanceled)
                 {
-                    messenger.PublishOnCurrentThread(new CategoriesRefreshedMessage(null, null));
+                    messenger.PublishOnUIThread(new CategoriesRefreshedMessage(null, null));
                 }
                 else
                 {
-                    messenger.PublishOnCurrentThread(new CategoriesRefreshedMessage(getTypesTask.Result, getCategoriesTask.Result));
+                    messenger.PublishOnUIThread(new CategoriesRefreshedMessage(getTypesTask.Result, getCategoriesTask.Result));
                 }
             });
         }
