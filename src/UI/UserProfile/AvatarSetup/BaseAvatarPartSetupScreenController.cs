@@ -219,9 +219,10 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
             await avatarInfoManager.ClearAsync();
             if (IsDestroyed) { return true; }
 
-            // Set before saving because UpdateSetupModel reads it. forceSave is needed since
-            // selectedPartOwned may still be false for the part just bought.
+            // Set before saving because UpdateSetupModel reads it. The part just bought is now
+            // owned, so later saves of this selection are not held back.
             currentSelectedItemId = part.Id;
+            selectedPartOwned = true;
             SaveChangesAsync(true);
             RetryLoadData();
             SetPartToModel(part);
