@@ -95,7 +95,10 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.BodyType
                 fullScreenAvatarViewActive?.Up(tab);
 
                 if (this.lastSelectedNode != null)
+                {
                     this.navigation.Default = this.lastSelectedNode;
+                    this.lastSelectedNode = null;
+                }
             }
             
             this.navigation.UpdateTopology();
