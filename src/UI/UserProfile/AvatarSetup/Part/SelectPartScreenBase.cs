@@ -176,7 +176,12 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Part
 
         public override float GetItemHeight(UIListView listView, int section, int row)
         {
-            // Every row uses this fixed height, frame row or not.
+            if (Data.IsNullOrEmpty() || !Data[row].HasPhysicalProperties)
+            {
+                return base.GetItemHeight(listView, section, row);
+            }
+
+            // Frame rows use this taller fixed height.
             return 252;
         }
         
