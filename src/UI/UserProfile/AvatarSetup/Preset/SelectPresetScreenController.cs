@@ -33,9 +33,14 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Preset
 					return false;
 				}
 
-				// First is used because LoadData sets the selection to the saved preset id and
-				// ShowRestore returns early when the selection differs from it.
-				var current = Data.First(d => d.Id == currentSelectedItemId);
+				// The saved preset may be missing from the gender-filtered list, or the saved setup
+				// may have no preset id, so no match means there is nothing to restore.
+				var current = Data.FirstOrDefault(d => d.Id == currentSelectedItemId);
+
+				if (current == null)
+				{
+					return false;
+				}
 
 				foreach (var part in current.Parts)
 				{
