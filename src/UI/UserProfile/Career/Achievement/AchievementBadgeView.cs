@@ -48,6 +48,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 		{
 			logoImage.Url = logoUrl;
 			dateCompletedLabel.Text = CareerHelper.FormatDate(dateCompleted);
+			dateCompletedLabel.Hidden = false;
 			dateCompletedLabel.TrimSize();
 			NeedsLayoutChildren = true;
 		}
