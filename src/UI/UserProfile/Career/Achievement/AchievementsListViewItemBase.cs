@@ -43,22 +43,22 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 
         public static int GetItemCount(float width)
         {
-            // Columns of at least 200 plus 32 gap, rounded up, minimum 1. Width 1920:
-            // (1920-320+32)/232 = 7.03, giving 8 columns.
-            return Mathf.Max(Mathf.CeilToInt((width - 2 * SideInset + ReferenceSpace) / (MinItemWidth + ReferenceSpace)), 1);
+            // Columns of at least 200 plus 32 gap, rounded down, minimum 1. Width 1920:
+            // (1920-320+32)/232 = 7.03, giving 7 columns.
+            return Mathf.Max(Mathf.FloorToInt((width - 2 * SideInset + ReferenceSpace) / (MinItemWidth + ReferenceSpace)), 1);
         }
 
         private static float GetItemWidth(float width, int itemCount)
         {
-            // Shares the inner width after gaps, clamped to 200..280; with 8 columns at 1920 the
-            // raw 172 is raised to 200.
+            // Shares the inner width after gaps, clamped to 200..280; with 7 columns at 1920 the
+            // raw width is about 201.
             return Mathf.Clamp((width - 2 * SideInset - (itemCount - 1) * ReferenceSpace) / itemCount, MinItemWidth, MaxItemWidth);
         }
 
         private static float GetItemSpace(float width, int columnCount, float itemWidth)
         {
-            // Gap absorbs the remainder so the last cell ends at the right inset; it can shrink
-            // below 32 or turn negative once widths hit the clamp, as in the 1920 example.
+            // Gap absorbs the remainder so the last cell ends at the right inset; it can differ
+            // from 32 once widths hit the clamp.
             return columnCount <= 1 ? ReferenceSpace : (width - 2 * SideInset - columnCount * itemWidth) / (columnCount - 1);
         }
 
