@@ -335,6 +335,13 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 			base.LayoutChildren();
 			// All main rows share the leftmost preferred points position, which keeps the points
 			// column aligned. With no views the value stays at float.MaxValue.
+			foreach (MainLevel level in levels)
+			{
+				if (level.View != null)
+				{
+					level.View.Width = base.Width;
+				}
+			}
 			float mainLevelCareerPointsViewRigth = GetMainLevelCareerPointsViewRigth();
 			float num = 0f;
 			foreach (MainLevel level in levels)
