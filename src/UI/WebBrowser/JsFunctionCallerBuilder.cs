@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using fastJSON;
 using NLog;
@@ -96,7 +97,7 @@ namespace Sydenor.UI.WebBrowser
                     }
 
                     return task.Result;
-                });
+                }, SynchronizationContext.Current != null ? TaskScheduler.FromCurrentSynchronizationContext() : TaskScheduler.Current);
             }
             catch (Exception ex)
             {
