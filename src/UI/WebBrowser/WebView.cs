@@ -111,8 +111,8 @@ namespace Sydenor.UI.WebBrowser
         }
 
         /// <summary>
-        /// Failures are logged and turned into an empty string, so callers cannot tell a failed
-        /// script from one that returned nothing.
+        /// Failures are logged and rethrown, so callers can tell a failed script from one that
+        /// returned nothing.
         /// </summary>
         public async Task<string> ExecuteJavaScriptAsync(string js)
         {
@@ -123,7 +123,7 @@ namespace Sydenor.UI.WebBrowser
             catch (Exception e)
             {
                 Log.Warn(e, "JavaScript execution failed: " + e.Message);
-                return string.Empty;
+                throw;
             }
         }
 
@@ -160,14 +160,16 @@ namespace Sydenor.UI.WebBrowser
             {
                 if (clearCookies)
                 {
-                    // Not awaited: the deletion may still be running when the URL load below
-                    // starts.
-                    ClearHostCookies(initUrl);
+                    // The URL is loaded only once the deletion has finished.
+                    LoadUrlAfterClearingCookies(initUrl);
                 }
-                Url = initUrl;
+                else
+                {
+                    Url = initUrl;
+                }
             }
 
-            // Set only after listeners are attached and the first URL is requested, so
+            // Set only after listeners are attached and the first URL is requested or queued, so
             // BrowserReady handlers can call into the view.
             IsReady = true;
             ExceptionUtils.SafeInvoke(browserReady, new object[] { this, EventArgs.Empty }, Log);
@@ -281,13 +283,22 @@ namespace Sydenor.UI.WebBrowser
 
         /// <summary>
         /// Deletes cookies by bare host and by full URL, covering both forms the cookie store may
-        /// hold.
+        /// hold, then loads the URL.
         /// </summary>
-        private static async void ClearHostCookies(string url)
+        private async void LoadUrlAfterClearingCookies(string url)
         {
-            var u = new Uri(url);
-            await Web.CookieManager.DeleteCookies(u.Host, null);
-            await Web.CookieManager.DeleteCookies(url, null);
+            try
+            {
+                var u = new Uri(url);
+                await Web.CookieManager.DeleteCookies(u.Host, null);
+                await Web.CookieManager.DeleteCookies(url, null);
+            }
+            catch (Exception e)
+            {
+                Log.Warn(e, "Clearing host cookies failed: " + e.Message);
+            }
+
+            Url = url;
         }
 
         private void ExecuteInitScript()
