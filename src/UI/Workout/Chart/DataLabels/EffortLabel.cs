@@ -85,7 +85,7 @@ namespace Sydenor.UI.Workout.Chart.DataLabels
             intervalUnitLabel.FontSize = 14;
             intervalUnitLabel.Font = Fonts.Workouts.Roboto400;
             
-            fontColor = Colors.Workouts.White;
+            fontColor = Colors.Workouts.Black;
             SetFontColor(fontColor);
         }
 
