@@ -94,7 +94,10 @@ namespace Sydenor.UI.Workout.Chart
 
             // The same interval as before skips re-formatting and resizing the label.
             if (index == intervalIndex)
+            {
+                LayoutIntervalLabel(index);
                 return;
+            }
             intervalIndex = index;
 
             var interval = workout.Intervals[index];
