@@ -126,6 +126,7 @@ namespace Sydenor.UI.Workout.Common
         public Node.NavBox Navigation(UINavigation navigation, Node.NavBox surrounding)
         {
             var cardsLines = NavigationNodes(navigation);
+            cardsLines.RemoveAll(l => l.Count == 0);
             if (cardsLines.Count == 0)
                 return new Node.NavBox();
 
