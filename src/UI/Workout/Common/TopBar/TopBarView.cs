@@ -292,7 +292,7 @@ namespace Sydenor.UI.Workout.Common.TopBar
             // The breadcrumbs are centred, so they get the larger of the two side margins on both
             // sides. Example: width 1920, sensors ending at 300 and buy button starting at 1400
             // give margins 316 and 536, so breadcrumbs are 1920 - 1072 = 848 wide.
-            var rightIndent = Width - (buyButton.Hidden ? careerLevelImage.Left : buyButton.Left) + 16;
+            var rightIndent = Width - (buyButton.Hidden ? coinsView.Left : buyButton.Left) + 16;
             breadCrumbNavigationView.Width = Width - 2 * Mathf.Max(leftIndent, rightIndent);
             breadCrumbNavigationView.Height = Height;
             breadCrumbNavigationView.Top = 0;
