@@ -16,10 +16,10 @@ namespace Sydenor.UI.Workout
         public Action<string, string> WorkoutFileLoadedAction { get; set; }
     
         /// <summary>
-        /// Relies on Unity's object truth test, so it is true only while a browser instance is
-        /// held.
+        /// True only while the picker is shown; the hidden instance is kept and reused by the
+        /// next OpenFilePicker.
         /// </summary>
-        public bool IsFilePickerOpen => browser;
+        public bool IsFilePickerOpen => browser != null && browser.gameObject.activeSelf;
     
         public void OpenFilePicker()
         {
@@ -69,7 +69,6 @@ namespace Sydenor.UI.Workout
         public void CloseFilePicker()
         {
             browser.Hide();
-            browser = null;
         }
     }
 }
