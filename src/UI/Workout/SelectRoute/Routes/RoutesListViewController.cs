@@ -270,6 +270,18 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
                 return;
             }
 
+            // While a name search is active, only the cache is refreshed and the shown results stay.
+            if (actualText.Length >= RouteSearchMinimumLength)
+            {
+                if (message.RoutesInfo != null)
+                {
+                    cachedRoutes = message.RoutesInfo;
+                }
+
+                LoadRoutesFinished?.Invoke();
+                return;
+            }
+
             // A null refresh counts as a failure: the old cache is kept if it has data, otherwise
             // routes becomes null and the error view shows.
             if (message.RoutesInfo == null)
