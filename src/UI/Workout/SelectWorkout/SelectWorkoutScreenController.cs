@@ -605,9 +605,9 @@ namespace Sydenor.UI.Workout.SelectWorkout
 				return;
 			}
 
-			// Id -1 here means the first category success has not run yet, because selection
-			// starts at -1 and index 0 comes from the loaded list.
-			if(selectedCategoryId == -1)
+			// No shown categories here means the first category success has not run yet, because
+			// shownCategories is only set once a loaded list is shown.
+			if(shownCategories == null)
 			{
 				if(message.Categories.IsNullOrEmpty())
 				{
@@ -630,11 +630,16 @@ namespace Sydenor.UI.Workout.SelectWorkout
 			{
 				var savedCategory = message.Categories.FirstOrDefault(cat => cat.Id == selectedCategoryId);
 
-				if(savedCategory != null)
+				if(selectedCategoryId == -1)
+				{
+					// The FTP tests category is built locally and always shown at index 1.
+					SetCategories(message.Categories, 1);
+				}
+				else if(savedCategory != null)
 				{
 					// Update the categories and keep the selected category.
 					var selectedIndex = message.Categories.IndexOf(savedCategory);
-					SetCategories(message.Categories, selectedIndex);
+					SetCategories(message.Categories, selectedIndex >= 1 ? selectedIndex + 1 : selectedIndex);
 				}
 				else
 				{
