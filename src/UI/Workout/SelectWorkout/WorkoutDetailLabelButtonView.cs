@@ -13,12 +13,16 @@ namespace Sydenor.UI.Workout.SelectWorkout {
 
         private const int Spacing = 11;
         private static Vector2 buttonSize = new Vector2(18, 18);
+        private System.Action currentButtonAction;
 
         protected override void Initialize() {
             base.Initialize();
 
             Button = ButtonFactory.CreateIconButton(transform, null, buttonSize);
             Button.name = "Button";
+            Button.OnClick.AddListener(() => {
+                if (currentButtonAction != null) currentButtonAction();
+            });
         }
 
         public void SetContent(string text, string buttonIconPath, System.Action buttonAction) {
@@ -35,9 +39,8 @@ namespace Sydenor.UI.Workout.SelectWorkout {
         private void SetButton(string iconPath, System.Action action) {
             var icon = Resources.Load<Sprite>(iconPath);
             Button.Icon = icon;
-            // Every call adds another listener, so calling SetContent again on the same view runs
-            // all earlier actions too on click.
-            Button.OnClick.AddListener(() => action());
+            // The single listener added in Initialize runs only the most recently set action.
+            currentButtonAction = action;
         }
 
         protected override void LayoutChildren() {
