@@ -227,10 +227,12 @@ namespace Sydenor.UI.Workout.SelectWorkout {
 
         private void SetWorkoutViewData(WorkoutCardSmall workoutView, WorkoutData workoutData, int offset) {
             var selectableView = workoutView.GetComponent<Sydenor.UI.Workout.Common.Cards.SelectableCard>();
-            // Placeholders get no click handler; real cards drop the listener from their previous
+            // Placeholders get no click handler; every card drops the listener from its previous
             // recycled use first.
-            if (workoutData != null && selectableView != null) {
+            if (selectableView != null) {
                 selectableView.OnClick.RemoveAllListeners();
+            }
+            if (workoutData != null && selectableView != null) {
                 selectableView.OnClick.AddListener(() => {
                     WorkoutSelected?.Invoke(workoutData);
                 });
