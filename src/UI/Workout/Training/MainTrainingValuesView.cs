@@ -97,9 +97,9 @@ namespace Sydenor.UI.Workout.Training
 
         public void UpdateValue(UiSydenorAttribute attribute, double value)
         {
-            // Heart rate is not in this list, so it is never created here even though the
-            // controller polls it. The count-3 layout branch therefore needs heart-rate and
-            // cadence views that this filter does not produce.
+            // Only power, cadence and heart rate pass this filter, so other attributes are never
+            // created here. The count-3 layout branch needs the heart-rate and cadence views
+            // that this filter produces.
             if (!ShowAttributeValue(attribute))
             {
                 return;
@@ -131,7 +131,7 @@ namespace Sydenor.UI.Workout.Training
 
         private bool ShowAttributeValue(UiSydenorAttribute attribute)
         {
-            if (attribute == UiSydenorAttribute.Speed || attribute == UiSydenorAttribute.Cadence || attribute == UiSydenorAttribute.Power)
+            if (attribute == UiSydenorAttribute.HeartRate || attribute == UiSydenorAttribute.Cadence || attribute == UiSydenorAttribute.Power)
             {
                 return true;
             }
