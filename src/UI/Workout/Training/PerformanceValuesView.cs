@@ -126,7 +126,7 @@ namespace Sydenor.UI.Workout.Training
         
         private bool ShowAttributeValue(SydenorAttribute attribute)
         {
-            if (attribute == SydenorAttribute.Speed || attribute == SydenorAttribute.Cadence || attribute == SydenorAttribute.Power)
+            if (attribute == SydenorAttribute.Speed || attribute == SydenorAttribute.Cadence || attribute == SydenorAttribute.Power || attribute == SydenorAttribute.HeartRate)
             {
                 return true;
             }
