@@ -130,6 +130,34 @@ namespace Tests
         }
 
         /// <summary>
+        /// A ride whose upload the stopped server refuses is kept with its local-only series (the
+        /// target cadence), which the upload leaves out of what it sends.
+        /// </summary>
+        [Fact]
+        public void ARideWhoseUploadIsRefusedIsKeptWithItsLocalOnlySeries()
+        {
+            ActivityManager activities;
+            ActivityDao dao;
+            int userId;
+            using (var server = new TestServer())
+            {
+                var container = server.SignIn(out userId);
+                container.Singleton<IStorageManager, StorageManager>();
+                dao = new ActivityDao(userId);
+                activities = new ActivityManager(dao, container.GetInstance<HttpRequestManager>(), container.GetInstance<IOAuthTokenProvider>(), null, null);
+            }
+            var cadence = new ActivityValuesBuffer();
+            cadence.Add(90);
+            var ride = new ActivityDataBuilder(new ActivityData { LocalId = Guid.NewGuid(), User = new ActivityUserData { UserId = userId } })
+                .SetRouteId(1).SetActivityType(ActivityTrainingType.Route)
+                .SetTimeSeries(new Dictionary<SydenorAttribute, ActivityValuesBuffer> { [SydenorAttribute.TargetCadence] = cadence }).Build();
+
+            TestEngine.Run(activities.UploadActivityAsync(ride, CancellationToken.None));
+
+            Assert.Equal(new[] { 90.0 }, dao.Load(ride.LocalId).Timeseries[((int)SydenorAttribute.TargetCadence).ToString()]);
+        }
+
+        /// <summary>
         /// The records come from the rider's rides, also from a ride whose power series holds the
         /// NaN that the program writes for a second with no reading.
         /// </summary>
