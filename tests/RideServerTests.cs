@@ -12,6 +12,7 @@ using Sydenor.Backend.Activity.Upload;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Career;
+using Sydenor.Backend.Career.Achievements;
 using Sydenor.Backend.Career.Levels;
 using Sydenor.Backend.Career.Session;
 using Sydenor.Backend.Challenge.Api;
@@ -155,6 +156,26 @@ namespace Tests
             TestEngine.Run(activities.UploadActivityAsync(ride, CancellationToken.None));
 
             Assert.Equal(new[] { 90.0 }, dao.Load(ride.LocalId).Timeseries[((int)SydenorAttribute.TargetCadence).ToString()]);
+        }
+
+        /// <summary>
+        /// A ride's career session, started before the rider's achievements have come (the server
+        /// is stopped), counts the ride's seconds without them.
+        /// </summary>
+        [Fact]
+        public void ARideCountsForTheCareerBeforeTheAchievementsHaveCome()
+        {
+            CareerManager career;
+            using (var server = new TestServer())
+            {
+                var container = server.SignIn(out var userId);
+                container.Singleton<IStorageManager, StorageManager>();
+                career = new CareerManager(userId, container.GetInstance<HttpRequestManager>(), container.GetInstance<IOAuthTokenProvider>());
+            }
+            var session = career.CreateSession();
+            session.Start();
+
+            Assert.True(session.UpdateAchievements(CareerAchievementSampleAttribute.Time, new Dictionary<string, double> { { "sample", 1.0 } }));
         }
 
         /// <summary>
