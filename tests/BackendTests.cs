@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Http;
+using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Http.RequestManager.ValidationHandler.Status;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Training.Sample;
@@ -49,6 +50,20 @@ namespace Sydenor.Tests
             {
                 LastRequest = request;
                 return Task.FromResult(new HttpResponseMessage(status) { Content = new StringContent(body), RequestMessage = request });
+            }
+        }
+
+        /// <summary>
+        /// Answers every request once Open is set.
+        /// </summary>
+        private sealed class GatedHandler : HttpMessageHandler
+        {
+            public readonly TaskCompletionSource<bool> Open = new TaskCompletionSource<bool>();
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                await Open.Task;
+                return new HttpResponseMessage(HttpStatusCode.OK) { RequestMessage = request };
             }
         }
 
@@ -317,6 +332,29 @@ namespace Sydenor.Tests
             // An answer the operation cannot read is a wrong response, not a crash.
             var unreadable = new FixedAnswerHandler(HttpStatusCode.OK, "{\"userid\":7}");
             await Assert.ThrowsAsync<ApiWrongResponseException>(() => new ApiOperationGetUser(7, Api(unreadable)).SendAsync());
+        }
+
+        /// <summary>
+        /// A request cancelled while it waits in a full queue gives up its place: once the running
+        /// request ends, the one queued behind it runs.
+        /// </summary>
+        [Fact]
+        public async Task ARequestCancelledInAFullQueueLetsTheNextOneRun()
+        {
+            var handler = new GatedHandler();
+            var queue = new HttpRequestQueue(QueueId.NetworkChecking, 1, new HttpClient(handler));
+            HttpRequestOperation Request(CancellationToken ct) => new HttpRequestOperation(new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/ping"), HttpCompletionOption.ResponseContentRead, ct);
+            var cancel = new CancellationTokenSource();
+
+            var running = queue.AddOperation(Request(CancellationToken.None));
+            var cancelled = queue.AddOperation(Request(cancel.Token));
+            var next = queue.AddOperation(Request(CancellationToken.None));
+            cancel.Cancel();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => cancelled);
+            handler.Open.SetResult(true);
+            await running;
+
+            Assert.Same(next, await Task.WhenAny(next, Task.Delay(5000)));
         }
 
         /// <summary>
