@@ -54,6 +54,30 @@ namespace Tests
         }
 
         /// <summary>
+        /// Once the debug bar clears the cached user, the next refresh downloads the signed-in
+        /// user again.
+        /// </summary>
+        [Fact]
+        public void AClearedUserIsDownloadedAgainByTheNextRefresh()
+        {
+            var server = new TestServer();
+            server.StartProgram("program-user-refresh-test");
+            try
+            {
+                var user = TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("new.rider@example.com", "secret1", false)).Data;
+                var users = (UserManager)IoC.Get<IUserManager>();
+                users.ClearCachedData();
+
+                Assert.Equal(user.Id, TestEngine.Run(users.RefreshUser()).Id);
+                Assert.Equal(user.Id, users.GetUser().Id);
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
+        }
+
+        /// <summary>
         /// On a phone the program's UserManager keeps the rider's settings in Firestore: those it
         /// saved are the settings of the UserManager of the next start, whose Firestore is a new one.
         /// </summary>
