@@ -12,6 +12,7 @@ using Sydenor.Backend.Api;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Route.Detail;
+using Sydenor.Backend.Training.InstantRide;
 using Sydenor.UI.Dashboard.Event;
 using UnityEngine;
 using Xunit;
@@ -63,6 +64,22 @@ namespace Tests
             Assert.True(ride.FreeAccess);
             Assert.Equal(distances.Count, ride.VirtualLeaderSetting.TimeSeries[SydenorAttribute.Power].Count);
             Assert.True(distances.Last() > distances.First());
+        }
+
+        /// <summary>
+        /// Asking for the next instant ride of one difficulty, as the ride's end does, leaves the
+        /// dashboard's list of instant rides whole.
+        /// </summary>
+        [Fact]
+        public void TheNextInstantRideOfOneDifficultyLeavesTheRideListWhole()
+        {
+            using var server = new TestServer();
+            var container = server.SignIn(out _);
+            var rides = new InstantRideManager(container.GetInstance<HttpRequestManager>(), container.GetInstance<IEventAggregator>());
+            var all = TestEngine.Run(rides.GetInstantRidesAsync());
+
+            Assert.Equal("Tempo Hills", TestEngine.Run(rides.GetNextInstantRideAsync(InstantRideDifficulty.Hard)).Name);
+            Assert.Equal(all.Select(r => r.Name), rides.GetInstantRides(out _).Select(r => r.Name));
         }
 
         /// <summary>
