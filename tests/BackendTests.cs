@@ -1,15 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Caliburn.Micro;
 using PeldaRia.Utils.Clocks;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Http.RequestManager.ValidationHandler.Status;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.Storage;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Training.Sample.Power;
 using Sydenor.Backend.Network.SignalR.AppState.Models;
@@ -17,6 +20,8 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.User.Subscription.Model;
 using Sydenor.Backend.Utils;
+using Sydenor.Backend.Workout;
+using Tests;
 using Xunit;
 using IHttpClientFactory = Sydenor.Backend.Http.IHttpClientFactory;
 
@@ -355,6 +360,28 @@ namespace Sydenor.Tests
             await running;
 
             Assert.Same(next, await Task.WhenAny(next, Task.Delay(5000)));
+        }
+
+        /// <summary>
+        /// Workouts asked for together (a training plan's) whose request fails give the stored
+        /// ones, here none, rather than a crash.
+        /// </summary>
+        [Fact]
+        public async Task WorkoutsWhoseRequestFailsGiveTheStoredOnes()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-workouts-test-" + Guid.NewGuid().ToString("N")));
+            var api = Api(new FixedAnswerHandler(HttpStatusCode.NotFound, "{\"code\":4058,\"message\":\"Workout not found\"}"));
+            var storage = new StorageManager();
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => service == typeof(ApiManager) ? api : service == typeof(IStorageManager) ? storage : null;
+            try
+            {
+                Assert.Empty(await new WorkoutManager(7).GetWorkoutItemsAsync(new[] { 1, 2 }));
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
         }
 
         /// <summary>
