@@ -18,8 +18,11 @@ using Sydenor.Backend.Http.DeepLink.Receiver;
 using Sydenor.Backend.Login;
 using Sydenor.Backend.Platform;
 using Sydenor.Backend.Platform.Windows;
+using Sydenor.Backend.Route;
+using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Settings;
 using Sydenor.UI;
+using Sydenor.UI.ChangeRoute.Categories;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Models;
 using Sydenor.UI.Dashboard;
@@ -218,6 +221,38 @@ namespace Tests
                 row[0].GetComponent<SelectableCard>().OnClick.Invoke();
                 Assert.IsType<TrainingPlanDetailScreenDesktop>(screens.Top);
                 UnityEngine.Object.Destroy(screens.gameObject);
+                EngineHost.Frame();
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
+        }
+
+        /// <summary>
+        /// The route categories' row keeps the chosen category when a refresh brings the
+        /// categories in another order.
+        /// </summary>
+        [Fact]
+        public void TheChosenRouteCategoryStaysChosenWhenARefreshReordersTheCategories()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-route-categories-test");
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("categories.rider@example.com", "secret1", false));
+                TestEngine.Run(IoC.Get<UserContainer>().MandatoryDataInit(CancellationToken.None));
+                var view = UIRect.Create<CategoriesView>(null, "CategoriesView");
+                Assert.True(TestEngine.RunUntil(() => view.Controller.SelectFirstCategory() != -1));
+                var categories = IoC.Get<RouteManager>().GetCategories(out _);
+                view.SelectedIndex = 1;
+                var chosen = view.Controller.SelectedCategoryId;
+
+                IoC.Get<IEventAggregator>().PublishOnCurrentThread(new RouteCategoriesRefreshedMessage(categories.Reverse().ToList()));
+                EngineHost.Frame();
+
+                Assert.Equal(chosen, view.Controller.SelectedCategoryId);
+                UnityEngine.Object.Destroy(view.gameObject);
                 EngineHost.Frame();
             }
             finally
