@@ -23,6 +23,7 @@ using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Settings;
 using Sydenor.UI;
 using Sydenor.UI.ChangeRoute.Categories;
+using Sydenor.UI.ChangeRoute.Routes;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Models;
 using Sydenor.UI.Dashboard;
@@ -253,6 +254,40 @@ namespace Tests
 
                 Assert.Equal(chosen, view.Controller.SelectedCategoryId);
                 UnityEngine.Object.Destroy(view.gameObject);
+                EngineHost.Frame();
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
+        }
+
+        /// <summary>
+        /// The route list of the change-route screen: a category picked while a name search is on its
+        /// way keeps the category's routes once the search's answer comes.
+        /// </summary>
+        [Fact]
+        public void ACategoryPickedWhileANameSearchIsOnItsWayKeepsItsRoutes()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-routes-test");
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("routes.rider@example.com", "secret1", false));
+                TestEngine.Run(IoC.Get<UserContainer>().MandatoryDataInit(CancellationToken.None));
+                var list = UIRect.Create<RoutesListViewDesktop>(null, "RouteListView");
+                var routes = list.Controller;
+                // Category 1 holds three routes; the search for "Ridge" finds one route of category 2.
+                routes.LoadRoutes(1);
+                Assert.True(TestEngine.RunUntil(() => routes.RoutesCount == 3 && !IoC.Get<RouteManager>().IsCategoryExpired(1)));
+
+                routes.SearchRoutes("Ridge");
+                routes.LoadRoutes(1);
+                TestEngine.Run((Task)typeof(RoutesListViewController).GetField("searchTask", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(routes));
+                EngineHost.Frame();
+
+                Assert.Equal(3, routes.RoutesCount);
+                UnityEngine.Object.Destroy(list.gameObject);
                 EngineHost.Frame();
             }
             finally
