@@ -29,6 +29,7 @@ using Sydenor.Backend.Training.Physics;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.UI.Map;
+using Sydenor.UI.Training.AltitudeChart;
 using Sydenor.Utils;
 using Tests;
 using UnityEngine;
@@ -39,7 +40,8 @@ namespace Sydenor.Tests
     /// <summary>
     /// The PeldaRia framework's rules that the app's jobs rest on: how values are written for the
     /// rider, how splines and interpolation read, how events reach listeners, what the cryptor
-    /// gives back, where a rider's wheels go, and where the route map's camera follows a rider.
+    /// gives back, where a rider's wheels go, where the route map's camera follows a rider, and that
+    /// the detail altitude chart shows a climb more than 10 m above the rider.
     /// </summary>
     public class PeldariaTests
     {
@@ -443,6 +445,32 @@ namespace Sydenor.Tests
             var stem = mainPin.transform.GetChild(0).GetComponent<UIRect>();
             var point = otherPin.Position + new Vector2(otherPin.Width / 2, otherPin.Height);
             Assert.True(Vector2.Distance(point, mainPin.Position + stem.Position + new Vector2(0, stem.Height)) < 0.01f);
+        }
+
+        [Fact]
+        public void DetailAltitudeChartShowsTheClimbMoreThanTenMetresAboveTheRider()
+        {
+            // A 20% climb from the start: the chart's right edge, 178.5 m ahead, is 35.7 m above the rider.
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => service == typeof(IEventAggregator) ? new EventAggregator() : null;
+            try
+            {
+                var chart = UIRect.Create<DetailAltitudeChartView>(null, "DetailAltitudeChartView");
+                var geometry = new List<RouteGeometryPointData>
+                {
+                    new RouteGeometryPointData { Distance = 0, Altitude = 100 },
+                    new RouteGeometryPointData { Distance = 300, Altitude = 160 },
+                };
+                chart.Controller.SetData(new RouteDetailData { Geometry = geometry }, UnitSystem.Metric);
+
+                Assert.Equal(1f, ((Texture2D)chart.Texture).GetPixel(199, 0).a);
+                UnityEngine.Object.Destroy(chart.gameObject);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
         }
 
         [Fact]
