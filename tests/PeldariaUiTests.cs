@@ -14,6 +14,7 @@ using PeldaRia.UI.PageView;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Training.InstantRide;
+using Sydenor.Backend.Workout;
 using Sydenor.UI.Activity;
 using Sydenor.UI.AdminDebugView;
 using Sydenor.UI.ChangeRoute.Routes;
@@ -41,7 +42,8 @@ namespace Sydenor.Tests
     /// rows a list shows, how it reuses their items, and what a dropdown choice reports, also in
     /// the profile's gender row; that a wheel scrolls a list, making the rows that come into sight,
     /// and a date picker's capped day list, and that the workout search header takes the list's
-    /// width; which colour a press or drag on the avatar colour slider picks; on
+    /// width and a placeholder card in that list selects no workout; which colour a press or drag
+    /// on the avatar colour slider picks; on
     /// which thread view controllers take their messages; the keys the host presses, which the
     /// program's own key handling sees and which move through and choose from an open year list;
     /// and that a pointer at a button's centre reaches that
@@ -666,6 +668,33 @@ namespace Sydenor.Tests
                 EngineHost.Frame();
 
                 Assert.Equal(1600, list.HeaderView.Width);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        [Fact]
+        public void APlaceholderCardShownWhileSearchingSelectsNoWorkout()
+        {
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => null;
+            try
+            {
+                new GameObject("EventSystem").AddComponent<EventSystem>();
+                var list = UIRect.Create<WorkoutListView>(null, "workoutListView");
+                list.Size = new Vector2(1600, 900);
+                EngineHost.Frame();
+                var selected = new List<WorkoutData>();
+                list.WorkoutSelected = selected.Add;
+                list.UpdateView(new[] { new WorkoutData { Name = "Sweet spot", Intervals = new List<WorkoutIntervalData> { new WorkoutIntervalData { Duration = 600, PrimaryValue = 0.9f } } } });
+                // A new search shows placeholders in the same, recycled cards.
+                list.UpdateView(new WorkoutData[] { null });
+
+                Click(list.GetComponentsInChildren<WorkoutCardSmall>().First(card => !card.Hidden).gameObject);
+
+                Assert.Empty(selected);
             }
             finally
             {
