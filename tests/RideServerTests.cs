@@ -30,6 +30,7 @@ using Sydenor.Backend.Route.Extensions;
 using Sydenor.Backend.Storage;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Utils.DateTimeHelper;
+using Sydenor.UI.Device;
 using Sydenor.UI.Training;
 using Sydenor.UI.UserProfile.PersonalRecords;
 using UnityEngine;
@@ -330,6 +331,30 @@ namespace Tests
                 Assert.Same(screenshot, image);
                 Assert.Equal(1f, image.GetPixel(0, 0).a);
                 Assert.Equal(1000, image.width);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// A workout ride's main readouts show the heart rate the rider's sensor gives, beside
+        /// power and cadence, as the readouts' controller hands them on each second.
+        /// </summary>
+        [Fact]
+        public void AWorkoutRidesMainReadoutsShowTheHeartRate()
+        {
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => null;
+            try
+            {
+                var readouts = PeldaRia.UI.UIRect.Create<Sydenor.UI.Workout.Training.MainTrainingValuesView>(null, "mainValuesView");
+                readouts.UpdateValue(UiSydenorAttribute.Power, 200);
+                readouts.UpdateValue(UiSydenorAttribute.Cadence, 90);
+                readouts.UpdateValue(UiSydenorAttribute.HeartRate, 140);
+
+                Assert.Contains("140", readouts.GetComponentsInChildren<PeldaRia.UI.UILabel>().Select(label => label.Text));
             }
             finally
             {
