@@ -21,6 +21,7 @@ using Sydenor.Backend.Platform.Windows;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.Workout;
 using Sydenor.UI;
 using Sydenor.UI.ChangeRoute.Categories;
 using Sydenor.UI.ChangeRoute.Routes;
@@ -31,6 +32,7 @@ using Sydenor.UI.Dashboard.Event;
 using Sydenor.UI.UserProfile.AvatarSetup.Part;
 using Sydenor.UI.Workout.Common;
 using Sydenor.UI.Workout.Common.Cards;
+using Sydenor.UI.Workout.Common.TabBar;
 using Sydenor.UI.Workout.SelectWorkout;
 using Sydenor.UI.Workout.TrainingPlan;
 using TMPro;
@@ -288,6 +290,40 @@ namespace Tests
 
                 Assert.Equal(3, routes.RoutesCount);
                 UnityEngine.Object.Destroy(list.gameObject);
+                EngineHost.Frame();
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
+        }
+
+        /// <summary>
+        /// A workout category picked on the workouts screen stays picked when the categories are
+        /// refreshed, past the FTP tests tab the screen puts second.
+        /// </summary>
+        [Fact]
+        public void APickedWorkoutCategoryStaysPickedWhenTheCategoriesAreRefreshed()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-workout-categories-test");
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("categories.rider@example.com", "secret1", false));
+                TestEngine.Run(IoC.Get<UserContainer>().MandatoryDataInit(CancellationToken.None));
+                var screens = new GameObject("Screens", typeof(RectTransform)).AddComponent<ScreensController>();
+                var workouts = UIRect.Create<SelectWorkoutScreenDesktop>(null, "SelectWorkoutScreenDesktop");
+                screens.Push(workouts);
+                var tabs = workouts.GetComponentsInChildren<TabBarView>().Single(bar => bar.name == "categoriesTabBarView");
+                Assert.True(TestEngine.RunUntil(() => tabs.GetTabs().Count == 5));
+
+                // My workouts, FTP tests, Endurance, Intervals, Training log: Intervals is picked.
+                tabs.GetTabs()[3].OnClick.Invoke();
+                var categories = IoC.Get<WorkoutManager>().GetCategories(out _);
+                IoC.Get<IEventAggregator>().PublishOnCurrentThread(new WorkoutCategoriesRefreshedMessage(categories));
+
+                Assert.Equal(3, tabs.SelectedIndex);
+                UnityEngine.Object.Destroy(screens.gameObject);
                 EngineHost.Frame();
             }
             finally
