@@ -29,9 +29,11 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Models;
 using Sydenor.UI.Dashboard;
 using Sydenor.UI.Dashboard.Event;
+using Sydenor.UI.UserProfile.AvatarSetup;
 using Sydenor.UI.UserProfile.AvatarSetup.Part;
 using Sydenor.UI.Workout.Common;
 using Sydenor.UI.Workout.Common.Cards;
+using Sydenor.UI.Workout.Common.LoadingIndicator;
 using Sydenor.UI.Workout.Common.TabBar;
 using Sydenor.UI.Workout.SelectWorkout;
 using Sydenor.UI.Workout.TrainingPlan;
@@ -43,9 +45,13 @@ using Xunit;
 
 namespace Tests
 {
-    public class StartTests
+    public class StartTests : IHandle<CategoriesRefreshedMessage>
     {
         private const BindingFlags Hidden = BindingFlags.Static | BindingFlags.NonPublic;
+
+        private Thread categoriesThread;
+
+        void IHandle<CategoriesRefreshedMessage>.Handle(CategoriesRefreshedMessage message) => categoriesThread = Thread.CurrentThread;
 
         /// <summary>
         /// The start as the example plays it: every load stage in the player's order (the first
@@ -189,6 +195,39 @@ namespace Tests
                 screen.OnItemSelected(0, 0);
                 Assert.True(screen.ListView.IsItemSelected(new ListViewPath(0, 0)));
                 UnityEngine.Object.Destroy(screen.gameObject);
+                UnityEngine.Object.Destroy(events.gameObject);
+                EngineHost.Frame();
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
+        }
+
+        /// <summary>
+        /// A signed-in rider's avatar screen hands on its part categories on the main thread, where
+        /// its handlers lay out a group for each category type and clear the loading indicator.
+        /// </summary>
+        [Fact]
+        public void TheAvatarScreensCategoriesArriveOnTheMainThread()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-avatar-main-test");
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("avatar.rider@example.com", "secret1", false));
+                TestEngine.Run(IoC.Get<UserContainer>().MandatoryDataInit(CancellationToken.None));
+                IoC.Get<IEventAggregator>().Subscribe(this);
+                var events = new GameObject("EventSystem").AddComponent<EventSystem>();
+                var screens = new GameObject("Screens", typeof(RectTransform)).AddComponent<ScreensController>();
+                var avatar = UIRect.Create<AvatarSetupMainScreenDesktop>(null, "AvatarSetupMainScreenDesktop");
+                screens.Push(avatar);
+
+                Assert.True(TestEngine.RunUntil(() => categoriesThread != null && avatar.GetComponentsInChildren<AvatarSetupMainScreenButtonGroupView>().Any()
+                    && !avatar.GetComponentsInChildren<FullScreenLoadingIndicatorView>().Any()));
+                Assert.Same(Thread.CurrentThread, categoriesThread);
+                IoC.Get<IEventAggregator>().Unsubscribe(this);
+                UnityEngine.Object.Destroy(screens.gameObject);
                 UnityEngine.Object.Destroy(events.gameObject);
                 EngineHost.Frame();
             }
