@@ -57,7 +57,7 @@ namespace Sydenor.UI.Dashboard.Challenge
                 throw;
             }
 
-            var (challenge, routes) = await fetchTask;
+            var (challenge, routes) = fetchTask.Result;
 
             // The view may have been destroyed during the await. In that case nothing more is
             // touched.

@@ -20,9 +20,7 @@ namespace Sydenor.UI.Workout.SelectWorkout {
 
             Button = ButtonFactory.CreateIconButton(transform, null, buttonSize);
             Button.name = "Button";
-            Button.OnClick.AddListener(() => {
-                if (currentButtonAction != null) currentButtonAction();
-            });
+            Button.OnClick.AddListener(() => currentButtonAction?.Invoke());
         }
 
         public void SetContent(string text, string buttonIconPath, System.Action buttonAction) {

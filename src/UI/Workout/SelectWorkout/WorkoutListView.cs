@@ -231,11 +231,11 @@ namespace Sydenor.UI.Workout.SelectWorkout {
             // recycled use first.
             if (selectableView != null) {
                 selectableView.OnClick.RemoveAllListeners();
-            }
-            if (workoutData != null && selectableView != null) {
-                selectableView.OnClick.AddListener(() => {
-                    WorkoutSelected?.Invoke(workoutData);
-                });
+                if (workoutData != null) {
+                    selectableView.OnClick.AddListener(() => {
+                        WorkoutSelected?.Invoke(workoutData);
+                    });
+                }
             }
 
             workoutView.Set(workoutData);
