@@ -38,10 +38,9 @@ namespace Sydenor.UI.Workout.Training
 			this.userFtp = userFtp;
 			workoutData = WorkoutData;
 			currentInterval = WorkoutData.GetInterval(WorkoutTime);
-			// The next interval is the one that contains the current interval's start plus its
-			// duration. GetInterval is called with WorkoutTime, not the interval's start, so the
-			// time passed can land beyond the interval boundary when WorkoutTime is mid-interval.
-			nextInterval = WorkoutData.GetInterval(WorkoutTime + (double)currentInterval.Duration);
+			// The next interval is the one that follows the current interval in the list.
+			int nextIndex = WorkoutData.Intervals.IndexOf(currentInterval) + 1;
+			nextInterval = ((WorkoutData.Intervals.Count > nextIndex) ? WorkoutData.Intervals[nextIndex] : null);
 			PrepareWorkoutUnits();
 			if (nextInterval == null)
 			{
