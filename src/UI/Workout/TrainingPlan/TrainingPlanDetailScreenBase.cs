@@ -128,7 +128,7 @@ namespace Sydenor.UI.Workout.TrainingPlan
 			// list.
 			ContentScrollView.Content.Height = loadingView.Active ? loadingView.Bottom : CardsListView.Bottom;
 
-			if (detailErrorView != null)
+			if (detailErrorView != null && detailErrorView.Active)
 			{
 				detailErrorView.Top = basicInfoView.Bottom;
 				detailErrorView.CenterX = ContentScrollView.Width * 0.5f;
