@@ -165,6 +165,12 @@ namespace Sydenor.UI.Workout.WorkoutDetail
                 targetFtpInputField.Text = targetFtp.Value.ToString();
                 workoutFtpView.Hidden = true;
             }
+            else
+            {
+                targetFtpLabel.Hidden = true;
+                targetFtpInputField.Hidden = true;
+                workoutFtpView.Hidden = false;
+            }
             workoutDurationView.SetTitles(I18n.Workout.Get("duration"), I18n.Workout.Get("withoutCooldownLabel"));
             workoutDurationView.SetContent(TimeFormatter.Format(workout.Duration, TimeFormat.Style1));
             workoutFtpView.SetTitles(I18n.Workout.Get("yourFtp"), null);
@@ -366,6 +372,7 @@ namespace Sydenor.UI.Workout.WorkoutDetail
             if (effortHistoryLabel != null)
             {
                 Destroy(effortHistoryLabel.gameObject);
+                effortHistoryLabel = null;
             }
             foreach (var effortView in effortViews)
             {
