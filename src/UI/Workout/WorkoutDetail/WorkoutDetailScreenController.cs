@@ -107,6 +107,7 @@ namespace Sydenor.UI.Workout.WorkoutDetail
         {
             this.workout = workout;
             this.categoryId = categoryId;
+            this.targetFtp = targetFtp ?? -1;
             this.trainingPlanState = trainingPlanState;
 
             // The estimate is awaited before the stored FTP is read. A rider whose saved FTP still
