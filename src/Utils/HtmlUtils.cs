@@ -9,13 +9,13 @@ namespace Sydenor.Utils
     public static class HtmlUtils
     {
         /// <summary>
-        /// Keys have no trailing semicolon, so "&amp;lt;" becomes "&lt;;".
+        /// Keys include the trailing semicolon, so "&amp;lt;" becomes "&lt;".
         /// </summary>
         private static readonly Dictionary<string, string> htmlEntities = new Dictionary<string, string>
         {
-            {"&lt", "<"},
-            {"&gt", ">"},
-            {"&nbsp", " "},
+            {"&lt;", "<"},
+            {"&gt;", ">"},
+            {"&nbsp;", " "},
         };
         
         public static string StripHtml(string htmlString)
