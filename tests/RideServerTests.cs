@@ -363,6 +363,40 @@ namespace Tests
         }
 
         /// <summary>
+        /// At a workout's start the interval bars show the first interval as current and the
+        /// second, not the first again, as next.
+        /// </summary>
+        [Fact]
+        public void AWorkoutsStartShowsTheSecondIntervalAsNext()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => null;
+            try
+            {
+                var workout = new Sydenor.Backend.Workout.WorkoutData
+                {
+                    Type = Sydenor.Backend.Workout.WorkoutType.Power,
+                    Intervals = new List<Sydenor.Backend.Workout.WorkoutIntervalData>
+                    {
+                        new() { Duration = 60, PrimaryValue = 100 },
+                        new() { Duration = 30, PrimaryValue = 250 },
+                        new() { Duration = 120, PrimaryValue = 150 },
+                    },
+                };
+                var bars = PeldaRia.UI.UIRect.Create<Sydenor.UI.Workout.Training.WorkoutIntervalProgressViewAnimator>(null, "intervals");
+                bars.PrepareIntervals(0, workout, 70, 200);
+
+                var next = bars.transform.Find("View Beta").GetComponentsInChildren<PeldaRia.UI.UILabel>().Select(label => label.Text);
+                Assert.Contains(next, text => text.Contains("250"));
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
         /// Uploads, as the program does at the end of a ride, a whole ride of route 1 (6000 m):
         /// 101 samples, one a second, the first with no power reading.
         /// </summary>
