@@ -20,8 +20,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Events against the server stand-in, through the program's EventManager with the API signed
-    /// in as the backend's container sets it up.
+    /// Events and instant rides against the server stand-in, through the program's EventManager and
+    /// InstantRideManager with the API signed in as the backend's container sets it up.
     /// </summary>
     public class EventServerTests
     {

@@ -30,9 +30,11 @@ using Sydenor.Backend.Route.Extensions;
 using Sydenor.Backend.Storage;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Utils.DateTimeHelper;
+using Sydenor.Backend.Workout;
 using Sydenor.UI.Device;
 using Sydenor.UI.Training;
 using Sydenor.UI.UserProfile.PersonalRecords;
+using Sydenor.UI.Workout.Training;
 using UnityEngine;
 using Xunit;
 
@@ -349,7 +351,7 @@ namespace Tests
             IoC.GetInstance = (service, key) => null;
             try
             {
-                var readouts = PeldaRia.UI.UIRect.Create<Sydenor.UI.Workout.Training.MainTrainingValuesView>(null, "mainValuesView");
+                var readouts = PeldaRia.UI.UIRect.Create<MainTrainingValuesView>(null, "mainValuesView");
                 readouts.UpdateValue(UiSydenorAttribute.Power, 200);
                 readouts.UpdateValue(UiSydenorAttribute.Cadence, 90);
                 readouts.UpdateValue(UiSydenorAttribute.HeartRate, 140);
@@ -374,17 +376,17 @@ namespace Tests
             IoC.GetInstance = (service, key) => null;
             try
             {
-                var workout = new Sydenor.Backend.Workout.WorkoutData
+                var workout = new WorkoutData
                 {
-                    Type = Sydenor.Backend.Workout.WorkoutType.Power,
-                    Intervals = new List<Sydenor.Backend.Workout.WorkoutIntervalData>
+                    Type = WorkoutType.Power,
+                    Intervals = new List<WorkoutIntervalData>
                     {
-                        new() { Duration = 60, PrimaryValue = 100 },
-                        new() { Duration = 30, PrimaryValue = 250 },
-                        new() { Duration = 120, PrimaryValue = 150 },
+                        new WorkoutIntervalData { Duration = 60, PrimaryValue = 100 },
+                        new WorkoutIntervalData { Duration = 30, PrimaryValue = 250 },
+                        new WorkoutIntervalData { Duration = 120, PrimaryValue = 150 },
                     },
                 };
-                var bars = PeldaRia.UI.UIRect.Create<Sydenor.UI.Workout.Training.WorkoutIntervalProgressViewAnimator>(null, "intervals");
+                var bars = PeldaRia.UI.UIRect.Create<WorkoutIntervalProgressViewAnimator>(null, "intervals");
                 bars.PrepareIntervals(0, workout, 70, 200);
 
                 var next = bars.transform.Find("View Beta").GetComponentsInChildren<PeldaRia.UI.UILabel>().Select(label => label.Text);

@@ -300,7 +300,7 @@ namespace Sydenor.Backend.DeviceSet
 				{
 					if (Debug)
 						Log.Debug("Using default bike");
-					data = JSON.ToObject<DeviceSetData>(JSON.ToJSON(defaultDeviceSetData));
+					data = JSON.DeepCopy(defaultDeviceSetData);
 				}
 
 				return data;

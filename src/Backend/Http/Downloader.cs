@@ -501,8 +501,7 @@ namespace Sydenor.Backend.Http
                 // Only a fresh download replaces the target. NotModified leaves both the target
                 // and the temp file alone.
                 case DownloaderResultStatus.Downloaded:
-                    MoveTmpFile();
-                    if (File.Exists(TmpFilePath) || !File.Exists(FilePath))
+                    if (!MoveTmpFile())
                     {
                         result = DownloaderResult.CreateError(DownloaderResultStatus.IOError, $"Cannot move file: {TmpFilePath}");
                     }
@@ -521,7 +520,7 @@ namespace Sydenor.Backend.Http
             return result;
         }
 
-        protected void MoveTmpFile()
+        protected bool MoveTmpFile()
         {
             try
             {
@@ -537,10 +536,12 @@ namespace Sydenor.Backend.Http
                         File.Move(TmpFilePath, FilePath);
                     }
                 }
+                return true;
             }
             catch (Exception e)
             {
                 Log.Error(e, $"MoveTmpFile failed for: {TmpFilePath}");
+                return false;
             }
         }
 
@@ -650,12 +651,12 @@ namespace Sydenor.Backend.Http
                 downloader.KeepTempFile     = KeepTempFile;
                 delta                       = 0;
                 tryCount++;
-                // Each chunk asks for exactly PartSize bytes starting at the running total. Chunk
-                // 2 with the default size starts at 300000000.
                 if (!ct.IsCancellationRequested && File.Exists(downloader.TmpFilePath))
                 {
                     File.Delete(downloader.TmpFilePath);
                 }
+                // Each chunk asks for exactly PartSize bytes starting at the running total. Chunk
+                // 2 with the default size starts at 300000000.
                 result                      = await downloader.DownloadAsync(queueId, downloaded, PartSize, ct).ConfigureAwait(false);
                 if (result.Status == DownloaderResultStatus.Downloaded)
                 {

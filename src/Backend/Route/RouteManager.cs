@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -28,7 +29,7 @@ namespace Sydenor.Backend.Route
     {
         private readonly RouteDao routeDao;
 
-        private readonly Dictionary<int, RouteDetailData> routeDetails;
+        private readonly ConcurrentDictionary<int, RouteDetailData> routeDetails;
         private readonly List<RouteRecommendationData> recommendedRoutes;
 
         private readonly CacheSyncOne<IReadOnlyList<RouteRecommendationData>> recommendedCacheSync;
@@ -60,7 +61,7 @@ namespace Sydenor.Backend.Route
             // The base was given a RouteDao, so this cast is expected to be non-null.
             routeDao = ItemsDao as RouteDao;
 
-            routeDetails = new Dictionary<int, RouteDetailData>();
+            routeDetails = new ConcurrentDictionary<int, RouteDetailData>();
             // Recommendations are loaded from local storage at construction so GetRecommended has
             // data before the first refresh.
             recommendedRoutes = routeDao.LoadRecommended();
@@ -98,10 +99,7 @@ namespace Sydenor.Backend.Route
             base.ClearCachedData();
 
             routeDao.RemoveAll();
-            lock (routeDetails)
-            {
-                routeDetails.Clear();
-            }
+            routeDetails.Clear();
             recommendedRoutes.Clear();
 
             // Besides emptying the stores, caches are marked expired so the next Get triggers a
@@ -358,11 +356,7 @@ namespace Sydenor.Backend.Route
         
         private RouteDetailData GetCachedRouteDetail(int routeId)
         {
-            RouteDetailData route;
-            lock (routeDetails)
-            {
-                route = routeDetails.GetValueOrDefault(routeId);
-            }
+            var route = routeDetails.GetValueOrDefault(routeId);
             
             if (route == null)
             {
@@ -370,10 +364,7 @@ namespace Sydenor.Backend.Route
 
                 if (route != null)
                 {
-                    lock (routeDetails)
-                    {
-                        routeDetails[routeId] = route;
-                    }
+                    routeDetails[routeId] = route;
                 }
             }
 
@@ -392,10 +383,7 @@ namespace Sydenor.Backend.Route
             if (route != null)
             {
                 routeDao.AddOrUpdateDetail(routeId, route);
-                lock (routeDetails)
-                {
-                    routeDetails[routeId] = route;
-                }
+                routeDetails[routeId] = route;
 
                 // Saving a detail can make whole categories stale; the override below also expires
                 // detail cache entries keyed by the cleared category ids.
@@ -501,10 +489,7 @@ namespace Sydenor.Backend.Route
         {
             // Clears route details only; categories and recommendations remain.
             routeDao.Delete();
-            lock (routeDetails)
-            {
-                routeDetails.Clear();
-            }
+            routeDetails.Clear();
             detailCacheSync.SetExpiredAll();
         }
 

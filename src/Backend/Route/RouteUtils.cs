@@ -123,7 +123,7 @@ namespace Sydenor.Backend.Route
         {
             // Only Distance matters to DistanceComparator, so the other fields of the shared key
             // are ignored.
-            var key = routeGeometryPoint ?? (routeGeometryPoint = new RouteGeometryPointData());
+            var key = routeGeometryPoint ??= new RouteGeometryPointData();
             key.Distance = distance;
             var index = geometry.BinarySearch(key, DistanceComparator);
             // A negative result is the bitwise complement of the insertion point, which is the

@@ -42,7 +42,7 @@ namespace Sydenor.Backend.Utils
 			// caller sees new values only on a later call.
 			if (IsExpired(key))
 			{
-				RunTask(key, CancellationToken.None).AsyncCall();
+				RunTask(key).AsyncCall();
 			}
 
 			return fromCache(key);
@@ -61,7 +61,7 @@ namespace Sydenor.Backend.Utils
 			{
 				// A concurrent caller joins the refresh that is already running and gets that
 				// task's result, not the cache value.
-				return await RunTask(key, token);
+				return await RunTask(key);
 			}
 
 			return fromCache(key);
@@ -155,7 +155,7 @@ namespace Sydenor.Backend.Utils
 			}
 		}
 
-		private Task<TResult> RunTask(TKey key, CancellationToken token)
+		private Task<TResult> RunTask(TKey key)
 		{
 			// The check and the store use two separate locks, so two callers racing here can both
 			// start a fetch; the later task then replaces the earlier one in the map.

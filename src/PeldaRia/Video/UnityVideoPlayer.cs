@@ -328,20 +328,21 @@ namespace PeldaRia.Video
 
         public bool Seek(long frame, bool force = false)
         {
-            // The offset goes onto the requested frame before throttling. A queued forced seek is
-            // stored without it, because replaying it through Seek adds it again.
-            if (IntendedRear)
-            {
-                frame += StreamFrameCount;
-            }
-
+            // A forced seek that comes in while another seek runs is queued without the rear
+            // offset, because replaying it through Seek adds it.
             if (seeking)
             {
                 if (force)
                 {
-                    forceSeekFrame = IntendedRear ? frame - StreamFrameCount : frame;
+                    forceSeekFrame = frame;
                 }
                 return false;
+            }
+
+            // The offset goes onto the requested frame before throttling.
+            if (IntendedRear)
+            {
+                frame += StreamFrameCount;
             }
 
             // Seeks are limited to one per second. Within that window the request is dropped and

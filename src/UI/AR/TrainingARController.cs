@@ -771,10 +771,6 @@ namespace Sydenor.UI.AR
         public override void HidePanorama()
         {
             base.HidePanorama();
-            if (videoPlayer != null)
-            {
-                videoPlayer.VideoRenderer.enabled = true;
-            }
             if (downloadedPanoramaAsset != null)
             {
                 downloadedPanoramaAsset.Unload(true);

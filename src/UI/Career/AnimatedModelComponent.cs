@@ -22,10 +22,10 @@ namespace Sydenor.UI.Career {
 
             // indexOffset shifts the clip and name lookup; the shifted index is range checked
             // against both arrays above.
-            animator.Play(animationNames[index + indexOffset]);
+            animator.Play(animationNames[shiftedIndex]);
             // The clip is taken from the controller's clip list by the same shifted index, so that
             // list must follow the same order as animationNames.
-            lastClip = animator.runtimeAnimatorController.animationClips[index + indexOffset];
+            lastClip = animator.runtimeAnimatorController.animationClips[shiftedIndex];
         }
 
 

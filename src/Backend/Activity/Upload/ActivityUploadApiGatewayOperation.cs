@@ -24,18 +24,11 @@ namespace Sydenor.Backend.Activity.Upload
 			System.Threading.CancellationToken cancellationToken = default,
 			IRetryHttpRequestAsyncPolicy retryPolicy = null) : base(HttpMethod.Post, FeatureUriPath, HttpCompletionOption.ResponseContentRead, retryPolicy, cancellationToken)
 		{
-			var localOnlyEntries = activity?.Timeseries?.Where(kv => int.TryParse(kv.Key, out var localAttrTypeId) && ((SydenorAttribute)localAttrTypeId).IsLocalOnly()).ToList();
-			if (activity?.Timeseries != null)
-			{
-				// Local-only attributes are removed from the caller's own Timeseries only while the
-				// body is serialized, and are put back afterwards; ToList copies the keys so
-				// removing during the loop is allowed.
-				activity.Timeseries.Keys.ToList().ForEach(k =>
-				{
-					if (int.TryParse(k, out var attrTypeId) && ((SydenorAttribute)attrTypeId).IsLocalOnly())
-						activity.Timeseries.Remove(k);
-				});
-			}
+			// Local-only attributes are removed from the caller's own Timeseries only while the
+			// body is serialized, and are put back afterwards; ToList copies the entries so
+			// removing them is allowed.
+			var localOnlyEntries = activity?.Timeseries?.Where(kv => int.TryParse(kv.Key, out var attrTypeId) && ((SydenorAttribute)attrTypeId).IsLocalOnly()).ToList();
+			localOnlyEntries?.ForEach(kv => activity.Timeseries.Remove(kv.Key));
 
 			var parameters = fastJSONConfigurer.GetParameters(p =>
 			{

@@ -57,16 +57,19 @@ namespace Sydenor.Backend.Avatar.CacheItemProvider
             var metadata = apiOperation.ResponseMetadata;
             // Disk is written only when the response metadata is newer than the cached item;
             // otherwise the stored file stays as it was.
-            var isNewer = IsNewer(metadata, item);
-            var data = result ?? (isNewer ? new AllAvatarPartsData() : ItemDao.Get(item.Id));
-            if (isNewer)
+            if (IsNewer(metadata, item))
             {
-                ItemDao.SaveOrUpdate(item.Id, data);
+                result = result ?? new AllAvatarPartsData();
+                ItemDao.SaveOrUpdate(item.Id, result);
+            }
+            else if (result == null)
+            {
+                result = ItemDao.Get(item.Id);
             }
 
-            // The returned item carries the fresh result even when disk was not rewritten, and
-            // falls back to the old ETag and size when the response has no metadata.
-            return new PartDetailCacheItem(item, data)
+            // The returned item carries the fresh result, or the stored one when the response
+            // had none, and falls back to the old ETag and size when the response has no metadata.
+            return new PartDetailCacheItem(item, result)
             {
                 LastUpdated = now,
                 ETag = metadata?.ETag ?? item.ETag,

@@ -29,8 +29,8 @@ namespace Sydenor.Backend.Common.Cancellation
                 if (!registrations.ContainsKey(token))
                 {
                     // If the token is already cancelled, Register runs the callback immediately.
-                    // That happens before the entry is added, and the lock is re-entrant, so the
-                    // check below repeats the work with the entry present.
+                    // That happens before the entry is added, so that call finds no entry and
+                    // returns; the check below does the work with the entry present.
                     var registration = token.Register(() => TokenCancelled(token));
                     registrations.Add(token, registration);
 

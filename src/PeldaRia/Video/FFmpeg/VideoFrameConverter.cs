@@ -37,11 +37,6 @@ namespace PeldaRia.Video.FFmpeg
 
         public object RenderThLock { get; private set; } = new object();
 
-        /// <summary>
-        /// Holds the source size, not the destination size.
-        /// </summary>
-        Vector2Int sz;
-
         readonly int bufferByteSize;
 
         BufferFrame[] vbuffer = new BufferFrame[BufferSize];
@@ -68,7 +63,6 @@ namespace PeldaRia.Video.FFmpeg
             // in bytes.
             int convertedFrameBufferSize = ffmpeg.av_image_get_buffer_size(destinationPixelFormat, destinationSize.x, destinationSize.y, 1);
             bufferByteSize = convertedFrameBufferSize;
-            sz = new Vector2Int(sourceSize.x, sourceSize.y);
 
             for (int i = 0; i < BufferSize; i++)
             {

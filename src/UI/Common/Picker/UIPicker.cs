@@ -200,7 +200,7 @@ namespace Sydenor.UI.Common.Picker
                     Input.mousePosition,
                     Camera.main)
                 && !RectTransformUtility.RectangleContainsScreenPoint(
-                    Item.GetComponent<RectTransform>(),
+                    Item.RectTransform,
                     Input.mousePosition,
                     Camera.main))
             {

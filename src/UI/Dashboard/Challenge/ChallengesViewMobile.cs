@@ -163,7 +163,7 @@ namespace Sydenor.UI.Dashboard.Challenge
 				{
 					// Destroy takes effect at the end of the frame, so the card is detached first
 					// to keep it out of the update that follows.
-					view.transform.SetParent(null, false);
+					view.Parent = null;
 					Destroy(view.gameObject);
 					return false;
 				}
@@ -173,7 +173,7 @@ namespace Sydenor.UI.Dashboard.Challenge
 					// The sibling index is restored so the completed card takes the old card's
 					// place instead of being added at the end.
 					var index = view.transform.GetSiblingIndex();
-					view.transform.SetParent(null, false);
+					view.Parent = null;
 					Destroy(view.gameObject);
 					view = CreateTrialChallengeCompletedView();
 					view.transform.SetSiblingIndex(index);

@@ -110,10 +110,10 @@ namespace Sydenor.UI.Dashboard.DashboardTile
         /// </summary>
         protected virtual void LayoutTabButtons()
         {
-            var tabCount = tabButtons.Sum(button => button.Active ? 1 : 0);
-            var tabsWidth = tabButtons.Sum(button => button.Active ? button.Width : 0);
-            var tabsLeft = (Width - tabsWidth - (tabCount - 1) * TabSpacing) * 0.5f;
             var activeTabs = tabButtons.Where(button => button.Active).ToList();
+            var tabCount = activeTabs.Count;
+            var tabsWidth = activeTabs.Sum(button => button.Width);
+            var tabsLeft = (Width - tabsWidth - (tabCount - 1) * TabSpacing) * 0.5f;
             for (var index = 0; index < tabCount; index++)
             {
                 activeTabs[index].Left = index == 0

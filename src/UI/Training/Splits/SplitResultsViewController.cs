@@ -162,7 +162,8 @@ namespace Sydenor.UI.Training.Splits
 
         /// <summary>
         /// Race: the rider's existing entry is used if present, otherwise one is inserted. Shows
-        /// the leader plus the rows just ahead of the rider, ending with the rider.
+        /// the leader plus the rows just ahead of the rider, ending with the rider; a rider in
+        /// the lead is followed by the next row.
         /// </summary>
         List<SplitResult> GetRaceResultsToDisplay(List<UserSplitResultData> splitResults, IRider rider, double splitTime, bool splitPassed, out int mainRiderIndex, out int leaderIndex)
         {

@@ -65,7 +65,7 @@ namespace Sydenor.UI.Training.Splits
                     return i - 1;
                 }
             }
-            return splits.Count - 1;
+            return FinishSplitIndex;
         }
 
         public RouteDetailSplitData GetSplit (int index)

@@ -257,7 +257,7 @@ namespace Sydenor.UI.Workout.Chart
             float maxValueMult = intervalMaxValueY / effortMaxValue;
             float dens = EffortCurveThickness;
 
-            curves = FilterEffortData(effortDataPoints, effortData != null ? effortData.Skips : null, pps, maxValueMult, dens);
+            curves = FilterEffortData(effortDataPoints, effortData?.Skips, pps, maxValueMult, dens);
 
             // The maximum is taken again from the filtered curves because averaging lowers peaks
             // relative to the raw samples.

@@ -630,7 +630,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
 			{
 				var savedCategory = message.Categories.FirstOrDefault(cat => cat.Id == selectedCategoryId);
 
-				if(selectedCategoryId == -1)
+				if(selectedCategoryId == WorkoutManager.FtpTestsCategoryId)
 				{
 					// The FTP tests category is built locally and always shown at index 1.
 					SetCategories(message.Categories, 1);

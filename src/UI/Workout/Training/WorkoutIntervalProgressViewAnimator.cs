@@ -39,8 +39,7 @@ namespace Sydenor.UI.Workout.Training
 			workoutData = WorkoutData;
 			currentInterval = WorkoutData.GetInterval(WorkoutTime);
 			// The next interval is the one that follows the current interval in the list.
-			int nextIndex = WorkoutData.Intervals.IndexOf(currentInterval) + 1;
-			nextInterval = ((WorkoutData.Intervals.Count > nextIndex) ? WorkoutData.Intervals[nextIndex] : null);
+			nextInterval = GetNextInterval();
 			PrepareWorkoutUnits();
 			if (nextInterval == null)
 			{
@@ -168,8 +167,7 @@ namespace Sydenor.UI.Workout.Training
 				currentInterval = interval;
 				// The next interval is found by list position here, not by time. IndexOf returning
 				// -1 gives index 0, which is the first interval.
-				int index = workoutData.Intervals.IndexOf(currentInterval) + 1;
-				nextInterval = ((workoutData.Intervals.Count > index) ? workoutData.Intervals[index] : null);
+				nextInterval = GetNextInterval();
 				dissappearingView = currentView;
 				currentView = nextView;
 				nextView = null;
@@ -193,6 +191,12 @@ namespace Sydenor.UI.Workout.Training
 				}
 			}
 			currentView.UpdateData(WorkoutTime);
+		}
+
+		private WorkoutIntervalData GetNextInterval()
+		{
+			int index = workoutData.Intervals.IndexOf(currentInterval) + 1;
+			return ((workoutData.Intervals.Count > index) ? workoutData.Intervals[index] : null);
 		}
 
 		protected override void LayoutChildren()

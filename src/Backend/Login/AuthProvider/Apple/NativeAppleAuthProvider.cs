@@ -12,7 +12,7 @@ using PeldaRia.Logging;
 namespace Sydenor.Backend.Login.AuthProvider.Apple
 {
     /// <summary>
-    /// Wraps the callback-based AppleAuth manager in a single awaitable result per instance.
+    /// Wraps the callback-based AppleAuth manager in one awaitable result per sign-in call.
     /// </summary>
     public class NativeAppleAuthProvider : IAppleAuthProvider
     {
@@ -37,13 +37,11 @@ namespace Sydenor.Backend.Login.AuthProvider.Apple
         {
             var deserializer = new PayloadDeserializer();
             appleAuthManager = new AppleAuthManager(deserializer);
-            result = new TaskCompletionSource<AppleAuthResult>();
         }
 
         public async Task<AppleAuthResult> SignInWithAppleAsync()
         {
-            // Returns Unsupported without touching the completion source, so the instance can
-            // still be used.
+            // Returns Unsupported without starting a native login.
             if (!AppleAuthManager.IsCurrentPlatformSupported)
             {
                 Log.Warn("Sign in with Apple not supported");

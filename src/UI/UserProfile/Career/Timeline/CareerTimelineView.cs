@@ -333,8 +333,6 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 		protected override void LayoutChildren()
 		{
 			base.LayoutChildren();
-			// All main rows share the leftmost preferred points position, which keeps the points
-			// column aligned. With no views the value stays at float.MaxValue.
 			foreach (MainLevel level in levels)
 			{
 				if (level.View != null)
@@ -342,6 +340,8 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 					level.View.Width = base.Width;
 				}
 			}
+			// All main rows share the leftmost preferred points position, which keeps the points
+			// column aligned. With no views the value stays at float.MaxValue.
 			float mainLevelCareerPointsViewRigth = GetMainLevelCareerPointsViewRigth();
 			float num = 0f;
 			foreach (MainLevel level in levels)

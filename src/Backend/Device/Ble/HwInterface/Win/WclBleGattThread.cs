@@ -267,13 +267,9 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
             {
                 return 0x00030001;
             }
-            GattCharacteristic winCh;
-            lock (charMapping)
+            if (!TryGetWinCharacteristic(characteristic, out GattCharacteristic winCh))
             {
-                if (!charMapping.TryGetValue(characteristic, out winCh))
-                {
-                    return 0x00030001;
-                }
+                return 0x00030001;
             }
 
             if (Debug)
@@ -298,13 +294,9 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
             {
                 return 0x00030001;
             }
-            GattCharacteristic winCh;
-            lock (charMapping)
+            if (!TryGetWinCharacteristic(characteristic, out GattCharacteristic winCh))
             {
-                if (!charMapping.TryGetValue(characteristic, out winCh))
-                {
-                    return 0x00030001;
-                }
+                return 0x00030001;
             }
 
             if (Debug)
@@ -333,13 +325,9 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
             {
                 return 0x00030001;
             }
-            GattCharacteristic winCh;
-            lock (charMapping)
+            if (!TryGetWinCharacteristic(characteristic, out GattCharacteristic winCh))
             {
-                if (!charMapping.TryGetValue(characteristic, out winCh))
-                {
-                    return 0x00030001;
-                }
+                return 0x00030001;
             }
             if (Debug)
             {
@@ -357,6 +345,14 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
                 OnCharactersisticsWrote(characteristic, err);
             });
             return WclBleErrors.WCL_E_BLE_SUCCESS;
+        }
+
+        private bool TryGetWinCharacteristic(BleCharacteristicInfo characteristic, out GattCharacteristic winCh)
+        {
+            lock (charMapping)
+            {
+                return charMapping.TryGetValue(characteristic, out winCh);
+            }
         }
 
         /// <summary>
