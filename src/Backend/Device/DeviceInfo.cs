@@ -103,14 +103,12 @@ namespace Sydenor.Backend.Device
           var attributes = current.supportedAttributes ?? new HashSet<SydenorAttribute>();
           attributes.UnionWith(other.supportedAttributes);
 
-          var res = new DeviceInfoBuilder(current.Interface, current.Address)
+          return new DeviceInfoBuilder(current.Interface, current.Address)
                     .Name(string.IsNullOrEmpty(other.Name) ? current.Name : other.Name)
                     .Manufacturer(string.IsNullOrEmpty(other.Manufacturer) ? current.Manufacturer : other.Manufacturer)
                     .AddAttributes(attributes)
                     .AddSourceTypes(current.SupportedSourceTypes | other.SupportedSourceTypes)
                     .Build();
-          
-          return res;
       }
 
       public DeviceInfoData ToData()

@@ -662,8 +662,7 @@ namespace Sydenor.Backend.Device.Autoscan
             return GetDevicesByPredicate(info => !triedDevices[type].Contains(info.Address) && info.SupportedSourceTypes.HasFlag(type),
                 (info1, info2) =>
                 {
-                    var res = InterfaceComparison(info1, info2);
-                    return res;
+                    return InterfaceComparison(info1, info2);
                 });
         }
 

@@ -17,7 +17,7 @@ namespace Sydenor.Backend.Device.Trainers
         /// </summary>
         private static TrainerData ParseTrainer(IDictionary<string, object> json)
         {
-            var data = new TrainerData()
+            return new TrainerData()
             {
                 TrainerId = JsonConvertor.GetInt(json, "id", 0),
                 Name = JsonConvertor.GetString(json, "name"),
@@ -30,8 +30,6 @@ namespace Sydenor.Backend.Device.Trainers
                 Brand = JsonConvertor.GetString(json, "brand"),
                 IsFeatured = JsonConvertor.GetBool(json, "featured"),
             };
-
-            return data;
         }
     }
 }

@@ -302,8 +302,7 @@ namespace Sydenor.Backend.Device.Ble.Service
 
         protected void AddCommand(BleCharacteristicInfo characteristic, Command command, BaseParams baseParams = null)
         {
-            var commandWrapper = new CommandWrapper(command, Clock.Now, baseParams);
-            commands[characteristic] = commandWrapper;
+            commands[characteristic] = new CommandWrapper(command, Clock.Now, baseParams);
         }
 
         /// <summary>
