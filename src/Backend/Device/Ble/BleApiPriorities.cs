@@ -210,12 +210,12 @@ namespace Sydenor.Backend.Device.Ble
                     }
                 }
 
-                var guid1 = FromName(service);
-                if (guid1 != null)
+                var serviceGuid = FromName(service);
+                if (serviceGuid != null)
                 {
-                    if (!result.Contains(guid1.Value))
+                    if (!result.Contains(serviceGuid.Value))
                     {
-                        result.Add(guid1.Value);
+                        result.Add(serviceGuid.Value);
                     }
 
                     continue;
@@ -225,10 +225,10 @@ namespace Sydenor.Backend.Device.Ble
                 // parsed are dropped silently.
                 try
                 {
-                    guid1 = new Guid(service);
-                    if (!result.Contains(guid1.Value))
+                    serviceGuid = new Guid(service);
+                    if (!result.Contains(serviceGuid.Value))
                     {
-                        result.Add(guid1.Value);
+                        result.Add(serviceGuid.Value);
                     }
                 }
                 catch (Exception)
