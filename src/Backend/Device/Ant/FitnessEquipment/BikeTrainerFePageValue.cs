@@ -27,7 +27,7 @@ namespace Sydenor.Backend.Device.Ant.FitnessEquipment
             // AccumulatedPower stay null, so consumers must accept a null AccumulatedPower.
             if (instantPowerRaw != InvalidRawPower)
             {
-                this.InstantPower = (int) instantPowerRaw;
+                this.InstantPower = instantPowerRaw;
                 this.AccumulatedPower = new AccumulatedPower(eventCount, accPower);
             }
 
