@@ -258,8 +258,7 @@ namespace Sydenor.Backend.Network
             var disconnectLimit = Math.Min(runtimeDataUpdatePeriod.LowRatePeriod * 30, disconnectedLastTime);
 
             // Copied to an array because riders are removed while looping.
-            var disconnectedRiders = riderInfos.Values.ToArray();
-            foreach (var netRider in disconnectedRiders)
+            foreach (var netRider in riderInfos.Values.ToArray())
             {
                 if (netRider.TimeSinceLastNetworkUpdate.TotalSeconds > disconnectLimit)
                 {

@@ -45,8 +45,7 @@ namespace Sydenor.Backend.Route
             if (idx == geometry.Count)
                 return geometry[geometry.Count - 1].Altitude;
             var ratio = VTMath.InverseLerp(geometry[idx - 1].Distance, geometry[idx].Distance, distance);
-            var altitude = VTMath.Lerp(geometry[idx - 1].Altitude, geometry[idx].Altitude, ratio);
-            return altitude;
+            return VTMath.Lerp(geometry[idx - 1].Altitude, geometry[idx].Altitude, ratio);
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace Sydenor.Backend.LiveSegment.Api.Model
 
         public static LiveSegmentItem Convert(LiveSegmentItemData dataItem)
         {
-            var item = new LiveSegmentItem
+            return new LiveSegmentItem
             {
                 SegmentId = dataItem.SegmentId,
                 Name = dataItem.Name,
@@ -35,7 +35,6 @@ namespace Sydenor.Backend.LiveSegment.Api.Model
                 Efforts = ConvertEfforts(dataItem.Efforts),
                 Points = ConvertPoints(dataItem.Points)
             };
-            return item;
         }
 
         /// <summary>
