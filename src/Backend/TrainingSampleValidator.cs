@@ -75,12 +75,10 @@ namespace Sydenor.Backend
             // Age must be strictly under the window. With 5 s, a sample stamped at 10 s is valid
             // at 14.9 s and invalid at 15 s. A timestamp later than currentTime gives a negative
             // age and passes.
-            var isValid = value != null 
-                          && !double.IsNaN(value.Value) 
-                          && value.Value.InBounds(value.Type.Min(), value.Type.Max())
-                          && currentTime - value.Timestamp < validTimeSpan;
-
-            return isValid;
+            return value != null 
+                   && !double.IsNaN(value.Value) 
+                   && value.Value.InBounds(value.Type.Min(), value.Type.Max())
+                   && currentTime - value.Timestamp < validTimeSpan;
         }
     }
 }

@@ -165,9 +165,7 @@ namespace Sydenor.Backend.Training.Riders
             // Without a group-ride reality, drag uses factor 1, which means no reduction.
             var drag = RideReality?.ForceReductionCoefficient ?? 1;
 
-            var newSpeed = PhysicalModel.CalculateSpeed(Speed, power, slope, DraftingController.Factor, deltaTime, drag);
-            
-            return newSpeed;
+            return PhysicalModel.CalculateSpeed(Speed, power, slope, DraftingController.Factor, deltaTime, drag);
         }
         
         private void UpdateAccelerationFactor(double deltaTime)

@@ -187,8 +187,7 @@ namespace Sydenor.Backend.Training.Riders {
             double deltaDistance = CurrentSegmentDistance + distanceGap;
             // This throws if DistanceTimeSpline was left null because the smoothed distance went
             // backwards.
-            double distanceGapeTime = DistanceTimeSpline.Y(deltaDistance) - CurrentSegmentTime;
-            return distanceGapeTime;
+            return DistanceTimeSpline.Y(deltaDistance) - CurrentSegmentTime;
         }
 
         public void BackToStart() {

@@ -129,9 +129,7 @@ namespace Sydenor.Backend.Training.Riders
             // time.
             var timeSeconds = TrainingTime - timeOffset;
 
-            var value = allSamples[attribute].GetValue(timeSeconds, true);
-
-            return value;
+            return allSamples[attribute].GetValue(timeSeconds, true);
         }
 
         long updateCounter;

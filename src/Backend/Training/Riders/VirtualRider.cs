@@ -137,9 +137,7 @@ namespace Sydenor.Backend.Training.Riders
             // offset.
             var timeSeconds = TrainingTime - timeOffset + StartTimeOffset;
 
-            var value = ActivityValuesBuffer.GetValue(allSamples[attribute], timeSeconds);
-
-            return value;
+            return ActivityValuesBuffer.GetValue(allSamples[attribute], timeSeconds);
         }
         
         /// <summary>

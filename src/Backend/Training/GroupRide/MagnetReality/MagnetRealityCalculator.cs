@@ -212,10 +212,7 @@ namespace Sydenor.Backend.Training.GroupRide.MagnetReality
             var frontIndex = VTMath.Clamp(front.FindIndex(pair => pair.Time >= time), 1, front.Count - 1);
             var p0 = front[frontIndex - 1];
             var p1 = front[frontIndex];
-            var distance = VTMath.Lerp(p0.Time, p0.Dist, p1.Time, p1.Dist, time);
-
-
-            return distance;
+            return VTMath.Lerp(p0.Time, p0.Dist, p1.Time, p1.Dist, time);
         }
 
 
