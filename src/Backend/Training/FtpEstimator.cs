@@ -23,7 +23,7 @@ namespace Sydenor.Backend.Training
         /// BinarySearch and index pairing depend on both.
         /// </summary>
         private readonly Dictionary<ValuesBufferStatsTimeSpan, List<double>> _ppSamples;
-        private readonly Dictionary<ValuesBufferStatsTimeSpan, double> _eeError;
+        private readonly Dictionary<ValuesBufferStatsTimeSpan, double> _expectedError;
 
         private readonly List<double> _ftpEstimate;
 
@@ -78,7 +78,7 @@ namespace Sydenor.Backend.Training
             _ppSamples = samples;
             _ftpEstimate = estimates;
             // A shared static dictionary is used when none is passed.
-            _eeError = expectedError ?? DefaultExpectedError;
+            _expectedError = expectedError ?? DefaultExpectedError;
             MaxAllowedFtp = maxAllowedFtp;
         }
 
@@ -117,7 +117,7 @@ namespace Sydenor.Backend.Training
 
             // Expected error is a fraction of the estimate, e.g. 5-minute power 322 W maps to 260,
             // less 5% is 247 W; spans missing from the error table take 0.
-            estimate -= _eeError.GetValueOrDefault(ppType) * estimate;
+            estimate -= _expectedError.GetValueOrDefault(ppType) * estimate;
             // Clamped to 50 W below and to the gender maximum above.
             return VTMath.Clamp(estimate, MinAllowedFtpValue, MaxAllowedFtp);
         }
