@@ -38,8 +38,8 @@ namespace Sydenor.Backend.Training.Riders
 			lapLength = settings.Route.Length;
 			// MaxValue marks not yet finished.
 			FinishTime = double.MaxValue;
-			var io = IoC.Get<IAssetInstanceManager>();
-			AvatarSetup = io.ApplyForcedPreset(settings.AvatarSetup, settings.ForceMalePresetId, settings.ForceFemalePresetId);
+			var assetInstanceManager = IoC.Get<IAssetInstanceManager>();
+			AvatarSetup = assetInstanceManager.ApplyForcedPreset(settings.AvatarSetup, settings.ForceMalePresetId, settings.ForceFemalePresetId);
 		}
 
 		public Trajectory Route { get; }

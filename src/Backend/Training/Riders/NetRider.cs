@@ -63,16 +63,16 @@ namespace Sydenor.Backend.Training.Riders
 
 			if (!settings.AvatarSetup.IsNullOrEmpty())
 			{
-				var io = IoC.Get<IAssetInstanceManager>();
-				AvatarSetup = io.ApplyForcedPreset(settings.AvatarSetup, ForceMalePresetId, ForceFemalePresetId);
+				var assetInstanceManager = IoC.Get<IAssetInstanceManager>();
+				AvatarSetup = assetInstanceManager.ApplyForcedPreset(settings.AvatarSetup, ForceMalePresetId, ForceFemalePresetId);
 			}
 			else
 			{
 				var forcePresetId = Gender == Sydenor.Backend.User.UserGender.Male ? ForceMalePresetId : ForceFemalePresetId;
 				if (forcePresetId != null)
 				{
-					var io = IoC.Get<IAssetInstanceManager>();
-					AvatarSetup = io.ApplyForcedPreset(new UserAvatarSetup(), forcePresetId.Value);
+					var assetInstanceManager = IoC.Get<IAssetInstanceManager>();
+					AvatarSetup = assetInstanceManager.ApplyForcedPreset(new UserAvatarSetup(), forcePresetId.Value);
 				}
 			}
 		}
@@ -179,8 +179,8 @@ namespace Sydenor.Backend.Training.Riders
 			var avatarSetup = info.AvatarInfo.ToAvatarSetup();
 			if (!avatarSetup.IsNullOrEmpty())
 			{
-				var io = IoC.Get<IAssetInstanceManager>();
-				AvatarSetup = io.ApplyForcedPreset(avatarSetup, ForceMalePresetId, ForceFemalePresetId);
+				var assetInstanceManager = IoC.Get<IAssetInstanceManager>();
+				AvatarSetup = assetInstanceManager.ApplyForcedPreset(avatarSetup, ForceMalePresetId, ForceFemalePresetId);
 			}
 		}
 
