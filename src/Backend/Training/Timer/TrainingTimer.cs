@@ -209,9 +209,9 @@ namespace Sydenor.Backend.Training.Timer
                 return 0;
             }
 
-            var totalTimeTotal = TotalTime;
-            var totalTime2 = Time;
-            if (totalTime >= totalTimeTotal)
+            var currentTotalTime = TotalTime;
+            var currentTime = Time;
+            if (totalTime >= currentTotalTime)
             {
                 return double.PositiveInfinity;
             }
@@ -231,7 +231,7 @@ namespace Sydenor.Backend.Training.Timer
             var resumeCount = resumeTotalTimes.Count;
             if (pauseIndex == pauseCount && pauseCount != resumeCount)
             {
-                return totalTime2;
+                return currentTime;
             }
 
             var baseTime = pauseTimes[pauseIndex - 1];
