@@ -166,22 +166,22 @@ namespace Sydenor.Backend.Network.SignalR.SignalRProvider
             signalRConnection.OnReconnected += SignalRConnectionOnReconnected;
         }
 
-        private void SignalRConnectionOnClosed(HubConnection obj)
+        private void SignalRConnectionOnClosed(HubConnection connection)
         {
             OnConnectionStateChange?.Invoke();
         }
 
-        private void SignalRConnectionOnConnected(HubConnection obj)
+        private void SignalRConnectionOnConnected(HubConnection connection)
         {
             OnConnectionStateChange?.Invoke();
         }
 
-        private void SignalRConnectionOnError(HubConnection arg1, string arg2)
+        private void SignalRConnectionOnError(HubConnection connection, string error)
         {
-            OnError?.Invoke(arg2);
+            OnError?.Invoke(error);
         }
 
-        private void SignalRConnectionOnReconnecting(HubConnection arg1, string arg2)
+        private void SignalRConnectionOnReconnecting(HubConnection connection, string reason)
         {
             OnConnectionStateChange?.Invoke();
         }
@@ -190,7 +190,7 @@ namespace Sydenor.Backend.Network.SignalR.SignalRProvider
         /// Reconnected is raised before the state change so listeners can resubscribe before
         /// reacting to Connected.
         /// </summary>
-        private void SignalRConnectionOnReconnected(HubConnection obj)
+        private void SignalRConnectionOnReconnected(HubConnection connection)
         {
             OnReconnected?.Invoke();
             OnConnectionStateChange?.Invoke();
