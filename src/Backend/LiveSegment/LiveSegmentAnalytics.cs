@@ -96,8 +96,8 @@ namespace Sydenor.Backend.LiveSegment
         /// </summary>
         public LiveSegmentAnalytics WithTraining(IAnalyticTraining training)
         {
-            var params1 = training.GetAnalyticsData();
-            WithTrainingType(params1.TrainingType).WithRoute(params1.RouteId);
+            var analyticsData = training.GetAnalyticsData();
+            WithTrainingType(analyticsData.TrainingType).WithRoute(analyticsData.RouteId);
             return this;
         }
 
