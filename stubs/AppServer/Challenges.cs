@@ -59,7 +59,7 @@ namespace AppServer
                     List<string> users;
                     lock (signed)
                     {
-                        users = signed.TryGetValue(id, out var list1) ? list1.ToList() : new List<string>();
+                        users = signed.TryGetValue(id, out var signedUsers) ? signedUsers.ToList() : new List<string>();
                     }
                     var segments = new JsonObject();
                     foreach (var segment in challenge["segments"].AsArray())
