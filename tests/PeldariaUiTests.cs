@@ -72,7 +72,7 @@ namespace Sydenor.Tests
             Assert.Equal(300, stretched.Width);
             Assert.True(parent.NeedsLayoutChildren);
 
-            // The first commit's dialog button: its bottom-right corner on the middle of the
+            // The app's dialog button: its bottom-right corner on the middle of the
             // parent's bottom edge, 10 px to the left and 15 px up, its size kept.
             var button = UIRect.Create<UIView>(parent.transform, "button");
             button.Size = new Vector2(40, 20);
@@ -87,7 +87,7 @@ namespace Sydenor.Tests
             Assert.Equal(95, corner.Bottom);
             Assert.Equal(new Vector2(20, 10), corner.Size);
 
-            // The first commit's duration pill: icon 10 px in, title ending 87 px before the right
+            // The app's duration pill: icon 10 px in, title ending 87 px before the right
             // edge, value label from x = 101, all centred vertically.
             var pill = UIRect.Create<DurationView>(null, "pill");
             pill.LayoutChildrenIfNeeded();
@@ -117,7 +117,7 @@ namespace Sydenor.Tests
         [Fact]
         public void LayoutWithNoAnchorsPutsAViewAtItsParentsTopLeft()
         {
-            // The first commit's route card lays its profile image over its top half with Layout().
+            // The app's route card lays its profile image over its top half with Layout().
             var card = UIRect.Create<RouteViewDesktop>(null, "card");
             card.Size = new Vector2(284, 188);
             card.LayoutChildrenIfNeeded();
@@ -130,7 +130,7 @@ namespace Sydenor.Tests
         [Fact]
         public void AViewOverTheScreenLaysOutAgainWhenTheScreensSizeChanges()
         {
-            // The first commit's route card stretched over a canvas that covers the screen, as an
+            // The app's route card stretched over a canvas that covers the screen, as an
             // open screen is.
             var canvas = new GameObject("Canvas", typeof(RectTransform));
             canvas.AddComponent<Canvas>();
