@@ -26,14 +26,14 @@ namespace Sydenor.Backend.AnalyticsNew.Basic
         {
             try
             {
-                ((IAnalyticItemBuilder<AnalyticEvent>)eventDataCollector)
+                eventDataCollector
                                   .WithParameterValue("device_model", SystemInfo.deviceModel)
                                   .WithParameterValue("device_name", SystemInfo.deviceName)
                                   .WithParameterValue("device_unique_id", SystemInfo.deviceUniqueIdentifier)
-                                  .WithParameterValue("reserved", (double?)Profiler.GetTotalReservedMemoryLong())
-                                  .WithParameterValue("allocated", (double?)Profiler.GetTotalAllocatedMemoryLong())
-                                  .WithParameterValue("mono", (double?)Profiler.GetMonoUsedSizeLong())
-                                  .WithParameterValue("device_session_time", (double?)Time.realtimeSinceStartup);
+                                  .WithParameterValue("reserved", Profiler.GetTotalReservedMemoryLong())
+                                  .WithParameterValue("allocated", Profiler.GetTotalAllocatedMemoryLong())
+                                  .WithParameterValue("mono", Profiler.GetMonoUsedSizeLong())
+                                  .WithParameterValue("device_session_time", Time.realtimeSinceStartup);
             }
             catch (Exception e)
             {
@@ -50,7 +50,7 @@ namespace Sydenor.Backend.AnalyticsNew.Basic
             if(eventDataCollector.ContainsAndHasValue("device_unique_id") && 
                eventDataCollector.ContainsAndHasValue("allocated"))
             {
-                ((IAnalyticItemBuilder<AnalyticEvent>)eventDataCollector).WithParameterValue("device_session_count", (int?)++counter);
+                eventDataCollector.WithParameterValue("device_session_count", ++counter);
                 await eventDataCollector.SendAsync().ConfigureAwait(false);
             }
         }

@@ -17,14 +17,14 @@ namespace Sydenor.Backend.AnalyticsNew.Common
         {
             // Function values are written into the shared item before cloning, so later builds
             // still see them.
-            if (!HasFuncData) return AnalyticItem.Clone() as AnalyticContext;
+            if (!HasFuncData) return AnalyticItem.Clone();
             {
                 foreach (var item in GetFuncData())
                 {
                     AnalyticItem.Parameters[item.Key]=item.Value;
                 }  
             }
-            return AnalyticItem.Clone() as AnalyticContext;
+            return AnalyticItem.Clone();
         }
 
         public IAnalyticContextBuilder WithParameterValue(string paramName, DateTime dt)

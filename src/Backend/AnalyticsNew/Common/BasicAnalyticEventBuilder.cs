@@ -11,7 +11,7 @@ namespace Sydenor.Backend.AnalyticsNew.Common
         /// </summary>
         public override AnalyticEvent Build()
         {
-            if (!HasFuncData) return AnalyticItem.Clone() as AnalyticEvent;
+            if (!HasFuncData) return AnalyticItem.Clone();
             
             var funcData = GetFuncData();
             foreach (var item in funcData)
@@ -19,7 +19,7 @@ namespace Sydenor.Backend.AnalyticsNew.Common
                 AnalyticItem.Parameters[item.Key] = item.Value;
             }
             
-            return AnalyticItem.Clone() as AnalyticEvent;
+            return AnalyticItem.Clone();
         }
     }
 }

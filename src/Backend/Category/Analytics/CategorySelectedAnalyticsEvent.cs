@@ -24,31 +24,31 @@ namespace Sydenor.Backend.Category.Analytics
 
         public ICategorySelectedAnalyticsEvent WithCategoryId(int? categoryId)
         {
-            ((IAnalyticItemBuilder<AnalyticEvent>)eventDataCollector).WithParameterValue("category_id", categoryId);
+            eventDataCollector.WithParameterValue("category_id", categoryId);
             return this;
         }
 
         public ICategorySelectedAnalyticsEvent WithOrderBy(RouteOrderType param)
         {
-            ((IAnalyticItemBuilder<AnalyticEvent>)eventDataCollector).WithParameterValue("order_by", param.ToAnalyticValue());
+            eventDataCollector.WithParameterValue("order_by", param.ToAnalyticValue());
             return this;
         }
 
         public ICategorySelectedAnalyticsEvent WithOrderType(RouteOrder type)
         {
-            ((IAnalyticItemBuilder<AnalyticEvent>)eventDataCollector).WithParameterValue("order_type", type.ToAnalyticValue());
+            eventDataCollector.WithParameterValue("order_type", type.ToAnalyticValue());
             return this;
         }
 
         public ICategorySelectedAnalyticsEvent WithArFirst(bool arFirst)
         {
-            ((IAnalyticItemBuilder<AnalyticEvent>)eventDataCollector).WithParameterValue("ar_first", (bool?)arFirst);
+            eventDataCollector.WithParameterValue("ar_first", arFirst);
             return this;
         }
 
         public ICategorySelectedAnalyticsEvent WithArOnly(bool arOnly)
         {
-            ((IAnalyticItemBuilder<AnalyticEvent>)eventDataCollector).WithParameterValue("ar_only", (bool?)arOnly);
+            eventDataCollector.WithParameterValue("ar_only", arOnly);
             return this;
         }
 
