@@ -52,7 +52,7 @@ namespace Sydenor.Backend.Avatar
             }
             // The cache is only built here, so any Get call before Init throws. Calling Init again
             // replaces the cache with a fresh one.
-            this.assetBundleCache = SydenorCacheBuilder<string>.GetBuilder(AssetBundleCacheName, (SydenorCacheSetup setup) => (BaseCacheItemProvider<string>)new BasicAvatarAssetCacheItemProvider(assetBundlesBucketUrl, currentDateTimeProvider, setup)).WithoutUser()
+            this.assetBundleCache = SydenorCacheBuilder<string>.GetBuilder(AssetBundleCacheName, (SydenorCacheSetup setup) => new BasicAvatarAssetCacheItemProvider(assetBundlesBucketUrl, currentDateTimeProvider, setup)).WithoutUser()
                 .WithDefaultLifeTime(AssetItemLifeTime)
                 .WithDefaultItemTimeValidity(AssetItemValidityTime)
                 .WithTotalSize(AppConfig.AvatarAssetsTotalSize)
