@@ -13,8 +13,7 @@ namespace Sydenor.Backend.AnalyticsNew.Common
         {
             if (!HasFuncData) return AnalyticItem.Clone();
             
-            var funcData = GetFuncData();
-            foreach (var item in funcData)
+            foreach (var item in GetFuncData())
             {
                 AnalyticItem.Parameters[item.Key] = item.Value;
             }

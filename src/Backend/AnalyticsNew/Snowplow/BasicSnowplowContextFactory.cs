@@ -102,9 +102,7 @@ namespace Sydenor.Backend.AnalyticsNew.Snowplow
 
         private static IContext ConvertContext(AnalyticContext context)
         {
-            var platfomContext = CreateAdhocContext(context.Name, context.Parameters, context.Version);
-
-            return platfomContext;
+            return CreateAdhocContext(context.Name, context.Parameters, context.Version);
         }
 
         private IContext CreatePlatformContext()
@@ -131,7 +129,7 @@ namespace Sydenor.Backend.AnalyticsNew.Snowplow
                 return platformContext.Build();
             }
 
-            var finalContext = new DesktopContext()
+            return new DesktopContext()
                 .SetDeviceManufacturer(SystemInfo.deviceName)
                 .SetOsType(GetDesktopOsType())
                 .SetOsVersion(SystemInfo.operatingSystem)
@@ -139,8 +137,6 @@ namespace Sydenor.Backend.AnalyticsNew.Snowplow
                 .SetDeviceProcessorCount(SystemInfo.processorCount)
                 .SetOsIs64Bit(true)
                 .Build();
-
-            return finalContext;
         }
 
         private string GetMobileOsType()
@@ -180,26 +176,22 @@ namespace Sydenor.Backend.AnalyticsNew.Snowplow
         /// </summary>
         private static IContext CreateDeviceContext()
         {
-            var context = new GenericContext()
+            return new GenericContext()
                 .SetSchema(DeviceContextSchemaId)
                 .Add("device_unique_identifier", SystemInfo.deviceUniqueIdentifier)
                 .Add("device_graphics_name", SystemInfo.graphicsDeviceName)
                 .Add("device_processor_type", SystemInfo.processorType)
                 .Build();
-
-            return context;
         }
 
         private IContext CreateApplicationContext()
         {
-            var context = new GenericContext()
+            return new GenericContext()
                 .SetSchema(ApplicationContextSchemaId)
                 .Add("app_name", buildConfig.IsLorvavoApp ? ApplicationNameTg : ApplicationNameSydenor)
                 .Add("app_version", analyticConfig.AppVersion)
                 .Add("client_id", analyticConfig.ClientId)
                 .Build();
-
-            return context;
         }
 
         #endregion
