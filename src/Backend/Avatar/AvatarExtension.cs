@@ -136,8 +136,7 @@ namespace Sydenor.Backend.Avatar
             // The parts are copied, so the input setup is not modified. A null setup starts from
             // an empty list.
             List<AvatarPart> list = avatarSetup?.Parts?.ToList() ?? new List<AvatarPart>();
-            string[] clothesCategories = ClothesCategories;
-            foreach (string category in clothesCategories)
+            foreach (string category in ClothesCategories)
             {
                 AvatarPart avatarPart = preset.Parts.FirstOrDefault((AvatarPart x) => x.Category == category);
                 if (avatarPart != null)

@@ -185,9 +185,7 @@ namespace Sydenor.Backend.Avatar
 
         private async Task<List<AvatarPresetData>> InitAllPresets(CancellationToken ct)
         {
-            var allPresets = await avatarInfoManager.GetAvatarPresetsAsync(false, ct);
-
-            return allPresets;
+            return await avatarInfoManager.GetAvatarPresetsAsync(false, ct);
         }
 
         private List<string> GetSpecialPresetsForPreload()

@@ -147,8 +147,7 @@ namespace Sydenor.Backend.Avatar
                 var up = parts.First(p => p.Id == setup.Parts.First().Id); //All parts has the correct gender tag
                 // Returns null when no gender has the part's code; that case does not reach the
                 // catch.
-                var gender = allGenders.FirstOrDefault(g => g.Code == up.Gender);
-                return gender;
+                return allGenders.FirstOrDefault(g => g.Code == up.Gender);
             }
             catch (System.Exception e)
             {
@@ -174,13 +173,12 @@ namespace Sydenor.Backend.Avatar
                 return null;
             }
 
-            var item = new UserAvatarPartItem()
+            return new UserAvatarPartItem()
             {
                 Id = part.Id,
                 Color = part.Color,
                 Category = part.Category
             };
-            return item;
         }
 
 
@@ -282,7 +280,7 @@ namespace Sydenor.Backend.Avatar
 
         private static UserAvatarPartItem ConvertUserPart(PartDetailData item, string color, bool locked)
         {
-            var result = new UserAvatarPartItem()
+            return new UserAvatarPartItem()
             {
                 Id = item.Id,
                 Category = item.Category,
@@ -290,8 +288,6 @@ namespace Sydenor.Backend.Avatar
                 Title = item.Title,
                 Locked = locked
             };
-
-            return result;
         }
     }
 }
