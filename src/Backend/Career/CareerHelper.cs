@@ -111,9 +111,7 @@ namespace Sydenor.Backend.Career
             peakPower = VTMath.Clamp(peakPower, 0, MaximalPower);
             ftp = VTMath.Clamp(ftp, MinimalCareerFtp, MaximalCareerFtp);
             var ratioFtp = peakPower / ftp;
-            var intensityFactor = tIMapper.Y(ratioFtp);
-
-            return intensityFactor;
+            return tIMapper.Y(ratioFtp);
         }
 
         /// <summary>

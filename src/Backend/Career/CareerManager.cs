@@ -1183,8 +1183,7 @@ namespace Sydenor.Backend.Career
             }
             // Gives the fraction from the current level's threshold to the next one. Example:
             // thresholds 100 and 200 with 150 points give 0.5.
-            float progress = VTMath.InverseLerp(currentLevel.CareerPoints, nextLevel.CareerPoints, currentPoints);
-            return progress;
+            return VTMath.InverseLerp(currentLevel.CareerPoints, nextLevel.CareerPoints, currentPoints);
         }
 
         private void OnAchievementCompleted(object sender, CareerAchievementData completedAchievement)
