@@ -288,8 +288,7 @@ namespace Sydenor.Backend
                 return;
             }
 
-            var platform = config.Platform;
-            switch (platform)
+            switch (config.Platform)
             {
                 case UnityEngine.RuntimePlatform.OSXEditor:
                 case UnityEngine.RuntimePlatform.OSXPlayer:

@@ -81,9 +81,8 @@ namespace Sydenor.Backend.Activity
         public List<ActivityData> LoadAll()
         {
             var result = new List<ActivityData>();
-            var keys = storage.GetSubKeys(ActivitiesUserDirectoryKey);
 
-            foreach (var key in keys)
+            foreach (var key in storage.GetSubKeys(ActivitiesUserDirectoryKey))
             {
                 Guid localId;
                 // Subkeys that are not Guids are skipped, leaving other data in the directory
@@ -126,8 +125,7 @@ namespace Sydenor.Backend.Activity
         /// </summary>
         public override void RemoveAll()
         {
-            var keys = storage.GetSubKeys(ActivitiesUserDirectoryKey);
-            foreach (var key in keys)
+            foreach (var key in storage.GetSubKeys(ActivitiesUserDirectoryKey))
             {
                 Guid localId;
                 if (!Guid.TryParse(key, out localId))

@@ -23,8 +23,7 @@ namespace Sydenor.Backend.Challenge
 
 		public static List<ChallengeData> ParseChallenges(IList<object> jsonArray)
 		{
-			List<ChallengeData> challenges = JsonConvertor.ParseList(jsonArray, ParseChallenge);
-			return challenges;
+			return JsonConvertor.ParseList(jsonArray, ParseChallenge);
 		}
 
 		#endregion

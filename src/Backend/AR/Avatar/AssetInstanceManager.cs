@@ -833,9 +833,7 @@ namespace Sydenor.Backend.AR.Avatar
 					return true;
 				}
 
-				(Object[], AssetBundle) loadedBundle = await loader.RequestDependencyBundleLoad(assetId, ct);
-				(Object[] dependencies, AssetBundle bundle) = loadedBundle;
-				loadedDependencies.TryAdd(assetId, (dependencies, bundle));
+				loadedDependencies.TryAdd(assetId, await loader.RequestDependencyBundleLoad(assetId, ct));
 				return true;
 			}
 			catch (OperationCanceledException)

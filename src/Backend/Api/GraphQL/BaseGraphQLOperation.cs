@@ -51,8 +51,7 @@ namespace Sydenor.Backend.Api.GraphQL
 
             try
             {
-                var arranged = ParseResultObject(result);
-                return arranged;
+                return ParseResultObject(result);
             }
             catch (Exception e)
             {
