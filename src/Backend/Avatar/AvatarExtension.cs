@@ -135,7 +135,7 @@ namespace Sydenor.Backend.Avatar
             }
             // The parts are copied, so the input setup is not modified. A null setup starts from
             // an empty list.
-            List<AvatarPart> list = avatarSetup?.Parts?.ToList() ?? new List<AvatarPart>();
+            List<AvatarPart> parts = avatarSetup?.Parts?.ToList() ?? new List<AvatarPart>();
             foreach (string category in ClothesCategories)
             {
                 AvatarPart avatarPart = preset.Parts.FirstOrDefault((AvatarPart x) => x.Category == category);
@@ -143,14 +143,14 @@ namespace Sydenor.Backend.Avatar
                 {
                     // Removing every part of the category first ensures exactly one part per
                     // forced category, even if the input had duplicates.
-                    list.RemoveAll((AvatarPart x) => x.Category == category);
-                    list.Add(avatarPart);
+                    parts.RemoveAll((AvatarPart x) => x.Category == category);
+                    parts.Add(avatarPart);
                 }
             }
             return new UserAvatarSetup
             {
                 PresetId = avatarSetup?.PresetId,
-                Parts = list
+                Parts = parts
             };
         }
 
@@ -163,23 +163,23 @@ namespace Sydenor.Backend.Avatar
             _ = avatarSetup.Parts.ToList();
             if (!string.IsNullOrEmpty(skinColor))
             {
-                IEnumerable<AvatarPart> obj = from x in avatarSetup.Parts
+                IEnumerable<AvatarPart> skinParts = from x in avatarSetup.Parts
                     where SkinCategories.Contains(x.Category)
                     select x;
-                foreach (AvatarPart item in obj)
+                foreach (AvatarPart part in skinParts)
                 {
-                    item.Color = skinColor;
+                    part.Color = skinColor;
                 }
             }
             if (string.IsNullOrEmpty(clothesColor))
             {
                 return;
             }
-            foreach (AvatarPart item2 in from x in avatarSetup.Parts
+            foreach (AvatarPart part in from x in avatarSetup.Parts
                      where ClothesCategories.Contains(x.Category)
                      select x)
             {
-                item2.Color = clothesColor;
+                part.Color = clothesColor;
             }
         }
 
