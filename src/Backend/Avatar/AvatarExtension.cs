@@ -254,8 +254,7 @@ namespace Sydenor.Backend.Avatar
             }
             try
             {
-                UserAvatarSetup avatarSetup2 = avatarSetup;
-                await avatarInfoManager.SetCurrentAvatarSetupAsync(avatarSetup2, default(CancellationToken));
+                await avatarInfoManager.SetCurrentAvatarSetupAsync(avatarSetup, default(CancellationToken));
             }
             catch
             {
