@@ -99,10 +99,10 @@ namespace Sydenor.Backend.AnalyticsNew.Common
         /// </summary>
         public T CreateEventDataCollector<T>() where T : IGenericAnalyticsEventDataCollector
         {
-            var obj = Activator.CreateInstance<T>();
-            var dataCollector = CreateEventDataCollector(obj.EventName);
-            obj.Init(dataCollector);
-            return obj;
+            var genericCollector = Activator.CreateInstance<T>();
+            var dataCollector = CreateEventDataCollector(genericCollector.EventName);
+            genericCollector.Init(dataCollector);
+            return genericCollector;
         }
 
         /// <summary>
@@ -110,10 +110,10 @@ namespace Sydenor.Backend.AnalyticsNew.Common
         /// </summary>
         public T CreateContextDataCollector<T>() where T : IGenericAnalyticsContextDataCollector
         {
-            var obj = Activator.CreateInstance<T>();
-            var dataCollector = CreateContextDataCollector(obj.ContextName);
-            obj.Init(dataCollector);
-            return obj;
+            var genericCollector = Activator.CreateInstance<T>();
+            var dataCollector = CreateContextDataCollector(genericCollector.ContextName);
+            genericCollector.Init(dataCollector);
+            return genericCollector;
         }
 
         /// <summary>

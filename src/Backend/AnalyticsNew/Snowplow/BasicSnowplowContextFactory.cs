@@ -63,14 +63,14 @@ namespace Sydenor.Backend.AnalyticsNew.Snowplow
 
         public void RegisterContext(AnalyticContext context)
         {
-            var coolContext = ConvertContext(context);
+            var snowplowContext = ConvertContext(context);
             // Indexer assignment replaces an earlier entry with the same key, so registering again
             // updates rather than duplicates.
-            customContexts[context] = coolContext;
+            customContexts[context] = snowplowContext;
 
             if (AnalyticsLog.IsDebugEnabled)
             {
-                AnalyticsLog.Debug("New custom snowplow context: {Name} was registred: {Value}", context.Name, coolContext.GetJson());
+                AnalyticsLog.Debug("New custom snowplow context: {Name} was registred: {Value}", context.Name, snowplowContext.GetJson());
             }
         }
 
