@@ -113,11 +113,11 @@ namespace Sydenor.Backend.AR {
 
             // Reads a dictionary that LoadModels rewrites. A miss or a failed download returns
             // null.
-            string str;
+            string filePath;
             lock (loadedCustomModels) {
-                loadedCustomModels.TryGetValue(modelUrl, out str);
+                loadedCustomModels.TryGetValue(modelUrl, out filePath);
             }
-            return str;
+            return filePath;
         }
 
         public async Task<string> GetARFileAsync(RouteInfoData route, CancellationToken token) {

@@ -671,11 +671,11 @@ namespace Sydenor.Backend.AR.Avatar
 
 				// The add value of 0 only applies if another thread removed the key after the
 				// check above. Reaching 0 means no loaded prefab still lists this dependency.
-				int val = prefabDependenciesUsage.AddOrUpdate(dependency, 0, (_, x) => x - 1);
+				int usageCount = prefabDependenciesUsage.AddOrUpdate(dependency, 0, (_, x) => x - 1);
 
-				if (val <= 0)
+				if (usageCount <= 0)
 				{
-					if (val < 0)
+					if (usageCount < 0)
 					{
 						Log.Warn($"Part dependency {dependency} usage counting failed!");
 					}
