@@ -180,17 +180,17 @@ namespace Sydenor.Backend
             // Resolved immediately, so HttpRequestManager, INetworkCheckingManager and the
             // analytics factories, config and id generator must be registered above. This wrapper,
             // not IAnalyticEventPublisher, is the object registered for refresh in Start.
-            var persisGoogletAnalyticEventPublisher = new PersistAnalyticEventPublisher(container.GetInstance<IAnalyticEventsContainerFactory>(),
+            var persistGoogleAnalyticEventPublisher = new PersistAnalyticEventPublisher(container.GetInstance<IAnalyticEventsContainerFactory>(),
                 container.GetInstance<ICurrentDateTimeProvider>(), container.GetInstance<INetworkCheckingManager>(),
                 new GoogleAnalyticEventPublisher(container.GetInstance<HttpRequestManager>(), container.GetInstance<IAnalyticEventsContainerFactory>(),
                     container.GetInstance<IAnalyticConfig>(), container.GetInstance<IAnalyticsEventIdGenerator>()));
-            container.Instance<PersistAnalyticEventPublisher>(persisGoogletAnalyticEventPublisher);
+            container.Instance<PersistAnalyticEventPublisher>(persistGoogleAnalyticEventPublisher);
 
             // With no Snowplow endpoint configured, only the persisting Google publisher backs
             // IAnalyticEventPublisher.
             if (string.IsNullOrEmpty(AppConfig.SnowplowEndpoint))
             {
-                container.Handler<IAnalyticEventPublisher>(c => persisGoogletAnalyticEventPublisher);
+                container.Handler<IAnalyticEventPublisher>(c => persistGoogleAnalyticEventPublisher);
                 Log.Info("Google analytics is working only");
             }
             else
@@ -208,7 +208,7 @@ namespace Sydenor.Backend
                     // Holds both publishers behind one IAnalyticEventPublisher.
                     var aggregatedPublisher = new AggregatedAnalyticEventsPublisher(new List<IAnalyticEventPublisher>
                     {
-                        persisGoogletAnalyticEventPublisher, snowplowEventPublisher
+                        persistGoogleAnalyticEventPublisher, snowplowEventPublisher
                     });
 
                     container.Instance(aggregatedPublisher);
@@ -218,7 +218,7 @@ namespace Sydenor.Backend
                 catch (Exception e)
                 {
                     Log.Warn(e, "Snoplow init failed, cause: {Message}", e.Message);
-                    container.Handler<IAnalyticEventPublisher>(c => persisGoogletAnalyticEventPublisher);
+                    container.Handler<IAnalyticEventPublisher>(c => persistGoogleAnalyticEventPublisher);
                     Log.Info("Google analytics is working only - SNOWPLOW failed");
                 }
             }
