@@ -40,8 +40,7 @@ namespace Sydenor.Backend.Avatar
             this.currentDateTimeProvider = currentDateTimeProvider;
             // The platform is resolved once here; every cache key below is prefixed with it, so
             // bundles for different platforms never share entries.
-            AssetPlatform assetPlatform = AssetPlatformHelper.GetAssetPlatform();
-            this.platformDirectoryName = AssetPlatformHelper.GetString(assetPlatform);
+            this.platformDirectoryName = AssetPlatformHelper.GetString(AssetPlatformHelper.GetAssetPlatform());
         }
 
         public void Init(string assetBundlesBucketUrl)
