@@ -122,7 +122,7 @@ namespace Sydenor.Backend.Onboarding
 
                 // The page number is sent as a nullable int, the form WithParameterValue receives
                 // here.
-                eventCollector.WithParameterValue("segmentation_screen_number", (int?) pageNumber);
+                eventCollector.WithParameterValue("segmentation_screen_number", pageNumber);
 
                 await eventCollector.SendAsync();
             }

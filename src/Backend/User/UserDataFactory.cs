@@ -40,7 +40,7 @@ namespace Sydenor.Backend.User
                 LanguageCode = json.GetString("lang", "en"),
                 UnitSystem = ParseUnitSystem(json.GetString("units")),
                 Weight = json.GetFloat("weight", (float) UserData.MmdWeight.Default),
-                Height = json.GetInt("height", (int) UserData.MmdHeight.Default),
+                Height = json.GetInt("height", UserData.MmdHeight.Default),
                 Ftp = UserData.MmdFtp.GetValidOrDefault(json.GetInt("ftp", UserData.MmdFtp.Default)),
                 SkinColor = json.GetString("skincolor") ?? "E0AB69",
                 JerseyId = json.GetInt("jersey_id"), // Default jersey Id

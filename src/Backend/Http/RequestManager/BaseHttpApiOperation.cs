@@ -261,8 +261,8 @@ namespace Sydenor.Backend.Http.RequestManager
         protected string ConvertToQueryString(IDictionary<string, string> queryParams)
         {
             var array = queryParams
-                .Select((Func<KeyValuePair<string, string>, string>)(q => string.Format(
-                    QueryTemplate, HttpUtils.UrlEncode(q.Key), HttpUtils.UrlEncode(q.Value)))).ToArray();
+                .Select(q => string.Format(
+                    QueryTemplate, HttpUtils.UrlEncode(q.Key), HttpUtils.UrlEncode(q.Value))).ToArray();
             return string.Join("&", array);
         }
 
@@ -318,7 +318,7 @@ namespace Sydenor.Backend.Http.RequestManager
         {
             // Queued sends go through HttpRequestManager, which sets the cancellation token and
             // picks the client.
-            return await SendAsync(() => requestManager.AddOperation((IHttpApiOperation)this, queueId));
+            return await SendAsync(() => requestManager.AddOperation(this, queueId));
         }
 
         public async Task<T> SendAsync(HttpClient client)

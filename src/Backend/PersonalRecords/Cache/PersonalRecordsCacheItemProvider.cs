@@ -66,7 +66,7 @@ namespace Sydenor.Backend.PersonalRecords.Cache
 
             // The returned item carries the raw remote value, which may be null even though an
             // empty array was stored.
-            return new PersonalRecordsCacheItem((ISydenorCacheItem) item, remotePersonalRecords)
+            return new PersonalRecordsCacheItem(item, remotePersonalRecords)
             {
                 LastUpdated = now,
                 ETag = metadata?.ETag ?? item.ETag,

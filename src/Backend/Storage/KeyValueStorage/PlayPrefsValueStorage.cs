@@ -43,10 +43,10 @@ namespace Sydenor.Backend.Storage.KeyValueStorage
 			// Serialized on the calling thread, so later changes are not part of this snapshot;
 			// the PlayerPrefs write then runs on the UI thread.
 			var data = JSON.ToJSON(keyValues);
-			Caliburn.Micro.Execute.BeginOnUIThread((System.Action)(() =>
+			Caliburn.Micro.Execute.BeginOnUIThread(() =>
 			{
 				SaveDataOnUIThread(data);
-			}));
+			});
 		}
 	}
 }
