@@ -22,8 +22,7 @@ namespace Sydenor.Translation
             var languageName = Enum.GetName(language.GetType(), language);
             var cultureInfNeutral = CultureInfo.GetCultures(CultureTypes.AllCultures)
                     .FirstOrDefault(x => x.EnglishName == languageName);
-            var lang = cultureInfNeutral?.TwoLetterISOLanguageName;
-            return lang;
+            return cultureInfNeutral?.TwoLetterISOLanguageName;
         }
 
         /// <summary>

@@ -129,8 +129,7 @@ namespace Sydenor.Backend.Firebase
 
             try
             {
-                var result = await authAdapter.Refresh();
-                return result;
+                return await authAdapter.Refresh();
             }
             catch (Exception ex)
             {

@@ -102,8 +102,7 @@ namespace Sydenor.Backend.PersonalRecords
         /// </summary>
         private async Task<IReadOnlyList<PersonalRecordData>> GetPersonalRecordsAsync(CancellationToken ct = default)
         {
-            var records = await this.personalRecordsCache.GetAsync("all_personal_records", ct);
-            return records;
+            return await this.personalRecordsCache.GetAsync("all_personal_records", ct);
         }
 
         private async Task UpdateRecords(IReadOnlyList<PersonalRecordData> updatedData, CancellationToken ct = default)

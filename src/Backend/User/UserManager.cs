@@ -592,10 +592,8 @@ namespace Sydenor.Backend.User
         {
             // Converts through a JSON round trip, so field names in the document must match the
             // model's JSON names.
-            var changedSettings = JsonConvert.DeserializeObject<UserSettingsDataRemote>(
+            return JsonConvert.DeserializeObject<UserSettingsDataRemote>(
                 JsonConvert.SerializeObject(document.ToDictionary(ServerTimestampBehavior.None)));
-
-            return changedSettings;
         }
 
         /// <summary>

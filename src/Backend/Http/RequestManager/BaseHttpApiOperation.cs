@@ -260,10 +260,9 @@ namespace Sydenor.Backend.Http.RequestManager
 
         protected string ConvertToQueryString(IDictionary<string, string> queryParams)
         {
-            var array = queryParams
+            return string.Join("&", queryParams
                 .Select(q => string.Format(
-                    QueryTemplate, HttpUtils.UrlEncode(q.Key), HttpUtils.UrlEncode(q.Value))).ToArray();
-            return string.Join("&", array);
+                    QueryTemplate, HttpUtils.UrlEncode(q.Key), HttpUtils.UrlEncode(q.Value))).ToArray());
         }
 
         private Uri GetFullUri()

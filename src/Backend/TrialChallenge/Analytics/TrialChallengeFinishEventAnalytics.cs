@@ -29,10 +29,9 @@ namespace Sydenor.Backend.TrialChallenge.Analytics
         public TrialChallengeFinishEventAnalytics(IAnalyticEventManager analyticEventManager)
         {
             // Throws when the manager is null, and also when it returns no collector.
-            var dataCollector = analyticEventManager?.CreateEventDataCollector(EventName)
+            this.dataCollector = analyticEventManager?.CreateEventDataCollector(EventName)
                 ?? throw new ArgumentNullException("analyticEventManager");
 
-            this.dataCollector = dataCollector;
             // Clears parameters after each send so values never carry over from one activity to
             // the next.
             this.dataCollector.WithClearAfterSent(true);
