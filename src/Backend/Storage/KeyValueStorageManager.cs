@@ -50,10 +50,10 @@ namespace Sydenor.Backend.Storage
 				if (keyArray.Length > 1)
 				{
 					string baseKey = string.Join("/", keyArray, 0, keyArray.Length - 1);
-					List<string> list = new List<string>(GetSubKeys(baseKey, false));
-					list.Remove(keyArray[keyArray.Length - 1]);
-					if (list.Count > 0)
-						keyStorage.SetString(baseKey + "_items", String.Join(" ", list));
+					List<string> siblingNames = new List<string>(GetSubKeys(baseKey, false));
+					siblingNames.Remove(keyArray[keyArray.Length - 1]);
+					if (siblingNames.Count > 0)
+						keyStorage.SetString(baseKey + "_items", String.Join(" ", siblingNames));
 					else
 						keyStorage.DeleteKey(baseKey + "_items");
 				}
@@ -98,18 +98,18 @@ namespace Sydenor.Backend.Storage
 			lock(keyLockObject) {
 				if(keyStorage.HasKey(key + "_items")) {
 					// Names are split on spaces, so key segments must not contain spaces.
-					string[] array = keyStorage.GetString(key + "_items").Split(' ');
-					List<string> list = new List<string>(array);
+					string[] childNames = keyStorage.GetString(key + "_items").Split(' ');
+					List<string> subKeys = new List<string>(childNames);
 					if (searchLeaves)
 					{
-						foreach (string k in array)
+						foreach (string k in childNames)
 						{
 							// With searchLeaves, results mix direct names with deeper names
 							// relative to their own parent, not full paths.
-							list.AddRange(GetSubKeys(key + "/" + k, searchLeaves));
+							subKeys.AddRange(GetSubKeys(key + "/" + k, searchLeaves));
 						}
 					}
-					return list;
+					return subKeys;
 				}
 				return new string[0];
 			}
