@@ -58,10 +58,9 @@ namespace Sydenor
             bottomOfArrow.Size = new Vector2(2, Height - arrowY - hintArrowImage.Height);
             bottomOfArrow.Position = new Vector2(hintArrowImage.Width - 2, hintArrowImage.Bottom);
 
-            hintLabel.TrimSize(Width - 72);
+            hintLabel.TrimSize(Width - LabelOffset);
             hintLabel.CenterY = hintArrowImage.CenterY;
-            // The label sits 72 units right of the arrow, the same value LabelOffset holds.
-            hintLabel.Left = hintArrowImage.Right + 72;
+            hintLabel.Left = hintArrowImage.Right + LabelOffset;
         }
 
         private const int LabelOffset = 72;
