@@ -14,11 +14,10 @@ namespace Sydenor.Backend.Security
             var hash = (uint) (hashArg);
             hash = ~hash;
 
-            var tmp1 = (hash & 0x0000ffff) << 16;
-            var tmp2 = (hash & 0xffff0000) >> 16;
-            var verifyChecksum = tmp1 | tmp2;
+            var lowHalfMovedUp = (hash & 0x0000ffff) << 16;
+            var highHalfMovedDown = (hash & 0xffff0000) >> 16;
 
-            return verifyChecksum;
+            return lowHalfMovedUp | highHalfMovedDown;
         }
     }
 }
