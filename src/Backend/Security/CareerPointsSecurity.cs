@@ -9,7 +9,7 @@ namespace Sydenor.Backend.Security
         /// </summary>
         public static uint CalculateChecksum(long startTimestamp, int points, double distanceMeters)
         {
-            var hashArg = startTimestamp / (double)(points + distanceMeters + 1);
+            var hashArg = startTimestamp / (points + distanceMeters + 1);
             // The +1 keeps the divisor from being zero when points and distance are both zero.
             var hash = (uint) (hashArg);
             hash = ~hash;
