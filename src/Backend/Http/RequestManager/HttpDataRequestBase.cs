@@ -80,7 +80,7 @@ namespace Sydenor.Backend.Http.RequestManager
 				Content = httpContent
 			};
 			// Requests from this class use a fixed 10 second timeout.
-			request.SetTimeout(new TimeSpan?(HttpDataRequestBase<T>.OperationTimeOut));
+			request.SetTimeout(HttpDataRequestBase<T>.OperationTimeOut);
 			HttpUtils.AddRequestMessageHeaderAcceptJson(request);
 			HttpResponseMessage responseMessage = null;
 			try
