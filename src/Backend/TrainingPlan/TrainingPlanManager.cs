@@ -281,8 +281,8 @@ namespace Sydenor.Backend.TrainingPlan
 							{
 								// The key must match the one used in GetTrainingPlansAsync. When
 								// no list is cached, there is nothing to keep consistent.
-								TrainingPlanData[] all = trainingPlanCache.Get("all_training_plan");
-								if (all == null)
+								TrainingPlanData[] cachedPlans = trainingPlanCache.Get("all_training_plan");
+								if (cachedPlans == null)
 								{
 									return;
 								}
@@ -290,7 +290,7 @@ namespace Sydenor.Backend.TrainingPlan
 								// The list is dropped only if it holds this plan and that entry
 								// differs. The two handlers can trigger each other, but each stops
 								// once the data compares equal.
-								if (all.Any(t =>
+								if (cachedPlans.Any(t =>
 									t.Id == trainingPlanDetailData.TrainingPlan.Id &&
 									!planDataComparer.Equals(t, trainingPlanDetailData.TrainingPlan)))
 								{
