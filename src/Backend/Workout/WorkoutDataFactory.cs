@@ -103,7 +103,7 @@ namespace Sydenor.Backend.Workout
         /// </summary>
         private static WorkoutEffortData ParseWorkoutEffort(IDictionary<string, object> json)
         {
-            var interval = new WorkoutEffortData
+            var effort = new WorkoutEffortData
             {
                 Id = JsonConvertor.GetInt(json, "id"),
                 Date = JsonConvertor.GetDateTimeUtc(json, "date"),
@@ -111,7 +111,7 @@ namespace Sydenor.Backend.Workout
                 Tss = JsonConvertor.GetFloat(json, "tss"),
                 If = JsonConvertor.GetFloat(json, "if")
             };
-            return interval;
+            return effort;
         }
 
         /// <summary>
