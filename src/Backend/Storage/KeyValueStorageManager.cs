@@ -143,11 +143,11 @@ namespace Sydenor.Backend.Storage
 				for (int i = keyArray.Length - 1; i > 0; i--)
 				{
 					string baseKey = string.Join("/", keyArray, 0, i);
-					List<string> list = new List<string>(GetSubKeys(baseKey, false));
-					if (!list.Contains(keyArray[i]))
+					List<string> childNames = new List<string>(GetSubKeys(baseKey, false));
+					if (!childNames.Contains(keyArray[i]))
 					{
-						list.Add(keyArray[i]);
-						keyStorage.SetString(baseKey + "_items", String.Join(" ", list));
+						childNames.Add(keyArray[i]);
+						keyStorage.SetString(baseKey + "_items", String.Join(" ", childNames));
 					}
 				}
 
