@@ -462,7 +462,7 @@ namespace Sydenor.UI.Map
             spawnedPrefab.transform.position = mapPoint;
             // Scaling by 2 over the zoom coefficient keeps the gate size consistent across zoom
             // levels.
-            spawnedPrefab.transform.localScale = Vector3.one * ((float) 2 / map.GetZoomCoeficient());
+            spawnedPrefab.transform.localScale = Vector3.one * (2 / map.GetZoomCoeficient());
 
             // List
             mapObjects.Add(spawnedPrefab);
@@ -486,7 +486,7 @@ namespace Sydenor.UI.Map
                     spawnedPrefab.transform.SetParent(map.transform.parent);
                     spawnedPrefab.transform.localRotation = Quaternion.Euler(-90f, angle, 0f);
                     spawnedPrefab.transform.position = mapPoint;
-                    spawnedPrefab.transform.localScale = Vector3.one * ((float) 2 / map.GetZoomCoeficient());
+                    spawnedPrefab.transform.localScale = Vector3.one * (2 / map.GetZoomCoeficient());
 
                     // List
                     mapObjects.Add(spawnedPrefab);

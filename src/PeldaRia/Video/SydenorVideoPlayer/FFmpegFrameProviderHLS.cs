@@ -543,7 +543,7 @@ namespace PeldaRia.Video.SydenorVideoPlayer
         {
             try
             {
-                AVStream* videoStream = ((AVStream*)*(vsd._pFormatContext->streams + packetWrapper.p->stream_index));
+                AVStream* videoStream = *(vsd._pFormatContext->streams + packetWrapper.p->stream_index);
                 var streamSize = new Vector2Int(videoStream->codecpar->width, videoStream->codecpar->height);
                 if (vsd.TryDecodeLoadedPacket(packetWrapper, out AVFrame frame, skip))
                 {
