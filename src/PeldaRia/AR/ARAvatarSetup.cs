@@ -331,8 +331,7 @@ namespace PeldaRia.AR
 
       private void SetupPartModelInternal(GameObject loadedModel, string category, Color color)
       {
-         var partTypeAsEnum = AvatarConstants.StringToPartType(category);
-         switch (partTypeAsEnum)
+         switch (AvatarConstants.StringToPartType(category))
          {
             case PartType.Wheels:
                // Wheels are not set up in the same way as other parts

@@ -388,8 +388,7 @@ namespace PeldaRia.AR
                 case ARObjectType.Sphere:
                 {
                     gameObject = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-                    var mat = matShadow;
-                    gameObject.GetComponent<MeshRenderer>().material = mat;
+                    gameObject.GetComponent<MeshRenderer>().material = matShadow;
                     gameObject.GetComponent<MeshRenderer>().shadowCastingMode = ShadowCastingMode.Off;
                     gameObject.GetComponent<MeshRenderer>().receiveShadows = true;
                     break;
@@ -397,8 +396,7 @@ namespace PeldaRia.AR
                 case ARObjectType.Box:
                 {
                     gameObject = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                    var mat = matShadow;
-                    gameObject.GetComponent<MeshRenderer>().material = mat;
+                    gameObject.GetComponent<MeshRenderer>().material = matShadow;
                     gameObject.GetComponent<MeshRenderer>().shadowCastingMode = ShadowCastingMode.Off;
                     gameObject.GetComponent<MeshRenderer>().receiveShadows = true;
                     break;

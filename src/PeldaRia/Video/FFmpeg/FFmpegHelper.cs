@@ -48,8 +48,7 @@ namespace PeldaRia.Video.FFmpeg {
       // string into it, which is then read as ANSI.
       var buffer = stackalloc byte[bufferSize];
       ffmpeg.av_strerror(error, buffer, (ulong)bufferSize);
-      var message = Marshal.PtrToStringAnsi((IntPtr)buffer);
-      return message;
+      return Marshal.PtrToStringAnsi((IntPtr)buffer);
     }
 
   }

@@ -719,8 +719,7 @@ namespace PeldaRia.Video.SydenorVideoPlayer
             // RGB24 Texture2D. Render casts outputTexture to whichever type matches.
             if (vsd.GPUProcessing != VideoStreamDecoder.GPUProcessingType.None)
                 return new RenderTexture(FrameSize.x, FrameSize.y, 1);
-            var newTex = new Texture2D(FrameSize.x, FrameSize.y, TextureFormat.RGB24, false, false);                
-            return newTex;
+            return new Texture2D(FrameSize.x, FrameSize.y, TextureFormat.RGB24, false, false);
         }
 
     }
