@@ -522,8 +522,7 @@ namespace Sydenor.UI.Spectator
             {
                 // FollowedRider is read again instead of the local, because the local stays the
                 // found rider object while the id may have been set to -1.
-                var followedRiderUserId = FollowedRider != null ? FollowedRider.UserId : -1;
-                Screen.SplitsView.FollowedRiderUserId = followedRiderUserId;
+                Screen.SplitsView.FollowedRiderUserId = FollowedRider != null ? FollowedRider.UserId : -1;
                 Screen.SplitsView.ResultsListView.ReloadData();
             }
         }
@@ -844,23 +843,20 @@ namespace Sydenor.UI.Spectator
 
         private List<RiderWrapper> GetRidersResultsToDisplay()
         {
-            var allResults = results
+            return results
                 .Select(x => x.Value.ConvertToWrapperClass(RouteData.RouteInfo.Length))
                 .OrderBy(r => r.FinishTime)
                 .ToList();
-            return allResults;
         }
 
         private List<RiderWrapper> GetRidersToDisplay()
         {
-            var allRiders = riders
+            return riders
                 .Select(x => x.Value)
                 .Where(r => !r.IsAtFinish)
                 .Select(x => x.ConvertToWrapperClass())
                 .OrderByDescending(r => r.RouteDistance)
                 .ToList();
-
-            return allRiders;
         }
 
         private int GetResultRank(int userId, List<RiderWrapper> allRiders)

@@ -202,9 +202,7 @@ namespace Sydenor.UI.Video
             }
 
             int index = Data.FindIndex(x => x.RouteId == routeId);
-            var path = new ListViewPath(0, index);
-
-            return path;
+            return new ListViewPath(0, index);
         }
 
         private VideoListViewItem GetItem(int routeId)
@@ -338,8 +336,7 @@ namespace Sydenor.UI.Video
         {
             // The status is read again when clicked rather than captured when the row was built,
             // because recycled rows can hold stale state.
-            RouteVideoDownloadStatus status = controller.GetDownloadStatus(routeId);
-            switch (status)
+            switch (controller.GetDownloadStatus(routeId))
             {
                 case RouteVideoDownloadStatus.Running:
                     controller.PauseVideoDownload(routeId);
@@ -367,8 +364,7 @@ namespace Sydenor.UI.Video
 
         private void OnRightButtonClicked(int routeId)
         {
-            RouteVideoDownloadStatus status = controller.GetDownloadStatus(routeId);
-            switch (status)
+            switch (controller.GetDownloadStatus(routeId))
             {
                 case RouteVideoDownloadStatus.Running:
                     ShowCancelVideoDownloadDialog(routeId);

@@ -112,8 +112,7 @@ namespace Sydenor.UI.Activity.LiveSegments
             {
                 float minimumAvailableSpace = NameLabel.Width / 7 - 3;
                 int length = Mathf.Min((int)minimumAvailableSpace, NameLabel.Text.Length);
-                string s = NameLabel.Text.Substring(0, length) + "...";
-                NameLabel.Text = s;
+                NameLabel.Text = NameLabel.Text.Substring(0, length) + "...";
             }
 
             TimeLabel.Left = Header.TimeLabel.Left;
