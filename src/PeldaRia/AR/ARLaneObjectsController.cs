@@ -397,21 +397,21 @@ namespace PeldaRia.AR
         /// </summary>
         protected static float GetCollisionParameter(float distSource, float distOther, float maxDistance)
         {
-            var dist1 = distSource - distOther;
-            if (dist1 < 0f)
+            var distance = distSource - distOther;
+            if (distance < 0f)
             {
-                dist1 = -dist1;
+                distance = -distance;
             }
             
-            if (dist1 < 1f)
+            if (distance < 1f)
             {
                 return 1f;
             }
-            if (dist1 > maxDistance)
+            if (distance > maxDistance)
             {
                 return 0f;
             }
-            return VTMath.SmoothStep(1, 1, maxDistance, 0, dist1);
+            return VTMath.SmoothStep(1, 1, maxDistance, 0, distance);
         }
 
         private float GetRouteLeftOffset(float frame)

@@ -245,9 +245,9 @@ namespace PeldaRia.AR.Objects {
                     // Returning here skips the rest of this frame's update, including pause, speed
                     // and visibility handling, while the prestart idle is playing.
                     if (animator != null && animator.GetBool(AnimatorHash.prestartIdle)) return;
-                    int tmp = UnityEngine.Random.Range(0, 3);
+                    int look = UnityEngine.Random.Range(0, 3);
                     if (animator != null) {
-                        switch (tmp) {
+                        switch (look) {
                             case 0:
                                 animator.SetTrigger(AnimatorHash.look_down);
                                 break;

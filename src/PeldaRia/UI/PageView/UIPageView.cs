@@ -90,14 +90,14 @@ namespace PeldaRia.UI.PageView
                 Destroy(page.gameObject);
             }
 
-            var page0 = currentPage;
+            var previousPage = currentPage;
             if (index < currentPage || currentPage >= pages.Count)
             {
                 currentPage = Mathf.Max(0, currentPage - 1);
             }
 
             LayoutPages();
-            if (page0 != currentPage)
+            if (previousPage != currentPage)
             {
                 OnCurrentPageChanged.Invoke(currentPage);
             }

@@ -60,16 +60,16 @@ namespace PeldaRia.Scripts.Utils.Image {
                 minRatio = tmpRatio;
             }
 
-            float cropRatio = (float) image.width / image.height;
-            if (cropRatio >= minRatio && cropRatio <= maxRatio) {
+            float imageRatio = (float) image.width / image.height;
+            if (imageRatio >= minRatio && imageRatio <= maxRatio) {
                 return;
             }
 
             // Too wide keeps the full height; e.g. 2000x1000 with maxRatio 1.5 becomes 1500x1000.
             // Too tall keeps the width and trims height to width / minRatio.
-            if (cropRatio > maxRatio) {
+            if (imageRatio > maxRatio) {
                 CropWidth(image, Mathf.FloorToInt(image.height * maxRatio));
-            } else if (cropRatio < minRatio) {
+            } else if (imageRatio < minRatio) {
                 CropHeight(image, Mathf.FloorToInt(image.width / minRatio));
             }
         }
