@@ -1373,15 +1373,15 @@ namespace Sydenor.UI.AR
 
             foreach (var item in AvatarConstants.AllCategoriesStrings)
             {
-                var riderslist = avatarParts.Where(x => x.Category == item).ToList();
-                if (riderslist.Count == 1)
+                var categoryParts = avatarParts.Where(x => x.Category == item).ToList();
+                if (categoryParts.Count == 1)
                 {
-                    setupParts[item] = riderslist.First();
+                    setupParts[item] = categoryParts.First();
                 }
-                else if (riderslist.Count > 1)
+                else if (categoryParts.Count > 1)
                 {
-                    repeatedParts.Add(item, riderslist.Count);
-                    setupParts[item] = riderslist.First();
+                    repeatedParts.Add(item, categoryParts.Count);
+                    setupParts[item] = categoryParts.First();
                 }
                 else
                 {
@@ -1561,7 +1561,7 @@ namespace Sydenor.UI.AR
                     // radians to degrees (57.29578 = 180/π). Example: v = 10 m/s and k = 0.02 give
                     // atan(0.204) ≈ 11.5°.
                     xLean = 57.29578f * Mathf.Atan((float)(speed * speed * curvature / 9.81));
-                    float one = xLean >= 0f ? 1 : -1;
+                    float leanSign = xLean >= 0f ? 1 : -1;
                     float xLeanAbs = Mathf.Abs(xLean);
                     // Leans beyond 20° are compressed with an arctangent so they approach 30.5°
                     // (20 + 10.5·π/2) asymptotically instead of growing linearly. Example: a raw
@@ -1570,7 +1570,7 @@ namespace Sydenor.UI.AR
                     if (xLeanAbs > 20)
                     {
                         xLeanAbs = Mathf.Atan((xLeanAbs - 20f) / 10.5f) * 10.5f + 20f;
-                        xLean = xLeanAbs * one;
+                        xLean = xLeanAbs * leanSign;
                     }
 
                     xLean = Mathf.Clamp(xLean, -35, 35);

@@ -369,7 +369,7 @@ namespace Sydenor.UI.Map
             map.transform.localScale = new Vector3(1, Math.Max(terrainFactor, 0.0001f), 1);
             map.transform.parent = transform;
 
-            var o = new TrajectoryTileProviderOptions()
+            var options = new TrajectoryTileProviderOptions()
             {
                 CachePath = Path.Combine(AppConfig.LargeDataDir, "MapCache"),
                 CacheId = 0,
@@ -382,7 +382,7 @@ namespace Sydenor.UI.Map
 
             // Tiles load asynchronously; Update polls TilesLoaded and then calls
             // InitializeAfterTilesLoaded once.
-            map.Initialize(o, -1);
+            map.Initialize(options, -1);
         }
 
         //--------------------------------------------------------------------------------------------------------------

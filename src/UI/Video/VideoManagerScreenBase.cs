@@ -467,19 +467,19 @@ namespace Sydenor.UI.Video
             if (twoButtonDialog != null)
             {
                 // Add first dialog button
-                Node node3 = navigation.Add(twoButtonDialog.MainButton.ButtonComponent);
+                Node mainButtonNode = navigation.Add(twoButtonDialog.MainButton.ButtonComponent);
 
                 // Add second dialog button
-                Node node4 = navigation.Add(twoButtonDialog.RightButton.ButtonComponent);
+                Node rightButtonNode = navigation.Add(twoButtonDialog.RightButton.ButtonComponent);
 
-                // Navigation from node3 to node4
-                node3.Right(node4);
+                // Navigation from mainButtonNode to rightButtonNode
+                mainButtonNode.Right(rightButtonNode);
 
-                // Navigation from node4 to node3
-                node4.Left(node3);
+                // Navigation from rightButtonNode to mainButtonNode
+                rightButtonNode.Left(mainButtonNode);
 
                 // Default node
-                navigation.Default = node3;
+                navigation.Default = mainButtonNode;
             }
             else
             {
