@@ -151,7 +151,7 @@ namespace PeldaRia.AR
             
             foreach (var laneObject in collisionList)
             {
-                laneObject.LaneWidth = 0.7f;
+                laneObject.LaneWidth = LaneWidth;
                 float routeOffset = Route.LeftHanded ? GetRouteLeftOffset(laneObject.Frame) : GetRouteRightOffset(laneObject.Frame);
                 float startRegionOffset =
                     Mathf.Lerp(

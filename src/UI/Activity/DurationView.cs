@@ -53,13 +53,13 @@ namespace Sydenor.UI.Activity
             // width.
             titleLabel.FontSizeMin = titleLabel.FontSize - 1;
             titleLabel.FontSizeMax = titleLabel.FontSize;
-            titleLabel.Size = new Vector2(66, 31);
+            titleLabel.Size = new Vector2(66, ViewHeight);
 
             valueLabel = LabelFactory.Create(transform, 16, Fonts.WorkSansBold);
             valueLabel.name = nameof(valueLabel);
             valueLabel.Color = Colors.White;
             valueLabel.Alignment = TextAnchor.MiddleLeft;
-            valueLabel.Size = new Vector2(90, 31);
+            valueLabel.Size = new Vector2(90, ViewHeight);
         }
 
         public void Set(double value)

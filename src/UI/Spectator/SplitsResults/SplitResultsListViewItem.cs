@@ -59,7 +59,7 @@ namespace Sydenor.UI.Spectator.SplitsResults
             LayoutElement rankLabelLayoutElement = rankLabel.AddComponent<LayoutElement>();
             rankLabelLayoutElement.preferredWidth = 45;
             rankLabelLayoutElement.minWidth = 45;
-            rankLabelLayoutElement.preferredHeight = 45;
+            rankLabelLayoutElement.preferredHeight = ViewHeight;
 
             avatarView = UIRect.Create<AvatarView>(layoutRect.transform);
             avatarView.BorderWidth = 2;
@@ -74,7 +74,7 @@ namespace Sydenor.UI.Spectator.SplitsResults
             LayoutElement countryHolderLayoutElement = countryHolder.AddComponent<LayoutElement>();
             countryHolderLayoutElement.preferredWidth = 39;
             countryHolderLayoutElement.minWidth = 39;
-            countryHolderLayoutElement.preferredHeight = 45;
+            countryHolderLayoutElement.preferredHeight = ViewHeight;
 
             countryFlagImage = UIRect.Create<CountryFlagImage>(countryHolder.transform, nameof(countryFlagImage));
             countryFlagImage.Size = new Vector2(33, 22);
