@@ -51,9 +51,9 @@ namespace PeldaRia.Video.FFmpeg
             Vector2Int destinationSize, AVPixelFormat destinationPixelFormat)
         {
             SourcePixelFormat = sourcePixelFormat;
-            // Flag value 2 selects the bicubic scaler in the swscale flag set.
+            // SWS_BILINEAR selects the bilinear scaler in the swscale flag set.
             _pConvertContext = ffmpeg.sws_getContext(sourceSize.x, sourceSize.y, sourcePixelFormat, destinationSize.x,
-                destinationSize.y, destinationPixelFormat, 2, null, null, null);
+                destinationSize.y, destinationPixelFormat, ffmpeg.SWS_BILINEAR, null, null, null);
             if (_pConvertContext == null)
             {
                 throw new ApplicationException("Could not initialize the conversion context.");
@@ -175,7 +175,7 @@ namespace PeldaRia.Video.FFmpeg
         {
             SourcePixelFormat = sourcePixelFormat;
             _pConvertContext = ffmpeg.sws_getContext(sourceSize.x, sourceSize.y, sourcePixelFormat, destinationSize.x,
-                destinationSize.y, destinationPixelFormat, 2, null, null, null);
+                destinationSize.y, destinationPixelFormat, ffmpeg.SWS_BILINEAR, null, null, null);
             if (_pConvertContext == null)
             {
                 throw new ApplicationException("Could not initialize the conversion context.");
