@@ -343,8 +343,7 @@ namespace Sydenor.UI.Dashboard
             }
             else if (Tutorial.FinalView.Active)
             {
-                var nextNode = Navigation.Add(Tutorial.FinalView.NextButton.ButtonComponent);
-                Navigation.Default = nextNode;
+                Navigation.Default = Navigation.Add(Tutorial.FinalView.NextButton.ButtonComponent);
             }
             else
             {
@@ -383,8 +382,7 @@ namespace Sydenor.UI.Dashboard
             Navigation.Deselect();
             Navigation.Clear();
             var dialog = dialogsView.GetDialog<InfoDialog>();
-            var continueNode = Navigation.Add(dialog.MainButton.ButtonComponent);
-            Navigation.Default = continueNode; 
+            Navigation.Default = Navigation.Add(dialog.MainButton.ButtonComponent); 
             Navigation.UpdateTopology();
         }
 
@@ -699,8 +697,7 @@ namespace Sydenor.UI.Dashboard
             }
             
             Navigation.Clear();
-            var cancelNode = Navigation.Add(startIndicator.cancelButton.ButtonComponent);
-            Navigation.Default = cancelNode;
+            Navigation.Default = Navigation.Add(startIndicator.cancelButton.ButtonComponent);
             return true;
         }
 

@@ -206,8 +206,7 @@ namespace Sydenor.UI.Dashboard.Challenge
 		{
 			base.LayoutChildren();
 			
-			var challenges = GetComponentsInChildren<ChallengeView>();
-			foreach (var challenge in challenges)
+			foreach (var challenge in GetComponentsInChildren<ChallengeView>())
 			{
 				// Cards are flagged for a new layout each time the row lays out, so their contents
 				// follow a size change.

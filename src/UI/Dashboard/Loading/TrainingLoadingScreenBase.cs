@@ -383,8 +383,7 @@ namespace Sydenor.UI.Dashboard.Loading
 
         private UIRawImage CreateImage(Transform parent, string name)
         {
-            var img = UIRect.Create<UIRawImage>(parent, name);
-            return img;
+            return UIRect.Create<UIRawImage>(parent, name);
         }
 
         private UIButton CreateCloseButton(Transform parent, string name)

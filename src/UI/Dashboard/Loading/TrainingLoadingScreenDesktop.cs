@@ -34,8 +34,7 @@ namespace Sydenor.UI.Dashboard.Loading
 
             // The close button is the only focusable node and the default one, so keyboard or pad
             // input lands on it.
-            var node = navigation.Add(closeButton.ButtonComponent);
-            navigation.Default = node;
+            navigation.Default = navigation.Add(closeButton.ButtonComponent);
 
             navigation.UpdateTopology();
         }

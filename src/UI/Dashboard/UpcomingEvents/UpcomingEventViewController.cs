@@ -104,8 +104,7 @@ namespace Sydenor.UI.Dashboard.UpcomingEvents
                 // Example: at server time 18:00 races starting from 17:55 are requested, and group
                 // rides starting from 16:00.
                 var limit = type == EventType.Race ? RaceStartLimit : GroupRideStartLimit;
-                var dateFrom = GetServerTime().Subtract(limit);
-                filter.DateFrom = dateFrom;
+                filter.DateFrom = GetServerTime().Subtract(limit);
             }
 
             return filter;

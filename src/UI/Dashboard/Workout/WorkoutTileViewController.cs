@@ -79,8 +79,7 @@ namespace Sydenor.UI.Dashboard.Workout
 
         private async Task LoadTrainingPlansAsync()
         {
-            var plans = await trainingPlanManager.GetTrainingPlansAsync();
-            TrainingPlans = plans;
+            TrainingPlans = await trainingPlanManager.GetTrainingPlansAsync();
             ActiveTrainingPlanItem = GetActiveTrainingPlanItem();
 
             if (ActiveTrainingPlanItem != null)
@@ -132,8 +131,7 @@ namespace Sydenor.UI.Dashboard.Workout
                 // cleared.
                 if (workoutIds.Length == 0) return;
 
-                var workouts = await workoutManager.GetWorkoutItemsAsync(workoutIds);
-                ActiveTrainingPlanWorkouts = workouts;
+                ActiveTrainingPlanWorkouts = await workoutManager.GetWorkoutItemsAsync(workoutIds);
             }
             catch (Exception e)
             {

@@ -58,8 +58,7 @@ namespace Sydenor.UI.Dashboard.Event.StartList {
 			// While loading, only the cancel button can be focused, and the rest of the graph is
 			// skipped.
 			if (waitingIndicator.Active) {
-				var waitIndicatorNode = navigation.Add(waitingIndicator.cancelButton.ButtonComponent);
-				navigation.Default = waitIndicatorNode;
+				navigation.Default = navigation.Add(waitingIndicator.cancelButton.ButtonComponent);
 				return;
 			}
 
