@@ -43,11 +43,9 @@ namespace Sydenor.UI.Device
         /// </summary>
         internal static string ToAnalyticsValue(this DeviceSourceType thiz)
         {
-            string output = string.Join(",",
+            return string.Join(",",
                 ToSingleValueList(thiz)
                     .Select(st => ToSingleAnalyticsValue(st)));
-
-            return output;
         }
 
         /// <summary>

@@ -165,16 +165,14 @@ namespace Sydenor.UI.Device {
             navigation.Clear();
 
             if (connectingIndicator.Active) {
-                var node = navigation.Add(connectingIndicator.cancelButton.ButtonComponent);
-                navigation.Default = node;
+                navigation.Default = navigation.Add(connectingIndicator.cancelButton.ButtonComponent);
                 navigation.UpdateTopology();
 
                 return;
             }
 
             if (dialogsView.IsAnyDialogDisplayed) {
-                var node = navigation.Add(dialogsView.GetDialog(0).MainButton.ButtonComponent);
-                navigation.Default = node;
+                navigation.Default = navigation.Add(dialogsView.GetDialog(0).MainButton.ButtonComponent);
                 navigation.Deselect();
                 navigation.UpdateTopology();
 

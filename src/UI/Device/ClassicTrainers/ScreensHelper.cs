@@ -73,15 +73,13 @@ namespace Sydenor.UI.Device.ClassicTrainers
         /// </summary>
         public static ClassicTrainerHelper CreateClassicTrainerHelper(DeviceSetManager deviceSetManager)
         {
-            var trainerHelper = new ClassicTrainerHelper
+            return new ClassicTrainerHelper
             {
                 Brand           = deviceSetManager.BikeDeviceSet?.ClassicTrainer?.Brand,
                 Name            = deviceSetManager.BikeDeviceSet?.ClassicTrainer?.Name,
                 ResistanceLevel = deviceSetManager.BikeDeviceSet?.ClassicTrainer?.ResistanceLevel,
                 TireSize        = deviceSetManager.BikeDeviceSet?.TireSize
             };
-
-            return trainerHelper;
         }
     }
 }

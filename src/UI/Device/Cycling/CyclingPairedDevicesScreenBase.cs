@@ -381,8 +381,7 @@ namespace Sydenor.UI.Device.Cycling
 			navigation.Clear();
 			if (dialogsView.IsAnyDialogDisplayed)
 			{
-				var node = navigation.Add(dialogsView.GetDialog(0).MainButton.ButtonComponent);
-				navigation.Default = node;
+				navigation.Default = navigation.Add(dialogsView.GetDialog(0).MainButton.ButtonComponent);
 				navigation.Deselect();
 			}
 			else
