@@ -94,8 +94,7 @@ namespace Sydenor.UI.Dialog
 
         public T ShowDialog<T>() where T : BaseDialog
         {
-            var dialog = UIRect.Create<T>(dialogsRect.transform);
-            return dialog;
+            return UIRect.Create<T>(dialogsRect.transform);
         }
 
         private IEnumerator HideAllDialogs()
