@@ -46,8 +46,8 @@ namespace Sydenor.UI.Dashboard
 
         protected override System.Collections.Generic.List<DashboardTile.DashboardTileView> CreateTiles()
         {
-            var ret = base.CreateTiles();
-            foreach (var tile in ret)
+            var tiles = base.CreateTiles();
+            foreach (var tile in tiles)
             {
                 tile.SetSizeByVisibleTile(new Vector2(447, 230));
                 tile.Parent = scrollView.Content.transform;
@@ -55,7 +55,7 @@ namespace Sydenor.UI.Dashboard
             // Keeps the challenges view after all tiles, since the tiles were reparented into the
             // same content after it was created.
             ChallengesView.SetAsLastSibling();
-            return ret;
+            return tiles;
         }
 
         public void ResetScroll()

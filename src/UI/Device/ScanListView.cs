@@ -307,24 +307,24 @@ namespace Sydenor.UI.Device
         /// </summary>
         private void SelectSourceTypeDeviceItem()
         {
-            var obj = deviceSetManager.GetDevice(type);
+            var device = deviceSetManager.GetDevice(type);
 
-            if (obj != null)
+            if (device != null)
             {
                 int deviceRow;
-                if (obj is BaseDevice baseDevice)
+                if (device is BaseDevice baseDevice)
                 {
                     deviceRow = Data.IndexOf(baseDevice.DeviceInfo);
                     view.SelectItem(new ListViewPath(0, deviceRow));
                     return;
                 }
-                if (obj is ResistanceController resistanceController)
+                if (device is ResistanceController resistanceController)
                 {
                     deviceRow = Data.IndexOf(resistanceController.Device.DeviceInfo);
                     view.SelectItem(new ListViewPath(0, deviceRow));
                     return;
                 }
-                log.Warn($"Unknown device {"obj"} of {obj.GetType()}");
+                log.Warn($"Unknown device {"obj"} of {device.GetType()}");
             }
         }
 

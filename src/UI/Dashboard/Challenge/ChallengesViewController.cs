@@ -248,10 +248,10 @@ namespace Sydenor.UI.Dashboard.Challenge
 			OpenChallengeDetailInternal(uri);
 		}
 		
-		private void OpenChallengeDetail(string text)
+		private void OpenChallengeDetail(string url)
 		{
 			if (!AppConfig.CanUseExternalBrowser) return;
-			OpenChallengeDetailInternal(new Uri(text));
+			OpenChallengeDetailInternal(new Uri(url));
 		}
 
 		private void OpenChallengeDetailInternal(Uri uri)
