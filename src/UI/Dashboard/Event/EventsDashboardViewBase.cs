@@ -201,15 +201,13 @@ namespace Sydenor.UI.Dashboard.Event
         {
             base.Update();
             
-            var nextButton = NextButton;
             // Next is hidden on the last page and previous on the first, so navigation does not
             // roll past either end.
             var hasNextPage = ListsPageView.CurrentPage < ListsPageView.PageCount - 1;
-            nextButton.Active = hasNextPage;
+            NextButton.Active = hasNextPage;
 
-            var previousButton = PreviousButton;
             var hasPreviousPage = ListsPageView.CurrentPage > 0;
-            previousButton.Active = hasPreviousPage;
+            PreviousButton.Active = hasPreviousPage;
 
             // Detail views and the action button are shown only while an event is selected; they
             // are assumed to be created by the platform subclass before the first Update.

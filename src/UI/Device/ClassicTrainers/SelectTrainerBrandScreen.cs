@@ -187,8 +187,7 @@ namespace Sydenor.UI.Device.ClassicTrainers
                 var down  = (i < left.Count - 1 ? left[i + 1] : null);
                 // Every brand row points right to the first model row, or to the close button when
                 // no models are listed.
-                var right2 = (rightFirst ?? root);
-                left[i].Up(up).Down(down).Right(right2);
+                left[i].Up(up).Down(down).Right(rightFirst ?? root);
             }
 
             for (var i = 0; i < right.Count; i++)
@@ -197,10 +196,7 @@ namespace Sydenor.UI.Device.ClassicTrainers
                 var down  = (i < right.Count - 1 ? right[i + 1] : null);
                 // Every model row points left to the first brand row, not the row beside it, and
                 // right back to the close button.
-                var left2 = leftFirst;
-                var right3 = root;
-
-                right[i].Up(up).Down(down).Left(left2).Right(right3);
+                right[i].Up(up).Down(down).Left(leftFirst).Right(root);
             }
 
             navigation.Default = root;
