@@ -879,7 +879,7 @@ namespace Sydenor.UI.Dashboard
             {
                 await trainingSettings.PrepareArRouteFuncAsync();
 
-                var timestamp3 = Clock.Now;
+                var endTimestamp = Clock.Now;
 
                 SetLoadingScreenProgressValueFake(1f, 5f);            
 
@@ -935,7 +935,7 @@ namespace Sydenor.UI.Dashboard
                 {
                     trainingScreen = CreateAndInitTrainingScreen(trainingSettings, startCancellationToken, prepareFinishedAction);
                 }
-                trainingScreen.Controller.SetDashboardLoadingTimestamps(startTimestamp, timestamp3);
+                trainingScreen.Controller.SetDashboardLoadingTimestamps(startTimestamp, endTimestamp);
 
                 // While the loading screen exists, the training screen is inserted at index 1 of
                 // the screen stack instead of pushed on top. The loading screen is closed later by
@@ -1646,7 +1646,7 @@ namespace Sydenor.UI.Dashboard
             {
                 await trainingSettings.PrepareArRouteFuncAsync();
 
-                var timestamp3 = Clock.Now;
+                var endTimestamp = Clock.Now;
 
                 SetLoadingScreenProgressValueFake(1f, 5f);
                 
@@ -1690,7 +1690,7 @@ namespace Sydenor.UI.Dashboard
                         FlashMessageFactory.CreateError(I18n.Dashboard.Get("loadingFailedErrorMessage"), FlashMessageLocation.Bottom, 6).Show();
                     }
                 });
-                workoutTrainingScreen.Controller.SetDashboardLoadingTimestamps(startTimestamp, timestamp3);
+                workoutTrainingScreen.Controller.SetDashboardLoadingTimestamps(startTimestamp, endTimestamp);
             }
             catch (Exception e)
             {

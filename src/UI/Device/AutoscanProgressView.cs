@@ -15,7 +15,7 @@ namespace Sydenor.UI.Device
 
         private const int ContentWidth = 355;
         private const int Space = 10;
-        private const int Space2 = 31;
+        private const int PercentLabelSpace = 31;
 
         private UIImage image;
         private UIProgressBar bar;
@@ -44,7 +44,7 @@ namespace Sydenor.UI.Device
             percentLabel.Alignment = TextAnchor.MiddleCenter;
 
             // Height is fixed at creation from the child heights and the 10 and 31 gaps.
-            Height = image.Height + Space + bar.Height + Space2 + percentLabel.Height;
+            Height = image.Height + Space + bar.Height + PercentLabelSpace + percentLabel.Height;
         }
 
         protected override void LayoutChildren()
@@ -53,7 +53,7 @@ namespace Sydenor.UI.Device
 
             image.Top = 0;
             bar.Top = image.Bottom + Space;
-            percentLabel.Top = bar.Bottom + Space2;
+            percentLabel.Top = bar.Bottom + PercentLabelSpace;
 
             // This uses bar.Left before the bar is recentred on the next line, so the image can
             // lag one layout pass behind.

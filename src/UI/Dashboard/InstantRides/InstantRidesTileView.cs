@@ -156,10 +156,11 @@ namespace Sydenor.UI.Dashboard.InstantRides
         protected override void Navigation(UINavigation navigation, NavBox surroundings = null)
         {
             base.Navigation(navigation, surroundings);
-            var nodes = GetBaseNodes(navigation);
+            var (_, nextNode, _, _, lastTabNode, currentPageBox) = GetBaseNodes(navigation);
             
-            // Links upward from the Item6 top node to Item2, or to Item5 when Item2 is null.
-            nodes.Item6.Top?.Up(nodes.Item2 ?? nodes.Item5);
+            // Links upward from the current page's top node to the next arrow, or to the last tab
+            // when there is no next arrow.
+            currentPageBox.Top?.Up(nextNode ?? lastTabNode);
         }
     }
 }

@@ -32,11 +32,11 @@ namespace Sydenor.UI.Dashboard.Loading
         /// Gap between the loading label and the progress bar; GetContentHeight must use the same
         /// constant for the vertical centring to hold.
         /// </summary>
-        private const float Space1 = 12f;
+        private const float LabelToBarSpace = 12f;
         /// <summary>
         /// Gap between the progress bar and the message label; also counted in GetContentHeight.
         /// </summary>
-        private const float Space2 = 48f;
+        private const float BarToMessageSpace = 48f;
 
         /// <summary>
         /// Horizontal speed of the shine in UI units per second; at 700 a 240-wide bar is crossed
@@ -174,7 +174,7 @@ namespace Sydenor.UI.Dashboard.Loading
             loadingLabel.Top = (Height - totalContentHeight) / 2f;
             loadingLabel.Left = contentWidth;
 
-            progressBar.Top = loadingLabel.Bottom + Space1;
+            progressBar.Top = loadingLabel.Bottom + LabelToBarSpace;
             progressBar.Left = contentWidth;
 
             // Leaves half a unit above and below so the shine sits just inside the bar's rounded
@@ -182,7 +182,7 @@ namespace Sydenor.UI.Dashboard.Loading
             shineImage.Height = progressBar.Height - 2 * 0.5f;
             shineImage.CenterY = progressBar.Height / 2f;
 
-            messageLabel.Top = progressBar.Bottom + Space2;
+            messageLabel.Top = progressBar.Bottom + BarToMessageSpace;
             messageLabel.Left = contentWidth;
 
             infoIcon.Top = messageLabel.Top;
@@ -283,7 +283,7 @@ namespace Sydenor.UI.Dashboard.Loading
         {
             // Must list the same elements and gaps, in the same order, that LayoutChildren stacks;
             // otherwise the block is not centred.
-            return loadingLabel.Height + Space1 + progressBar.Height + Space2 + messageLabel.Height;
+            return loadingLabel.Height + LabelToBarSpace + progressBar.Height + BarToMessageSpace + messageLabel.Height;
         }
 
         /// <summary>

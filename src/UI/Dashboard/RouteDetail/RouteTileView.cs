@@ -181,7 +181,7 @@ namespace Sydenor.UI.Dashboard.RouteDetail
 			var tileButtonNode = navigation.Add(selectRouteButton.ButtonComponent);
 			// The select button sits below the pages; with no pages or neighbours, its links come
 			// from the surrounding box.
-			var (left, right, tabs, pagesLeft, pagesRight, pagesNodes) = GetBaseNodes(navigation);
+			var (left, right, tabs, firstTabNode, lastTabNode, pagesNodes) = GetBaseNodes(navigation);
 			
 			
 			tileButtonNode
