@@ -75,15 +75,15 @@ namespace Sydenor.UI.Workout.Training
 			}
 			
 			var lastSamples = ListUtils.GetLast(PowerSamplesBuffer, MovingAverageBufferSize);
-			var avgTmp = 0.0;
+			var sum = 0.0;
 			foreach (var d in lastSamples)
 			{
 				// NaN samples count as zero but still count towards the divisor.
-				avgTmp += double.IsNaN(d) ? 0 : d;
+				sum += double.IsNaN(d) ? 0 : d;
 			}
 
 			// An empty sample list gives an average of 0 instead of dividing by zero.
-			currentAverage = lastSamples.Length == 0 ? 0 : avgTmp / lastSamples.Length;
+			currentAverage = lastSamples.Length == 0 ? 0 : sum / lastSamples.Length;
 
 			powerValuesAveragedCount = PowerSamplesBuffer.Count;
 			return true;

@@ -48,10 +48,10 @@ namespace Sydenor.UI.Workout.Training
 			timeLabel.TrimSize();
 			// The width is measured on a fixed "00:00:00" sample, then the real text is put back,
 			// so the box does not resize as digits change.
-			string text = timeValueLabel.Text;
+			string currentText = timeValueLabel.Text;
 			timeValueLabel.Text = "00:00:00";
 			timeValueLabel.TrimSize();
-			timeValueLabel.Text = text;
+			timeValueLabel.Text = currentText;
 			// 48 is 24 of horizontal padding for each of the two boxes, matching the +24 widths
 			// set in LayoutChildren.
 			Width = timeLabel.Width + timeValueLabel.Width + 48f;

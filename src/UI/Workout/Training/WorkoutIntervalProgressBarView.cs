@@ -117,18 +117,18 @@ namespace Sydenor.UI.Workout.Training
 
 		public void UpdateData(double time)
 		{
-			// num is the fraction of the interval still remaining, from 1 at the start down to 0
+			// remainingFraction is the fraction of the interval still remaining, from 1 at the start down to 0
 			// at the end. A zero Duration divides by zero here.
-			double num = (TimeIntervalEnd - time) / (double)interval.Duration;
+			double remainingFraction = (TimeIntervalEnd - time) / (double)interval.Duration;
 			// Once past the end time the bar hides itself. The animator checks Hidden to detect
 			// the end of the workout.
-			if (num < 0.0)
+			if (remainingFraction < 0.0)
 			{
 				Hidden = true;
 				return;
 			}
 			// The fill grows with elapsed time. With 25% remaining it is 0.75 × 320 = 240 wide.
-			sliderFill.Size = new Vector2((float)(WorkoutIntervalProgressBarView.SliderSize.x * (1.0 - num)), WorkoutIntervalProgressBarView.SliderSize.y);
+			sliderFill.Size = new Vector2((float)(WorkoutIntervalProgressBarView.SliderSize.x * (1.0 - remainingFraction)), WorkoutIntervalProgressBarView.SliderSize.y);
 			// The seconds left are truncated, not rounded, so 4.9 shows as 4.
 			SetTimerText((float)((int)(TimeIntervalEnd - time)));
 		}

@@ -148,8 +148,8 @@ namespace Sydenor.UI.Workout.Training
             // A trial challenge task with its own instructions takes precedence.
             // InitTrialChallengeInstructions handles that case, so the workout's instructions are
             // ignored to avoid initializing the instructions view twice.
-            var list = settings?.TrialChallengeTask?.Instructions;
-            if (!list.IsNullOrEmpty())
+            var challengeInstructions = settings?.TrialChallengeTask?.Instructions;
+            if (!challengeInstructions.IsNullOrEmpty())
             {
                 return;
             }
@@ -168,13 +168,13 @@ namespace Sydenor.UI.Workout.Training
 
         private void InitTrialChallengeInstructions()
         {
-            var list = settings?.TrialChallengeTask?.Instructions;
-            if (list.IsNullOrEmpty())
+            var challengeInstructions = settings?.TrialChallengeTask?.Instructions;
+            if (challengeInstructions.IsNullOrEmpty())
             {
                 return;
             }
 
-            var timeInstructions = list.Select(i => i.TimeInstruction).ToList();
+            var timeInstructions = challengeInstructions.Select(i => i.TimeInstruction).ToList();
 
             Screen.InitInstructionsView();
 
