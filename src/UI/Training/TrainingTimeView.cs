@@ -128,8 +128,8 @@ namespace Sydenor.UI.Training
 			{
 				// 0 anchors the time box left, when only the gap shows on the right. 1 anchors it
 				// right, when only the lap indicator shows on the left.
-				float num = (!TimeGapActive) ? 1f : 0f;
-				trainingTimeBackground.Layout(num, 0.5f, num, 0.5f, 0f, 0f, 0f, 0f);
+				float anchorX = (!TimeGapActive) ? 1f : 0f;
+				trainingTimeBackground.Layout(anchorX, 0.5f, anchorX, 0.5f, 0f, 0f, 0f, 0f);
 			}
 		}
 	}
