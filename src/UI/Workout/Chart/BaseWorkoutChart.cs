@@ -220,25 +220,25 @@ namespace Sydenor.UI.Workout.Chart
             int j = 0;
             // Two extra slots hold the min and max after the unique values; only the first
             // values.Count entries are sorted.
-            float[] values2 = new float[values.Count + 2];
+            float[] uniqueValues = new float[values.Count + 2];
             int[] counts = new int[values.Count + 2];
             foreach (var v in values)
             {
-                values2[j] = v.Key;
+                uniqueValues[j] = v.Key;
                 counts[j] = v.Value;
                 j++;
             }
-            Array.Sort(counts, values2, 0, values.Count);
+            Array.Sort(counts, uniqueValues, 0, values.Count);
             
             // make array of: uniques values, the max/min value
-            values2[j] = minCappedValue;
-            values2[j + 1] = maxCappedValue;
+            uniqueValues[j] = minCappedValue;
+            uniqueValues[j + 1] = maxCappedValue;
             
             // make labels starting from the bigger capped value to the lower capped value
-            j = values2.Length - 1;
+            j = uniqueValues.Length - 1;
             for (; j >= 0; j--)
             {
-                float value = values2[j];
+                float value = uniqueValues[j];
                 // Positions are relative to the max, so the max is at 1 and zero would be at 0. A
                 // max of zero gives a division by zero.
                 float position = value / maxCappedValue;

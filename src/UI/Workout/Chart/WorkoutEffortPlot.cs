@@ -498,8 +498,8 @@ namespace Sydenor.UI.Workout.Chart
             for (int i = 0; i < idxBreaks.Count - 1; i++)
             {
                 var curve = new Curve();
-                List<float> newPoints0 = curve.xs;
-                List<float> newPoints1 = curve.ys;
+                List<float> xs = curve.xs;
+                List<float> ys = curve.ys;
                 int start = idxBreaks[i];
                 int end = idxBreaks[i + 1];
                 float shift = shifts[i];
@@ -517,9 +517,9 @@ namespace Sydenor.UI.Workout.Chart
                     bool reachedMaxDelta = segmentCount == maxDelta;
                     bool changedEnough = false;
 
-                    if(segmentCount >= minDelta && newPoints1.Count > 0)
+                    if(segmentCount >= minDelta && ys.Count > 0)
                     {
-                        float lastY = newPoints1[newPoints1.Count - 1];
+                        float lastY = ys[ys.Count - 1];
 
                         // Ignore small changes
 
@@ -530,14 +530,14 @@ namespace Sydenor.UI.Workout.Chart
                     {
                         // Zero value can never be removed
 
-                        if (newPoints0.Count == 0 && j != start)
+                        if (xs.Count == 0 && j != start)
                         {
-                            newPoints0.Add(start + shift);
-                            newPoints1.Add(previousValue);
+                            xs.Add(start + shift);
+                            ys.Add(previousValue);
                         }
 
-                        newPoints0.Add(j + shift);
-                        newPoints1.Add(previousValue);
+                        xs.Add(j + shift);
+                        ys.Add(previousValue);
 
                         sum = 0.0f;
                         segmentCount = 0;
@@ -552,14 +552,14 @@ namespace Sydenor.UI.Workout.Chart
 
                     // Zero value can never be removed
 
-                    if(newPoints0.Count == 0 && end != start)
+                    if(xs.Count == 0 && end != start)
                     {
-                        newPoints0.Add(start + shift);
-                        newPoints1.Add(previousValue);
+                        xs.Add(start + shift);
+                        ys.Add(previousValue);
                     }
 
-                    newPoints0.Add(end + shift);
-                    newPoints1.Add(previousValue);
+                    xs.Add(end + shift);
+                    ys.Add(previousValue);
                 }
 
                 curves.Add(curve);
