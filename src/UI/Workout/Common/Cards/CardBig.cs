@@ -94,11 +94,11 @@ namespace Sydenor.UI.Workout.Common.Cards
             DescriptionLabel.CenterY = (TitleLabel.Bottom + Height - Inset - DetailInfoView.ViewHeight) * 0.5f;
 
             // Inactive tiles are skipped, so the remaining ones close up with no gaps.
-            var list = infoViews.Where(view => view.Active).ToList();
-            for (var i = 0; i < list.Count; i++)
+            var activeInfoViews = infoViews.Where(view => view.Active).ToList();
+            for (var i = 0; i < activeInfoViews.Count; i++)
             {
-                list[i].Left = i == 0 ? Inset : list[i - 1].Right + InfoViewsSpacing;
-                list[i].Bottom = Height - Inset;
+                activeInfoViews[i].Left = i == 0 ? Inset : activeInfoViews[i - 1].Right + InfoViewsSpacing;
+                activeInfoViews[i].Bottom = Height - Inset;
             }
         }
     }

@@ -376,31 +376,31 @@ namespace Sydenor.UI.Workout.Common.TopBar
             
             var sens = sensorsView.Navigation(navigation);
 
-            var wins = navigation.Add(userButton.ButtonComponent);
+            var user = navigation.Add(userButton.ButtonComponent);
 
             var breadcumbs = breadCrumbNavigationView.Navigation(navigation, 
-                new Node.NavBox(surrounding?.left, buy ?? wins, surrounding?.right, sens));
+                new Node.NavBox(surrounding?.left, buy ?? user, surrounding?.right, sens));
             
             
             // Horizontal movement wraps: sensors, breadcrumbs, buy, avatar, back to sensors; each
             // link falls back to the next node when one is missing.
             sens
-                .Right(breadcumbs.Left ?? buy ?? wins)
-                .Left(wins)
+                .Right(breadcumbs.Left ?? buy ?? user)
+                .Left(user)
                 .Down(surrounding?.top)
                 .Up(surrounding?.left);
             buy?
-                .Right(wins)
+                .Right(user)
                 .Left(breadcumbs.Right ?? sens)
                 .Down(surrounding?.bottom)
                 .Up(surrounding?.left);
-            wins
+            user
                 .Right(sens)
                 .Left(buy ?? breadcumbs.Right ?? sens)
                 .Down(surrounding?.bottom)
                 .Up(surrounding?.left);
 
-            return (sens, breadcumbs.Bottom, wins, false);
+            return (sens, breadcumbs.Bottom, user, false);
         }
 
         private string SubscriptionButtonGaInteractionId()
