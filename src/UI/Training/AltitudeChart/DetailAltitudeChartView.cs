@@ -39,7 +39,7 @@ namespace Sydenor.UI.Training.AltitudeChart
         /// <summary>
         /// Pixels per metre: 200 / 300 ≈ 0.667.
         /// </summary>
-        private const double scale = (double) width / displayedLength;
+        private const double scale = width / displayedLength;
         private const float verticalDifference = 10;
         private const float slopeDetailSize = 45;
 

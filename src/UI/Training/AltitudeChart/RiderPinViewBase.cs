@@ -142,7 +142,7 @@ namespace Sydenor.UI.Training.AltitudeChart
             {
                 this.icon.Size = this.GetIconSize();
                 this.icon.TrimSize();
-                this.icon.Layout(0.5f, 0.5f, 0.5f, 0.5f, 0f, 0f, 0f, (float)this.GetIconInset());
+                this.icon.Layout(0.5f, 0.5f, 0.5f, 0.5f, 0f, 0f, 0f, this.GetIconInset());
             }
             else
             {
@@ -150,7 +150,7 @@ namespace Sydenor.UI.Training.AltitudeChart
                 this.icon.Size = iconSize * 0.5f;
                 this.icon.TrimSize();
                 // Integer division, so an inset of 6 gives 2 and an inset of 3 gives 1.
-                this.icon.Layout(0.5f, 0.5f, 0.5f, 0f, 0f, 0f, 0f, (float)(this.GetIconInset() / 3));
+                this.icon.Layout(0.5f, 0.5f, 0.5f, 0f, 0f, 0f, 0f, this.GetIconInset() / 3);
             }
         }
     }
