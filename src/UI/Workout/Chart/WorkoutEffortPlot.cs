@@ -118,8 +118,8 @@ namespace Sydenor.UI.Workout.Chart
                 return float.NaN;
             }
 
-            float scaleX = (float)textureWidth / Width;
-            float scaleY = (float)textureHeight / Height;
+            float scaleX = textureWidth / Width;
+            float scaleY = textureHeight / Height;
 
             x *= scaleX;
 
@@ -275,7 +275,7 @@ namespace Sydenor.UI.Workout.Chart
             }
 
             MaxValue = Mathf.Max(userEffortMaxValue, intervalMaxValue);
-            MaxValuePosition = (float)intervalMaxValueY / (float)textureHeight;
+            MaxValuePosition = (float)intervalMaxValueY / textureHeight;
             MaxIntervalValuePosition = MaxValuePosition * (intervalMaxValue / MaxValue);
             MaxEffortValuePosition = MaxValuePosition * (userEffortMaxValue / MaxValue);
             // ppu is pixels per workout unit, and it maps MaxValue to the top usable row.

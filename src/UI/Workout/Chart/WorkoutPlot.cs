@@ -68,8 +68,8 @@ namespace Sydenor.UI.Workout.Chart
                 return -1;
             }
 
-            float scaleX = (float)textureWidth / Width;
-            float scaleY = (float)textureHeight / Height;
+            float scaleX = textureWidth / Width;
+            float scaleY = textureHeight / Height;
 
             int pointX = Mathf.RoundToInt(x * scaleX);
             int pointY = Mathf.RoundToInt(y * scaleY);
@@ -188,7 +188,7 @@ namespace Sydenor.UI.Workout.Chart
 
             MaxValue = intervalMaxValue;
             int intervalMaxValueY = textureHeight - CapThickness / 2;
-            MaxValuePosition = (float)intervalMaxValueY / (float)textureHeight;
+            MaxValuePosition = (float)intervalMaxValueY / textureHeight;
             MaxIntervalValuePosition = MaxValuePosition;
             float maxWorkoutValue = WorkoutHelper.GetMaximumIntervalValue(workout.Type);
 

@@ -73,7 +73,7 @@ namespace Sydenor.UI.Workout.Chart
             // With a two-pixel cap this leaves one row at the top, so the cap line at barHeight is
             // still written in range.
             int intervalMaxValueY = textureHeight - CapThickness + 1;
-            MaxValuePosition = (float)intervalMaxValueY / (float)textureHeight;
+            MaxValuePosition = (float)intervalMaxValueY / textureHeight;
             MaxIntervalValuePosition = MaxValuePosition;
 
             // Below the bar is a dark fill, and above it is transparent from the
