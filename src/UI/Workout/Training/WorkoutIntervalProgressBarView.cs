@@ -91,7 +91,7 @@ namespace Sydenor.UI.Workout.Training
 			sliderBackgroundOutline.effectColor = sliderFill.Color * 0.44f + Colors.Workouts.White * 0.56f;
 			// Intervals run back to back, so the end time is the start plus the duration. All
 			// later countdowns measure against this value.
-			TimeIntervalEnd = startTime + (double)interval.Duration;
+			TimeIntervalEnd = startTime + interval.Duration;
 			// The fill starts empty and grows in UpdateData.
 			sliderFill.Size = new Vector2(0f, WorkoutIntervalProgressBarView.SliderSize.y);
 			UpdateValueChange(currentModifficatorValue);
@@ -119,7 +119,7 @@ namespace Sydenor.UI.Workout.Training
 		{
 			// remainingFraction is the fraction of the interval still remaining, from 1 at the start down to 0
 			// at the end. A zero Duration divides by zero here.
-			double remainingFraction = (TimeIntervalEnd - time) / (double)interval.Duration;
+			double remainingFraction = (TimeIntervalEnd - time) / interval.Duration;
 			// Once past the end time the bar hides itself. The animator checks Hidden to detect
 			// the end of the workout.
 			if (remainingFraction < 0.0)
@@ -130,7 +130,7 @@ namespace Sydenor.UI.Workout.Training
 			// The fill grows with elapsed time. With 25% remaining it is 0.75 × 320 = 240 wide.
 			sliderFill.Size = new Vector2((float)(WorkoutIntervalProgressBarView.SliderSize.x * (1.0 - remainingFraction)), WorkoutIntervalProgressBarView.SliderSize.y);
 			// The seconds left are truncated, not rounded, so 4.9 shows as 4.
-			SetTimerText((float)((int)(TimeIntervalEnd - time)));
+			SetTimerText((int)(TimeIntervalEnd - time));
 		}
 
 		private void SetTimerText(float secondsLeft)

@@ -103,7 +103,7 @@ namespace Sydenor.UI.Workout.Training
 			// The outgoing view fades and slides off, and once the move finishes RevealSegment
 			// reuses it as the next view.
 			dissappearingView.SetTransparentAnimated(0f, 0f, 0f);
-			dissappearingView.SetPositionAnimated(WorkoutIntervalProgressViewAnimator.MainIntervalPostionDisappear, 1f, new Action(RevealSegment));
+			dissappearingView.SetPositionAnimated(WorkoutIntervalProgressViewAnimator.MainIntervalPostionDisappear, 1f, RevealSegment);
 		}
 
 		private void RevealSegment()
