@@ -374,7 +374,7 @@ namespace Sydenor.UI.Training
 
         protected NetworkControllerSetting GetNetworkControllerSettings(MultiplayerServerInfo serverInfo)
         {
-            NetworkControllerSetting networkSettings = new NetworkControllerSetting
+            return new NetworkControllerSetting
             {
                 Trajectory = trajectory,
                 RouteId = RouteData.Id,
@@ -387,7 +387,6 @@ namespace Sydenor.UI.Training
                 ForceFemalePresetId =
                     settings.EventData?.ForcePresetFemaleId ?? settings.GroupRide?.ForcePresetFemaleId,
             };
-            return networkSettings;
         }
 
         protected void UpdateChangeViewModeAnimation()

@@ -954,8 +954,7 @@ namespace Sydenor.UI.Training
             {
                 foreach (var rsr in orderedSplitResults)
                 {
-                    var orderedResults = rsr.UserResults?.OrderBy(r => r.Time).ToList();
-                    rsr.UserResults = orderedResults;
+                    rsr.UserResults = rsr.UserResults?.OrderBy(r => r.Time).ToList();
                 }
             }
             // The checker starts at the rider's current distance, so splits behind a resumed

@@ -195,8 +195,7 @@ namespace Sydenor.UI.Training.NearbyRiders
                 return null;
             }
 
-            var data = careerLevels[index].BadgeData;
-            return data;
+            return careerLevels[index].BadgeData;
         }
 
         /// <summary>

@@ -241,8 +241,7 @@ namespace Sydenor.UI.Training.NearbyRiders
         {
             // Searches the whole scene by name, so any other object named "highlight" would be
             // picked up instead.
-            var frame = GameObject.Find(HighlightFrameName);
-            return frame;
+            return GameObject.Find(HighlightFrameName);
         }
 
         public void Hide()

@@ -19,11 +19,9 @@ namespace Sydenor.UI.Training.RidersList
         /// </summary>
         public override float GetViewHeight()
         {
-            var factor = ScreenScale;
-            
             // Float equality against literals such as 1.1f needs ScreenScale to be exactly that
             // float value, or the default is used.
-            switch (factor)
+            switch (ScreenScale)
             {
                 
                 case (1f):

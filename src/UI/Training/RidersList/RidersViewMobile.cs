@@ -20,10 +20,9 @@ namespace Sydenor.UI.Training.RidersList
         /// </summary>
         public override float GetViewHeight()
         {
-            var factor = ScreenScale;
             // If ScreenScale holds something like 1.1 from arithmetic that is not exactly equal to
             // 1.1f, the switch falls through to the default.
-            switch (factor)
+            switch (ScreenScale)
             {
                 
                 case (1f):

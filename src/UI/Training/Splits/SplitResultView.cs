@@ -62,8 +62,7 @@ namespace Sydenor.UI.Training.Splits
             {
                 // Only the leader row that is not the rider gets the sprite background. All other
                 // rows get rounded corners.
-                var leaderBg = Resources.Load<Sprite>(LeaderBackgroundPath);
-                BackgroundSprite = leaderBg;
+                BackgroundSprite = Resources.Load<Sprite>(LeaderBackgroundPath);
             }
             else
             {

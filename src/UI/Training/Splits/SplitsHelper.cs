@@ -81,8 +81,7 @@ namespace Sydenor.UI.Training.Splits
             var index = System.Array.BinarySearch(values, time);
             // An exact tie takes the matched index. For values {10, 20, 30} and time 25, ~index is
             // 2, so the rank is 3.
-            var rank = (index >= 0 ? index : ~index) + 1;
-            return rank;
+            return (index >= 0 ? index : ~index) + 1;
         }
 
         /// <summary>

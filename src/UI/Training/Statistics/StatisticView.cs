@@ -75,8 +75,7 @@ namespace Sydenor.UI.Training.Statistics
 
         public void Set(string backgroundImage, string title, string mainValue, string units, BadgeSize badgeSize = BadgeSize.Normal, string secondaryValue = null, string mainValueTitle = null, string secondaryValueTitle = null)
         {
-            Sprite valueBackgroundSprite = Resources.Load<Sprite>(backgroundImage);
-            valueBackground.Sprite = valueBackgroundSprite;
+            valueBackground.Sprite = Resources.Load<Sprite>(backgroundImage);
 
             titleLabel.Text = title;
             mainValueLabel.Text = mainValue;
