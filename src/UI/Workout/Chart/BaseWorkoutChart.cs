@@ -181,8 +181,7 @@ namespace Sydenor.UI.Workout.Chart
 
                 time = UnityEngine.Mathf.Clamp(time, 0, duration);
                 position = UnityEngine.Mathf.Clamp01(position);
-                string text = TimeFormatter.Format(time, TimeFormat.Style16);
-                labels.Add(text);
+                labels.Add(TimeFormatter.Format(time, TimeFormat.Style16));
                 positions.Add(position);
             }
 

@@ -139,8 +139,7 @@ namespace Sydenor.UI.Workout.SelectWorkout
             if (loadingIndicatorView != null)
             {
                 // While loading, only the cancel button is reachable.
-                var loadingIndicatorNode = navigation.Add(loadingIndicatorView.GetCancelButton().ButtonComponent);
-                navigation.Default = loadingIndicatorNode;
+                navigation.Default = navigation.Add(loadingIndicatorView.GetCancelButton().ButtonComponent);
                 navigation.UpdateTopology();
                 return;
             }

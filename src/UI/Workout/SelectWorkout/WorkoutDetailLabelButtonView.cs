@@ -35,8 +35,7 @@ namespace Sydenor.UI.Workout.SelectWorkout {
         }
 
         private void SetButton(string iconPath, System.Action action) {
-            var icon = Resources.Load<Sprite>(iconPath);
-            Button.Icon = icon;
+            Button.Icon = Resources.Load<Sprite>(iconPath);
             // The single listener added in Initialize runs only the most recently set action.
             currentButtonAction = action;
         }

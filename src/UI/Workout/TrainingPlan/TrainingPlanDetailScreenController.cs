@@ -118,8 +118,7 @@ namespace Sydenor.UI.Workout.TrainingPlan
 		{
 			try
 			{
-				var detail = await trainingPlanManager.LeaveAsync(detailData.TrainingPlanItem.Id);
-				detailData = detail;
+				detailData = await trainingPlanManager.LeaveAsync(detailData.TrainingPlanItem.Id);
 				view.OnPlanLeft(detailData);
 			}
 			catch

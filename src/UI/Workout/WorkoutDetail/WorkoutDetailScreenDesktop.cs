@@ -144,9 +144,7 @@ namespace Sydenor.UI.Workout.WorkoutDetail
 			{
 				navigation.Deselect();
 
-				Node cancelButton = navigation.Add(loadingIndicatorView.GetCancelButton().ButtonComponent);
-
-				navigation.Default = cancelButton;
+				navigation.Default = navigation.Add(loadingIndicatorView.GetCancelButton().ButtonComponent);
 				navigation.UpdateTopology();
 
 				return;
