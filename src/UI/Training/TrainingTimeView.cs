@@ -45,9 +45,9 @@ namespace Sydenor.UI.Training
 		protected override void Initialize()
 		{
 			base.Initialize();
-			Size = new UnityEngine.Vector2(280f, 33f);
+			Size = new UnityEngine.Vector2(BackgroundWidth, BackgroundHeight);
 			gapBackground = UIRect.Create<UIView>(base.transform, "gapBackground");
-			gapBackground.Size = new UnityEngine.Vector2(105f, 33f);
+			gapBackground.Size = new UnityEngine.Vector2(105f, BackgroundHeight);
 			// Only one corner is rounded, because the gap box sits on the right edge and is partly
 			// covered by the time box.
 			gapBackground.CornerRadius = new UnityEngine.Vector4(0f, 0f, 16f, 0f);
@@ -62,7 +62,7 @@ namespace Sydenor.UI.Training
 			lapIndicatorView = UIRect.Create<Sydenor.UI.Training.MultiLap.CurrentLapIndicatorView>(base.transform);
 			lapIndicatorView.Active = false;
 			trainingTimeBackground = UIRect.Create<UIView>(base.transform, "trainingTimeBackground");
-			trainingTimeBackground.Size = new UnityEngine.Vector2(100f, 33f);
+			trainingTimeBackground.Size = new UnityEngine.Vector2(100f, BackgroundHeight);
 			trainingTimeBackground.CornerRadius = new UnityEngine.Vector4(0f, 0f, 16f, 16f);
 			trainingTimeBackground.BackgroundColor = Colors.Black;
 			trainingTimeLabel = Sydenor.UI.Factories.LabelFactory.Create(trainingTimeBackground.transform, "00:00:00", 16, FontTypeFace.Monospaced);

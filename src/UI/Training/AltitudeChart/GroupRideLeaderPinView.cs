@@ -58,7 +58,7 @@ namespace Sydenor.UI.Training.AltitudeChart
         {
             // Same 39 by 45 as the background pin, leaving room for the smaller 30 by 35
             // foreground.
-            return new Vector2(39, 45);
+            return new Vector2(BackgroundPinWidth, BackgroundPinHeight);
         }
 
         protected override void LayoutChildren()

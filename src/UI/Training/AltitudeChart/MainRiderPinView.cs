@@ -53,7 +53,7 @@ namespace Sydenor.UI.Training.AltitudeChart
 
         protected override Vector2 GetSize()
         {
-            return new Vector2(39, 45);
+            return new Vector2(width, height);
         }
 
         protected override Vector2 GetIconSize()
