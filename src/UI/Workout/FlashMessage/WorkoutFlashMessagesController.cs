@@ -90,7 +90,7 @@ namespace Sydenor.UI.Workout.FlashMessage
 		/// </summary>
 		float GetMessageTargetPositionY(int messageIndex)
 		{
-			float pos = 24;
+			float pos = BottomOffset;
 			for (var i = displayedMessages.Count - 1; i > messageIndex; i--)
 			{
 				if (displayedMessages[i].Active)

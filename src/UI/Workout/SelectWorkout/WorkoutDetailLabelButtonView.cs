@@ -46,7 +46,7 @@ namespace Sydenor.UI.Workout.SelectWorkout {
             content.TrimSize();
 
             Button.Top = content.Top;
-            Button.Left = content.Right + 11;
+            Button.Left = content.Right + Spacing;
         }
     }
 }

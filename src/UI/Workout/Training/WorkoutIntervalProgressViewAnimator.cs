@@ -220,7 +220,7 @@ namespace Sydenor.UI.Workout.Training
 		/// Placed after the main view with a 24 gap, so x = -160 + 320 + 24 = 184. The 5.75 offset
 		/// in y goes with the 0.75 scale.
 		/// </summary>
-		private static readonly Vector2 NextIntervalPostion = new Vector2(WorkoutIntervalProgressViewAnimator.MainIntervalPostion.x + WorkoutIntervalProgressBarView.DefaultSize.x + 24f, 5.75f);
+		private static readonly Vector2 NextIntervalPostion = new Vector2(WorkoutIntervalProgressViewAnimator.MainIntervalPostion.x + WorkoutIntervalProgressBarView.DefaultSize.x + ViewsSpace, 5.75f);
 
 		private float currentModifficatorValueCached = 1f;
 
