@@ -47,12 +47,12 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 		/// </summary>
 		public float GetPreferredHeight()
 		{
-			float num = 0f;
+			float height = 0f;
 			foreach (MainLevel level in levels)
 			{
 				if (!(level.View == null))
 				{
-					num += level.View.Height;
+					height += level.View.Height;
 					if (!level.View.IsUnfolded)
 					{
 						continue;
@@ -61,12 +61,12 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 					{
 						if (sublevel.View != null)
 						{
-							num += sublevel.View.Height;
+							height += sublevel.View.Height;
 						}
 					}
 				}
 			}
-			return num;
+			return height;
 		}
 
 		/// <summary>
@@ -79,65 +79,65 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 			{
 				return;
 			}
-			List<CareerMainLevelData> list = careerManager.GetMainLevels()?.ToList();
-			if (list == null)
+			List<CareerMainLevelData> mainLevels = careerManager.GetMainLevels()?.ToList();
+			if (mainLevels == null)
 			{
 				return;
 			}
-			// num is a running sublevel index across all main levels, compared with
+			// sublevelNr is a running sublevel index across all main levels, compared with
 			// currentLevelNr. For example, with currentLevelNr 4, sublevels 0 to 4 are completed,
 			// 4 is current and 5 is in progress.
-			int num = 0;
-			for (int i = 0; i < list.Count; i++)
+			int sublevelNr = 0;
+			for (int i = 0; i < mainLevels.Count; i++)
 			{
 				MainLevel mainLevel = new MainLevel();
-				CareerMainLevelData data = list[i];
+				CareerMainLevelData data = mainLevels[i];
 				mainLevel.Data = data;
 				mainLevel.CompletionData = careerManager.GetLevelHistory(data.Id);
 				levels.Add(mainLevel);
 				for (int j = 0; j < mainLevel.Data.Sublevels.Count; j++)
 				{
 					Sublevel sublevel = new Sublevel();
-					CareerLevelData data2 = mainLevel.Data.Sublevels[j];
-					sublevel.Data = data2;
-					sublevel.CompletionData = careerManager.GetLevelHistory(data2.Id);
-					sublevel.IsCompleted = num <= currentLevelNr;
-					sublevel.IsCurrent = num == currentLevelNr;
-					sublevel.IsInProgress = num == currentLevelNr + 1;
+					CareerLevelData sublevelData = mainLevel.Data.Sublevels[j];
+					sublevel.Data = sublevelData;
+					sublevel.CompletionData = careerManager.GetLevelHistory(sublevelData.Id);
+					sublevel.IsCompleted = sublevelNr <= currentLevelNr;
+					sublevel.IsCurrent = sublevelNr == currentLevelNr;
+					sublevel.IsInProgress = sublevelNr == currentLevelNr + 1;
 					mainLevel.Sublevels.Add(sublevel);
-					num++;
+					sublevelNr++;
 				}
 			}
 			// A main level is completed only if every sublevel is completed. It is current or in
 			// progress if any of its sublevels is. It is the next level when the level before it
 			// is in progress. A main level with no sublevels counts as completed.
-			for (int num2 = 0; num2 < levels.Count; num2++)
+			for (int i = 0; i < levels.Count; i++)
 			{
-				MainLevel mainLevel2 = levels[num2];
-				MainLevel mainLevel3 = ((num2 > 0) ? levels[num2 - 1] : null);
-				mainLevel2.IsCompleted = true;
-				mainLevel2.IsCurrent = false;
-				mainLevel2.IsInProgress = false;
-				mainLevel2.IsNextLevel = false;
-				for (int k = 0; k < mainLevel2.Sublevels.Count; k++)
+				MainLevel mainLevel = levels[i];
+				MainLevel previousLevel = ((i > 0) ? levels[i - 1] : null);
+				mainLevel.IsCompleted = true;
+				mainLevel.IsCurrent = false;
+				mainLevel.IsInProgress = false;
+				mainLevel.IsNextLevel = false;
+				for (int k = 0; k < mainLevel.Sublevels.Count; k++)
 				{
-					Sublevel sublevel2 = mainLevel2.Sublevels[k];
-					if (!sublevel2.IsCompleted)
+					Sublevel sublevel = mainLevel.Sublevels[k];
+					if (!sublevel.IsCompleted)
 					{
-						mainLevel2.IsCompleted = false;
+						mainLevel.IsCompleted = false;
 					}
-					if (sublevel2.IsCurrent)
+					if (sublevel.IsCurrent)
 					{
-						mainLevel2.IsCurrent = true;
+						mainLevel.IsCurrent = true;
 					}
-					if (sublevel2.IsInProgress)
+					if (sublevel.IsInProgress)
 					{
-						mainLevel2.IsInProgress = true;
+						mainLevel.IsInProgress = true;
 					}
 				}
-				if (mainLevel3 != null && mainLevel3.IsInProgress)
+				if (previousLevel != null && previousLevel.IsInProgress)
 				{
-					mainLevel2.IsNextLevel = true;
+					mainLevel.IsNextLevel = true;
 				}
 			}
 		}
@@ -159,17 +159,17 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 			// The next main level is needed because a completed level shows a range of points and
 			// dates ending at where the next level starts. The last level has no next level, so it
 			// shows its own points only.
-			MainLevel mainLevel2 = ((index < levels.Count - 1) ? levels[index + 1] : null);
+			MainLevel nextLevel = ((index < levels.Count - 1) ? levels[index + 1] : null);
 			view.TopSeparatorHidden = index != 0;
 			view.SetState(mainLevel.IsCompleted, mainLevel.IsCurrent, mainLevel.IsInProgress, mainLevel.IsNextLevel);
 			view.SetLevelIcon(mainLevel.Data.BadgeData.Url);
 			view.SetLevelName(mainLevel.Data.Title);
-			if (mainLevel.IsCompleted && mainLevel2 != null)
+			if (mainLevel.IsCompleted && nextLevel != null)
 			{
-				view.SetCareerPoints(mainLevel.CareerPoints, mainLevel2.CareerPoints);
-				if (mainLevel.CompletionData != null && mainLevel2.CompletionData != null)
+				view.SetCareerPoints(mainLevel.CareerPoints, nextLevel.CareerPoints);
+				if (mainLevel.CompletionData != null && nextLevel.CompletionData != null)
 				{
-					view.SetDate(mainLevel.CompletionData.ReachedAt, mainLevel2.CompletionData.ReachedAt);
+					view.SetDate(mainLevel.CompletionData.ReachedAt, nextLevel.CompletionData.ReachedAt);
 				}
 			}
 			else
@@ -178,8 +178,8 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 			}
 			// Only completed, non-current levels can be folded by clicking. Current and
 			// in-progress levels stay as SetTimelineData unfolded them.
-			bool flag = mainLevel.IsCompleted && !mainLevel.IsCurrent;
-			if (flag)
+			bool canFold = mainLevel.IsCompleted && !mainLevel.IsCurrent;
+			if (canFold)
 			{
 				// Clearing listeners first keeps a reused view from toggling more than once per
 				// click.
@@ -196,7 +196,7 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 					}
 				});
 			}
-			view.HasMouseOverPointer = flag;
+			view.HasMouseOverPointer = canFold;
 		}
 
 		private void CreateSublevelViews(MainLevel mainLevel)
@@ -343,30 +343,30 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 			// All main rows share the leftmost preferred points position, which keeps the points
 			// column aligned. With no views the value stays at float.MaxValue.
 			float mainLevelCareerPointsViewRigth = GetMainLevelCareerPointsViewRigth();
-			float num = 0f;
+			float top = 0f;
 			foreach (MainLevel level in levels)
 			{
 				CareerTimelineMainLevelView view = level.View;
 				if (!(view == null))
 				{
 					view.Width = base.Width;
-					view.Position = new Vector2(0f, num);
+					view.Position = new Vector2(0f, top);
 					view.SetCareerPointsViewRight(mainLevelCareerPointsViewRigth);
-					num = view.Bottom;
+					top = view.Bottom;
 					if (!view.IsUnfolded)
 					{
 						continue;
 					}
 					foreach (Sublevel sublevel in level.Sublevels)
 					{
-						CareerTimelineSublevelView view2 = sublevel.View;
-						if (!(view2 == null))
+						CareerTimelineSublevelView sublevelView = sublevel.View;
+						if (!(sublevelView == null))
 						{
 							// Sublevel rows are indented 120 and stacked directly below their main
 							// row.
-							view2.Width = base.Width - 120f;
-							view2.Position = new Vector2(120f, num);
-							num = view2.Bottom;
+							sublevelView.Width = base.Width - 120f;
+							sublevelView.Position = new Vector2(120f, top);
+							top = sublevelView.Bottom;
 						}
 					}
 				}
@@ -375,33 +375,33 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 
 		private float GetMainLevelCareerPointsViewRigth()
 		{
-			float num = float.MaxValue;
+			float right = float.MaxValue;
 			foreach (MainLevel level in levels)
 			{
 				if (level.View != null)
 				{
-					num = Mathf.Min(level.View.GetPreferredCareerPointsViewRight(), num);
+					right = Mathf.Min(level.View.GetPreferredCareerPointsViewRight(), right);
 				}
 			}
-			return num;
+			return right;
 		}
 
 		public List<UnityEngine.UI.Button> GetNavigationButtons()
 		{
-			List<UnityEngine.UI.Button> list = new List<UnityEngine.UI.Button>();
+			List<UnityEngine.UI.Button> buttons = new List<UnityEngine.UI.Button>();
 			foreach (MainLevel level in levels)
 			{
 				// Main views are assumed to exist for every level here, unlike the sublevel views,
 				// which are null-filtered.
-				list.Add(level.View.ButtonComponent);
+				buttons.Add(level.View.ButtonComponent);
 				if (level.Sublevels.Count > 0)
 				{
-					list.AddRange((from l in level.Sublevels
+					buttons.AddRange((from l in level.Sublevels
 						where l.View != null
 						select l.View.ButtonComponent).ToList());
 				}
 			}
-			return list;
+			return buttons;
 		}
 
 		private class MainLevel : BaseLevel
