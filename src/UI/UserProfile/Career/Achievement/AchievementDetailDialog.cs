@@ -125,9 +125,9 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 				// Progress is the sum of the goal progress values divided by the sum of the goal
 				// targets. For goals of 10 and 5 with progress 4 and 1, the bar shows 5/15, about
 				// 0.33.
-				double num = data.GoalsDefinitions.Sum((CareerAchievementGoalData g) => g.Value);
-				double num2 = data.GoalsProgress.Sum((CareerAchievementGoalData p) => p.Value);
-				progressBar.Value = (float)(num2 / num);
+				double totalTarget = data.GoalsDefinitions.Sum((CareerAchievementGoalData g) => g.Value);
+				double totalProgress = data.GoalsProgress.Sum((CareerAchievementGoalData p) => p.Value);
+				progressBar.Value = (float)(totalProgress / totalTarget);
 				completedLabel.Hidden = true;
 				endDateLabel.Hidden = true;
 			}
@@ -155,18 +155,18 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 
 		public override void SetPreferredSize()
 		{
-			float num = 400f;
+			float width = 400f;
 			// Height is built top to bottom: the 40 inset, the logo, and a 16 gap. Then come the
 			// name and the description (each followed by 32), and a 56 footer added only when
 			// something visible sits in it. Labels wrap to 352, which is the card width minus two
 			// 24 insets.
-			float num2 = 40f + logo.Height + 16f;
-			nameLabel.TrimSize(num - 48f);
-			num2 += nameLabel.Height + 32f;
+			float height = 40f + logo.Height + 16f;
+			nameLabel.TrimSize(width - 48f);
+			height += nameLabel.Height + 32f;
 			if (!descriptionLabel.Hidden)
 			{
-				descriptionLabel.TrimSize(num - 48f);
-				num2 += descriptionLabel.Height + 32f;
+				descriptionLabel.TrimSize(width - 48f);
+				height += descriptionLabel.Height + 32f;
 			}
 			if (!endDateLabel.Hidden)
 			{
@@ -178,9 +178,9 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 			}
 			if (!careerPointsView.Hidden || !progressBar.Hidden || !endDateLabel.Hidden)
 			{
-				num2 += 56f;
+				height += 56f;
 			}
-			Size = new Vector2(num, num2);
+			Size = new Vector2(width, height);
 		}
 
 		public override void OnEscape()
@@ -205,9 +205,9 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 			nameLabel.CenterX = logo.CenterX;
 			nameLabel.Top = logo.Bottom + 16f;
 			// The close button sits 7 from the top and right edges.
-			int num = 7;
-			CloseButton.Top = num;
-			CloseButton.Right = base.Width - (float)num;
+			int closeButtonInset = 7;
+			CloseButton.Top = closeButtonInset;
+			CloseButton.Right = base.Width - (float)closeButtonInset;
 			if (!descriptionLabel.Hidden)
 			{
 				descriptionLabel.CenterX = logo.CenterX;
@@ -215,24 +215,24 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 			}
 			// Footer items are centred 44 above the bottom, inside the 56 band reserved by
 			// SetPreferredSize.
-			float num2 = base.Height - 44f;
+			float footerCenterY = base.Height - 44f;
 			if (!endDateLabel.Hidden)
 			{
 				endDateLabel.Right = base.Width - 24f;
-				endDateLabel.CenterY = num2;
+				endDateLabel.CenterY = footerCenterY;
 				// The "completed" caption sits 5 to the left of the date. Both labels are
 				// right-aligned, so the pair grows leftward.
 				completedLabel.Right = endDateLabel.Left - 5f;
-				completedLabel.CenterY = num2;
+				completedLabel.CenterY = footerCenterY;
 			}
 			if (!careerPointsView.Hidden)
 			{
-				careerPointsView.CenterY = num2;
+				careerPointsView.CenterY = footerCenterY;
 				careerPointsView.Left = 24f;
 			}
 			if (!progressBar.Hidden)
 			{
-				progressBar.CenterY = num2;
+				progressBar.CenterY = footerCenterY;
 				progressBar.Right = base.Width - 24f;
 			}
 		}
