@@ -129,29 +129,29 @@ namespace Sydenor.UI.Login
 
 		private (Node, Node, Node, Node, Node) GetBaseLoginNodes()
 		{
-			Node item = navigation.Add(LoginBox.NameInput.InputFieldComponent);
-			Node item2 = navigation.Add(LoginBox.PasswordInput.InputFieldComponent);
-			Node item3 = navigation.Add(LoginBox.RememberCheckbox.ToggleComponent);
-			Node item4 = navigation.Add(LoginBox.LoginButton.ButtonComponent);
-			Node item5 = navigation.Add(LoginBox.SignUpButton.ButtonComponent);
-			return (item, item2, item3, item4, item5);
+			Node nameNode = navigation.Add(LoginBox.NameInput.InputFieldComponent);
+			Node passwordNode = navigation.Add(LoginBox.PasswordInput.InputFieldComponent);
+			Node rememberNode = navigation.Add(LoginBox.RememberCheckbox.ToggleComponent);
+			Node loginNode = navigation.Add(LoginBox.LoginButton.ButtonComponent);
+			Node signUpNode = navigation.Add(LoginBox.SignUpButton.ButtonComponent);
+			return (nameNode, passwordNode, rememberNode, loginNode, signUpNode);
 		}
 
 		private (List<Node>, List<Node>) GetUserListNavigationNodes()
 		{
-			List<Node> list = new List<Node>();
-			List<Node> list2 = new List<Node>();
+			List<Node> userListNodes = new List<Node>();
+			List<Node> removeNodes = new List<Node>();
 			// Only pages that are UserListViewItem get nodes, so both lists stay the same length
 			// and index-aligned.
 			for (int i = 0; i < UserList.PageCount; i++)
 			{
 				if (UserList.GetPage(i) is UserListViewItem userListViewItem)
 				{
-					list.Add(navigation.Add(userListViewItem.ButtonComponent));
-					list2.Add(navigation.Add(userListViewItem.RemoveButton.ButtonComponent));
+					userListNodes.Add(navigation.Add(userListViewItem.ButtonComponent));
+					removeNodes.Add(navigation.Add(userListViewItem.RemoveButton.ButtonComponent));
 				}
 			}
-			return (list, list2);
+			return (userListNodes, removeNodes);
 		}
 
 		/// <summary>
