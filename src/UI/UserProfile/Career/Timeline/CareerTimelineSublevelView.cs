@@ -99,38 +99,38 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 			// Columns are placed right to left from fixed offsets: the gained date sits 48 from
 			// the right edge, days-taken at 240 and career points at 520. With a 1300 width these
 			// rights are 1252, 1060 and 780.
-			float num = base.Width - 48f;
+			float columnRight = base.Width - 48f;
 			gainedDateValueLabel.TrimSize();
-			gainedDateValueLabel.Right = num;
+			gainedDateValueLabel.Right = columnRight;
 			// Value and title share a column: the value is centred at 37.5% of the row height and
 			// the title at 62.5%. For a height of 80 that gives 30 and 50.
 			gainedDateValueLabel.CenterY = 0.375f * base.Height;
 			gainedDateTitleLabel.TrimSize();
-			gainedDateTitleLabel.Right = num;
+			gainedDateTitleLabel.Right = columnRight;
 			gainedDateTitleLabel.CenterY = 0.625f * base.Height;
-			num = base.Width - 240f;
+			columnRight = base.Width - 240f;
 			daysToCompleteValueLabel.TrimSize();
-			daysToCompleteValueLabel.Right = num;
+			daysToCompleteValueLabel.Right = columnRight;
 			daysToCompleteValueLabel.CenterY = gainedDateValueLabel.CenterY;
 			daysToCompleteTitleLabel.TrimSize();
-			daysToCompleteTitleLabel.Right = num;
+			daysToCompleteTitleLabel.Right = columnRight;
 			daysToCompleteTitleLabel.CenterY = gainedDateTitleLabel.CenterY;
-			num = base.Width - 520f;
+			columnRight = base.Width - 520f;
 			careerPointsView.TrimSize();
-			careerPointsView.Right = num;
+			careerPointsView.Right = columnRight;
 			careerPointsView.CenterY = base.Height / 2f;
 		}
 
 		private UILabel CreateTitleLabel()
 		{
-			UILabel uILabel = LabelFactory.Create(this.transform, 16, FontTypeFace.Proportional);
-			uILabel.Color = Colors.Workouts.White40;
-			uILabel.HorizontalOverflow = HorizontalWrapMode.Wrap;
-			uILabel.VerticalOverflow = VerticalWrapMode.Truncate;
-			uILabel.Alignment = TextAnchor.MiddleRight;
-			uILabel.Font = Fonts.Workouts.Roboto500;
-			uILabel.FontSize = 16f;
-			return uILabel;
+			UILabel label = LabelFactory.Create(this.transform, 16, FontTypeFace.Proportional);
+			label.Color = Colors.Workouts.White40;
+			label.HorizontalOverflow = HorizontalWrapMode.Wrap;
+			label.VerticalOverflow = VerticalWrapMode.Truncate;
+			label.Alignment = TextAnchor.MiddleRight;
+			label.Font = Fonts.Workouts.Roboto500;
+			label.FontSize = 16f;
+			return label;
 		}
 	}
 }
