@@ -78,8 +78,7 @@ namespace Sydenor.UI.Login
 						navigation.Deselect();
 						return;
 					}
-					Node node = navigation.Add(dialog.MainButton.ButtonComponent);
-					navigation.Default = node;
+					navigation.Default = navigation.Add(dialog.MainButton.ButtonComponent);
 					navigation.UpdateTopology();
 				}
 				else
@@ -110,18 +109,11 @@ namespace Sydenor.UI.Login
 		private void GetNavigationNodes(LoginBoxViewDesktop viewDesktop, out Node language, out Node name, out Node pwd, out Node remember, out Node login, out Node signup, out Node forget, out List<Node> userListNodes, out List<Node> removeNodes, out Node firstUserNode, out Node apple, out Node fb)
 		{
 			language = navigation.Add(LanguageDropdown.ButtonComponent);
-			var (item, item2, item3, item4, item5) = GetBaseLoginNodes();
-			name = item;
-			pwd = item2;
-			remember = item3;
-			login = item4;
-			signup = item5;
+			(name, pwd, remember, login, signup) = GetBaseLoginNodes();
 			// ForgottenPassword exists only on the desktop login box; null otherwise and skipped
 			// by the ?. links.
 			forget = ((viewDesktop != null) ? navigation.Add(viewDesktop.ForgottenPassword.ButtonComponent) : null);
-			var (list, list2) = GetUserListNavigationNodes();
-			userListNodes = list;
-			removeNodes = list2;
+			(userListNodes, removeNodes) = GetUserListNavigationNodes();
 			firstUserNode = userListNodes.FirstOrDefault();
 			apple = ((AppleButton != null) ? navigation.Add(AppleButton.ButtonComponent) : null);
 			fb = ((FacebookButton != null) ? navigation.Add(FacebookButton.ButtonComponent) : null);
