@@ -42,8 +42,7 @@ namespace Sydenor.UI.Braze
         /// </summary>
         public static BrazeController CreateBrazeController(UnityEngine.Transform parentTransform)
         {
-            var bc = new UnityEngine.GameObject(BrazeControllerGameObject) { transform = { parent = parentTransform } }.AddComponent<BrazeController>();
-            return bc;
+            return new UnityEngine.GameObject(BrazeControllerGameObject) { transform = { parent = parentTransform } }.AddComponent<BrazeController>();
         }
 
         #endregion

@@ -75,7 +75,7 @@ namespace Sydenor.UI.Braze.Data
                 }
             }
 
-            var result = new InAppMessageData
+            return new InAppMessageData
             {
                 TriggerId = Guid.NewGuid().ToString(),
                 ImageUrl = inAppMessage.ImageURI,
@@ -83,8 +83,6 @@ namespace Sydenor.UI.Braze.Data
                 Title = header,
                 Buttons = buttons
             };
-            
-            return result;
         }
     }
 }
