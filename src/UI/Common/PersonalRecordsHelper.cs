@@ -9,7 +9,7 @@ namespace Sydenor.UI.Common
     {
         public static string FormatQuantity(double value, PersonalRecordType type, UnitSystem unitSystem)
         {
-            var formattedValue = type switch
+            return type switch
             {
                 PersonalRecordType.BiggestClimb => Units.FormatClimb(value, unitSystem),
                 PersonalRecordType.NewFtp => Units.FormatPower(value),
@@ -20,21 +20,17 @@ namespace Sydenor.UI.Common
                 PersonalRecordType.PeakPower20Min => Units.FormatPower(value),
                 _ => throw new ArgumentOutOfRangeException()
             };
-
-            return formattedValue;
         }
 
         public static string FormatPeriodType(PersonalRecordPeriod type)
         {
 
-            var period = type switch
+            return type switch
             {
                 PersonalRecordPeriod.AllTime => "ALL-TIME",
                 PersonalRecordPeriod.Days30 => "LAST 30 DAYS",
                 _ => throw new ArgumentOutOfRangeException()
             };
-
-            return period;
         }
     }
 }

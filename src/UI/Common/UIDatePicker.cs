@@ -113,9 +113,7 @@ namespace Sydenor.UI.Common
 
 				int dayIndex = DayDropdown.SelectedIndex;
 				int monthIndex = MonthDropdown.SelectedIndex;
-				var date = new DateTime(int.Parse(YearDropdown.Label.Text), monthIndex, dayIndex);
-
-				return date;
+				return new DateTime(int.Parse(YearDropdown.Label.Text), monthIndex, dayIndex);
 			}
 		}
 

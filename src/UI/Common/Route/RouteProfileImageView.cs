@@ -12,9 +12,7 @@ namespace Sydenor.UI.Common.Route
 
             base.Color = new Color(0.5f, 0.0f, 0.0f, 1.0f);
 
-            Material material = Resources.Load<Material>(MaterialPath);
-
-            Image.ImageComponent.material = material;
+            Image.ImageComponent.material = Resources.Load<Material>(MaterialPath);
         }
 
         public float Progress

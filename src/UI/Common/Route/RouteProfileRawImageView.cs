@@ -13,9 +13,7 @@ namespace Sydenor.UI.Common.Route
             // Progress starts at 0.5 until the first Progress set.
             base.Color = new Color(0.5f, 0.0f, 0.0f, 1.0f);
 
-            Material material = Resources.Load<Material>(MaterialPath);
-
-            RawImage.RawImageComponent.material = material;
+            RawImage.RawImageComponent.material = Resources.Load<Material>(MaterialPath);
         }
 
         public float Progress
