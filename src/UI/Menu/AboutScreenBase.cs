@@ -581,8 +581,7 @@ namespace Sydenor.UI.Menu
 
             navigation.Clear();
 
-            var closeNode = navigation.Add(title.CloseButton.ButtonComponent);
-            navigation.Default = closeNode;
+            navigation.Default = navigation.Add(title.CloseButton.ButtonComponent);
 
             navigation.UpdateTopology();
         }
