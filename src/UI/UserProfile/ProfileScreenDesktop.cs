@@ -90,8 +90,7 @@ namespace Sydenor.UI.UserProfile
 
             if (loadingIndicatorView != null)
             {
-                Node cancel = navigation.Add(loadingIndicatorView.GetCancelButton().ButtonComponent);
-                navigation.Default = cancel;
+                navigation.Default = navigation.Add(loadingIndicatorView.GetCancelButton().ButtonComponent);
             }
             else if (ErrorView != null)
             {

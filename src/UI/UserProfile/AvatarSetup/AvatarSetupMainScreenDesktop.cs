@@ -95,8 +95,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
             var backNode = navigation.Add(backButton.ButtonComponent);
             if (isFullScreenAvatarView)
             {
-                var closeFullScreenNode = navigation.Add(closeFullScreenButton.ButtonComponent);
-                navigation.Default = closeFullScreenNode;
+                navigation.Default = navigation.Add(closeFullScreenButton.ButtonComponent);
             }
             else if (loadingIndicatorView != null)
             {
@@ -111,8 +110,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
                     return;
                 }
                 
-                var nextNode = navigation.Add(loadingNode.ButtonComponent);
-                navigation.Default = nextNode;
+                navigation.Default = navigation.Add(loadingNode.ButtonComponent);
             }
             else if (ErrorView != null)
             {

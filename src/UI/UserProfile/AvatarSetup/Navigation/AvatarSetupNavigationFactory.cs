@@ -67,10 +67,9 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Navigation
                 var cancelButton = loadingIndicatorView.GetCancelButton();
                 if (cancelButton != null)
                 {
-                    var cancelButtonNode = navigation.Add(cancelButton.ButtonComponent, isVisible: true);
                     // With no cancel button, no node is added and nothing has default focus while
                     // loading.
-                    navigation.Default = cancelButtonNode;
+                    navigation.Default = navigation.Add(cancelButton.ButtonComponent, isVisible: true);
                 }
             }
             else if (errorView != null)

@@ -43,8 +43,7 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 		public void SetDaysToComplete(int days)
 		{
 			// Durations under one day, including zero or negative, read "< 1" instead of "0".
-			string text = ((days < 1) ? "< 1" : days.ToString());
-			daysToCompleteValueLabel.Text = text;
+			daysToCompleteValueLabel.Text = ((days < 1) ? "< 1" : days.ToString());
 			daysToCompleteTitleLabel.Text = I18n.Other.Get("careerDaysToComplete").ToUpper();
 			NeedsLayoutChildren = true;
 		}
