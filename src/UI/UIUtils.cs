@@ -33,7 +33,7 @@ namespace Sydenor.UI
         /// </summary>
         public static float GetScale(float globalUIScale)
         {
-            return ((float) Screen.height / DefaultHeight) * globalUIScale;
+            return (Screen.height / DefaultHeight) * globalUIScale;
         }
 
         public static string GetAvatarUrl(int userId)

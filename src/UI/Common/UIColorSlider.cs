@@ -43,7 +43,7 @@ namespace Sydenor.UI.Common
 				int i = sliderColors.IndexOfClosest(value);
 				if (i > -1)
 				{
-					Value = (float)i / (float)(sliderColors.Length - 1);
+					Value = (float)i / (sliderColors.Length - 1);
 					// sliderColors is already reversed for these directions, so the index must be
 					// mirrored back to match the handle position.
 					if (Reverse)

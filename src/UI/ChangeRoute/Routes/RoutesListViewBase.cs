@@ -138,7 +138,7 @@ public abstract class RoutesListViewBase : UIListView, IListViewDataSource {
 		}
 
 		while (item.Count > columnCount) {
-			RouteViewBase routeView = (RouteViewBase)item.GetLast();
+			RouteViewBase routeView = item.GetLast();
 			UnityEngine.Object.Destroy(routeView.gameObject);
 			item.Remove(routeView);
 			item.NeedsLayoutChildren = true;
@@ -148,7 +148,7 @@ public abstract class RoutesListViewBase : UIListView, IListViewDataSource {
 
 		for (int i = 0; i < columnCount; i++) {
 			int index = firstColumnIndex + i;
-			RouteViewBase routeView = (RouteViewBase)item.Get(i);
+			RouteViewBase routeView = item.Get(i);
 
 			// Slots past the end of the list on the last row are hidden, not removed, so the item
 			// keeps its card count for reuse.

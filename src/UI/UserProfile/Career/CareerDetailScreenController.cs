@@ -72,7 +72,7 @@ namespace Sydenor.UI.UserProfile.Career
             var distribution = careerManager.GetCareerLevelsDistribution();
             // Caps the level at the bar count. With no distribution the result is -1, which makes
             // the distribution view hide its graph. For example, level 12 with 10 bars gives 10.
-            var croppedLevelNum = Math.Min(levelNumber, (int)(distribution?.Length ?? -1));
+            var croppedLevelNum = Math.Min(levelNumber, distribution?.Length ?? -1);
             
             screen.SetCareerData(
                 currentMainLevel, levelNumber, croppedLevelNum,

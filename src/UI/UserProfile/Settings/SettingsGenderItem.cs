@@ -101,7 +101,7 @@ namespace Sydenor.UI.UserProfile.Settings
                 return;
             }
             
-            changeValueAction((double) Dropdown.SelectedIndex);
+            changeValueAction(Dropdown.SelectedIndex);
             
             string value = Dropdown.GetItem(Dropdown.SelectedIndex).Text;
             Dropdown.Text = value;

@@ -207,7 +207,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 			// The close button sits 7 from the top and right edges.
 			int closeButtonInset = 7;
 			CloseButton.Top = closeButtonInset;
-			CloseButton.Right = base.Width - (float)closeButtonInset;
+			CloseButton.Right = base.Width - closeButtonInset;
 			if (!descriptionLabel.Hidden)
 			{
 				descriptionLabel.CenterX = logo.CenterX;
