@@ -59,7 +59,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 		/// </summary>
 		public void TrimHeight()
 		{
-			base.Height = base.Width + 16f + dateCompletedLabel.Height;
+			base.Height = base.Width + LabelOffset + dateCompletedLabel.Height;
 			NeedsLayoutChildren = true;
 		}
 
@@ -69,7 +69,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 			logoImage.Size = new Vector2(base.Width, base.Width);
 			logoImage.CenterX = base.Width / 2f;
 			dateCompletedLabel.CenterX = logoImage.CenterX;
-			dateCompletedLabel.Top = logoImage.Bottom + 16f;
+			dateCompletedLabel.Top = logoImage.Bottom + LabelOffset;
 		}
 	}
 }

@@ -75,7 +75,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 			logo = UIRect.Create<UICachedRawImageView>(this.transform);
 			logo.name = "logo";
 			logo.Color = BackgroundColor;
-			logo.Size = new Vector2(262f, 262f);
+			logo.Size = new Vector2(LogoSize, LogoSize);
 			logo.Loaded = OnLogoLoaded;
 			careerPointsView = UIRect.Create<CareerPointsView>(this.transform);
 			careerPointsView.name = "careerPointsView";
@@ -87,7 +87,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 			progressBar.FillView.SetCornerRadius(4f);
 			progressBar.BackgroundColor = Colors.Workouts.White24;
 			progressBar.FillView.BackgroundColor = Colors.Workouts.Jonquil;
-			CloseButton = ButtonFactory.CreateIconButton(this.transform, Resources.Load<Sprite>("Images/Common/close-segmentation"));
+			CloseButton = ButtonFactory.CreateIconButton(this.transform, Resources.Load<Sprite>(CloseImagePath));
 			CloseButton.name = "CloseButton";
 			CloseButton.Size = new Vector2(48f, 48f);
 			CloseButton.Image.Size = new Vector2(14f, 14f);
@@ -155,17 +155,16 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 
 		public override void SetPreferredSize()
 		{
-			float width = 400f;
 			// Height is built top to bottom: the 40 inset, the logo, and a 16 gap. Then come the
 			// name and the description (each followed by 32), and a 56 footer added only when
 			// something visible sits in it. Labels wrap to 352, which is the card width minus two
 			// 24 insets.
-			float height = 40f + logo.Height + 16f;
-			nameLabel.TrimSize(width - 48f);
+			float height = LogoInset + logo.Height + 16f;
+			nameLabel.TrimSize(CardWidth - 48f);
 			height += nameLabel.Height + 32f;
 			if (!descriptionLabel.Hidden)
 			{
-				descriptionLabel.TrimSize(width - 48f);
+				descriptionLabel.TrimSize(CardWidth - 48f);
 				height += descriptionLabel.Height + 32f;
 			}
 			if (!endDateLabel.Hidden)
@@ -180,7 +179,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 			{
 				height += 56f;
 			}
-			Size = new Vector2(width, height);
+			Size = new Vector2(CardWidth, height);
 		}
 
 		public override void OnEscape()
@@ -201,7 +200,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 		{
 			base.LayoutChildren();
 			logo.CenterX = base.Width / 2f;
-			logo.Top = 40f;
+			logo.Top = LogoInset;
 			nameLabel.CenterX = logo.CenterX;
 			nameLabel.Top = logo.Bottom + 16f;
 			// The close button sits 7 from the top and right edges.
@@ -218,7 +217,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 			float footerCenterY = base.Height - 44f;
 			if (!endDateLabel.Hidden)
 			{
-				endDateLabel.Right = base.Width - 24f;
+				endDateLabel.Right = base.Width - Inset;
 				endDateLabel.CenterY = footerCenterY;
 				// The "completed" caption sits 5 to the left of the date. Both labels are
 				// right-aligned, so the pair grows leftward.
@@ -228,12 +227,12 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 			if (!careerPointsView.Hidden)
 			{
 				careerPointsView.CenterY = footerCenterY;
-				careerPointsView.Left = 24f;
+				careerPointsView.Left = Inset;
 			}
 			if (!progressBar.Hidden)
 			{
 				progressBar.CenterY = footerCenterY;
-				progressBar.Right = base.Width - 24f;
+				progressBar.Right = base.Width - Inset;
 			}
 		}
 	}

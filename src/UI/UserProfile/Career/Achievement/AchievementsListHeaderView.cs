@@ -55,12 +55,12 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
 			base.LayoutChildren();
 			BackButton.CenterX = 80f;
 			BackButton.CenterY = 120f;
-			titleLabel.Left = 160f;
+			titleLabel.Left = SideInset;
 			titleLabel.CenterY = BackButton.CenterY;
 			// The description takes half of the width left after the 160 side insets. At a width
 			// of 1920 that is 800.
 			descriptionLabel.Width = (base.Width - 320f) / 2f;
-			descriptionLabel.Left = 160f;
+			descriptionLabel.Left = SideInset;
 			descriptionLabel.Top = titleLabel.Bottom + 48f;
 		}
 	}

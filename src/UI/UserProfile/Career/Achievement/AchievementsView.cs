@@ -142,7 +142,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
       base.LayoutChildren();
 
       ShowAllButton.Right = Width - ReferenceBadgeSpace;
-      ShowAllButton.Top = 32;
+      ShowAllButton.Top = ReferenceBadgeSpace;
 
       titleLabel.TrimSize();
       // The title is limited to the space left of the show-all button and never goes below zero.
@@ -154,7 +154,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
       var badgeCount = GetBadgeCount();
       var badgeWidth = GetBadgeWidth(badgeCount);
       var badgeSpace = GetBadgeSpace(badgeCount, badgeWidth);
-      var left = 48f;
+      float left = SideInset;
       var centerY = (titleLabel.Bottom + Height) / 2f;
 
       for (var i = 0; i < badges.Count; i++)

@@ -26,7 +26,7 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 		protected override void Initialize()
 		{
 			base.Initialize();
-			base.Width = 1420f;
+			base.Width = ReferenceWidth;
 			daysToCompleteValueLabel = CreateValueLabel();
 			daysToCompleteValueLabel.name = "daysToCompleteValueLabel";
 			daysToCompleteValueLabel.Color = Colors.Workouts.White80;
