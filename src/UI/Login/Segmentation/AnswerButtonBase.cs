@@ -69,7 +69,7 @@ namespace Sydenor.UI.Login.Segmentation
             // All three children are centred vertically on the row. The label sits 24 right of the
             // icon, and the chevron sits 24 from the right edge.
             answerIcon.CenterY = Height / 2;
-            answerIcon.Left = 24;
+            answerIcon.Left = SideInset;
 
             // The label is trimmed to its text, so long answers are not wrapped here.
             answerLabel.TrimSize();
@@ -77,7 +77,7 @@ namespace Sydenor.UI.Login.Segmentation
             answerLabel.Left = answerIcon.Right + 24;
 
             chevronIcon.CenterY = Height / 2;
-            chevronIcon.Right = Width - 24;
+            chevronIcon.Right = Width - SideInset;
         }
     }
 }

@@ -85,7 +85,7 @@ namespace Sydenor.UI.Login.Segmentation
 
             iconLeft.Label.TrimSize();
             iconLeft.CenterY = Height / 2;
-            iconLeft.Left = 24;
+            iconLeft.Left = SideInset;
 
             // The 96 covers the four 24 gaps: left edge, badge to text, text to icon, and icon to
             // right edge. For example, 1776 wide with a 40 badge and a 32 icon gives 1776 - 40 -
@@ -96,7 +96,7 @@ namespace Sydenor.UI.Login.Segmentation
             answerLabel.Left = iconLeft.Right + 24;
 
             IconRight.CenterY = Height / 2;
-            IconRight.Right = Width - 24;
+            IconRight.Right = Width - SideInset;
         }
     }
 }

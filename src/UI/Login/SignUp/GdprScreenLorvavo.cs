@@ -177,8 +177,8 @@ namespace Sydenor.UI.Login.SignUp
 
                 gdprTitleLabel.TrimSize(ContentWidth);
                 gdprDescriptionLabel.TrimSize(ContentWidth);
-                agreeInputField.Size = new Vector2(364, 44);
-                createAccountButton.Size = new Vector2(364, 44);
+                agreeInputField.Size = new Vector2(ContentWidth, 44);
+                createAccountButton.Size = new Vector2(ContentWidth, 44);
                 // Adds two 44-high controls (88), the 16 between them, 72 and LargeSpacing to the
                 // label heights.
                 newAccountBackgroundView.Size = new Vector2(412, gdprTitleLabel.Height + gdprDescriptionLabel.Height + 88 + 72 + 16 + LargeSpacing);
