@@ -391,7 +391,7 @@ namespace Sydenor.UI.DebugBar {
                 try {
                     view.UpdateSimState(deviceSetManager.UseSimulators, deviceSetManager.SimulatorPower,
                         Mathf.Pow(
-                            VTMath.Lerp(0, 0, 1000, 1, deviceSetManager.SimulatorPower), 1 / 1.5f));
+                            VTMath.Lerp(0, 0, 1000, 1, deviceSetManager.SimulatorPower), 1 / SimulatorPowerBehavior));
                 }
                 catch (ObjectDisposedException) {
                     deviceSetManager = null;
