@@ -102,15 +102,15 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
                 // Selection is dropped so focus cannot stay on a button hidden behind the loading
                 // indicator.
                 navigation.Deselect();
-                var loadingNode = loadingIndicatorView.GetCancelButton();
-                if (loadingNode == null)
+                var cancelButton = loadingIndicatorView.GetCancelButton();
+                if (cancelButton == null)
                 {
                     // With no cancel button only the back node is registered, and the topology is
                     // not updated on this path.
                     return;
                 }
                 
-                navigation.Default = navigation.Add(loadingNode.ButtonComponent);
+                navigation.Default = navigation.Add(cancelButton.ButtonComponent);
             }
             else if (ErrorView != null)
             {
