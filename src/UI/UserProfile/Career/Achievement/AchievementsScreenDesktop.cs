@@ -127,10 +127,10 @@ namespace Sydenor.UI.UserProfile.Career.Achievement
     {
       var nodes = new List<Node>();
       // The exact type is compared, so rows of a subclass of T are not collected.
-      var lists = sourceListView.VisibleItems.Where(delegate(UIListViewItem i) { return i.GetType() == typeof(T); });
-      foreach (var list in lists)
+      var rows = sourceListView.VisibleItems.Where(delegate(UIListViewItem i) { return i.GetType() == typeof(T); });
+      foreach (var row in rows)
       {
-        var setButtons = (T)list;
+        var setButtons = (T)row;
         for (int j = 0; j < setButtons.Count; j++)
         {
           UIButton button = setButtons.Get(j);
