@@ -154,8 +154,7 @@ namespace Sydenor.UI.Menu.Settings
 			// Must run before GetVideoQualityItems, which builds its labels from this array.
 			videoQualities = RouteVideoData.StreamingQualities();
 			view.SetVideoQualityItems(GetVideoQualityItems());
-			int videoQualityIndex = settings.VideoQuality;
-			int selectedIndex = System.Array.IndexOf(videoQualities, videoQualityIndex);
+			int selectedIndex = System.Array.IndexOf(videoQualities, settings.VideoQuality);
 			if (selectedIndex == -1)
 			{
 				// An unknown stored quality falls back to the second entry of the list.
