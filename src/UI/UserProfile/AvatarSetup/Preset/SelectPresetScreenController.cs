@@ -44,9 +44,9 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Preset
 
 				foreach (var part in current.Parts)
 				{
-					var part2 = localAvatarSetup.Parts.FirstOrDefault(p => p.Category == part.Category);
+					var localPart = localAvatarSetup.Parts.FirstOrDefault(p => p.Category == part.Category);
 					
-					if (part2 != null && part2.Id != part.Id)
+					if (localPart != null && localPart.Id != part.Id)
 					{
 						return true;
 					}
