@@ -81,9 +81,9 @@ namespace Sydenor.UI.Menu.Activity
                     Node down = (i < uploadAgainNodes.Count - 1) ? uploadAgainNodes[i + 1] : null;
                     uploadAgainNodes[i].Up(up).Down(down).Right(deleteNodes[i]);
 
-                    Node up2 = i > 0 ? deleteNodes[i - 1] : close;
-                    Node down2 = (i < deleteNodes.Count - 1) ? deleteNodes[i + 1] : null;
-                    deleteNodes[i].Up(up2).Down(down2).Left(uploadAgainNodes[i]);
+                    Node deleteUp = i > 0 ? deleteNodes[i - 1] : close;
+                    Node deleteDown = (i < deleteNodes.Count - 1) ? deleteNodes[i + 1] : null;
+                    deleteNodes[i].Up(deleteUp).Down(deleteDown).Left(uploadAgainNodes[i]);
                 }
             }
             else
