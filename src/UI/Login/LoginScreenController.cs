@@ -87,9 +87,9 @@ namespace Sydenor.UI.Login
 			DismissResetPasswordFlashMessage();
 			// Android gets the desktop sign-up layout without controller navigation; other
 			// platforms get the navigable desktop variant.
-			SignupScreenBase signupScreenBase = ((!BuildConfig.IsAndroid) ? UIScreen.CreateScreen<SignupScreenBase, SignupScreenDesktop, SignupScreenMobile, SignupScreenAppleTV>() : UIScreen.CreateScreen<SignupScreenBase, SignupScreenDesktopNoNavigation, SignupScreenMobile, SignupScreenAppleTV>());
-			signupScreenBase.Controller.Initialize(true);
-			ScreensController.Push(signupScreenBase);
+			SignupScreenBase signupScreen = ((!BuildConfig.IsAndroid) ? UIScreen.CreateScreen<SignupScreenBase, SignupScreenDesktop, SignupScreenMobile, SignupScreenAppleTV>() : UIScreen.CreateScreen<SignupScreenBase, SignupScreenDesktopNoNavigation, SignupScreenMobile, SignupScreenAppleTV>());
+			signupScreen.Controller.Initialize(true);
+			ScreensController.Push(signupScreen);
 		}
 
 		public async Task LoginWithId(int userId)
@@ -203,10 +203,10 @@ namespace Sydenor.UI.Login
 				{
 					// Unsupported while the factory reports Apple login as supported means the
 					// system needs updating; otherwise the platform has no Apple login at all.
-					string arg = (AuthProviderFactory.IsAppleLoginSupported ? "loginWithAppleSystemUpdateNeededErrorMessage" : "signInWithAppleNotSupportedOnPlatformErrorMessage");
+					string messageKey = (AuthProviderFactory.IsAppleLoginSupported ? "loginWithAppleSystemUpdateNeededErrorMessage" : "signInWithAppleNotSupportedOnPlatformErrorMessage");
 					new LoginAnalytics(analyticEventManager).SetType(LoginType.Apple, false, LoginAnalytics.LoginResult.AppleLoginUnsupported).Send().AsyncCall();
 					loginAnalyticsEventManager.SendLoginFailedAsync(AuthType.AppleId, "Apple returns status: Unsupported").AsyncCall();
-					ShowErrorFlashMessage(I18n.Other.Get(arg));
+					ShowErrorFlashMessage(I18n.Other.Get(messageKey));
 				}
 				else if (appleAuth.Status != SignInWithAppleStatus.Cancelled)
 				{
