@@ -26,7 +26,7 @@ namespace Sydenor.UI.Common.AltitudeChart
 
         private RouteDetailData routeDetail;
 
-        protected BaseAltitudeChartView cdh;
+        protected BaseAltitudeChartView altitudeChartView;
 
         public UnitSystem UnitSystem { get; set; }
 
@@ -39,7 +39,7 @@ namespace Sydenor.UI.Common.AltitudeChart
         protected override void Awake()
         {
             base.Awake();
-            cdh = GetComponent<BaseAltitudeChartView>();
+            altitudeChartView = GetComponent<BaseAltitudeChartView>();
             userManager = IoC.Get<IUserManager>();
             arManager = IoC.Get<Backend.AR.ARManager>();
         }
@@ -53,13 +53,13 @@ namespace Sydenor.UI.Common.AltitudeChart
             // the hash.
             if (route == null)
             {
-                cdh.Hidden = true;
+                altitudeChartView.Hidden = true;
                 return;
             }
 
-            cdh.Hidden = false;
+            altitudeChartView.Hidden = false;
 
-            cdh.SetRoute(route, timeTrial);
+            altitudeChartView.SetRoute(route, timeTrial);
 
             // Async void: errors from the hash lookup are not seen by callers of SetData.
             await ShowRouteHash(route);
@@ -67,7 +67,7 @@ namespace Sydenor.UI.Common.AltitudeChart
 
         private async Task ShowRouteHash(RouteDetailData route)
         {
-            if (!(cdh is AltitudeChartView chartView))
+            if (!(altitudeChartView is AltitudeChartView chartView))
             {
                 return;
             }
@@ -131,7 +131,7 @@ namespace Sydenor.UI.Common.AltitudeChart
 
         public void SetVisibility(bool visible)
         {
-            this.cdh.Active = visible;
+            this.altitudeChartView.Active = visible;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Sydenor.UI.Training.AltitudeChart
     public class DetailAltitudeChartController : AltitudeChartController
     {
         private List<RouteGeometryPointData> geometry;
-        private DetailAltitudeChartView view => cdh as DetailAltitudeChartView;
+        private DetailAltitudeChartView view => altitudeChartView as DetailAltitudeChartView;
 
         /// <summary>
         /// Slope changes are left out in omni mode; the chart starts at distance 0.

@@ -21,17 +21,17 @@ namespace Sydenor.UI.Training.AltitudeChart
         public Action<double> MainRiderPositionChangedAction { get; set; }
 
         /// <summary>
-        /// cdh is set in Awake from this object's TrainingAltitudeChartView; a null View would
+        /// altitudeChartView is set in Awake from this object's TrainingAltitudeChartView; a null View would
         /// throw in the update methods.
         /// </summary>
-        private TrainingAltitudeChartView View => cdh as TrainingAltitudeChartView;
+        private TrainingAltitudeChartView View => altitudeChartView as TrainingAltitudeChartView;
         public bool MainRiderDragging => View.MainRiderDragging;
 
         protected override void Awake()
         {
             base.Awake();
 
-            cdh = GetComponent<TrainingAltitudeChartView>();
+            altitudeChartView = GetComponent<TrainingAltitudeChartView>();
         }
 
         public void SetUpdateResolver(RidersUpdateResolver updateResolver)
