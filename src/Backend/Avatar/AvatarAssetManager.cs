@@ -6,7 +6,6 @@ using NLog;
 using Sydenor.Backend.Avatar.CacheItemProvider;
 using Sydenor.Backend.Cache;
 using Sydenor.Backend.Cache.Model;
-using Sydenor.Backend.Cache.Provider;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using PeldaRia.Assetbundles;

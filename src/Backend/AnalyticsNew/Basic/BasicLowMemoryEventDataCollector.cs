@@ -1,6 +1,5 @@
 using System;
 using NLog;
-using Sydenor.Backend.AnalyticsNew.Model;
 using PeldaRia.Logging;
 using UnityEngine;
 using UnityEngine.Profiling;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Sydenor.Backend.AnalyticsNew;
-using Sydenor.Backend.AnalyticsNew.Model;
 using Sydenor.Backend.User.Settings;
 
 namespace Sydenor.Backend.Category.Analytics

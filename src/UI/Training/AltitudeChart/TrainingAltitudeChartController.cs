@@ -21,8 +21,8 @@ namespace Sydenor.UI.Training.AltitudeChart
         public Action<double> MainRiderPositionChangedAction { get; set; }
 
         /// <summary>
-        /// altitudeChartView is set in Awake from this object's TrainingAltitudeChartView; a null View would
-        /// throw in the update methods.
+        /// altitudeChartView is set in Awake from this object's TrainingAltitudeChartView; a null View
+        /// would throw in the update methods.
         /// </summary>
         private TrainingAltitudeChartView View => altitudeChartView as TrainingAltitudeChartView;
         public bool MainRiderDragging => View.MainRiderDragging;

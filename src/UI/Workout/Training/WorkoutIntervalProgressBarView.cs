@@ -117,8 +117,8 @@ namespace Sydenor.UI.Workout.Training
 
 		public void UpdateData(double time)
 		{
-			// remainingFraction is the fraction of the interval still remaining, from 1 at the start down to 0
-			// at the end. A zero Duration divides by zero here.
+			// remainingFraction is the fraction of the interval still remaining, from 1 at the start
+			// down to 0 at the end. A zero Duration divides by zero here.
 			double remainingFraction = (TimeIntervalEnd - time) / interval.Duration;
 			// Once past the end time the bar hides itself. The animator checks Hidden to detect
 			// the end of the workout.

@@ -1,4 +1,3 @@
-using System;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
 using Sydenor.Backend.Workout;
