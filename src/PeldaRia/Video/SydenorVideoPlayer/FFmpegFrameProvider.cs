@@ -617,12 +617,13 @@ namespace PeldaRia.Video.SydenorVideoPlayer
             }
             catch (Exception ex)
             {
-                // Errors during a nice abort are expected and ignored; any other error stops
-                // playback and frees all resources.
+                // Errors during a nice abort are expected and ignored; any other error ends this
+                // decoding thread, so NeedReset asks the player to reopen the video, and that reopen
+                // (or OnDestroy) frees all resources from the main thread.
                 if (!abortThreadsNicely)
                 {
                     log.Warn("Error during ffmpeg frames decoding " + ex.Message);
-                    StopPlayback();
+                    if (localThread == decodingThread) decodingThread = null;
                 }
             }
 
