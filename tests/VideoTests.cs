@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using PeldaRia.Configurations;
 using PeldaRia.Video;
 using PeldaRia.Video.SydenorVideoPlayer;
@@ -84,9 +85,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// Quitting while the route video of a second ride plays: the first player, long gone,
-        /// still answers the quit, and it stops the decoding threads of every player, so the
-        /// second player's threads end and the program can exit.
+        /// Quitting while the route video of a second ride plays: the second player answers the
+        /// quit itself, so its decoding threads end and the program can exit.
         /// </summary>
         [Fact]
         public void QuittingDuringASecondRouteVideoEndsItsDecodingThreads()
@@ -114,6 +114,37 @@ namespace Tests
             Assert.True(TestEngine.RunUntil(() => frames.NeedReset));
             UnityEngine.Object.Destroy(second);
             EngineHost.Frame();
+        }
+
+        /// <summary>
+        /// Two route videos at once: destroying one player leaves the other player's decoding
+        /// threads running.
+        /// </summary>
+        [Fact]
+        public void DestroyingOnePlayerLeavesTheOtherPlayersDecodingThreads()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-video-test-" + Guid.NewGuid().ToString("N")));
+            var factory = new VideoPlayerFactory(BuildConfig.GetInstance(), new Flags());
+            var video = Path.Combine(TestEngine.RepositoryRoot, "tests", "Data", "route.mp4");
+
+            var first = new GameObject("Video");
+            var player = factory.CreatePlayer(VideoPlayerPreference.None, first, 1080);
+            var second = new GameObject("Video");
+            var other = factory.CreatePlayer(VideoPlayerPreference.None, second, 1080);
+            EngineHost.Frame();
+            player.OpenVideo(video, 30);
+            other.OpenVideo(video, 30);
+            var frames = second.GetComponentInChildren<FFmpegFrameProvider>();
+            Assert.True(TestEngine.RunUntil(() => frames.FirstFrameRecieved));
+
+            UnityEngine.Object.Destroy(first);
+            EngineHost.Frame();
+            Thread.Sleep(500);
+            var stopped = frames.NeedReset;
+            UnityEngine.Object.Destroy(second);
+            EngineHost.Frame();
+
+            Assert.False(stopped);
         }
     }
 }

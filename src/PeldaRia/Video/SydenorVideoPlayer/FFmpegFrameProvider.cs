@@ -24,7 +24,7 @@ namespace PeldaRia.Video.SydenorVideoPlayer
             public static int lumaTexture = Shader.PropertyToID("_LumaTexture");
         }
 
-        private static List<Thread> allTimeThreads = new List<Thread>();
+        private List<Thread> allTimeThreads = new List<Thread>();
 
         private VideoStreamDecoder.GPUProcessingType targetHwAcceleration = VideoStreamDecoder.GPUProcessingType.D3D11;
         private static bool firstInit = true;
@@ -85,7 +85,6 @@ namespace PeldaRia.Video.SydenorVideoPlayer
             if (firstInit)
             {
                 FFmpegHelper.RegisterFFmpegBinaries();
-                Application.quitting += Application_quitting;
 
                 log.Info(string.Format("FFmpeg libs folder: {0}", ffmpeg.RootPath));
                 log.Info(string.Format("FFmpeg version info: {0}", ffmpeg.av_version_info()));
@@ -102,6 +101,10 @@ namespace PeldaRia.Video.SydenorVideoPlayer
                 firstInit = false;
             }
 
+            // Each provider stops its own threads when the program quits; the handler is added
+            // once per provider.
+            Application.quitting -= Application_quitting;
+            Application.quitting += Application_quitting;
 
             if (trendMonitor == null)
             {
@@ -153,8 +156,8 @@ namespace PeldaRia.Video.SydenorVideoPlayer
             AbortThreadNicely();
 
             // Threads that did not leave within the wait are interrupted: the interrupt ends a
-            // worker's loop at its next sleep. The list is static and every worker adds itself, so
-            // threads from every instance are interrupted here, not only this one's.
+            // worker's loop at its next sleep. Every worker adds itself to its own provider's list,
+            // so only this provider's threads are interrupted here, not another player's.
             foreach (Thread th in allTimeThreads)
             {
                 if (th.IsAlive)
@@ -869,6 +872,7 @@ namespace PeldaRia.Video.SydenorVideoPlayer
 
         private void OnDestroy()
         {
+            Application.quitting -= Application_quitting;
             StopPlayback();
         }
 
