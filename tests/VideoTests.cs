@@ -146,5 +146,27 @@ namespace Tests
 
             Assert.False(stopped);
         }
+
+        /// <summary>
+        /// A route video whose file cannot be opened: after the failed open the provider asks for
+        /// a reset, so the player opens it again at its reset interval instead of the decoding
+        /// thread retrying every 10 ms.
+        /// </summary>
+        [Fact]
+        public void AVideoThatCannotBeOpenedAsksThePlayerForAReset()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-video-test-" + Guid.NewGuid().ToString("N")));
+
+            var gameObject = new GameObject("Video");
+            var player = new VideoPlayerFactory(BuildConfig.GetInstance(), new Flags()).CreatePlayer(VideoPlayerPreference.None, gameObject, 1080);
+            EngineHost.Frame();
+            player.OpenVideo(Path.Combine(TestEngine.RepositoryRoot, "tests", "Data", "missing.mp4"), 30);
+            var frames = gameObject.GetComponentInChildren<FFmpegFrameProvider>();
+            var reset = TestEngine.RunUntil(() => frames.NeedReset);
+            UnityEngine.Object.Destroy(gameObject);
+            EngineHost.Frame();
+
+            Assert.True(reset);
+        }
     }
 }

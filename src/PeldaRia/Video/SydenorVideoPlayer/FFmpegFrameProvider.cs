@@ -364,6 +364,10 @@ namespace PeldaRia.Video.SydenorVideoPlayer
             catch (Exception ex)
             {
                 log.Warn(ex, string.Format("Cannot load HW decoderwith acceleration: {0}", targetHwAcceleration));
+                // The decoder throws when the input cannot be opened (an unsupported graphics-card
+                // mode shows in GPUProcessing instead), so no lower mode helps: the decoding thread
+                // ends, and NeedReset has the player open the video again at its reset interval.
+                if (localThread == decodingThread) decodingThread = null;
                 return;
             }
 
