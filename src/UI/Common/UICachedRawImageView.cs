@@ -48,10 +48,13 @@ namespace Sydenor.UI.Common
         {
             // destroy old downloaded texture
             if (Texture != null && Texture.GetInstanceID() < 0)
+            {
                 Destroy(Texture);
+                Texture = null;
+            }
 
             var texture = UIUtils.CreateTexture(data);
-            // Undecodable data keeps the old texture reference and leaves IsLoaded false.
+            // Undecodable data leaves no downloaded texture shown and IsLoaded false.
             if (texture == null)
                 return;
 
