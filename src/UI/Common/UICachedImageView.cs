@@ -52,11 +52,14 @@ namespace Sydenor.UI.Common
             // destroy old downloaded texture
             if (Sprite != null && Sprite.texture != null &&
                 Sprite.texture.GetInstanceID() < 0)
+            {
                 Destroy(Sprite.texture);
+                Sprite = null;
+            }
 
             var sprite = UIUtils.CreateSprite(data);
-            // Undecodable data keeps the previous sprite and leaves IsLoaded false; the old
-            // texture has already been destroyed by then.
+            // Undecodable data leaves no downloaded sprite shown and IsLoaded false; a sprite
+            // whose texture was not downloaded is kept.
             if (sprite == null)
                 return;
 
