@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Caliburn.Micro;
 using PeldaRia.UI;
@@ -22,6 +23,7 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Dashboard.Challenge;
 using Sydenor.UI.Dashboard.Event;
 using Sydenor.UI.Dashboard.InstantRides;
+using Sydenor.UI.Dashboard.Tutorial;
 using Sydenor.UI.Dialog.Marketing;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Update.New;
@@ -52,8 +54,9 @@ namespace Sydenor.Tests
     /// at a new-features row with no background colour reaches the row, and at an open dropdown
     /// list's item reaches it past a button made after the dropdown and a mask above it; that a
     /// flash message shown again keeps its place; where an event card's first layout puts its
-    /// Watch button; and that a view over the screen lays out again when the screen's size changes,
-    /// also one hidden while the UI scale changes.
+    /// Watch button; where the dashboard tour's overlay puts its hole when its sprite comes from a
+    /// path; and that a view over the screen lays out again when the screen's size changes, also
+    /// one hidden while the UI scale changes.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -479,6 +482,20 @@ namespace Sydenor.Tests
             EngineHost.Frame();
 
             Assert.Equal(skip.gameObject, TopHitAtCentre(skip));
+        }
+
+        [Fact]
+        public void ATourHoleDrawnWithASpriteFromAPathSitsAroundItsView()
+        {
+            // The dashboard tour's overlay with a sprite path: the hole is the view grown by the
+            // 10 px outset on every side.
+            var overlay = UIRect.Create<TutorialOverlayView>(null, "TutorialOverlayView");
+            overlay.Size = new Vector2(800, 600);
+            overlay.SpritePath = "Images/Icons/shadow-change-route-box";
+            overlay.Set(new Vector2(100, 50), new Vector2(200, 40), Vector4.one * 16);
+
+            var hole = typeof(SlicedImageInQuad).GetField("rect", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.Equal(new Rect(90, 40, 220, 60), (Rect)hole.GetValue(overlay.GetComponent<SlicedImageInQuad>()));
         }
 
         [Fact]

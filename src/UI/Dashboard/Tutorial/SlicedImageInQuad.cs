@@ -25,6 +25,8 @@ namespace Sydenor.UI.Dashboard.Tutorial
         {
             clearMesh = false;
             this.size = size;
+            this.cornerSize = cornerSize;
+            this.rect = rect;
 
             // A sprite path is used only while no sprite is assigned. In every other case a new
             // circle texture is generated, even when a path was given.
@@ -34,9 +36,6 @@ namespace Sydenor.UI.Dashboard.Tutorial
             }
             else
             {
-                this.cornerSize = cornerSize;
-                this.rect = rect;
-
                 // The outline size is doubled here, and CreateTexture takes it as the ring width
                 // against a radius of cornerSize*2.
                 var tex = CreateTexture(cornerSize * 2, outlineSize * 2, colorOutside, colorOutline, colorInside);
