@@ -30,6 +30,7 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.UI.Map;
 using Sydenor.UI.Training.AltitudeChart;
+using Sydenor.UI.Workout.Chart.Grids;
 using Sydenor.Utils;
 using Tests;
 using UnityEngine;
@@ -41,7 +42,8 @@ namespace Sydenor.Tests
     /// The PeldaRia framework's rules that the app's jobs rest on: how values are written for the
     /// rider, how splines and interpolation read, how events reach listeners, what the cryptor
     /// gives back, where a rider's wheels go, where the route map's camera follows a rider, and that
-    /// the detail altitude chart shows a climb more than 10 m above the rider.
+    /// the detail altitude chart shows a climb more than 10 m above the rider and a workout chart's
+    /// fading grid line is dashed.
     /// </summary>
     public class PeldariaTests
     {
@@ -471,6 +473,17 @@ namespace Sydenor.Tests
             {
                 IoC.GetInstance = previous;
             }
+        }
+
+        [Fact]
+        public void AWorkoutChartGridLineThatFadesOutIsDashed()
+        {
+            // A grid line 16 px wide: its first 3 px are a dash, the next 5 px a gap.
+            var grid = UIRect.Create<GridY>(null, "gridY");
+            grid.Generate(GridYStyle.DashedFadeOutRight, 16);
+
+            Assert.NotEqual(0f, ((Texture2D)grid.Texture).GetPixel(0, 0).a);
+            UnityEngine.Object.Destroy(grid.gameObject);
         }
 
         [Fact]

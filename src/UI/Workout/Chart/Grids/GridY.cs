@@ -18,10 +18,12 @@ namespace Sydenor.UI.Workout.Chart.Grids
         {
             var texture = CreateTexture(width, Thickness, true);
 
-            // Styles other than Dashed keep the transparent texture.
+            // Every style draws the same dashes; the fade-out styles add no fade.
             switch (style)
             {
                 case GridYStyle.Dashed:
+                case GridYStyle.DashedFadeOutRight:
+                case GridYStyle.DashedFadeOutLeft:
                     GenerateDashedGridTexture(texture, GridColor);
                     break;
             }
