@@ -1,5 +1,5 @@
 using System;
-using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 
 namespace Sydenor.Backend.Jwt.Encoders
@@ -32,7 +32,7 @@ namespace Sydenor.Backend.Jwt.Encoders
         /// </summary>
         public virtual bool Verify(object key, byte[] rawData, byte[] signedData)
         {
-            return signedData.SequenceEqual(this.Encode(key, rawData));
+            return CryptographicOperations.FixedTimeEquals(signedData, this.Encode(key, rawData));
         }
     }
 }
