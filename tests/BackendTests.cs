@@ -11,6 +11,10 @@ using Sydenor.Backend.Api;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Http.RequestManager.ValidationHandler.Status;
+using Sydenor.Backend.Route;
+using Sydenor.Backend.Route.Detail;
+using Sydenor.Backend.Route.Info;
+using Sydenor.Backend.Route.RouteCollection;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Storage;
 using Sydenor.Backend.Training.Sample;
@@ -99,6 +103,22 @@ namespace Sydenor.Tests
         private sealed class ManualClock : IClock
         {
             public TimeSpan Now { get; set; }
+        }
+
+        /// <summary>
+        /// Gives every route list as out of date and empty, with no refresh on its way.
+        /// </summary>
+        private sealed class OutdatedRoutes : IRouteManager
+        {
+            public Task<RouteDetailData> GetRouteDetailAsync(int routeId) => Task.FromResult<RouteDetailData>(null);
+
+            public RouteInfoData GetRouteInfo(int routeId) => null;
+
+            public IReadOnlyList<RouteInfoData> GetRoutesInfo(int categoryId, out bool expired)
+            {
+                expired = true;
+                return new List<RouteInfoData>();
+            }
         }
 
         private static UserSubscriptionData Subscription(TimeSpan remaining, bool trial = false)
@@ -382,6 +402,21 @@ namespace Sydenor.Tests
             {
                 IoC.GetInstance = previous;
             }
+        }
+
+        /// <summary>
+        /// The favourites collection, whose routes are out of date with no refresh coming within
+        /// its second, is empty rather than a failed request.
+        /// </summary>
+        [Fact]
+        public async Task OutdatedFavouritesWithNoRefreshGiveAnEmptyCollection()
+        {
+            var manager = new RouteCollectionManager(new OutdatedRoutes(), null, null, null, new EventAggregator());
+
+            var favourites = await manager.GetCollectionAsync(RouteCollectionType.Favorites);
+
+            Assert.Equal("Favorites", favourites.Name);
+            Assert.Empty(favourites.Routes);
         }
 
         /// <summary>

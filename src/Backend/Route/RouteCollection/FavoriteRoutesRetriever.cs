@@ -46,7 +46,7 @@ namespace Sydenor.Backend.Route.RouteCollection
 
             // If no refresh arrives within 1 s, the result falls back to an empty list instead of
             // the outdated routes.
-            return await waitForMessageTsc.Task.TimeoutAfter(ApiTimeout, true) ?? new List<RouteInfoData>();
+            return await waitForMessageTsc.Task.TimeoutAfter(ApiTimeout, throwOnTimeout: false) ?? new List<RouteInfoData>();
         }
 
         public void Handle(RoutesInfoRefreshedMessage message)
