@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -17,6 +18,7 @@ using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Route.RouteCollection;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Storage;
+using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Training.Sample.Power;
 using Sydenor.Backend.Network.SignalR.AppState.Models;
@@ -417,6 +419,22 @@ namespace Sydenor.Tests
 
             Assert.Equal("Favorites", favourites.Name);
             Assert.Empty(favourites.Routes);
+        }
+
+        /// <summary>
+        /// A training step of exactly one second moves the local rider, the ghosts and the Strava
+        /// riders on; only a longer one (a stall or a jump) is skipped.
+        /// </summary>
+        [Fact]
+        public void ARidersOneSecondStepIsTakenAndALongerOneSkipped()
+        {
+            foreach (var rider in new[] { typeof(RealRider), typeof(GhostRider), typeof(StravaRider) })
+            {
+                var shouldUpdate = rider.GetMethod("ShouldUpdateCurrentValues", BindingFlags.Static | BindingFlags.NonPublic);
+
+                Assert.True((bool)shouldUpdate.Invoke(null, new object[] { 1.0 }));
+                Assert.False((bool)shouldUpdate.Invoke(null, new object[] { 1.5 }));
+            }
         }
 
         /// <summary>

@@ -103,7 +103,7 @@ namespace Sydenor.Backend.Training.Riders
 
 		protected override void UpdateCurrentValues(double deltaTime, double deltaTrainingTime)
 		{
-			// Zero, negative or one-second-or-longer training steps are skipped, which keeps a
+			// Zero, negative or longer-than-one-second training steps are skipped, which keeps a
 			// stall or pause from moving the ghost in one jump.
 			if (!ShouldUpdateCurrentValues(deltaTrainingTime))
 				return;
@@ -144,7 +144,7 @@ namespace Sydenor.Backend.Training.Riders
 
 		protected static bool ShouldUpdateCurrentValues(double deltaTrainingTime)
 		{
-			return deltaTrainingTime > 0 && deltaTrainingTime < 1;
+			return deltaTrainingTime > 0 && deltaTrainingTime <= 1;
 		}
 	}
 }

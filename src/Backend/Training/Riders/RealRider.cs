@@ -373,9 +373,8 @@ namespace Sydenor.Backend.Training.Riders {
         /// <param name="deltaTrainingTime">The time itself</param>
         /// <returns>Returns true, the xValue should be updated, otherwise false</returns>
         protected static bool ShouldUpdateCurrentValues(double deltaTrainingTime) {
-            // Both bounds are exclusive, so a step of exactly 1 second is rejected here, unlike
-            // the check in UpdateSydenorPoints.
-            return deltaTrainingTime > 0 && deltaTrainingTime < 1;
+            // A step of exactly 1 second is taken, as in the check in UpdateSydenorPoints.
+            return deltaTrainingTime > 0 && deltaTrainingTime <= 1;
         }
     }
 }

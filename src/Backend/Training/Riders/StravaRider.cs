@@ -208,7 +208,7 @@ namespace Sydenor.Backend.Training.Riders {
         /// <param name="deltaTrainingTime">The time itself</param>
         /// <returns>Returns true, the xValue should be updated, otherwise false</returns>
         protected static bool ShouldUpdateCurrentValues(double deltaTrainingTime) {
-            return deltaTrainingTime > 0 && deltaTrainingTime < 1;
+            return deltaTrainingTime > 0 && deltaTrainingTime <= 1;
         }
 
         protected override void UpdateCurrentValues(double deltaTime, double deltaTrainingTime) {
