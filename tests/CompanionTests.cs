@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Microsoft.AspNetCore.SignalR.Client;
@@ -8,6 +10,7 @@ using PeldaRia.UI;
 using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Jwt;
 using Sydenor.Backend.Login;
+using Sydenor.Backend.Network.SignalR;
 using Sydenor.Backend.Network.SignalR.AppState;
 using Sydenor.Backend.Network.SignalR.AppState.Models;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp;
@@ -72,6 +75,76 @@ namespace Tests
             await companion.InvokeAsync("CompAppAction", "pause", "");
             await paused.Task.WaitAsync(TimeSpan.FromSeconds(10));
             await hub.DisconnectAsync();
+        }
+
+        /// <summary>
+        /// App states go to the companion one at a time: a state that changes while the previous
+        /// one is still being sent waits for that send.
+        /// </summary>
+        [Fact]
+        public async Task AppStatesGoToTheCompanionOneAtATime()
+        {
+            var provider = new HeldStateUpdates();
+            var appState = new SignalRAppStateProvider(new RealDateTimeProvider());
+            var hub = new CompAppHub(provider, appState, new EventAggregator(), BuildConfig.GetInstance(), "1.0.0");
+            Assert.True(await hub.ConnectAsync());
+            provider.Receive("ConnectionState", new ConnectionStateData { Status = CompAppState.Connected });
+            Assert.True(await provider.Sent.WaitAsync(TimeSpan.FromSeconds(10)));
+
+            appState.StartTrainingSessionState(new TrainingPrepareSettingsData { RouteId = 7 });
+            Assert.False(await provider.Sent.WaitAsync(TimeSpan.FromMilliseconds(500)));
+            provider.Sends.TryDequeue(out var first);
+            first.SetResult(null);
+            Assert.True(await provider.Sent.WaitAsync(TimeSpan.FromSeconds(10)));
+        }
+
+        /// <summary>
+        /// A hub link that is connected at once and holds each StateUpdate send until the test
+        /// ends it.
+        /// </summary>
+        private sealed class HeldStateUpdates : ISignalRProvider
+        {
+            private readonly ConcurrentDictionary<string, Delegate> handlers = new ConcurrentDictionary<string, Delegate>();
+
+            public readonly ConcurrentQueue<TaskCompletionSource<object>> Sends = new ConcurrentQueue<TaskCompletionSource<object>>();
+
+            public readonly SemaphoreSlim Sent = new SemaphoreSlim(0);
+
+            public event Action OnConnectionStateChange { add { } remove { } }
+            public event Action<string> OnError { add { } remove { } }
+            public event Action OnReconnected { add { } remove { } }
+            public SignalRStateType State { get; private set; }
+            public BestHTTP.SignalRCore.IAuthenticationProvider AuthenticationProvider => null;
+            public BestHTTP.SignalRCore.IRetryPolicy ReconnectPolicy { get; set; }
+
+            public void Receive<T>(string methodName, T data) => ((Action<T>)handlers[methodName])(data);
+
+            public Task ConnectAsync()
+            {
+                State = SignalRStateType.Connected;
+                return Task.CompletedTask;
+            }
+
+            public Task DisconnectAsync() => Task.CompletedTask;
+
+            public Task<object> SendAsync(string target, params object[] args) => SendAsync(target, CancellationToken.None, args);
+
+            public Task<object> SendAsync(string target, CancellationToken cancellationToken = default, params object[] args)
+            {
+                if (target != "StateUpdate")
+                {
+                    return Task.FromResult<object>(null);
+                }
+                var send = new TaskCompletionSource<object>(TaskCreationOptions.RunContinuationsAsynchronously);
+                Sends.Enqueue(send);
+                Sent.Release();
+                return send.Task;
+            }
+
+            public void On(string methodName, Action callback) => handlers[methodName] = callback;
+            public void On<T1>(string methodName, Action<T1> callback) => handlers[methodName] = callback;
+            public void On<T1, T2>(string methodName, Action<T1, T2> callback) => handlers[methodName] = callback;
+            public void On<T1, T2, T3>(string methodName, Action<T1, T2, T3> callback) => handlers[methodName] = callback;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using NLog;
@@ -54,6 +55,11 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
         /// or the companion app drops, so stale states are never sent.
         /// </summary>
         private readonly ConcurrentQueue<IAppState> appChangeStateQueue = new ConcurrentQueue<IAppState>();
+
+        /// <summary>
+        /// Lets one drain loop of the queue run at a time.
+        /// </summary>
+        private readonly SemaphoreSlim appChangeStateQueueLock = new SemaphoreSlim(1, 1);
 
         
         #region Connection
@@ -497,14 +503,22 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
 
         private async Task ProcessAppChangeStateQueue()
         {
-            // Runs until the queue is empty; a state enqueued while a send is awaited is picked up
-            // by the same loop.
-            while (appChangeStateQueue != null && appChangeStateQueue.Count != 0)
+            // One loop at a time runs until the queue is empty; a state enqueued while a send is
+            // awaited is picked up by that loop or by the next one, after it.
+            await appChangeStateQueueLock.WaitAsync();
+            try
             {
-                if (appChangeStateQueue.TryDequeue(out var appState))
+                while (appChangeStateQueue != null && appChangeStateQueue.Count != 0)
                 {
-                    await CompStateUpdateAsync(appState);
+                    if (appChangeStateQueue.TryDequeue(out var appState))
+                    {
+                        await CompStateUpdateAsync(appState);
+                    }
                 }
+            }
+            finally
+            {
+                appChangeStateQueueLock.Release();
             }
         }
         
