@@ -4,6 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Text;
 using Caliburn.Micro;
+using Editor.Sydenor.Build.Braze;
 using BestHTTP.PlatformSupport.Memory;
 using Newtonsoft.Json.Linq;
 using Sydenor.Backend.AnalyticsNew.Snowplow.NativeEvent;
@@ -45,6 +46,12 @@ namespace Tests
             Assert.Equal(TimeSpan.Zero, delays[0]);
             Assert.Equal(TimeSpan.FromMilliseconds(4500), delays[9]);
             Assert.Null(delays[10]);
+        }
+
+        [Fact]
+        public void ReleaseBuildsKeepTriggeredBrazeMessages30SecondsApart()
+        {
+            Assert.Equal(30, new BrazeConfig(false, RuntimePlatform.WindowsPlayer).MinTriggerInterval);
         }
 
         [Fact]

@@ -86,12 +86,12 @@ namespace Editor.Sydenor.Build.Braze
             : string.Empty;
 
         /// <summary>
-        /// Release builds report 0 here, while the Android trigger minimum below still uses 30
-        /// seconds, so the two values only agree in development builds.
+        /// Development builds use 5 seconds and release builds 30, as the Android trigger minimum
+        /// below does.
         /// </summary>
         public int MinTriggerInterval => isDevelopmentBuild
             ? BrazeMinTriggerIntervalDev
-            : 0;
+            : BrazeMinTriggerIntervalProd;
 
         public bool AndroidDeviceObjectWhitelistEnabled => false;
 
