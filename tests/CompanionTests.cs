@@ -7,6 +7,7 @@ using Caliburn.Micro;
 using Microsoft.AspNetCore.SignalR.Client;
 using PeldaRia.Configurations;
 using PeldaRia.UI;
+using PeldaRia.UI.Controller;
 using Sydenor.Backend.Api.OAuth2;
 using Sydenor.Backend.Jwt;
 using Sydenor.Backend.Login;
@@ -20,6 +21,7 @@ using Sydenor.Backend.Network.SignalR.SignalRProvider;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.Backend.Utils.Training;
 using Sydenor.UI.Training;
+using Sydenor.UI.Training.Dialog.RideNext;
 using UnityEngine;
 using Xunit;
 
@@ -182,6 +184,41 @@ namespace Tests
             finally
             {
                 IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// The companion's End for the ride-next dialog while another screen covers the ride is
+        /// passed over, as a click there is: the dialog stays for the end or next that comes later.
+        /// </summary>
+        [Fact]
+        public void TheCompanionsEndLeavesTheRideNextDialogWhileAnotherScreenCoversTheRide()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-ride-next-test");
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("ride.next@example.com", "secret1", false));
+                var screens = new GameObject("Screens", typeof(RectTransform)).AddComponent<ScreensController>();
+                var ride = UIRect.Create<UIScreen>(null, "ride");
+                ride.KeepActive = true;
+                screens.Push(ride);
+                var dialog = UIRect.Create<RideNextView>(ride.transform, nameof(RideNextView));
+                var ended = false;
+                dialog.MainButtonClickAction = () => ended = true;
+                screens.Push(UIRect.Create<UIScreen>(null, "menu"));
+
+                IoC.Get<IEventAggregator>().PublishOnCurrentThread(new CompAppActionMessage<CompAppDialogActionData>(CompAppIncomingActionType.DialogAction, "{\"dialog\":\"rideNextDialogJustRide\",\"action\":\"end\"}"));
+                EngineHost.Frame();
+
+                Assert.False(ended);
+                Assert.True(dialog != null);
+                UnityEngine.Object.Destroy(screens.gameObject);
+                EngineHost.Frame();
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
             }
         }
 

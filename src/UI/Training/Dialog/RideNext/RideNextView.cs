@@ -175,7 +175,7 @@ namespace Sydenor.UI.Training.Dialog.RideNext
                 timeoutButton.Pause();
         }
 
-        protected bool IsOnTop()
+        public bool IsOnTop()
         {
             // With no parent screen the view counts as on top.
             var view = GetComponentInParent<UIScreen>();

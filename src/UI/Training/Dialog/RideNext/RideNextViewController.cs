@@ -156,7 +156,9 @@ namespace Sydenor.UI.Training.Dialog.RideNext
 
         void IHandle<CompAppActionMessage<CompAppDialogActionData>>.Handle(CompAppActionMessage<CompAppDialogActionData> message)
         {
-            if (!CanHandleMessage(message))
+            // Ignored while another screen covers the dialog, as its buttons ignore clicks then;
+            // the dialog stays for a later action.
+            if (!CanHandleMessage(message) || !view.IsOnTop())
             {
                 return;
             }
