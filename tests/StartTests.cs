@@ -19,6 +19,7 @@ using Sydenor.Backend.Login;
 using Sydenor.Backend.Platform;
 using Sydenor.Backend.Platform.Windows;
 using Sydenor.Backend.Route;
+using Sydenor.Backend.Route.Info;
 using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Workout;
@@ -328,6 +329,40 @@ namespace Tests
                 EngineHost.Frame();
 
                 Assert.Equal(3, routes.RoutesCount);
+                UnityEngine.Object.Destroy(list.gameObject);
+                EngineHost.Frame();
+            }
+            finally
+            {
+                TestEngine.Run(Task.Run(() => { server.Dispose(); return true; }));
+            }
+        }
+
+        /// <summary>
+        /// The route list of a workout's route choice: Try again on its error view, once the routes
+        /// are loaded with none to show, shows that there are none.
+        /// </summary>
+        [Fact]
+        public void TryAgainOnTheWorkoutRouteListsErrorShowsThatThereAreNoRoutes()
+        {
+            var server = new TestServer();
+            try
+            {
+                server.StartProgram("program-route-choice-test");
+                TestEngine.Run(IoC.Get<ILoginManager>().SignUpAsync("route.choice@example.com", "secret1", false));
+                TestEngine.Run(IoC.Get<UserContainer>().MandatoryDataInit(CancellationToken.None));
+                var list = UIRect.Create<Sydenor.UI.Workout.SelectRoute.Routes.RoutesListView>(null, "routeListView");
+                list.Size = new Vector2(1920, 1080);
+                // The choice's category (36) holds no route of this server.
+                list.Controller.LoadRoutes();
+                Assert.True(TestEngine.RunUntil(() => list.FilterHeader.GetComponentInChildren<NoDataView>() != null && !IoC.Get<RouteManager>().IsCategoryExpired(36)));
+
+                // A refresh that brings no list shows the error view.
+                IoC.Get<IEventAggregator>().PublishOnCurrentThread(new RoutesInfoRefreshedMessage(36, null));
+                list.ErrorView.GetButton().OnClick.Invoke();
+                EngineHost.Frame();
+
+                Assert.NotNull(list.FilterHeader.GetComponentInChildren<NoDataView>());
                 UnityEngine.Object.Destroy(list.gameObject);
                 EngineHost.Frame();
             }

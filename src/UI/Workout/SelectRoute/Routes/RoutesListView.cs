@@ -123,9 +123,9 @@ namespace Sydenor.UI.Workout.SelectRoute.Routes
             // runs.
             ErrorView.SetButtonAction(() =>
             {
-                Controller.Retry();
-                
                 HideEmptyState();
+                
+                Controller.Retry();
             });
             ErrorView.TrimSize();
             NeedsLayoutChildren = true;
