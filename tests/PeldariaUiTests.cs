@@ -56,7 +56,8 @@ namespace Sydenor.Tests
     /// flash message shown again keeps its place; where an event card's first layout puts its
     /// Watch button; where the dashboard tour's overlay puts its hole when its sprite comes from a
     /// path; and that a view over the screen lays out again when the screen's size changes, also
-    /// one hidden while the UI scale changes.
+    /// one hidden while the UI scale changes; and that a countdown button paused half-way fires
+    /// after its unpaused duration.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -712,6 +713,38 @@ namespace Sydenor.Tests
                 Click(list.GetComponentsInChildren<WorkoutCardSmall>().First(card => !card.Hidden).gameObject);
 
                 Assert.Empty(selected);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// The ride-next dialog's Continue, counting down 1 s while the rider pedals, fires after
+        /// 1 s of pedaling when the rider stops for a while half-way.
+        /// </summary>
+        [Fact]
+        public void ACountdownPausedHalfWayFiresAfterItsUnpausedDuration()
+        {
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => null;
+            try
+            {
+                var button = ButtonFactory.CreateTimeoutButton(null, "Continue", 1, Color.green);
+                var fired = false;
+                button.TimedAction = () => fired = true;
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                TestEngine.RunUntil(() => clock.Elapsed.TotalSeconds > 0.5);
+                button.Pause();
+                TestEngine.RunUntil(() => clock.Elapsed.TotalSeconds > 1.1);
+                button.Unpause();
+
+                // Half a second of pedaling is left; 0.75 s is well past it.
+                TestEngine.RunUntil(() => fired || clock.Elapsed.TotalSeconds > 1.85);
+
+                Assert.True(fired);
+                UnityEngine.Object.Destroy(button.gameObject);
             }
             finally
             {

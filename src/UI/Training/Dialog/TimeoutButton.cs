@@ -90,6 +90,7 @@ namespace Sydenor.UI.Training.Dialog
 
             var elapsedTime = Clock.SecondsSince(lastUpdate);
             lastUpdate = Clock.Now;
+            elapsedCountdownTime += elapsedTime;
             
             if (paused)
             {
@@ -100,8 +101,6 @@ namespace Sydenor.UI.Training.Dialog
             }
             else
             {
-                elapsedCountdownTime += elapsedTime;  
-                
                 // Remaining time is duration minus (counted minus paused); example: 10 s duration,
                 // 7 s counted and 2 s paused leaves 5 s.
                 if (elapsedCountdownTime - elapsedPauseTime > CountdownDuration)
