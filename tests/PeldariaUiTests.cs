@@ -26,6 +26,7 @@ using Sydenor.UI.Dashboard.InstantRides;
 using Sydenor.UI.Dashboard.Tutorial;
 using Sydenor.UI.Dialog.Marketing;
 using Sydenor.UI.Factories;
+using Sydenor.UI.Login.SignUp;
 using Sydenor.UI.Update.New;
 using Sydenor.UI.UserProfile.Settings;
 using Sydenor.UI.Workout.SelectWorkout;
@@ -55,9 +56,10 @@ namespace Sydenor.Tests
     /// list's item reaches it past a button made after the dropdown and a mask above it; that a
     /// flash message shown again keeps its place; where an event card's first layout puts its
     /// Watch button; where the dashboard tour's overlay puts its hole when its sprite comes from a
-    /// path; and that a view over the screen lays out again when the screen's size changes, also
-    /// one hidden while the UI scale changes; and that a countdown button paused half-way fires
-    /// after its unpaused duration.
+    /// path; and that a view over the screen lays out again when the screen's size changes,
+    /// also one hidden while the UI scale changes; that a countdown button paused half-way
+    /// fires after its unpaused duration; and that the welcome screen's text ends above its
+    /// continue button from its first layout.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -745,6 +747,35 @@ namespace Sydenor.Tests
 
                 Assert.True(fired);
                 UnityEngine.Object.Destroy(button.gameObject);
+            }
+            finally
+            {
+                IoC.GetInstance = previous;
+            }
+        }
+
+        /// <summary>
+        /// The welcome screen after sign-up: its text starts 25 px under the title and ends 50 px
+        /// above the bottom of its continue button from the first layout on.
+        /// </summary>
+        [Fact]
+        public void TheWelcomeScreensTextEndsAboveItsContinueButtonFromTheFirstLayout()
+        {
+            TestEngine.Configure(Path.Combine(Path.GetTempPath(), "program-tests"));
+            var previous = IoC.GetInstance;
+            IoC.GetInstance = (service, key) => service == typeof(IEventAggregator) ? new EventAggregator() : null;
+            try
+            {
+                var welcome = UIRect.Create<WelcomeScreenDesktop>(null, "WelcomeScreenDesktop");
+                welcome.Size = new Vector2(1920, 1080);
+                welcome.LayoutChildrenIfNeeded();
+
+                var title = welcome.transform.Find("titleLabel").GetComponent<UILabel>();
+                var content = welcome.transform.Find("contentLabel").GetComponent<UILabel>();
+                var button = welcome.transform.Find("ContinueButton").GetComponent<UIButton>();
+                Assert.Equal(title.Bottom + 25, content.Top);
+                Assert.Equal(button.Bottom - 50, content.Bottom);
+                UnityEngine.Object.Destroy(welcome.gameObject);
             }
             finally
             {

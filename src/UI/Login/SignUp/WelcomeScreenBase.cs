@@ -92,10 +92,10 @@ namespace Sydenor.UI.Login.SignUp
             ContinueButton.Bottom = Height - inset;
 
             contentLabel.Width = Width - inset * 2;
+            contentLabel.Top = titleLabel.Bottom + 25;
             // The content height is measured up to 50 above the continue button's bottom.
             contentLabel.Height = ContinueButton.Bottom - contentLabel.Top - 50;
             contentLabel.Left = inset;
-            contentLabel.Top = titleLabel.Bottom + 25;
         }
     }
 }
