@@ -28,6 +28,7 @@ using Sydenor.UI.Dialog.Marketing;
 using Sydenor.UI.Factories;
 using Sydenor.UI.Login.SignUp;
 using Sydenor.UI.Update.New;
+using Sydenor.UI.UserProfile.Career;
 using Sydenor.UI.UserProfile.Settings;
 using Sydenor.UI.Workout.SelectWorkout;
 using Tests;
@@ -58,8 +59,9 @@ namespace Sydenor.Tests
     /// Watch button; where the dashboard tour's overlay puts its hole when its sprite comes from a
     /// path; and that a view over the screen lays out again when the screen's size changes,
     /// also one hidden while the UI scale changes; that a countdown button paused half-way
-    /// fires after its unpaused duration; and that the welcome screen's text ends above its
-    /// continue button from its first layout.
+    /// fires after its unpaused duration; that the welcome screen's text ends above its
+    /// continue button from its first layout; and that the profile's career bar starts at its
+    /// reference width.
     /// </summary>
     public class PeldariaUiTests
     {
@@ -781,6 +783,24 @@ namespace Sydenor.Tests
             {
                 IoC.GetInstance = previous;
             }
+        }
+
+        /// <summary>
+        /// The profile's career bar starts at its reference size, ten bars of 12 px and more with
+        /// 12 px between them, and lays them out side by side from the left.
+        /// </summary>
+        [Fact]
+        public void TheCareerBarStartsAtItsReferenceWidthWithItsBarsSideBySide()
+        {
+            var bar = UIRect.Create<CareerProgressView>(null, "careerProgressView");
+            bar.LayoutChildrenIfNeeded();
+
+            Assert.Equal(558, bar.Width);
+            var first = bar.transform.Find("progressBar1").GetComponent<UIRect>();
+            var second = bar.transform.Find("progressBar2").GetComponent<UIRect>();
+            Assert.Equal(new Vector2(0, 12), new Vector2(first.Left, first.Width));
+            Assert.Equal(new Vector2(24, 14), new Vector2(second.Left, second.Width));
+            UnityEngine.Object.Destroy(bar.gameObject);
         }
 
         /// <summary>

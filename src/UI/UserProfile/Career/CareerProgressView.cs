@@ -37,8 +37,8 @@ namespace Sydenor.UI.UserProfile.Career
         {
             base.Initialize();
 
-            Size = new Vector2(GetReferenceWidth(), ReferenceHeight);
             ProgressBarCount = DefaultProgressBarCount;
+            Size = new Vector2(GetReferenceWidth(), ReferenceHeight);
         }
 
         public void SetValue(float value)
