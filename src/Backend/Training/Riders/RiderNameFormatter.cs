@@ -5,7 +5,7 @@ namespace Sydenor.Backend.Training.Riders {
 
         public static string FormatName(RiderDisplayStyle style, string username, string firstName = null, string lastName = null) {
             // Both names need at least 2 characters, otherwise the username is used. For example
-            // "Anna", "Berg" gives "A.Berg" with First and "Anna Berg" otherwise.
+            // "Anna", "Berg" gives "A.Berg" with NameShort and "Anna Berg" otherwise.
             return FirstnameValid(firstName) && LastnameValid(lastName)
                 ? style == RiderDisplayStyle.NameShort
                     ? $"{firstName[0]}.{lastName}"
